@@ -1,0 +1,9 @@
+namespace Devart.ReviewAssistant
+{
+	public abstract class AddCommentToCodeLineAction : AddCommentActionBase
+	{
+		protected AddCommentToCodeLineAction()
+		{
+		}
+	}
+}

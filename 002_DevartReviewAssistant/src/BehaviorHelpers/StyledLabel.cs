@@ -1,0 +1,8 @@
+using System.Windows.Controls;
+
+namespace BehaviorHelpers
+{
+	internal sealed class StyledLabel : Label
+	{
+	}
+}

@@ -1,0 +1,19 @@
+namespace Devart.ReviewAssistant
+{
+  public class CheckForUpdatesAction : ActionBase
+  {
+    public CheckForUpdatesAction()
+    {}
+
+    protected override bool GetEnabledInternal()
+    {
+      return true;
+    }
+
+    protected override bool PerformActionInternal(params object[] args)
+    {
+      Updater.CheckUpdate(showResult: true);
+      return true;
+    }
+  }
+}

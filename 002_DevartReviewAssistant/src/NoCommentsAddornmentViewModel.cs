@@ -1,0 +1,7 @@
+namespace Devart.ReviewAssistant
+{
+	public class NoCommentsAddornmentViewModel : ViewModelBase
+	{
+		public NoCommentsAddornmentViewModel() { }
+	}
+}

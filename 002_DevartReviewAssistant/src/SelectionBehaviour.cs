@@ -1,0 +1,13 @@
+/*
+ * Selection behaviours: none, select all, select end, or unselect.
+ */
+namespace Devart.ReviewAssistant
+{
+  public enum SelectionBehaviour
+  {
+    None,
+    SelectAll,
+    SelectEnd,
+    Unselect
+  }
+}

@@ -1,0 +1,14 @@
+namespace Devart.ReviewAssistant
+{
+	public class SeparatorAddornmentViewModel : ViewModelBase, IAdornmentHeightProvider
+	{
+		public SeparatorAddornmentViewModel()
+		{
+		}
+
+		public double GetEstimatedHeight(double availableWidth)
+		{
+			return 1;
+		}
+	}
+}

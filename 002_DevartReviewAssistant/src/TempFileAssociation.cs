@@ -1,0 +1,12 @@
+/*
+ * Temporary file layouts: one file, or one or two compared.
+ */
+namespace Devart.ReviewAssistant
+{
+    public enum TempFileAssociation
+    {
+        OneFile,
+        OneFileInCompare,
+        TwoFilesInCompare
+    }
+}

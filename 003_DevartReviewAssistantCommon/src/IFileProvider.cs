@@ -1,0 +1,7 @@
+namespace Devart.ReviewAssistant.Common
+{
+	public interface IFileProvider
+	{
+		string[] GetAllFiles();
+	}
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Data.SqlLocalDb;
+using System.Data.SqlClient;
+
+namespace Devart.ReviewAssistant.Common
+{
+	public static class MsSqlDatabaseHelper
+	{
+		public static bool HasTables(string connectionString)
+		{
+			try
+			{
+				using (var connection = new SqlConnection(connectionString))
+				using (var command = new SqlCommand("SELECT COUNT(*) FROM [sys].[tables];", connection))
+				{
+					connection.Open();
+
+					var result = (int?)command.ExecuteScalar();
+					if (result.HasValue)
+					{
+						return result.Value > 0;
+					}
+				}
+			}
+			catch (Exception exception)
+			{
+				EventLogger.WriteEntry("MsSqlDatabaseHelper.HasTables failed.", exception);
+				return false;
+			}
+
+			return false;
+		}
+
+		public static bool IsLocalDb(string connectionString)
+		{
+			if (string.IsNullOrEmpty(connectionString))
+			{
+				return false;
+			}
+
+			try
+			{
+				var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+
+				return connectionStringBuilder.DataSource.StartsWith(
+					SqlLocalDbApi.GetPublicApiName(),
+					StringComparison.InvariantCultureIgnoreCase);
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		public static bool CheckFirstMigration(string connectionString)
+		{
+			try
+			{
+				using (var connection = new SqlConnection(connectionString))
+				using (var command = new SqlCommand(@"select [MigrationId] from [__MigrationHistory]
+                    where [MigrationId] = (select MIN( MigrationId ) from __MigrationHistory);", connection))
+				{
+					connection.Open();
+
+					var result = command.ExecuteScalar() as string;
+					return !string.IsNullOrEmpty(result) && result == "201603071027506_Initial";
+				}
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		public static bool IsDatabaseExist(string connectionString)
+		{
+			try
+			{
+				using (var connection = new SqlConnection(connectionString))
+				{
+					connection.Open();
+
+					return connection.State == System.Data.ConnectionState.Open;
+				}
+			}
+			catch
+			{
+				return false;
+			}
+		}
+	}
+}

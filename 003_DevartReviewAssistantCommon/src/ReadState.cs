@@ -1,0 +1,9 @@
+namespace Devart.ReviewAssistant.Common
+{
+	public enum ReadState
+	{
+		IsRead,
+		IsUnread,
+		IsImplicitlyRead,
+	}
+}

@@ -1,0 +1,20 @@
+using System.IO;
+using System.Text;
+
+namespace Devart.ReviewAssistant.Common
+{
+	public sealed class StringWriterWithEncoding : StringWriter
+	{
+		private readonly Encoding encoding;
+
+		public StringWriterWithEncoding(Encoding encoding)
+		{
+			this.encoding = encoding;
+		}
+
+		public override Encoding Encoding
+		{
+			get { return encoding; }
+		}
+	}
+}

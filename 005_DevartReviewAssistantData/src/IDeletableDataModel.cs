@@ -1,0 +1,7 @@
+namespace Devart.ReviewAssistant.Data
+{
+    public interface IDeletableDataModel : IIdDataModel
+    {
+        bool IsDeleted { get; set; }
+    }
+}

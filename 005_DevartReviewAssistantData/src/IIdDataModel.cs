@@ -1,0 +1,9 @@
+using System;
+
+namespace Devart.ReviewAssistant.Data
+{
+    public interface IIdDataModel : IRowInfoDataModel
+    {
+        Guid Id { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Devart.ReviewAssistant.Data
+{
+    public interface IRowInfoDataModel
+    {
+        RowInfo RowInfo { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Devart.ReviewAssistant.Data.Migrations
+{
+    using System;
+    using System.Data.Entity.Migrations;
+    
+    public partial class AddedLastActivityToUser : DbMigration
+    {
+        public override void Up()
+        {
+            AddColumn("dbo.Users", "LastActivity", c => c.DateTime());
+        }
+        
+        public override void Down()
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

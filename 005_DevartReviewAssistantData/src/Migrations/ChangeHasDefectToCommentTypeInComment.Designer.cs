@@ -1,0 +1,28 @@
+namespace Devart.ReviewAssistant.Data.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class ChangeHasDefectToCommentTypeInComment : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(ChangeHasDefectToCommentTypeInComment));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201712011458089_ChangeHasDefectToCommentTypeInComment"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

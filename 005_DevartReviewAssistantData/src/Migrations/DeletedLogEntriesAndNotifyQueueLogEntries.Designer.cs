@@ -1,0 +1,28 @@
+namespace Devart.ReviewAssistant.Data.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class DeletedLogEntriesAndNotifyQueueLogEntries : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(DeletedLogEntriesAndNotifyQueueLogEntries));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201802231243189_DeletedLogEntriesAndNotifyQueueLogEntries"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

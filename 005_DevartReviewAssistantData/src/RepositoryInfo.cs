@@ -1,0 +1,30 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+using Devart.ReviewAssistant.Common;
+
+namespace Devart.ReviewAssistant.Data
+{
+  [ComplexType]
+  public class RepositoryInfo
+  {
+    public RepositoryInfo()
+    {
+    }
+
+    public RepositoryInfo(RepositoryType type, string host, string remoteDirectory)
+    {
+      Type = type;
+      Host = host;
+      RemoteDirectory = remoteDirectory;
+    }
+
+    [Column("Type")]
+    public RepositoryType Type { get; private set; }
+
+    [Column("Host")]
+    public string Host { get; private set; }
+
+    [Column("RemoteDirectory")]
+    public string RemoteDirectory { get; private set; }
+  }
+}

@@ -1,0 +1,9 @@
+namespace Devart.ReviewAssistant.Models
+{
+  public class RepositoryCollection : ItemCollection<Repository>
+  {
+    public RepositoryCollection()
+    {
+    }
+  }
+}

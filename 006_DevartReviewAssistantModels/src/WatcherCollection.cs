@@ -1,0 +1,6 @@
+namespace Devart.ReviewAssistant.Models
+{
+    public class WatcherCollection : ItemCollection<Watcher>
+    {
+    }
+}

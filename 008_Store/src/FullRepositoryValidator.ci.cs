@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Devart.ReviewAssistant.Models;
+
+internal sealed class FullRepositoryValidator : IRepositoryListHandler
+{
+  public FullRepositoryValidator() { }
+
+  public void ProcessRepository(Repository repository, IList<string> result)
+  {
+    if (string.IsNullOrEmpty(repository.Info.Host))
+      result.Add("Host is not setuped");
+    if (string.IsNullOrEmpty(repository.Info.RemoteDirectory))
+      result.Add("Remote directory is not setuped");
+    if (string.IsNullOrEmpty(repository.Description))
+      result.Add("Name is not specified");
+    if (!string.IsNullOrEmpty(repository.WorkingDirectory))
+      new WorkingDirectoryValidator().ProcessRepository(repository, result);
+  }
+}

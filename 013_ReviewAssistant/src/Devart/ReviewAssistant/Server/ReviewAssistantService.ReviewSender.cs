@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+
+using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Contracts;
+using Devart.ReviewAssistant.Data;
+
+namespace Devart.ReviewAssistant.Server
+{
+  partial class ReviewAssistantService
+  {
+    private sealed partial class ReviewSender
+    {
+      private void SaveRepositories(Review review)
+      {
+        if (bbn.Repositories == null || bbn.Repositories.Length == 0) return;
+
+        Dictionary<Guid, Models.ReviewRepository> newModelRepositories;
+        Dictionary<Guid, Models.ReviewEdition> newModelEditionsDict;
+
+        newModelRepositories = new Dictionary<Guid, Models.ReviewRepository>();
+        newModelEditionsDict = new Dictionary<Guid, Models.ReviewEdition>();
+
+        foreach (Models.ReviewRepository newRepository in bbn.Repositories)
+        {
+          newRepository.Review = bbn.Review;
+          bbn.Review.Repositories.Add(newRepository);
+
+          newModelRepositories.Add(newRepository.Id, newRepository);
+        }
+
+        if (bbn.Editions != null)
+        {
+          foreach (Models.ReviewEdition newEdition in bbn.Editions)
+          {
+            Models.ReviewRepository repository;
+
+            if (newModelRepositories.TryGetValue(newEdition.ReviewRepositoryId, out repository))
+            {
+              newEdition.ReviewRepository = repository;
+              repository.Editions.Add(newEdition);
+            }
+
+            newModelEditionsDict.Add(newEdition.Id, newEdition);
+          }
+
+          if (bbn.FileItems != null)
+          {
+            foreach (Models.FileItem fileItem in bbn.FileItems)
+            {
+              Models.ReviewEdition edition;
+
+              if (newModelEditionsDict.TryGetValue(fileItem.ReviewEditionId, out edition))
+              {
+                edition.FileItems.Add(fileItem);
+                fileItem.ReviewEdition = edition;
+              }
+            }
+          }
+        }
+
+        Dictionary<Guid, ReviewRepository> currentRepositoriesDict;
+        Dictionary<Guid, ReviewRepository> unmatchedRepositoriesDict;
+
+        currentRepositoriesDict = new Dictionary<Guid, ReviewRepository>();
+        unmatchedRepositoriesDict = new Dictionary<Guid, ReviewRepository>();
+
+        var repositories = bbo.GetContext().ReviewRepositories;
+
+        {
+          var e = repositories.Where(r => r.ReviewId == bbn.Review.Id).ToArray();
+
+          foreach (var r in e)
+          {
+            currentRepositoriesDict.Add(r.Id, r);
+            unmatchedRepositoriesDict.Add(r.Id, r);
+          }
+
+          foreach (Models.ReviewRepository r in bbn.Repositories)
+            if (currentRepositoriesDict.ContainsKey(r.Id))
+              unmatchedRepositoriesDict.Remove(r.Id);
+
+          foreach (ReviewRepository repository in unmatchedRepositoriesDict.Values)
+            UpdateReviewRepository(repository, int.MinValue);
+          bbo.GetContext().ReviewRepositories.RemoveRange(unmatchedRepositoriesDict.Values);
+
+          foreach (Models.ReviewRepository newRepository in bbn.Repositories)
+          {
+            ReviewRepository repository;
+
+            if (currentRepositoriesDict.TryGetValue(newRepository.Id, out repository))
+            {
+              int editionNo;
+
+              if (repository.Repository.Info.Type == RepositoryType.Files)
+              {
+                editionNo = int.MinValue;
+              }
+              else
+              {
+                editionNo = int.MaxValue;
+
+                foreach (Models.ReviewEdition edition in newRepository.Editions)
+                  editionNo = Math.Min(editionNo, edition.EditionNo);
+              }
+
+              UpdateReviewRepository(repository, editionNo);
+            }
+            else
+            {
+              repository = Mapper.ModelToData(newRepository);
+              repository.Review = review;
+              
+              bbo.GetContext().ReviewRepositories.Add(repository);
+            }
+
+            ServiceUtils.SetRowInfoForNew(bbo, repository);
+
+            foreach (Models.ReviewEdition newEdition in newRepository.Editions)
+            {
+              ReviewEdition edition = Mapper.ModelToData(newEdition);
+
+              ServiceUtils.SetRowInfoForNew(bbo, edition);
+
+              edition.ReviewRepository = repository;
+
+              bbo.GetContext().ReviewEditions.Add(edition);
+
+              foreach (Models.FileItem newFileItem in newEdition.FileItems)
+              {
+                FileItem fileItem = Mapper.ModelToData(newFileItem);
+
+                ServiceUtils.SetRowInfoForNew(bbo, fileItem);
+                
+                fileItem.Edition = edition;
+
+                bbo.GetContext().FileItems.Add(fileItem);
+              }
+            }
+          }
+        }
+      }
+
+      private ReviewStatus SetReviewStatus(Review currentData)
+      {
+        if (bbn.Reviewers == null || bbn.Reviewers.Length == 0) return ReviewStatus.New;
+
+        Guid[] ignoredReviewerIds = currentData.Project.ProjectMembers
+                                     .Where(m => m.IsRoleIn(ProjectRoleType.Observer))
+                                     .Select(m => m.UserId).ToArray();
+
+        List<Guid> notIgnoredReviewerIds = bbn.Reviewers.Where(r => !ignoredReviewerIds.Contains(r.UserId)).Select(r => r.UserId).ToList();
+
+        bool unknownReviewerCommentExists =
+          bbn.Reviewers.Where(r => Reviewer.NotUnknownReviewer(r)).Any(r => r.Status == ReviewerStatus.Unknown);
+
+        var commentTypes =
+        bbo.GetContext().Comments.Where(e => e.ReviewId == bbn.Review.Id && !e.IsDeleted &&
+            (int)e.Status == (int)ResolutionStatus.Opened && notIgnoredReviewerIds.Contains(e.AuthorId)).Select(e => e.Type).Distinct();
+
+        bool acceptedCommentExists = commentTypes.Contains(CommentType.New) || commentTypes.Contains(CommentType.Resolved);
+
+        if (commentTypes.Contains(CommentType.Unresolved) && !acceptedCommentExists)
+          return ReviewStatus.Rejected;
+
+        if (unknownReviewerCommentExists)
+          return ReviewStatus.New;
+
+        if (acceptedCommentExists)
+          return ReviewStatus.Accepted;
+        
+        return ReviewStatus.InReview;
+      }
+      
+      private void SaveComments(ReviewInfo currentData, ReviewSendKind reviewSendKind)
+      {
+        Models.Review review = bbn.Review;
+
+        if (currentData == null || review == null)
+          return;
+
+        bool reviewChanged = review.Status != currentData.Review.Status
+          || review.ModeratorId != currentData.Review.ModeratorId;
+
+        if (!reviewChanged)
+        {
+          var reviewers = bbn.Reviewers ?? new Models.Reviewer[0];
+          var currentReviewers = currentData.Reviewers ?? new Models.Reviewer[0];
+
+          var currentReviewersId = new HashSet<Guid>(currentReviewers.ToList().ConvertAll(r => r.Id));
+
+          reviewChanged = reviewers.Length != currentReviewers.Length
+            || reviewers.Any(n => !currentReviewersId.Contains(n.Id));
+        }
+
+        if (!reviewChanged)
+        {
+          var assignees = bbn.Assignees ?? new Models.ReviewAssignee[0];
+          var currentAssignees = currentData.Assignees ?? new Models.ReviewAssignee[0];
+
+          var currentAssigneesId = new HashSet<Guid>(currentAssignees.ToList().ConvertAll(a => a.Id));
+
+          reviewChanged = assignees.Length != currentAssignees.Length
+            || assignees.Any(n => !currentAssigneesId.Contains(n.Id));
+        }
+
+        if (!reviewChanged)
+          return;
+
+        List<Guid> commentIds = new List<Guid>();
+        
+        foreach (Comment comment in bbo.GetContext().Comments.Where(c => c.ReviewId == review.Id))
+        {
+          comment.RowInfo = new RowInfo(comment.RowInfo, bbo.GetModifyTimeStamp());
+          commentIds.Add(comment.Id);
+        }
+        
+        foreach (Reply reply in bbo.GetContext().Replies.Where(r => commentIds.Contains(r.CommentId)))
+          reply.RowInfo = new RowInfo(reply.RowInfo, bbo.GetModifyTimeStamp());
+
+        foreach (CommentPosition p in bbo.GetContext().CommentPositions.Where(p => commentIds.Contains(p.CommentId)))
+          p.RowInfo = new RowInfo(p.RowInfo, bbo.GetModifyTimeStamp());
+      }
+
+      private void SendNotification(ReviewInfo currentData, Guid userId)
+      {
+        using (ReviewAssistantContext newContext = ReviewAssistantContext.Create())
+        {
+          NotificationLog log = new NotificationLog(newContext);
+          MailCreator mailCreator = new MailCreator(newContext);
+
+          NotificationArgs args = CollectNotificationArgs(currentData, bbn);
+          
+          log.RegisterNotificationParent(userId);
+          
+          if (args.NeedToNotify())
+          {
+            Review review = null;
+            
+            var reviews = newContext.Reviews.Where(r => r.Id == bbn.Review.Id);
+            
+            if (reviews.Count() > 0)
+              review = reviews.First();
+
+            AddNotification(review, args.IsNewReview() ? null : currentData, log, args.GetUsers());
+
+            foreach (Guid notifiedUserId in log.GetNotifiedUserIds())
+            {
+              MailQueueEntry entry = mailCreator.CreateFor(args, bbn, currentData, userId, notifiedUserId);
+              entry.RowInfo = new RowInfo(bbo.GetCreateTimeStamp(), bbo.GetCreateTimeStamp(), bbo.GetModifyTimeStamp());
+              newContext.MailQueueEntries.Add(entry);
+            }
+
+            newContext.SaveChanges();
+          }
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Contracts;
+using Devart.ReviewAssistant.Data;
+using Devart.ReviewAssistant.Models;
+
+namespace Devart.ReviewAssistant.Server {
+  sealed partial class ReviewAssistantService {
+    sealed partial class ReviewStatusReceiver {
+      public OperationResult Invoke() {
+        DateTime utcNow = DateTimeHelper.Now;
+        this.AssignEmptyData(new ReviewStatusData());
+
+        ReviewAssistantContext context = ReviewAssistantContext.Create();
+
+        try {
+          // Checking login information.
+          User actionBy;
+          Guid? subordinateId;
+
+          OperationResult loginCheckResult = this.bid.CheckLoginInternal(context, this.bie, utcNow,
+              out actionBy, out subordinateId);
+
+          if (loginCheckResult.IsError)
+            return loginCheckResult;
+
+          // Checking project.
+          IQueryable<Project> allProjects = context.Projects.Select(p => p);
+          Guid projectId;
+
+          if (!Guid.TryParse(this.big, out projectId))
+            projectId = Guid.Empty;
+
+          foreach (Project project in allProjects) {
+            if (projectId != Guid.Empty) {
+              if (project.Id != projectId)
+                continue;
+
+              this.ReviewStatusData.ProjectId = project.Id;
+              break;
+            }
+
+            if (project.Name.Equals(this.big, StringComparison.InvariantCultureIgnoreCase)) {
+              this.ReviewStatusData.ProjectId = project.Id;
+              break;
+            }
+          }
+
+          if (this.ReviewStatusData.ProjectId == Guid.Empty)
+            return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+
+          // Checking review.
+          if (this.bih > 0) {
+            IQueryable<Review> reviews = context.Reviews.Include(r => r.Reviewers).
+                Include(r => r.Assignees).Where(r => r.NumericId == this.bih);
+
+            if (reviews.Count() != 1)
+              return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+
+            Review review = reviews.FirstOrDefault();
+
+            this.ReviewStatusData.ReviewId = review.Id;
+
+            ReviewerStatus? reviewerStatus = null;
+
+            foreach (Reviewer reviewer in review.Reviewers) {
+              if (reviewer.UserId == actionBy.Id) {
+                reviewerStatus = reviewer.Status;
+                break;
+              }
+            }
+
+            bool isManager = actionBy.GetProjectRole(review.ProjectId) == ProjectRole.Manager;
+
+            List<ReviewRole> roles = ServiceUtils.GetReviewRoles(isManager, review.ModeratorId == actionBy.Id, reviewerStatus.HasValue,
+                review.Assignees.Any(a => a.UserId == actionBy.Id), review.AuthorId == actionBy.Id,
+                review.Watchers.Any(w => w.UserId == actionBy.Id), false);
+
+            ReviewStatus status = review.Status;
+
+            this.ReviewStatusData.ReviewRowVersion = review.RowInfo.Version;
+
+            if (ReviewFilters.IsReviewMatched(this.bif, status, roles, reviewerStatus))
+              this.ReviewStatusData.FilterType = this.bif;
+            else
+              this.ReviewStatusData.FilterType = ReviewFilters.GetReviewFilterType(status, roles, reviewerStatus, true, this.bif);
+          }
+
+          // Checking comment.
+          if (this.bii > 0) {
+            IQueryable<Comment> comments = context.Comments.Where(c => c.NumericId == this.bii);
+
+            bool isStandaloneComment = this.bih <= 0;
+
+            if (isStandaloneComment)
+              comments = comments.Where(c => c.ReviewId == null);
+
+            if (comments.Count() != 1)
+              return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+
+            Comment comment = comments.FirstOrDefault();
+
+            this.ReviewStatusData.CommentId = comment.Id;
+
+            if (isStandaloneComment) {
+              bool isManager = actionBy.GetProjectRole(comment.ProjectId) == ProjectRole.Manager;
+              bool isAuthor = comment.AuthorId == actionBy.Id;
+
+              List<CommentRole> commentRoles = ServiceUtils.GetCommentRoles(isManager, isAuthor, comment.AssigneeId == actionBy.Id, false);
+
+              CommentStatus commentStatus = comment.Status;
+
+              if (CommentFilters.IsCommentMatched(this.bif, commentStatus, commentRoles))
+                this.ReviewStatusData.FilterType = this.bif;
+              else {
+                bool isViewAllowed = (commentRoles.Count > 0);
+
+                this.ReviewStatusData.FilterType = (comment.Status == CommentStatus.Approved) ?
+                    (isViewAllowed ? DataFilterType.HandledReviews : DataFilterType.ClosedReviews) : (isViewAllowed ? DataFilterType.ReviewsToPerform : DataFilterType.All);
+              }
+            }
+          }
+
+          return new OperationResult(OperationResultStatus.Success, utcNow);
+        }
+        catch (Exception ex) {
+          return ServiceUtils.GetOperationError(context, "Couldn't complete operation. {0}", ex, utcNow);
+        }
+        finally {
+          context.Dispose();
+        }
+      }
+    }
+  }
+}

@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Contracts;
+using Devart.ReviewAssistant.Data;
+using Devart.ReviewAssistant.Models;
+using Devart.ReviewAssistant.Server.Authorization;
+using Comment = Devart.ReviewAssistant.Data.Comment;
+using Reply = Devart.ReviewAssistant.Data.Reply;
+using Review = Devart.ReviewAssistant.Data.Review;
+
+namespace Devart.ReviewAssistant.Server
+{
+	internal sealed partial class ReviewAssistantService : IReviewAssistantService, IReviewAssistantHelp
+	{
+		private sealed partial class CommentSender : Retrier
+		{
+			protected override OperationResult Execute()
+			{
+				string step = "checking access";
+				using (var ctx = ReviewAssistantContext.Create())
+				{
+					try
+					{
+						bool transactionCommitted = false;
+						var logEntries = new List<NotificationLogEntry>();
+						var mailQueueEntryNumericIdGenerator = ServiceUtils.CreateNumericIdGenerator(ctx, GetRequestTime());
+						Guid authorId = Guid.Empty;
+						ctx.BeginTransaction();
+
+						try
+						{
+							AccessChecker accessChecker;
+							var checkAccess = GetAccessChecker().Check(ctx, GetClientVersion(), GetRequestTime(), out accessChecker);
+							if (checkAccess.IsError)
+								return checkAccess;
+
+							authorId = accessChecker.CurrentUserId;
+
+							var affectedProjects = new List<Guid>();
+
+							SortReplies(ctx);
+
+							step = "processing comments";
+							if (azl.Comments != null)
+								foreach (var commentForm in azl.Comments)
+								{
+									var projectRole = accessChecker.GetProjectRole(commentForm.ProjectId);
+									if (!ProjectAccessHelper.CanModifyComments(projectRole))
+										return new OperationResult(OperationResultStatus.Incorrect,
+											Resources.InsufficientRights, GetRequestTime());
+									
+									if (!affectedProjects.Contains(commentForm.ProjectId))
+										affectedProjects.Add(commentForm.ProjectId);
+									
+									var comment = GetComment(ctx, commentForm.Id);
+
+									Review review = null;
+									if (commentForm.ReviewId != null)
+									{
+										review = GetReview(ctx, commentForm.ReviewId.Value);
+										if (review == null)
+											return new OperationResult(OperationResultStatus.NotFound,
+												Resources.ReviewIsAbsent, GetRequestTime());
+									}
+
+									var mustBeNew = comment == null;
+
+									if (commentForm.Status != CommentStatus.Opened)
+									{
+										if (review != null && mustBeNew)
+										{
+											var anyReviewer = review.Reviewers.FirstOrDefault(x => x.UserId == accessChecker.CurrentUserId);
+
+											var isModerator = projectRole == ProjectRole.Moderator;
+											var isReviewTeamMember = review.ModeratorId == accessChecker.CurrentUserId;
+											var isReviewAssignee = review.Assignees.Any(x => x.UserId == accessChecker.CurrentUserId);
+											var isReviewWatcher = review.Watchers.Any(x => x.UserId == accessChecker.CurrentUserId);
+											var isReviewAuthor = review.AuthorId == accessChecker.CurrentUserId;
+
+											var roles = ServiceUtils.CreateRolesCollection(
+												isModerator,
+												isReviewTeamMember,
+												anyReviewer != null,
+												isReviewAssignee,
+												isReviewAuthor, 
+												isReviewWatcher, 
+												false);
+
+											if (!ReviewWorkflow.CanAddComment(roles, review.Status))
+												return new OperationResult(OperationResultStatus.Incorrect,
+													Resources.InsufficientRights, GetRequestTime());
+										}
+
+										var data = (comment != null) ? ToComment(comment) : null;
+										logEntries.Add(new CommentNotificationLogEntry(commentForm, data, review));
+									}
+									
+									var editedComment = mustBeNew
+														? new Comment() 
+														: comment;
+									
+									if (mustBeNew || commentForm.NumericId < 0)
+									{
+										commentForm.NumericId = ServiceUtils.GetTemporaryNumericId();
+										azm.Add(commentForm.Id, commentForm.NumericId);
+									}
+
+									if (mustBeNew)
+									{
+										commentForm.RowInfo.Created = GetRequestTime();
+										ctx.Comments.Add(editedComment);
+									}
+									else
+									{
+										if (!Equals(commentForm.ReviewId, comment.ReviewId))
+											return new OperationResult(OperationResultStatus.NotAllowed,
+												Resources.TransferringCommentToAnotherReview, GetRequestTime());
+
+										var isEditor =
+											(review == null && projectRole == ProjectRole.Moderator) ||
+												(review != null && review.ModeratorId == accessChecker.CurrentUserId);
+
+										var isAssignee = comment.AssigneeId == accessChecker.CurrentUserId ||
+											(review != null && review.Assignees.Any(x => x.UserId == accessChecker.CurrentUserId));
+
+										bool isReveiewer = review != null && review.Reviewers.Any(x => x.UserId == accessChecker.CurrentUserId);
+
+										var roles = ServiceUtils.CreateCommentRoles(
+											isEditor, 
+											comment.AuthorId == accessChecker.CurrentUserId,
+											isAssignee,
+											isReveiewer);
+										
+										if (commentForm.ReviewId == null
+											&& (commentForm.Status != comment.Status || !Equals(commentForm.AssigneeId, comment.AssigneeId)))
+										{
+											var replies = ctx.Replies.Where(x => x.CommentId == commentForm.Id);
+											foreach (var item in replies)
+												item.RowInfo = new RowInfo(item.RowInfo, mailQueueEntryNumericIdGenerator.Generate());
+
+											var positions = ctx.CommentPositions.Where(x => x.CommentId == commentForm.Id);
+											foreach (var item in positions)
+												item.RowInfo = new RowInfo(item.RowInfo, mailQueueEntryNumericIdGenerator.Generate());
+										}
+
+										if (!Equals(commentForm.AssigneeId, comment.AssigneeId)
+											|| commentForm.Text != comment.Text
+											|| commentForm.Type != comment.Type)
+										{
+											if (!CommentWorkflow.CanModifyComment(roles))
+												return new OperationResult(OperationResultStatus.Incorrect,
+												                           Resources.InsufficientRights, GetRequestTime());
+										}
+										
+										if (commentForm.Status != comment.Status
+											&& !CommentWorkflow.CanDoTransition(roles, comment.Status,
+											                                   commentForm.Status, commentForm.HasDefect))
+											return new OperationResult(OperationResultStatus.Incorrect,
+											                           Resources.InsufficientRights, GetRequestTime());
+									}
+
+									ModelConverter.ToComment(editedComment, commentForm);
+									ServiceUtils.UpdateRowVersion(mailQueueEntryNumericIdGenerator, editedComment);
+								}
+
+							step = "processing replies";
+							if (azl.Replies != null)
+								foreach (var replyForm in azl.Replies)
+								{
+									var comment = GetComment(ctx, replyForm.CommentId);
+									if (comment == null)
+										return new OperationResult(OperationResultStatus.Update,
+											Resources.CommentNotFound, GetRequestTime());
+									comment.RowInfo = new RowInfo(comment.RowInfo, mailQueueEntryNumericIdGenerator.Generate());
+
+									var projectId = comment.ProjectId;
+									if (!affectedProjects.Contains(projectId))
+										affectedProjects.Add(projectId);
+
+									var projectRole = accessChecker.GetProjectRole(projectId);
+									if (!ProjectAccessHelper.CanModifyComments(projectRole)
+										|| (replyForm.AuthorId != accessChecker.CurrentUserId
+										    && !ProjectAccessHelper.CanModifyAnyReply(projectRole)))
+										return new OperationResult(OperationResultStatus.Incorrect,
+											Resources.InsufficientRights, GetRequestTime());
+
+									var reply = ctx.Replies.FirstOrDefault(x => x.Id == replyForm.Id);
+									Review review = null;
+									if (comment.ReviewId != null)
+										review = GetReview(ctx, comment.ReviewId.Value);
+									
+									logEntries.Add(new ReplyNotificationLogEntry(comment, replyForm, (reply != null) ? ToReply(reply) : null, review));
+									
+									var entity = (reply == null) ? new Reply() : reply;
+									if (reply == null)
+									{
+										replyForm.RowInfo.Created = GetRequestTime();
+										ctx.Replies.Add(entity);
+									}
+									ModelConverter.ToReply(entity, replyForm);
+									ServiceUtils.UpdateRowVersion(mailQueueEntryNumericIdGenerator, entity);
+								} // foreach: replies
+
+							foreach (var projectId in affectedProjects)
+							{
+								var upd = ServiceUtils.UpdateSynchronizationCounter(ctx, projectId, GetRequestTime());
+								if (upd.IsError)
+									return upd;
+							}
+								
+							step = "saving";
+							var validation = ValidateChanges(mailQueueEntryNumericIdGenerator, accessChecker);
+							if (validation.IsError)
+								return validation;
+							ctx.SaveChanges();
+
+							transactionCommitted = true;
+							MarkCommentsAsRead(ctx, authorId);
+
+							return new OperationResult(OperationResultStatus.Success, GetRequestTime());
+						} // try: other
+						finally
+						{
+							ctx.EndTransaction(transactionCommitted);
+							if (transactionCommitted)
+							{
+								step = "updating comment statistics";
+								foreach (var logEntry in logEntries)
+									SendNotifications(logEntry, authorId, mailQueueEntryNumericIdGenerator.GetTimestamp(), mailQueueEntryNumericIdGenerator.Generate());
+							}
+						}
+					} // try: common
+					catch (Exception exception)
+					{
+						return ServiceUtils.GetClearErrorMessage(ctx, Resources.CommentSaveError, exception, GetRequestTime(), step);
+					}
+				} // using: ctx
+			} // Execute
+
+			private Comment ToComment(Comment from)
+			{
+				return new Comment
+				{
+					Assignee = from.Assignee,
+					AssigneeId = from.AssigneeId,
+					Author = from.Author,
+					AuthorId = from.AuthorId,
+					Id = from.Id,
+					IsDeleted = from.IsDeleted,
+					NumericId = from.NumericId,
+					Positions = from.Positions,
+					Project = from.Project,
+					ProjectId = from.ProjectId,
+					Replies = from.Replies,
+					Repository = from.Repository,
+					RepositoryId = from.RepositoryId,
+					Review = from.Review,
+					ReviewId = from.ReviewId,
+					Revision = from.Revision,
+					RowInfo = from.RowInfo,
+					Status = from.Status,
+					Text = from.Text,
+					Type = from.Type,
+				};
+			}
+
+			private Reply ToReply(Reply from)
+			{
+				return new Reply
+				{
+					Author = from.Author,
+					AuthorId = from.AuthorId,
+					Comment = from.Comment,
+					CommentId = from.CommentId,
+					Id = from.Id,
+					IsDeleted = from.IsDeleted,
+					RowInfo = from.RowInfo,
+					Text = from.Text,
+				};
+			}
+
+			private void SendNotifications(NotificationLogEntry logEntry, Guid authorId, DateTime timestamp, int rowVersion)
+			{
+				using (var ctx = ReviewAssistantContext.Create())
+				{
+					var mailCreator = new MailCreator(ctx);
+					var notificationLog = new NotificationLog(ctx);
+					notificationLog.SetSender(authorId);
+
+					var eventType = NotificationEventType.CommentAdded;
+					var commentEntry = logEntry as CommentNotificationLogEntry;
+					var replyEntry = logEntry as ReplyNotificationLogEntry;
+
+					if (commentEntry != null)
+					{
+						if (commentEntry.GetOldComment() != null)
+						{
+							if (commentEntry.GetNewComment().IsDeleted)
+							{
+								eventType = NotificationEventType.CommentDeleted;
+							}
+							else
+							{
+								eventType = NotificationEventType.CommentChanged;
+								if (commentEntry.GetOldComment().Replies != null)
+									foreach (var reply in commentEntry.GetOldComment().Replies)
+									{
+										if (!reply.IsDeleted)
+											notificationLog.AddRecipient(reply.Author, eventType);
+									}
+							}
+						}
+						CollectRecipients(commentEntry.GetNewComment(), commentEntry.GetOldComment(), notificationLog, eventType, commentEntry.GetReview());
+					}
+
+					if (replyEntry != null)
+					{
+						if (replyEntry.GetOldReply() == null)
+							eventType = NotificationEventType.ReplyAdded;
+						else if (replyEntry.GetNewReply().IsDeleted)
+							eventType = NotificationEventType.ReplyDeleted;
+						else if (replyEntry.GetNewReply().Text != replyEntry.GetOldReply().Text)
+							eventType = NotificationEventType.ReplyChanged;
+						CollectRecipients(null, replyEntry.GetComment(), notificationLog, eventType, replyEntry.GetReview());
+					}
+
+					foreach (var recipientId in notificationLog.GetRecipientIds())
+					{
+						MailQueueEntry mail = null;
+						if (commentEntry != null)
+							mail = mailCreator.CreateCommentMessage(eventType, commentEntry, authorId, recipientId);
+						if (replyEntry != null)
+							mail = mailCreator.CreateReplyMessage(eventType, replyEntry, authorId, recipientId);
+						if (mail != null)
+						{
+							mail.RowInfo = new RowInfo(timestamp, timestamp, rowVersion);
+							ctx.MailQueueEntries.Add(mail);
+						}
+					}
+
+					ctx.SaveChanges();
+				}
+			}
+		}
+	}
+}
