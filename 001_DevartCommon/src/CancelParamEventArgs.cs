@@ -19,4 +19,6 @@ namespace Devart.Common {
             set { this.cancelRequested = value; }
         }
     }
+
+    public delegate void CancelParamEventHandler<TParam>(object sender, CancelParamEventArgs<TParam> e);
 }

@@ -11,7 +11,7 @@ namespace Devart.Common {
             }
             List<CommandLineArgument> res = new List<CommandLineArgument>();
 
-            environmentCommandLine += '\0'; // Delimiter char for EOL
+            environmentCommandLine = environmentCommandLine.TrimEnd() + '\0'; // Delimiter char for EOL
 
             bool isquote;
             char cc;
@@ -59,7 +59,7 @@ namespace Devart.Common {
                             continue;
                         }
                     }
-                    else if (!Char.IsWhiteSpace(cc)) {
+                    else if (!Char.IsWhiteSpace(cc) && cc != '\0') {
                         continue;
                     }
 

@@ -132,6 +132,10 @@ namespace Devart.Common {
             }
         }
 
+        public static Encoding GetDefaultFileEncoding() {
+            return Encoding.Default;
+        }
+
         public static string[] GetText(Stream stream) {
             LineReader logReader = new LineReader(stream);
             return logReader.ReadLines();

@@ -37,7 +37,7 @@ namespace Devart.Common
     /// </summary>
     /// <param name="ex">exception</param>
     /// <returns>Information about an exception</returns>
-    public static string GetExceptionInfo(Exception ex)
+    public static string GetExceptionInfo(this Exception ex)
     {
       StringBuilder exceptionInfo = new StringBuilder();
       GenerateExceptionInfo(exceptionInfo, ex);

@@ -40,7 +40,24 @@ namespace Devart.Common
     #endregion
   }
 
+  /// <summary>
+  /// Event arguments that carry a param object and let a handler mark the event as handled.
+  /// </summary>
+  /// <typeparam name="TParam">Type of param object.</typeparam>
+  [CLSCompliant(true)]
+  public class HandledParamEventArgs<TParam> : ParamEventArgs<TParam>
+  {
+    private bool handled;
 
+    internal HandledParamEventArgs(TParam param) : base(param) { }
 
-
+    /// <summary>
+    /// Gets or sets a value indicating whether the event has been handled.
+    /// </summary>
+    public bool Handled
+    {
+      get { return this.handled; }
+      set { this.handled = value; }
+    }
+  }
 }

@@ -1,0 +1,8 @@
+namespace Devart.Common {
+    public enum BuildType {
+        Release,
+        Beta,
+        ReleaseCandidate,
+        Alpha
+    }
+}
