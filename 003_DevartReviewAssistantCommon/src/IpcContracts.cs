@@ -18,5 +18,6 @@ namespace Devart.ReviewAssistant.Common
 		NotSupported,
 		Timeout,
 		Error,
+		Done = Success,
 	}
 }

@@ -5,5 +5,7 @@ namespace Devart.ReviewAssistant.Common
 		IsRead,
 		IsUnread,
 		IsImplicitlyRead,
+		// No read state is known for the item (nothing stored for it yet).
+		NotLoaded = 3,
 	}
 }

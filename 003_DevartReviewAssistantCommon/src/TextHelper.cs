@@ -12,6 +12,9 @@ namespace Devart.ReviewAssistant.Common
 		None,
 		Ignore,
 		Hyperlink,
+		Tag = Ignore,
+		HyperLink = Hyperlink,
+		Url = Hyperlink,
 	}
 
 	public static class TextHelper

@@ -9,5 +9,18 @@ namespace Devart.ReviewAssistant.Contracts
     RevisionStatus,
     RevisionId,
     ReviewLink,
+    // A user column (the value is a ReportUserValue); shown as text.
+    User = 7,
+    // A column of durations; the client sorts it itself.
+    Duration = 8,
+
+    // Other names callers use for the same column types.
+    Integer = Int,
+    Date = DateTime,
+    Status = RevisionStatus,
+    Revision = RevisionId,
+    Review = ReviewLink,
+    ReviewValue = ReviewLink,
+    ReviewLinks = ReviewLink,
   }
 }

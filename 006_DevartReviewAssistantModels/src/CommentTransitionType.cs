@@ -21,5 +21,11 @@ namespace Devart.ReviewAssistant.Models
 
         [Description("RevertClose")]
 		RevertClose,
+
+        [Description("Close")]
+		Close = CloseRegular,
+
+        [Description("Close")]
+		VerifiedToClosedWithDefect = CloseStrict,
 	}
 }

@@ -45,5 +45,7 @@ namespace Devart.ReviewAssistant.Models
         [Description("Reopen Require Response")]
         ReopenRequireResponse,
 
+        [Description("Complete")]
+        CompleteReview = Complete,
     }
 }
