@@ -44,6 +44,14 @@ namespace Devart.Common {
             }
         }
 
+        public void AddHandler<TOwner>(TOwner owner, THandler handler) where TOwner : class {
+            AddHandler((object)owner, handler);
+        }
+
+        public void RemoveHandler<TOwner>(TOwner owner, THandler handler) where TOwner : class {
+            RemoveHandler((object)owner, handler);
+        }
+
         protected List<THandler> GetHandlers() {
             List<THandler> result = new List<THandler>();
             lock (this.owners) {

@@ -73,7 +73,7 @@ namespace Devart.ReviewAssistant.Common
 			SetIsEnabled((DomainUtils.GetProperty<int>(searchResult, "userAccountControl") & 0x0002) == 0);
 
 			var groupsBuilder = new StringBuilder();
-			foreach (string group in DomainUtils.GetPropertyValues<string>(searchResult, "memberOf"))
+			foreach (string group in DomainUtils.GetPropertyCollection<string>(searchResult, "memberOf"))
 				if (group != null)
 				{
 					// A decent, sloppy way to get just the CN from a string like:

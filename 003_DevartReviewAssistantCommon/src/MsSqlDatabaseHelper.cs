@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.SqlLocalDb;
 using System.Data.SqlClient;
 
@@ -6,6 +7,11 @@ namespace Devart.ReviewAssistant.Common
 {
 	public static class MsSqlDatabaseHelper
 	{
+		// The MsSqlDbType registry values (compared in lower case) and the LocalDB file name.
+		public const string LocalDbKeyType = "localdb";
+		public const string ExpressDbKeyType = "express";
+		public const string LocalDbFileName = "ReviewAssistant.mdf";
+
 		public static bool HasTables(string connectionString)
 		{
 			try
@@ -31,6 +37,28 @@ namespace Devart.ReviewAssistant.Common
 			return false;
 		}
 
+		// The same test through the context's own connection, for a provider other than SqlClient (MariaDB).
+		public static bool HasTables(DbConnection connection)
+		{
+			using (DbCommand command = connection.CreateCommand())
+			{
+				command.CommandText = "SELECT COUNT(*) FROM information_schema.tables WHERE @db IN (table_schema, table_catalog);";
+				DbParameter parameter = command.CreateParameter();
+				parameter.ParameterName = "@db";
+				parameter.Value = connection.Database;
+				command.Parameters.Add(parameter);
+				connection.Open();
+				try
+				{
+					return Convert.ToInt32(command.ExecuteScalar()) > 0;
+				}
+				finally
+				{
+					connection.Close();
+				}
+			}
+		}
+
 		public static bool IsLocalDb(string connectionString)
 		{
 			if (string.IsNullOrEmpty(connectionString))
@@ -43,7 +71,7 @@ namespace Devart.ReviewAssistant.Common
 				var connectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
 
 				return connectionStringBuilder.DataSource.StartsWith(
-					SqlLocalDbApi.GetPublicApiName(),
+					"(localdb)",
 					StringComparison.InvariantCultureIgnoreCase);
 			}
 			catch

@@ -12,9 +12,11 @@ namespace Devart.ReviewAssistant.Common
 
 		public static readonly string RegistryKey = @"Software\Devart\" + ConfigFolderName;
 
+		public static readonly string LocalMachine = "HKEY_LOCAL_MACHINE";
+
 		public static readonly string CommonAppDataFolder = Path.Combine(
 			Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-			string.Format(CultureInfo.InvariantCulture, "Devart\\{0}", ConfigFolderName));
+			Path.Combine("Devart", ConfigFolderName));
 
 		public static readonly string ProgramFilesAppFolder = InstallInfoHelper.ReviewAssistantInstallLocation;
 

@@ -6,6 +6,8 @@ namespace Devart.ReviewAssistant.Common
 	{
 		public const string UriScheme = "devartreview";
 
+		public const string Scheme = UriScheme;
+
 		private ReviewUriParser()
 			: base(GenericUriParserOptions.Default)
 		{

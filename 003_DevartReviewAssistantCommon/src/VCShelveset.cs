@@ -115,7 +115,7 @@ namespace Devart.ReviewAssistant.Common
 
 		public string ToRevisionId()
 		{
-			return string.Format(CultureInfo.InstalledUICulture, "{0}{1}{2}{3}{4}", IsBaseString, Keywords.ShelveAuthorSeparator,
+			return string.Format(CultureInfo.InstalledUICulture, "{0}{1}{4}{2}{4}{3}", IsBaseString, Keywords.ShelveAuthorSeparator,
 				 Escape(Author, false), Escape(Name, false), ':');
 		}
 

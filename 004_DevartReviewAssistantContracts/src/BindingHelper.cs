@@ -9,6 +9,12 @@ namespace Devart.ReviewAssistant.Contracts
 {
 	public static class BindingHelper
 	{
+        /// <summary>
+        /// The server URL a client uses when none is given: the default URL of the server settings.
+        /// </summary>
+        public static readonly string DefaultUrl = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+            "http://localhost:{0}/ra/server/{0}/", Devart.ReviewAssistant.Common.ProductPaths.DefaultPort);
+
         public static Binding CreateBinding(TimeSpan timeout, TimeSpan sendTimeOut, bool isSecure)
         {
             // Create a binding

@@ -37,7 +37,14 @@ namespace Devart.ReviewAssistant.Data
       IEnumerable<string> migrations = new DbMigrator(new Configuration()).GetDatabaseMigrations();
       if (migrations != null && migrations.Count() > 0)
       {
-        RegistryHelper.SetHKLM64StringValue(ProductPaths.RegistryKey, "DatabaseMigrationId", migrations.First());
+        try
+        {
+          RegistryHelper.SetHKLM64StringValue(ProductPaths.RegistryKey, "DatabaseMigrationId", migrations.First());
+        }
+        catch (DllNotFoundException)
+        {
+          // advapi32 is not there under Mono: the migration id is not recorded in the registry.
+        }
       }
 
       EventLogger.WriteEntry("Database initialized");
@@ -55,10 +62,18 @@ namespace Devart.ReviewAssistant.Data
 
       if (context.Database.Exists()
           && migrator.GetDatabaseMigrations().Count() == 0
-          && MsSqlDatabaseHelper.HasTables(ReviewAssistantContext.ConnectionString))
+          && MsSqlDatabaseHelper.HasTables(context.Database.Connection))
       {
         string dbName = new SqlConnectionStringBuilder(ReviewAssistantContext.ConnectionString).InitialCatalog;
         throw new InvalidOperationException(string.Format("'{0}' database does not have Review Assistant schema migrations", dbName));
+      }
+
+      // None of the migrations below in the history (a new database, or one made from the model): the schema comes from the model,
+      // by an automatic migration recorded in the history (the migrations' Target models are not there, and two of them are T-SQL).
+      if (!migrator.GetDatabaseMigrations().Intersect(migrator.GetLocalMigrations()).Any())
+      {
+        new DbMigrator(new Configuration { AutomaticMigrationsEnabled = true, MigrationsNamespace = typeof(ReviewAssistantContext).Namespace }).Update();
+        return;
       }
 
       SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(ReviewAssistantContext.ConnectionString);

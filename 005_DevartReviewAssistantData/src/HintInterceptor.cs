@@ -2,6 +2,7 @@ using System;
 using System.Data.Common;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure.Interception;
+using System.Data.SqlClient;
 using System.Linq;
 
 namespace Devart.ReviewAssistant.Data
@@ -12,7 +13,8 @@ namespace Devart.ReviewAssistant.Data
     {
       ReviewAssistantContext context = (ReviewAssistantContext)interceptionContext.DbContexts.FirstOrDefault(db => db is ReviewAssistantContext);
 
-      if (context != null && context.UseRecompileOption && command.CommandText.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
+      // OPTION (RECOMPILE) is T-SQL: only SQL Server's commands take it.
+      if (context != null && context.UseRecompileOption && command is SqlCommand && command.CommandText.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase))
       {
         command.CommandText += " OPTION (RECOMPILE)";
       }

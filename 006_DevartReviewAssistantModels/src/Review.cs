@@ -224,7 +224,7 @@ namespace Devart.ReviewAssistant.Models {
     public IStorageContext Context {
       get {
         if (_context == null)
-          throw new InvalidOperationException(ResourceStrings.ResolveString(1456728977));
+          throw new InvalidOperationException(Resources_En.NoContextError);
         return _context;
       }
       set {

@@ -87,7 +87,7 @@ namespace Devart.ReviewAssistant.Models {
     public Review Review {
       get {
         if (_review == null)
-          throw new InvalidOperationException(ResourceStrings.ResolveString(1456728977));
+          throw new InvalidOperationException(Resources_En.NoContextError);
         return _review;
       }
       set {

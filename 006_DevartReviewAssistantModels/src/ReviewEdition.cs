@@ -221,7 +221,7 @@ namespace Devart.ReviewAssistant.Models {
     public ReviewRepository ReviewRepository {
       get {
         if (_reviewRepository == null)
-          throw new InvalidOperationException(ResourceStrings.ResolveString(1456728977));
+          throw new InvalidOperationException(Resources_En.NoContextError);
         return _reviewRepository;
       }
       set {

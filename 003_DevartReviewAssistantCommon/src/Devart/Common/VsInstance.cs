@@ -148,7 +148,7 @@ namespace Devart.Common
 				try
 				{
 					ISetupInstance[] vsInstances = new ISetupInstance[100];
-					ISetupConfiguration setupConfiguration = (SetupConfiguration)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(SetupConfigurationClassId)));
+					ISetupConfiguration2 setupConfiguration = (SetupConfiguration)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(SetupConfigurationClassId)));
 					int actualInstancesCount = 0;
 
 					setupConfiguration.EnumAllInstances().Next(vsInstances.Length, vsInstances, out actualInstancesCount);

@@ -316,6 +316,11 @@ namespace Devart.ReviewAssistant.Server
 		}; 
 
 		/// <summary>
+		/// The settings file that holds the server's database settings, in ProductPaths.CommonAppDataFolder.
+		/// </summary>
+		public static readonly string DatabaseFile = ProductNames.ServerConfig;
+
+		/// <summary>
 		/// Файл настроек.
 		/// </summary>
 		string Filename()

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Devart.Common {
+    public static class PathHelper {
+        public static bool DirectoryExists(string path) {
+            return Directory.Exists(path);
+        }
+    }
+}

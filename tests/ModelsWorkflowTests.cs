@@ -1,0 +1,39 @@
+using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Models;
+using Xunit;
+
+namespace Devart.ReviewAssistant.Tests
+{
+  public class ModelsWorkflowTests
+  {
+    [Fact]
+    public void ReviewWorkflowAllowsItsTransitionsAndRefusesOthers()
+    {
+      var moderator = new[] { ReviewRole.Moderator };
+      var reviewer = new[] { ReviewRole.Reviewer };
+
+      Assert.Equal(ReviewTransitionType.Close, ReviewWorkflow.GetTransition(moderator, ReviewStatus.Started, ReviewStatus.Closed).TransitionType);
+      Assert.True(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Reopen, new[] { ReviewRole.Assignee }, ReviewStatus.Closed, null));
+      Assert.True(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed));
+
+      // A reviewer may not close a review, and a closed review can't be completed.
+      Assert.False(ReviewWorkflow.CanDoTransition(reviewer, ReviewStatus.Started, ReviewStatus.Closed));
+      Assert.False(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Closed, ReviewerStatus.NotReviewed));
+    }
+
+    [Fact]
+    public void CommentAndReviewFiltersMatchByStatusAndRole()
+    {
+      Assert.True(CommentFilters.IsCommentMatched(DataFilterType.MyToRework, CommentStatus.Open, new[] { CommentRole.Reviewer }));
+      Assert.False(CommentFilters.IsCommentMatched(DataFilterType.MyToRework, CommentStatus.Open, new[] { CommentRole.Author }));
+      Assert.True(CommentFilters.IsCommentMatched(DataFilterType.MyToSummarize, CommentStatus.Decided, new[] { CommentRole.Author }));
+      Assert.Equal(new[] { CommentStatus.Open, CommentStatus.Decided }, CommentFilters.GetStatuses(DataFilterType.MyReviews).ToArray());
+
+      var reviewer = new[] { ReviewRole.Reviewer };
+      Assert.True(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Assigned, reviewer, ReviewerStatus.NotReviewed));
+      Assert.False(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Assigned, reviewer, ReviewerStatus.Reviewed));
+      Assert.Equal(DataFilterType.MyToRework, ReviewFilters.GetReviewFilterType(ReviewStatus.Rework, new[] { ReviewRole.Assignee }, null, true));
+      Assert.Equal(new[] { ReviewStatus.Closed }, ReviewFilters.GetStatuses(DataFilterType.AllClosed).ToArray());
+    }
+  }
+}
