@@ -73,6 +73,14 @@ public sealed class ProductInfo {
     public void SetRegistryValueName(string value) {
         this._uninstallKey = value;
     }
+
+    // The LocalDB connection string: {0} is the instance (the registry value name), {1} the .mdf file.
+    // "(localdb)" is the prefix MsSqlDatabaseHelper.IsLocalDb tests for.
+    public string DbConnectionStringFormat {
+        get {
+            return "Data Source=(localdb)\\{0};AttachDbFilename={1};Integrated Security=True";
+        }
+    }
 }
 
 /// <summary>
