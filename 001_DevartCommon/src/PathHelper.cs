@@ -1,7 +1,7 @@
 using System.IO;
 
 namespace Devart.Common {
-    public static class PathHelper {
+    public static partial class PathHelper {
         public static bool DirectoryExists(string path) {
             return Directory.Exists(path);
         }

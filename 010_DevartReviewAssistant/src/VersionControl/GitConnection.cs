@@ -13,6 +13,10 @@ namespace Devart.ReviewAssistant.VersionControl
 {
     public class GitConnection : VCConnection
     {
+        // Global options put before every git subcommand that goes through ExecuteAndReadOutput*.
+        private const string VcConsoleSubstitute = "--no-pager";
+        // Separates the records of one log output; git copies it from the format to the output.
+        private const string DefaultRecordSeporator = "\u001e";
         private string programDataLibGitPath;
         private readonly string[] branchPrefixSkipped = new string[] { "detached", "(no branch)", "no branch" };
 
@@ -120,7 +124,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
                     bool requestCanceled;
                     using (StringReader output = this.ExecuteAndReadOutputAndAcceptEscape(VcConsoleSubstitute, true, true,
-                                                                    out requestCanceled, "log {0} -m -c -M --no-ext-diff --no-color --name-status --no-abbrev --root {1}", revisionIdsSb, DefaultRecordSeporator))
+                                                                    out requestCanceled, "log {0} --no-walk -m -c -M --no-ext-diff --no-color --name-status --no-abbrev --root --format={1}%H", revisionIdsSb, DefaultRecordSeporator))
                     {
                         if (requestCanceled)
                             throw VCException.CreateOperationCanceledException();
@@ -199,7 +203,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
             try
             {
-                StringBuilder gitLogParameters = new StringBuilder();
+                StringBuilder gitLogParameters = new StringBuilder("log ");
                 if (!string.IsNullOrEmpty(filter.ParentRevisionId))
                 {
                     // request for child revisions
@@ -219,7 +223,7 @@ namespace Devart.ReviewAssistant.VersionControl
                 if (!string.IsNullOrEmpty(filter.Author))
                     gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, "--author={0} ", CommandLineHelper.GetQuotedParam(filter.Author)));
 
-                gitLogParameters.Append(" --abbrev-commit --encoding=UTF-8 --numstat --parents --no-merges");
+                gitLogParameters.Append(" --abbrev-commit --encoding=UTF-8 --parents --no-merges");
 
                 if (string.IsNullOrEmpty(filter.DescendantRevisionId))
                 {
@@ -229,7 +233,7 @@ namespace Devart.ReviewAssistant.VersionControl
                         gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " {0} --", CommandLineHelper.GetQuotedParam(filter.Branch, true)));
                 }
 
-                gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " --pretty=format:\"%H{0}%P%n%aN%n%aE%n%at{0}%s{0}%b\"", DefaultRecordSeporator));
+                gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " --pretty=format:\"{0}%H%n%aN%n%aE%n%at%n%P%n%B\"", DefaultRecordSeporator));
 
                 if (!string.IsNullOrEmpty(filter.RelativePath))
                     gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " -- " + CommandLineHelper.GetQuotedPath(filter.RelativePath)));
@@ -256,7 +260,7 @@ namespace Devart.ReviewAssistant.VersionControl
         protected override string[] GetAllFilesInternal(VCLogOnInfo logOnInfo)
         {
             // request the list of files from last revision on the HEAD branch.
-            string[] filePaths = VCConnectionHelper.GetFilePaths(this.ExecuteAndReadOutput("ls-tree", "-r --full-name HEAD --"));
+            string[] filePaths = VCConnectionHelper.GetFilePaths(this.ExecuteAndReadOutput("ls-tree", "-r --full-name --name-only HEAD --"));
             // convert all the paths from git style (/) to windows style (\)  to be consistent with the console client outputs
             return filePaths == null ? null : System.Array.ConvertAll(filePaths, e => UnescapeGitPath(e));
         }
@@ -408,7 +412,7 @@ namespace Devart.ReviewAssistant.VersionControl
                             var operation = default(FileItemOperation);
                             if (!string.IsNullOrEmpty(changeAndType))
                             {
-                                if ("MDACUTX".Contains(changeAndType))
+                                if ("MDACUTXR".Contains(changeAndType[0]))
                                 {
                                     if (changeAndType == "D")
                                         operation = FileItemOperation.Deleted;
@@ -421,7 +425,7 @@ namespace Devart.ReviewAssistant.VersionControl
                                         {
                                             continue;
                                         }
-                                        VCRevisionChange pair = new VCRevisionChange(UnescapeGitPath(changesLine[2]), UnescapeGitPath(changesLine[1]), FileItemOperation.Deleted);
+                                        VCRevisionChange pair = new VCRevisionChange(UnescapeGitPath(changesLine[2]), UnescapeGitPath(changesLine[1]), FileItemOperation.Added);
                                         revisionChanges.Add(pair);
                                         continue;
                                     }
@@ -503,7 +507,7 @@ namespace Devart.ReviewAssistant.VersionControl
                     for (int i = forwardBorder; i <= backwardBorder; i++)
                         messageBuilder.AppendLine(messageLines[i]);
 
-                    VCRevision revision = new VCRevision(revisionId, authorName, authorEmail, time, messageBuilder.ToString().Trim());
+                    VCRevision revision = new VCRevision(revisionId, revisionId, authorName, time, messageBuilder.ToString().Trim());
                     revisions.Add(revision);
                     revisionsById.Add(revisionId, revision);
                 }
@@ -616,7 +620,7 @@ namespace Devart.ReviewAssistant.VersionControl
             this.CheckWorkingDirectory(command);
             ProcessExecutorParameters par = new ProcessExecutorParameters
             {
-                Path = "git.exe",
+                Path = this.CommandLineClientFullPath,
                 CommandStr = command,
                 WorkingDirectory = this.WorkingDirectory,
                 PathVariable = programDataLibGitPath,
@@ -661,7 +665,7 @@ namespace Devart.ReviewAssistant.VersionControl
             this.CheckWorkingDirectory(command);
             ProcessExecutorParameters par = new ProcessExecutorParameters
             {
-                Path = "git.exe",
+                Path = this.CommandLineClientFullPath,
                 CommandStr = command,
                 WorkingDirectory = this.WorkingDirectory,
                 ExitByEscape = acceptEscape,

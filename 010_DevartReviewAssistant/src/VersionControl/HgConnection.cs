@@ -56,7 +56,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
     protected override void CheckVersionControlClient()
     {
-      string rootPath = GetResultCommandReader("summary", string.Empty).ReadLine();
+      string rootPath = GetResultCommandReader("root", string.Empty).ReadLine();
       if (!string.IsNullOrEmpty(rootPath) && !PathHelper.PathsAreEqual(WorkingDirectory, rootPath))
         throw new VCException(string.Format(CultureInfo.CurrentCulture, Strings.ClientIsBoundToRepositoryMsg, rootPath));
     }
@@ -73,8 +73,8 @@ namespace Devart.ReviewAssistant.VersionControl
       bool sameFileContent = false;
       try
       {
-        string command = string.Format(CultureInfo.InvariantCulture, "diff -r {0} {1}", CommandLineHelper.GetQuotedParam(revisionId), CommandLineHelper.GetQuotedPath(PathHelper.EscapeCurlyBraces(filePath)));
-        sameFileContent = GetResultCommandReader("--config", command).ReadToEnd().Trim().Length == 0;
+        string command = string.Format(CultureInfo.InvariantCulture, "-r {0} {1}", CommandLineHelper.GetQuotedParam(revisionId), CommandLineHelper.GetQuotedPath(PathHelper.EscapeCurlyBraces(filePath)));
+        sameFileContent = GetResultCommandReader("diff", command).ReadToEnd().Trim().Length == 0;
       }
       catch (VCException ex1)
       {
@@ -83,7 +83,7 @@ namespace Devart.ReviewAssistant.VersionControl
           throw ex;
         try
         {
-          GetResultCommandReader("--config", string.Empty).ReadToEnd();
+          GetResultCommandReader("root", string.Empty).ReadToEnd();
         }
         catch (VCException ex2)
         { originalError = GetOriginalCommandLineError(ex2); }
@@ -100,7 +100,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
           if (GetVersionOfMercurialClient() >= 3)
           {
-            GetResultCommandReader("archive", "--rev {0} --prefix '' {1} {2}", CommandLineHelper.GetQuotedPath(filePath), CommandLineHelper.GetQuotedParam(revisionId), CommandLineHelper.GetQuotedPath(targetFilePath));
+            GetResultCommandReader("cat", "--rev {1} --output {2} {0}", CommandLineHelper.GetQuotedPath(filePath), CommandLineHelper.GetQuotedParam(revisionId), CommandLineHelper.GetQuotedPath(targetFilePath));
           }
           else
           {
@@ -133,7 +133,7 @@ namespace Devart.ReviewAssistant.VersionControl
         try
         {
           bool isCancelled;
-          StringReader reader = GetResultCommandReaderEx("log", false, true, true, out isCancelled, "-v --template xml --{0}{1}", string.Join(" ", changedRevisionIds.Select(x => CommandLineHelper.GetQuotedParam(x))), GetIdentityHashParam());
+          StringReader reader = GetResultCommandReaderEx("log", false, true, true, out isCancelled, "-v --template xml --rev {0}{1}", string.Join(" --rev ", changedRevisionIds.Select(x => CommandLineHelper.GetQuotedParam(x))), GetIdentityHashParam());
           if (isCancelled)
             throw VCException.CreateOperationCanceledException();
 
@@ -229,7 +229,7 @@ namespace Devart.ReviewAssistant.VersionControl
               CommandLineHelper.GetQuotedParam(filter.ParentRevisionId),
               CommandLineHelper.GetQuotedParam("reverse(descendants(" + filter.ParentRevisionId + ") and ancestors(" + filter.DescendantRevisionId + "))"));
           else
-            templatePostfix = " --rev " + CommandLineHelper.GetQuotedParam("descendants(" + filter.ParentRevisionId + ")");
+            templatePostfix = " --rev " + CommandLineHelper.GetQuotedParam("reverse(descendants(" + filter.ParentRevisionId + "))");
         }
         else if (!string.IsNullOrEmpty(filter.DescendantRevisionId))
           templatePostfix = " --rev " + CommandLineHelper.GetQuotedParam("reverse(ancestors(" + filter.DescendantRevisionId + "))");
@@ -238,13 +238,13 @@ namespace Devart.ReviewAssistant.VersionControl
 
         bool isCancelled;
         StringReader reader = GetResultCommandReaderEx(
-          "log", true, out isCancelled, "-v {0}{1} --template xml {2} {3} {4} {5} --caseinsensitive{6}",
+          "log", true, out isCancelled, "-v {0}{1} --template xml {2} {3} {4} {5}{6}",
           CommandLineHelper.GetQuotedPath(filter.RelativePath),
           templatePostfix,
           (filter.MaxCount > 0 && filter.MaxCount != int.MaxValue) ? "--limit " + filter.MaxCount.ToString() : string.Empty,
           (!string.IsNullOrEmpty(filter.Branch) ? "--branch " + CommandLineHelper.GetQuotedParam(filter.Branch) : string.Empty),
           (!string.IsNullOrEmpty(filter.Author) ? "--user " + CommandLineHelper.GetQuotedParam(filter.Author) : string.Empty),
-          (!string.IsNullOrEmpty(dateFilter) ? "--date " + CommandLineHelper.GetQuotedParam(dateFilter) : string.Empty),
+          dateFilter,
           GetIdentityHashParam());
         if (!isCancelled)
           return ReadRevisions(reader, filter.ParentRevisionId, null);
@@ -271,7 +271,7 @@ namespace Devart.ReviewAssistant.VersionControl
       try
       {
         bool isCancelled;
-        return VCConnectionHelper.GetFilePaths(GetResultCommandReaderEx("--config", false, true, true, out isCancelled, "--rev ."), 2);
+        return VCConnectionHelper.GetFilePaths(GetResultCommandReaderEx("status", false, true, true, out isCancelled, "-mac --rev ."), 2);
       }
       catch (VCException ex)
       { throw CreateCacheLimitException(ex); }
@@ -359,10 +359,10 @@ namespace Devart.ReviewAssistant.VersionControl
             if (subtree.NodeType == XmlNodeType.Element)
               switch (subtree.Name)
               {
-                case "manifest":
+                case "parent":
                   AddRelativeInfo(childrenMap, displayId, subtree.GetAttribute("revision"));
                   break;
-                case "syntax":
+                case "msg":
                   comment = subtree.ReadElementContentAsString();
                   break;
                 case "date":
@@ -375,7 +375,10 @@ namespace Devart.ReviewAssistant.VersionControl
                   branch = subtree.ReadElementContentAsString();
                   break;
                 case "paths":
-                  changedPaths = new HashSet<string>(ReadRevisionChanges(reader.ReadSubtree()).ConvertAll(x => x.RelativeFilePath));
+                  List<VCRevisionChange> pathChanges = ReadRevisionChanges(reader.ReadSubtree());
+                  changedPaths = new HashSet<string>(pathChanges.ConvertAll(x => x.RelativeFilePath));
+                  if (revisionCache != null)
+                    revisionCache[displayId] = pathChanges;
                   break;
                 case "paths2":
                   XmlReader subtree2 = reader.ReadSubtree();
@@ -384,11 +387,12 @@ namespace Devart.ReviewAssistant.VersionControl
                     List<VCRevisionChange> changes = ReadRevisionChanges(subtree2);
                     if (changedPaths != null)
                       changes.RemoveAll(x => !changedPaths.Contains(x.RelativeFilePath));
-                    revisionCache.Add(displayId, changes);
+                    revisionCache[displayId] = changes;
                   }
                   break;
                 case "copies":
-                  ReadCopiedFromInfo(reader.ReadSubtree(), revisionCache[displayId]);
+                  if (revisionCache != null)
+                    ReadCopiedFromInfo(reader.ReadSubtree(), revisionCache[displayId]);
                   break;
               }
           }
@@ -537,7 +541,7 @@ namespace Devart.ReviewAssistant.VersionControl
       }
 
       var match = VersionRegex.Match(result);
-      if (match != null && !int.TryParse(match.Value.Trim('.'), out version))
+      if (match != null && !int.TryParse(match.Value.Split('.')[0], out version))
         version = 1;
 
       _clientMajorVersion = version;
@@ -550,6 +554,8 @@ namespace Devart.ReviewAssistant.VersionControl
         return " --config extensions.";
 
       string dllPath = InstallInfoHelper.ReviewAssistantInstallLocation;
+      if (!File.Exists(Path.Combine(dllPath, "RaHgIdentityHash32.dll")))
+        return string.Empty;
       return string.Format(CultureInfo.InvariantCulture, " --config extensions.RAIdentityHashExtension=\"{0}\"", Path.Combine(dllPath, "RaHgIdentityHash32.dll"));
     }
   }

@@ -4,9 +4,7 @@ using System.Globalization;
 using System.Text;
 using System.Security;
 using Devart.Common;
-using Devart.Security.Principal;
 using Devart.ReviewAssistant.Common;
-using Devart.ReviewAssistant.Enums;
 using Devart.ReviewAssistant.Models;
 
 
@@ -110,7 +108,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			string clientWorkspace = GetClientWorkspace(executeResult, userName);
 			if (!string.IsNullOrEmpty(clientWorkspace))
 			{
-				//p4 -ztag -c ClientWorkspaceName changes -m 1 Path\To\working\directory\...
+				//p4 -G -c ClientWorkspaceName changes -m 1 Path\To\working\directory\...
 				if (filePath == null)
 					filePath = string.Empty;
 				IList<PythonDictionary> changesResult = null;
@@ -159,7 +157,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			foreach (string newRevision in newRevisions)
 			{
 				var executionResult = Execute(logOnInfo, "describe " + CommandLineHelper.GetQuotedParam(newRevision), true, IsUnicode(logOnInfo), string.Empty, true);
-				//p4 -ztag describe 52
+				//p4 -G describe 52
 				if (executionResult != null && executionResult.Count > 0)
 				{
 					List<VCRevisionChange> revisionChanges = TransformToRevisionInfoList(executionResult[0]);
@@ -394,11 +392,11 @@ namespace Devart.ReviewAssistant.VersionControl
 
 			if (getMarshalOutput)
 			{
-				// ztag generates same output on Windows and UNIX systems
-				sb.Append("-ztag ");
+				// -G (marshalled dictionaries) generates same output on Windows and UNIX systems
+				sb.Append("-G ");
 			}
 
-			sb.Append("-s ");
+			sb.Append("-p ");
 
 			sb.Append(CommandLineHelper.GetQuotedParam(GetServer()));
 			sb.Append(' ');
@@ -476,9 +474,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				string fileItemOperation;
 				descriptionResult.TryGetValue("action" + i.ToString(), out fileItemOperation);
 				depotFilePath = ExtractPerforceFileItemUrl(depotFilePath);
-				string oldDepotFilePath;
-				if (descriptionResult.TryGetValue("rev" + i.ToString(), out oldDepotFilePath))
-					oldDepotFilePath = ExtractPerforceFileItemUrl(oldDepotFilePath);
+				string oldDepotFilePath = null;
 				if (!string.IsNullOrEmpty(depotFilePath))
 				{
 					string processedOldFilePath;
@@ -491,11 +487,11 @@ namespace Devart.ReviewAssistant.VersionControl
 					}
 
 					FileItemOperation? operation;
-					if (fileItemOperation == "edit" || fileItemOperation == "add")
+					if (fileItemOperation == "edit")
 						operation = FileItemOperation.Modify;
-					else if (fileItemOperation == "delete")
+					else if (fileItemOperation.EndsWith("delete"))
 						operation = FileItemOperation.Delete;
-					else if (fileItemOperation.Contains("move") || fileItemOperation == "integrate" || fileItemOperation == "branch")
+					else if (fileItemOperation.Contains("move") || fileItemOperation == "integrate" || fileItemOperation == "branch" || fileItemOperation == "add")
 						operation = FileItemOperation.Add;
 					else
 						operation = null;
@@ -508,7 +504,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
 		private void VerifyLogOn(VCLogOnInfo logOnInfo)
 		{
-			Execute(logOnInfo, "login", false, IsUnicode(logOnInfo), string.Empty, true, "-s");
+			Execute(logOnInfo, "login", false, IsUnicode(logOnInfo), string.Empty, true);
 		}
 
 		private string GetServer()
@@ -530,7 +526,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			}
 			if (parts.Length == 1)
 			{
-				return @"tcp:" + server + @":1667";
+				return @"tcp:" + server + @":1666";
 			}
 
 			//check is port or protocol
@@ -553,7 +549,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				return @"tcp:" + server;
 			}
 			//[protocol]:[port]
-			return server + @":1667";
+			return server + @":1666";
 		}
 
 		private String[] GetRelativeFileList(IList<PythonDictionary> resultFiles)

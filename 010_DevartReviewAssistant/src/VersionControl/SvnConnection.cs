@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			try
 			{
 				bool isCanceled;
-				byte[] result = ExecuteBinaryWithLogOnInfo(logOnInfo, "cat", readOutput: true, isCanceled: out isCanceled, commandLineCommand: "cat -r {0} \"{1}\"",
+				byte[] result = ExecuteBinaryWithLogOnInfo(logOnInfo, "cat", readOutput: true, isCanceled: out isCanceled, commandLineCommand: "cat -r {0} {1}",
 					args: new object[] {CommandLineHelper.GetQuotedParam(revisionId), GetFullUrl(relativeFilePath, revisionId)});
 				if (isCanceled)
 					throw VCException.CreateOperationCanceledException();
@@ -166,6 +166,8 @@ namespace Devart.ReviewAssistant.VersionControl
 												operation = FileItemOperation.New;
 											else if (action == "R")
 												operation = FileItemOperation.Replaced;
+											else if (action == "D")
+												operation = FileItemOperation.Deleted;
 
 											string destinationRelativePath = null;
 											if (!string.IsNullOrEmpty(destFile))
@@ -200,7 +202,7 @@ namespace Devart.ReviewAssistant.VersionControl
 		{
 			bool isCanceled;
 			StringReader stringReader = ExecuteWithLogOnInfo(logOnInfo, "info", out isCanceled,
-				"info --xml --revision {0} --non-interactive {1}", string.Empty, QuoteSourcePath(filePath));
+				"info --xml --non-interactive {1}", string.Empty, QuoteSourcePath(filePath));
 
 			if (isCanceled)
 				throw VCException.CreateOperationCanceledException();
@@ -230,7 +232,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				bool isEndInt = int.TryParse(filter.DescendantRevisionId, out to);
 
 				if (isStartInt && !isEndInt)
-					range = string.Format(CultureInfo.InvariantCulture, "-r BASE:{0}", from);
+					range = string.Format(CultureInfo.InvariantCulture, "-r HEAD:{0}", from);
 				else if (!isStartInt && isEndInt)
 					range = string.Format(CultureInfo.InvariantCulture, "-r HEAD:{0}", to);
 				else
@@ -291,7 +293,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			}
 			else
 			{
-				StringReader stringReader = ExecuteWithLogOnInfo(logOnInfo, "status", out isCanceled, "status \"{0}\" --non-interactive --ignore-externals --xml",
+				StringReader stringReader = ExecuteWithLogOnInfo(logOnInfo, "status", out isCanceled, "status {0} --non-interactive --ignore-externals --xml",
 					CommandLineHelper.GetQuotedPath(WorkingDirectory));
 				if (isCanceled)
 					throw VCException.CreateOperationCanceledException();
@@ -595,7 +597,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			if (startDate != null && parentRevision.DateTime > startDate)
 				startDate = parentRevision.DateTime;
 
-			string minRangeValue = "HEAD", maxRangeValue = "BASE"; // these values are valid also for really old SVN files.
+			string minRangeValue = "HEAD", maxRangeValue = "HEAD"; // these values are valid also for really old SVN files.
 
 			if (startDate != null)
 				minRangeValue = string.Format(CultureInfo.InvariantCulture, "{{{0}}}",
@@ -621,10 +623,10 @@ namespace Devart.ReviewAssistant.VersionControl
 			string commandLineCommand, object[] args, out ProcessExecutorParameters parameters, out string commandLogString)
 		{
 			string svnCommandTemplate = string.Format(CultureInfo.InvariantCulture,
-				"{0} --non-interactive --no-auth-cache --username {1}", trackPerformanceOperationName,
+				"--non-interactive --no-auth-cache --username {1} ", trackPerformanceOperationName,
 				CommandLineHelper.GetQuotedParam(logOnInfo.User));
 			string passwordArgument = string.Format(CultureInfo.InvariantCulture,
-				" --password {0}", CommandLineHelper.GetQuotedParam(logOnInfo.Password));
+				"--password {0} ", CommandLineHelper.GetQuotedParam(logOnInfo.Password));
 
 			string svnCommand = string.Format(CultureInfo.InvariantCulture, commandLineCommand, args);
 			string svnCommandLine = svnCommandTemplate + passwordArgument + svnCommand;

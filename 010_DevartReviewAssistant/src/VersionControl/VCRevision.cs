@@ -14,6 +14,11 @@ namespace Devart.ReviewAssistant.VersionControl
     /// </summary>
     public class VCRevision : IEquatable<VCRevision>
     {
+        /// <summary>
+        /// The id git gives changes that are not committed yet (the all-zero object name).
+        /// </summary>
+        public const string UnCommittedRevisionId = "0000000000000000000000000000000000000000";
+
         private string author;
 
         private string branch;

@@ -5,6 +5,7 @@
 namespace Devart.ReviewAssistant.WorkItems
 {
     using System;
+    using System.Collections.Generic;
     using System.Globalization;
 
     /// <summary>
@@ -17,6 +18,35 @@ namespace Devart.ReviewAssistant.WorkItems
         private string title;
 
         private Uri uri;
+
+        /// <summary>
+        /// Ids of the requested revisions this work item is related to; null until Intersect is called.
+        /// </summary>
+        private HashSet<string> revisionIds;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="WorkItem"/> class.
+        /// </summary>
+        /// <param name="id">The work item number as text.</param>
+        /// <param name="title">The work item title.</param>
+        public WorkItem(string id, string title)
+        {
+            this.Id = int.Parse(id, CultureInfo.InvariantCulture);
+            this.Title = title;
+        }
+
+        /// <summary>
+        /// Narrows the revisions this work item is related to down to those in the given set; the
+        /// first call takes the set as it is.
+        /// </summary>
+        /// <param name="revisionIdSet">Ids of revisions.</param>
+        public void Intersect(HashSet<string> revisionIdSet)
+        {
+            if (this.revisionIds == null)
+                this.revisionIds = new HashSet<string>(revisionIdSet);
+            else
+                this.revisionIds.IntersectWith(revisionIdSet);
+        }
 
         /// <summary>
         /// Gets or sets the work item identifier.
