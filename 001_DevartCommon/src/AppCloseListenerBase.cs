@@ -147,11 +147,16 @@ namespace Devart.Common
                 return UnsafeNativeMethods.CallNextHookEx(this.hhook, code, wParam, lParam);
             };
 
+            try {
             this.hhook = UnsafeNativeMethods.SetWindowsHookEx(
                 NativeMethods.WH_CALLWNDPROC,
                 this.hookProcedure,
                 0,
                 UnsafeNativeMethods.GetCurrentThreadId());
+            }
+            catch (TypeLoadException) {
+                // No kernel32/user32 hooks (Mono: EntryPointNotFoundException): the main window is not watched.
+            }
         }
 
         public bool IsMainWindowAlive(Process process) {

@@ -16,7 +16,11 @@ static class InstanceGate {
 				MutexAccessRule rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
 				MutexSecurity security = new MutexSecurity();
 				security.AddAccessRule(rule);
+				try {
 				_mutex.SetAccessControl(security);
+				} catch (PlatformNotSupportedException) {
+					// Mono: named mutexes have no access control.
+				}
       }
       return _mutex;
     }

@@ -190,11 +190,13 @@ namespace Devart.Common.Ipc
     /// <returns>List of identifiers.</returns>
     public List<PipeIdentifier> GetActiveListeners()
     {
-      // Only Standalone and VisualStudio listeners are enumerated.
+      // Only Standalone and VisualStudio listeners are enumerated (SingleInstance and GUI are
+      // VisualStudio).
       List<PipeIdentifier> list = PipeClient.GetPipeIdentifiers(ListenerType.Standalone, ListenerType.VisualStudio);
       // An identifier is kept only when its process can be found and the close listener reports
-      // that process's main window alive. Null identifiers, exited processes (GetProcessById
-      // throws) and any exception all remove the entry.
+      // that process's main window alive, or, for a process without a main window handle (every
+      // process on Mono), when its pipe answers a ping. Null identifiers, exited processes
+      // (GetProcessById throws) and any exception all remove the entry.
       list.RemoveAll(pipeIdentifier =>
         {
           if (pipeIdentifier != null)
@@ -203,6 +205,8 @@ namespace Devart.Common.Ipc
               System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(pipeIdentifier.ProcessId);
               if (process != null)
               {
+                if (process.MainWindowHandle == IntPtr.Zero)
+                  return !PipeClient.IsAlive(pipeIdentifier);
                 return !adapter.GetAppCloseListener().IsMainWindowAlive(process);
               }
             }

@@ -42,12 +42,12 @@ namespace Devart.Common.Ipc {
     /// <param name="listenerTypes">The types of active listeners.</param>
     public List<PipeIdentifier> GetPipeIdentifiers(params ListenerType[] listenerTypes) {
       List<PipeIdentifier> list = new List<PipeIdentifier>();
-      // Pipe names start with the assembly's major and minor version followed by the adapter
-      // prefix, so version 3.1 with prefix P gives the pattern 3.1.P*. Names that
+      // Pipe names start with the adapter prefix and a dot (PipeIdentifier.PipeName), so prefix P
+      // gives the pattern P.*. Names that
       // PipeIdentifier.Parse rejects are skipped. A null listenerTypes keeps every parsed
       // identifier, while an empty array keeps none.
-      foreach(FileData fileData in FastDirectoryEnumerator.GetFiles(@"\\.\pipe\", AssemblyVersion.Major + "." + AssemblyVersion.Minor + "." + adapter.GetPipePrefix() + "*", SearchOption.TopDirectoryOnly)) {
-        PipeIdentifier id = PipeIdentifier.Parse(adapter.GetPipePrefix(), fileData.Name);
+      foreach(string pipeName in GetPipeNames(adapter.GetPipePrefix() + ".*")) {
+        PipeIdentifier id = PipeIdentifier.Parse(adapter.GetPipePrefix(), pipeName);
         if(id != null) {
           if(listenerTypes == null || Array.IndexOf(listenerTypes, id.ListenerType) >= 0) {
             list.Add(id);
@@ -56,10 +56,23 @@ namespace Devart.Common.Ipc {
       }
       return list;
     }
+
+    static string[] GetPipeNames(string searchPattern) {
+      try {
+        return Array.ConvertAll(FastDirectoryEnumerator.GetFiles(@"\\.\pipe\", searchPattern, SearchOption.TopDirectoryOnly), fileData => fileData.Name);
+      }
+      catch(TypeLoadException) {
+        // No kernel32 FindFirstFile (Mono: EntryPointNotFoundException, or DllNotFoundException):
+        // there a pipe is the Unix socket CoreFxPipe_<name> in the temporary folder.
+        const string socketPrefix = "CoreFxPipe_";
+        return Array.ConvertAll(Directory.GetFiles(Path.GetTempPath(), socketPrefix + searchPattern), path => Path.GetFileName(path).Substring(socketPrefix.Length));
+      }
+    }
    
     public bool NamedPipeDoesNotExist(String pipeName, int timeout) {
       // Makes at most two attempts, 100 ms apart. It returns true when the pipe is reported
-      // missing (last error 0 or ERROR_FILE_NOT_FOUND) or when the check itself throws. It returns
+      // missing (last error 0 or ERROR_FILE_NOT_FOUND) or when the check itself throws (false
+      // where kernel32 is missing). It returns
       // false after two attempts that did not report it missing, whether the wait succeeded or
       // failed with another error.
       int tries = 2;
@@ -74,6 +87,11 @@ namespace Devart.Common.Ipc {
               return true;
             }
           }
+        }
+        catch(TypeLoadException) {
+          // No kernel32 WaitNamedPipe (Mono: EntryPointNotFoundException, or
+          // DllNotFoundException): the check is skipped and Connect finds out.
+          return false;
         }
         catch(Exception e) {
           Tracer.WriteError(e);
@@ -119,7 +137,12 @@ namespace Devart.Common.Ipc {
           if(allowSetForeground) {
             // Granted before the command is written, so the server may bring its window forward
             // while it handles the command.
-            UnsafeNativeMethods.AllowSetForegroundWindow((uint)pipeIdentifier.ProcessId);
+            try {
+              UnsafeNativeMethods.AllowSetForegroundWindow((uint)pipeIdentifier.ProcessId);
+            }
+            catch(TypeLoadException) {
+              // No user32 AllowSetForegroundWindow (Mono): nothing to allow.
+            }
           }
 
           adapter.SerializeCommand(pipeClient, ref command);

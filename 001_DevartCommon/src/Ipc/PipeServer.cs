@@ -56,9 +56,7 @@ namespace Devart.Common.Ipc
 				{
 					try
 					{
-						using (var pipe = new NamedPipeServerStream(_pipeIdentifier.PipeName, PipeDirection.InOut,
-							-1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0, pipeSecurity,
-							HandleInheritability.None, PipeAccessRights.ChangePermissions))
+						using (var pipe = CreatePipe(pipeSecurity))
 						{
 							if (!traced)
 							{
@@ -122,6 +120,22 @@ namespace Devart.Common.Ipc
 			finally
 			{
 				this._countOfWorkerPipes--;
+			}
+		}
+
+		NamedPipeServerStream CreatePipe(PipeSecurity pipeSecurity)
+		{
+			try
+			{
+				return new NamedPipeServerStream(_pipeIdentifier.PipeName, PipeDirection.InOut,
+							-1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0, pipeSecurity,
+							HandleInheritability.None, PipeAccessRights.ChangePermissions);
+			}
+			catch (PlatformNotSupportedException)
+			{
+				// Mono has no pipe security: the pipe is a Unix socket guarded by its file's permissions.
+				return new NamedPipeServerStream(_pipeIdentifier.PipeName, PipeDirection.InOut,
+							-1, PipeTransmissionMode.Byte, PipeOptions.None, 0, 0);
 			}
 		}
 
