@@ -1,5 +1,5 @@
 /*
- * The PathHelper members that the callers in 002, 010 and 011 use, written from those calls:
+ * The PathHelper members that the callers in 002, 008, 010 and 011 use, written from those calls:
  * joining and splitting working-directory paths and relative file paths, canonical forms used as
  * dictionary keys (case-insensitive when lowerCase is set, as on Windows), and escaping of curly
  * braces for paths that later pass through string.Format.
@@ -96,6 +96,11 @@ namespace Devart.Common {
             return canonicalPath.Length > canonicalDirectory.Length
                 && canonicalPath.StartsWith(canonicalDirectory, StringComparison.Ordinal)
                 && Array.IndexOf(Separators, canonicalPath[canonicalDirectory.Length]) >= 0;
+        }
+
+        public static bool IsValidRootDirectory(string directoryPath) {
+            return !string.IsNullOrEmpty(directoryPath) && directoryPath.IndexOfAny(Path.GetInvalidPathChars()) < 0
+                && Path.IsPathRooted(directoryPath) && Directory.Exists(directoryPath);
         }
 
         public static bool IsInTempDirectory(string path) {

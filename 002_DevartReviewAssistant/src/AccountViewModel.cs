@@ -1,4 +1,5 @@
 using System;
+using Devart.Common;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Store;

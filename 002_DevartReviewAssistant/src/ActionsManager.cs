@@ -44,6 +44,19 @@ namespace Devart.ReviewAssistant
             return (TAction)action;
         }
 
+        public static ActionsManager GetInstance()
+        {
+            return GetManager();
+        }
+
+        /// <summary>
+        /// Runs an action for the caller (VCDownloadService deletes a closed temporary file through it).
+        /// </summary>
+        public void ExecuteAction(Action action)
+        {
+            action();
+        }
+
         public static TAction Get<TAction>() where TAction : IAction
         {
             return Get<TAction>(null);
@@ -75,7 +88,7 @@ namespace Devart.ReviewAssistant
                     }
                     if (!success)
                     {
-                        break;
+                        continue;
                     }
                     constructorParameters.Add(constructorInfo);
                 }

@@ -1,4 +1,5 @@
 using System;
+using Devart.Common;
 using System.Collections.Generic;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
@@ -29,12 +30,12 @@ namespace Devart.ReviewAssistant
 				IList<ReviewRole> roles;
 				ReviewerStatus? status;
 				AccessHelper.GetReviewRoles(review, out roles, out status);
-				if (!roles.CanAddComment())
+				if (!ReviewWorkflow.CanAddComment(roles))
 				{
 					MessageWindow.Show(Strings.InsufficientRights, MessageIconType.Error);
 					return null;
 				}
-				if (!roles.CanAddComment(review.Status))
+				if (!ReviewWorkflow.CanAddComment(roles, review.Status))
 				{
 					if (MessageWindow.ShowPromptYesNo(Strings.ReviewStatusOpenComment))
 					{

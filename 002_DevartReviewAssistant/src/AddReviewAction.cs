@@ -1,4 +1,5 @@
 using System;
+using Devart.Common;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Devart.ReviewAssistant.Core;
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
 
@@ -14,7 +13,7 @@ internal sealed class AddedFileAction : RevisionCommentAction
         return Devart.ReviewAssistant.Resources.Strings.FileCanBeRemovedNowOrEarly;
     }
 
-    protected override bool GetFileKeysAndContext(RevisionActionBase.OperationInfo operationInfo)
+    protected override bool OnPrepareFileItemInfo(RevisionActionBase.OperationInfo operationInfo)
     {
         operationInfo.BaseFileKey = null;
         operationInfo.FileKey = GetFileKey(operationInfo, operationInfo.Comment.Revision);

@@ -61,7 +61,7 @@ namespace Devart.ReviewAssistant
 			if (!base.IsEmpty())
 				return false;
 
-			if (parentId == null || parentId.Type == CommentParentType.None)
+			if (parentId == null || parentId.Type == CommentParentType.Unknown)
 				return true;
 
 			return parentId.Equals(CommentParentId);
@@ -86,7 +86,7 @@ namespace Devart.ReviewAssistant
 			try
 			{
 				base.Reset();
-				if (parentId != null && parentId.Type != CommentParentType.None)
+				if (parentId != null && parentId.Type != CommentParentType.Unknown)
 					CommentParentId = parentId;
 			}
 			finally

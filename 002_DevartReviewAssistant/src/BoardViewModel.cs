@@ -188,10 +188,10 @@ namespace Devart.ReviewAssistant
     {
       if (!ReviewAssistantOptions.Instance.IsLoginDefault() && Storage.Instance.CheckLogin()) {
         ReviewAssistantOptions.Instance.ConnectionOptions.Update();
-        Storage.Instance.GetData(silentMode: true);
+        Storage.Instance.GetData(isManual: false);
       }
       else {
-        DialogHelper.ShowDialog(new BehaviorHelpers.ConnectionSettingsWindow(), showInTaskbar: false);
+        DialogHelper.ShowDialog(new BehaviorHelpers.ConnectionSettingsWindow { ShowInTaskbar = false });
       }
     }
 
@@ -202,7 +202,7 @@ namespace Devart.ReviewAssistant
 
     private void OnIsEnabledChanged()
     {
-      OnPropertyChanged("IsEnabled", raiseIsInProgressChanged: false);
+      OnPropertyChanged("IsEnabled", explicitlyChanged: false);
     }
   }
 }

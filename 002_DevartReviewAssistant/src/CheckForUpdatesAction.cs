@@ -12,7 +12,7 @@ namespace Devart.ReviewAssistant
 
     protected override bool PerformActionInternal(params object[] args)
     {
-      Updater.CheckUpdate(showResult: true);
+      Updater.CheckUpdate(manual: true);
       return true;
     }
   }

@@ -194,7 +194,7 @@ namespace Devart.ReviewAssistant
 				if (Editable.Type != value)
 				{
 					Editable.Type = value;
-					InvalidateCommands("Type");
+					InvalidateCommands("TypeValue");
 				}
 			}
 		}
@@ -348,14 +348,14 @@ namespace Devart.ReviewAssistant
 			get
 			{
 				return _navigateToEditorCommand ?? (_navigateToEditorCommand = new DelegateCommand(
-					delegate
+					() =>
 					{
 						if (CanNavigateToEditor)
 						{
 							DiffToolOptions.ComparerType type = ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType;
 							int vsVersion = GlobalServiceProvider.GetService<IResourceManager>().GetVsVersion();
-							bool useVs201x = type == DiffToolOptions.ComparerType.VsAuto ||
-								type == DiffToolOptions.ComparerType.VsManual
+							bool useVs201x = type == DiffToolOptions.ComparerType.CodeCompare ||
+								type == DiffToolOptions.ComparerType.Internal
 								&& vsVersion > 10;
 							RepositoryType repType = Editable.Repository.Info.Type;
 							if (!string.IsNullOrEmpty(Revision) && useVs201x && repType != RepositoryType.Local)
@@ -393,7 +393,7 @@ namespace Devart.ReviewAssistant
 			get
 			{
 				return _openEndRevisionCommand ?? (_openEndRevisionCommand = new DelegateCommand(
-					delegate
+					() =>
 					{
 						RemovedFileAction action = new RemovedFileAction();
 						bool success = action.Execute(this);
@@ -410,7 +410,7 @@ namespace Devart.ReviewAssistant
 			get
 			{
 				return _openWorkingCopyCommand ?? (_openWorkingCopyCommand = new DelegateCommand(
-					delegate
+					() =>
 					{
 						UnopenableFileAction action = new UnopenableFileAction();
 						bool success = action.Execute(this);
@@ -453,14 +453,10 @@ namespace Devart.ReviewAssistant
 			{
 				return _copyLinkCommand ?? (_copyLinkCommand = new DelegateCommand(() =>
 				{
-					var serverUrl = ReviewAssistantOptions.Instance.ConnectionOptions.ServerUrl;
-					int processedUrlIndex = serverUrl.IndexOf("/#", StringComparison.Ordinal);
-					ClipboardService.SetText(
-						 @"/#/board" + 
-						 serverUrl.Substring(processedUrlIndex + 1) + "/" +
-						 HttpUtility.UrlPathEncode(this.Editable.Project.Name) +
-						 (this.Editable.Review != null ? "/" + this.Editable.Review.NumericId.ToString() : string.Empty) +
-						 "/comments/" + this.NumericId.ToString());
+					ClipboardService.SetText(ReviewUriHandler.GetReviewUri(
+						 this.Editable.Review != null ? this.Editable.Review.NumericId : 0,
+						 this.NumericId,
+						 this.Editable.Project.Name));
 				}));
 			}
 		}
@@ -535,11 +531,7 @@ namespace Devart.ReviewAssistant
 		{
 			get
 			{
-				if (HasDefect || Editable.Project != null && !Editable.Project.SimpleWorkflow)
-				{
-					return CanDoTransition(CommentTransitionType.VerifiedToClosedWithDefect);
-				}
-				return CanDoTransition(CommentTransitionType.Close);
+				return CanDoTransition(CommentStatusRules.GetCloseTransition(HasDefect, Editable.Project == null || Editable.Project.SimpleWorkflow));
 			}
 		}
 
@@ -575,7 +567,7 @@ namespace Devart.ReviewAssistant
 						IsExpanded = true;
 					}
 					_inEdit = value;
-					this.OnPropertyChanged("InEdit", "CanCancelEntity");
+					this.OnPropertyChanged("IsInEdit", "CanCancelEntity");
 					if (value)
 					{
 						this.IsDirty = true;
@@ -845,7 +837,7 @@ namespace Devart.ReviewAssistant
 
 		private void InitStatusCommand(CommentStatus status, Func<bool> canExecute)
 		{
-			var cmd = new DelegateCommand(() => HandleStatusChangeCommand(status));
+			var cmd = new DelegateCommand(canExecute, () => HandleStatusChangeCommand(status));
 			_statusCommands.Add(status, cmd);
 			_statusCanExecuteDelegates.Add(status, canExecute);
 		}
@@ -907,7 +899,7 @@ namespace Devart.ReviewAssistant
 		private bool CanDoTransition(CommentTransitionType type)
 		{
 			IList<CommentRole> roles = GetUserRoles();
-			return CommentWorkflow.CanDoTransition(type, roles, this.Status.Value, HasDefect);
+			return CommentStatusRules.CanDoTransition(type, roles, this.Status.Value, HasDefect);
 		}
 
 		private void AddReplyViewModel(Reply reply, bool wasAdded)
@@ -980,12 +972,12 @@ namespace Devart.ReviewAssistant
 				"CanReopen",
 				"CanEdit",
 				"CanModifyEntity",
-				"CanApply",
+				"CanApplyEntity",
 				"CanCancelEntity",
-				"InEdit",
+				"IsInEdit",
 				"Status",
 				"HasDefect",
-				"Type",
+				"TypeValue",
 				"CanEdit",
 				"FinishLinkText",
 				"FixedTagText"

@@ -32,7 +32,7 @@ internal sealed class ViewModelList : ObservableCollection<ViewModelBase>
     private void UpdateItems()
     {
         var reviewModel = this.rootElement.ReviewViewModel;
-        if(ReviewAssistantOptions.Instance.LayoutOptions.Layout == LayoutType.ExternalReviewPage)
+        if(ReviewAssistantOptions.Instance.LayoutOptions.Layout == LayoutType.ThreeColumns)
             reviewModel = null;
 
         Items.Clear();

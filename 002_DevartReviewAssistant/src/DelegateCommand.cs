@@ -32,6 +32,16 @@ namespace Devart.ReviewAssistant
         {
         }
 
+        public DelegateCommand(Action execute)
+            : this(null, parameter => execute(), execute)
+        {
+        }
+
+        public DelegateCommand(Func<bool> canExecute, Action execute)
+            : this(canExecute == null ? (Predicate<object>)null : parameter => canExecute(), parameter => execute(), execute)
+        {
+        }
+
         private DelegateCommand(Predicate<object> canExecute, Action<object> execute, MulticastDelegate realDelegate)
         {
             if (execute == null)

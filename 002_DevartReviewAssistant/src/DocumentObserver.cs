@@ -71,7 +71,7 @@ namespace Devart.ReviewAssistant
 			}
 		}
 
-		private bool IsFileOpen(string path)
+		internal bool IsFileOpen(string path)
 		{
 			return GlobalServiceProvider.GetService<IDocumentObserver>().IsFileOpen(path);
 		}

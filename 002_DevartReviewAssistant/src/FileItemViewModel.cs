@@ -217,10 +217,10 @@ namespace Devart.ReviewAssistant
             get
             {
                 if (this.markAsReadCommand == null)
-                    this.markAsReadCommand = new DelegateCommand(delegate
+                    this.markAsReadCommand = new DelegateCommand(() =>
                     {
                         return HasUnreadItem(true);
-                    }, delegate
+                    }, () =>
                     {
                         IsRead = true;
                     });
@@ -236,10 +236,10 @@ namespace Devart.ReviewAssistant
             get
             {
                 if (this.markAsUnreadCommand == null)
-                    this.markAsUnreadCommand = new DelegateCommand(delegate
+                    this.markAsUnreadCommand = new DelegateCommand(() =>
                     {
                         return HasUnreadItem(false);
-                    }, delegate
+                    }, () =>
                     {
                         IsRead = false;
                     });
@@ -289,7 +289,7 @@ namespace Devart.ReviewAssistant
             get
             {
                 if (this.copyFullPathCommand == null)
-                    this.copyFullPathCommand = new DelegateCommand(delegate
+                    this.copyFullPathCommand = new DelegateCommand(() =>
                     {
                         Change<FileItemViewModel> singleFileItemChange = GetViewModelsChange(this.ReviewRepositoryViewModel.SelectedItems);
                         if (singleFileItemChange != null && singleFileItemChange.New != null)

@@ -146,14 +146,14 @@ namespace Devart.ReviewAssistant
 
 		public void SwitchToReviewDetails()
 		{
-			if (GetLayoutOptions().Layout != LayoutType.Unsplit || _isReviewDetailsActive) return;
+			if (GetLayoutOptions().Layout != LayoutType.OneColumn || _isReviewDetailsActive) return;
 			_isReviewDetailsActive = true;
 			UpdateLayout();
 		}
 
 		public void SwitchToReviewList()
 		{
-			if (GetLayoutOptions().Layout != LayoutType.Unsplit || !_isReviewDetailsActive) return;
+			if (GetLayoutOptions().Layout != LayoutType.OneColumn || !_isReviewDetailsActive) return;
 			var reviewsViewModel = _parent.ReviewsViewModel;
 			if (reviewsViewModel == null || !reviewsViewModel.CheckChanges()) return;
 			_isReviewDetailsActive = false;
@@ -178,14 +178,14 @@ namespace Devart.ReviewAssistant
 				var layout = Layout = layoutOptions.Layout;
 				switch (layout)
 				{
-					case LayoutType.Unsplit:
+					case LayoutType.OneColumn:
 						IsReviewListVisible = !_isReviewDetailsActive;
 						IsCurrentReviewVisible = isCommentParentReview && _isReviewDetailsActive;
 						UpdateExpansion();
 						IsCommentListVisible = _isReviewDetailsActive;
 						break;
-					case LayoutType.Mixed:
-					case LayoutType.Split:
+					case LayoutType.TwoColumns:
+					case LayoutType.ThreeColumns:
 						_isReviewDetailsActive = false;
 						IsReviewListVisible = true;
 						IsCurrentReviewVisible = isCommentParentReview;

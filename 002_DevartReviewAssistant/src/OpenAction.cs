@@ -5,7 +5,7 @@ using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Store;
 using Devart.ReviewAssistant.VersionControl;
 using Devart.ReviewAssistant.Resources;
-using Devart.ReviewAssistant.RevisionActionBase;
+using Devart.ReviewAssistant;
 
 internal class OpenRemovedFileAction: RevisionCommentAction
 {
@@ -13,9 +13,9 @@ internal class OpenRemovedFileAction: RevisionCommentAction
     {
     }
 
-    protected override bool IsMarkReadEnabled
+    protected override bool IsMarkReadEnabled()
     {
-        get { return true; }
+        return true;
     }
 
     protected override string GetNotFoundMessage()
@@ -23,7 +23,7 @@ internal class OpenRemovedFileAction: RevisionCommentAction
         return Strings.FileCanBeRemovedNowOrEarly;
     }
 
-    protected override bool PerformFor(OperationInfo item)
+    protected override bool OnPrepareFileItemInfo(OperationInfo item)
     {
         var model = new FileMatchContext();
         model.Operation = item;
@@ -214,14 +214,14 @@ internal sealed class OpenAlwaysCompareAction : OpenRemovedFileAction
     {
     }
 
-    protected override bool IsMarkReadEnabled
+    protected override bool IsMarkReadEnabled()
     {
-        get { return true; }
+        return true;
     }
 
-    protected override bool PerformFor(OperationInfo item)
+    protected override bool OnPrepareFileItemInfo(OperationInfo item)
     {
-        if (!base.PerformFor(item))
+        if (!base.OnPrepareFileItemInfo(item))
             return false;
         item.ComparisonUsage = ComparisonUsage.Always;
         return true;

@@ -1,6 +1,5 @@
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Resources;
-using Devart.ReviewAssistant.RevisionActionBase;
 
 internal sealed class OpenFileAction: FileItemOpenAction
 {

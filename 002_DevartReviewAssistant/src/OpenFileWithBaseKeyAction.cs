@@ -1,6 +1,5 @@
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
-using Devart.ReviewAssistant.Core;
 
 internal class OpenFileWithBaseKeyAction : FileItemOpenAction
 {

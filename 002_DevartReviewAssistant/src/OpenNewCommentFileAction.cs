@@ -1,6 +1,5 @@
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
-using Devart.ReviewAssistant.Core;
 using Devart.ReviewAssistant.Store;
 
 internal sealed class OpenNewCommentFileAction : OpenFileWithBaseKeyAction
@@ -22,11 +21,11 @@ internal sealed class OpenNewCommentFileAction : OpenFileWithBaseKeyAction
             return false;
         }
         DiffToolOptions.ComparerType comparerType = ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType;
-        if (comparerType == DiffToolOptions.ComparerType.ExternalTool && !
+        if (comparerType == DiffToolOptions.ComparerType.CodeCompare && !
             GlobalServiceProvider.GetService<IDiffExecutor>().IsCodeCompareVsIpcInstalled() ||
-            comparerType == DiffToolOptions.ComparerType.WinDiffUtility &&
+            comparerType == DiffToolOptions.ComparerType.Internal &&
                 GlobalServiceProvider.GetService<IResourceManager>().GetVsVersion() == 10 ||
-            comparerType == DiffToolOptions.ComparerType.TextManager)
+            comparerType == DiffToolOptions.ComparerType.ThirdParty)
         {
             operationInfo.ComparisonUsage = RevisionActionBase.ComparisonUsage.Never;
         }

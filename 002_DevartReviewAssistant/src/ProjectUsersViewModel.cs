@@ -2,6 +2,7 @@ namespace Devart.ReviewAssistant
 {
     using System;
     using System.Collections.Generic;
+    using Devart.Common;
 
     using Common;
 

@@ -104,7 +104,7 @@ namespace Devart.ReviewAssistant {
       bool isValid = base.Validate();
 
       // Check if config files is modified
-      if (!Storage.Instance.CheckAndResolveChanges(ChangeSource.Configuration, false, true, true)) {
+      if (!Storage.Instance.CheckAndResolveChanges(ChangeSource.Options, false, true, true)) {
         return false;
       }
 
@@ -234,7 +234,7 @@ namespace Devart.ReviewAssistant {
       if (!IsNew) {
         e.Cancel =
           !MessageWindow.ShowPromptYesNo(Resources.Strings.RemoveUserQuestion) ||
-          !Storage.Instance.CheckAndResolveChanges(ChangeSource.Configuration, false, false, true);
+          !Storage.Instance.CheckAndResolveChanges(ChangeSource.Options, false, false, true);
       }
     }
 

@@ -1,4 +1,3 @@
-using Devart.ReviewAssistant.Core;
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
 
@@ -14,9 +13,9 @@ internal sealed class RemovedFileAction : OpenRemovedFileAction
         return Devart.ReviewAssistant.Resources.Strings.FileCanBeRemovedNowOrEarly;
     }
 
-    protected override bool GetFileKeysAndContext(RevisionActionBase.OperationInfo operationInfo)
+    protected override bool OnPrepareFileItemInfo(RevisionActionBase.OperationInfo operationInfo)
     {
-        if (!base.GetFileKeysAndContext(operationInfo))
+        if (!base.OnPrepareFileItemInfo(operationInfo))
         {
             return false;
         }

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using Devart.Common;
+using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Resources;
 using Devart.ReviewAssistant.Store;

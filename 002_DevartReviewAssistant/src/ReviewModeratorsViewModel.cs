@@ -117,6 +117,15 @@ namespace Devart.ReviewAssistant
             }
         }
 
+        /// <summary>
+        /// Builds the moderator list again and announces the moderator.
+        /// </summary>
+        public void ForceUpdate()
+        {
+            ResetModerators();
+            RefreshParticipants();
+        }
+
         private void ResetModerators()
         {
             _moderators = null;

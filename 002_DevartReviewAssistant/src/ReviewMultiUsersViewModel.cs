@@ -167,6 +167,23 @@ namespace Devart.ReviewAssistant
 			RefreshParticipants();
 		}
 
+		/// <summary>
+		/// Builds the participant view models again on the next read and announces the lists.
+		/// </summary>
+		public void ForceUpdate()
+		{
+			participants = null;
+			RefreshParticipants();
+		}
+
+		/// <summary>
+		/// Announces each participant's user again, so that its status picture is read anew.
+		/// </summary>
+		public void UpdateImages()
+		{
+			RefreshParticipantViewModels();
+		}
+
 		internal void RefreshParticipantViewModels()
 		{
 			if (participants != null)

@@ -24,8 +24,7 @@ namespace Devart.ReviewAssistant
                 UriNavigating(null, ParamEventArgs.From(reviewUri));
             }
 
-            string commandName = reviewUri.CommandName().ToUpperInvariant();
-            if (commandName != "REVIEW")
+            if (!IsReviewUri(reviewUri))
             {
                 return false;
             }
@@ -54,6 +53,16 @@ namespace Devart.ReviewAssistant
 
 
         /// <summary>
+        /// Whether the link's command is the one NavigateToUri opens ("Review", in any case); the
+        /// project and the ids it then reads are the link's UriExtensions.Project, ReviewId and CommentId.
+        /// </summary>
+        internal static bool IsReviewUri(Uri reviewUri)
+        {
+            string commandName = reviewUri.CommandName().ToUpperInvariant();
+            return commandName == "REVIEW";
+        }
+
+        /// <summary>
         /// Builds the URI to a review.
         /// </summary>
         /// <param name="reviewNumericId">The numeric ID of a sought review.</param>
@@ -61,9 +70,26 @@ namespace Devart.ReviewAssistant
         /// <returns>Review URI.</returns>
         public static string GetReviewUri(int reviewNumericId, string project)
         {
-            int serviceNameIndex = ReviewAssistantOptions.Instance.ConnectionOptions.ServerUrl.IndexOf("Review");
-            return "crvan://"+ ReviewAssistantOptions.Instance.ConnectionOptions.ServerUrl.Substring(serviceNameIndex + 1) + "/" +
-                   HttpUtility.UrlPathEncode(project) + "/Review/Find?reviewId=" + reviewNumericId;
+            return GetReviewUri(reviewNumericId, 0, project);
+        }
+
+        /// <summary>
+        /// Builds the URI to a review or a comment in the form NavigateToUri reads (ReviewUriParser's
+        /// scheme, the server's host, port and service name, the command "Review" and the query keys
+        /// of UriExtensions), e.g. devartreview://host:8765/ra/Review?project=P1&amp;reviewId=12&amp;commentId=3.
+        /// A zero id is left out.
+        /// </summary>
+        public static string GetReviewUri(int reviewNumericId, int commentNumericId, string project)
+        {
+            Uri serverUri = new Uri(ReviewAssistantOptions.Instance.ConnectionOptions.ServerUrl);
+            string serviceName = serverUri.Segments.Length > 1 ? serverUri.Segments[1].TrimEnd('/') : string.Empty;
+            string uri = string.Format(CultureInfo.InvariantCulture, "{0}://{1}:{2}/{3}/Review?project={4}",
+                ReviewUriParser.UriScheme, serverUri.Host, serverUri.Port, serviceName, Uri.EscapeDataString(project ?? string.Empty));
+            if (reviewNumericId != 0)
+                uri += "&reviewId=" + reviewNumericId.ToString(CultureInfo.InvariantCulture);
+            if (commentNumericId != 0)
+                uri += "&commentId=" + commentNumericId.ToString(CultureInfo.InvariantCulture);
+            return uri;
         }
 
 

@@ -80,7 +80,7 @@ namespace Devart.ReviewAssistant
             get
             {
                 BoardViewModel boardViewModel = _boardViewModel.Target as BoardViewModel;
-                return boardViewModel != null && boardViewModel.LayoutViewModel.Layout != LayoutType.ReviewView;
+                return boardViewModel != null && boardViewModel.LayoutViewModel.Layout != LayoutType.ThreeColumns;
             }
         }
 
@@ -187,7 +187,7 @@ namespace Devart.ReviewAssistant
                 if (_joinReviewCommand == null)
                 {
                     _joinReviewCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             Editable.Reviewers.BeginUpdate();
                             try
@@ -211,7 +211,7 @@ namespace Devart.ReviewAssistant
                             }
                             Participants.Assignees.ForceUpdate();
                             UpdateRoleProperties();
-                            OnPropertyChanged("JoinReview");
+                            OnPropertyChanged("ShowJoinReview");
                         }
                     );
                 }
@@ -306,7 +306,7 @@ namespace Devart.ReviewAssistant
                 if (_markAllCommentsAsReadCommand == null)
                 {
                     _markAllCommentsAsReadCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             UnreadTracker.Instance.BeginUpdate();
                             try
@@ -337,11 +337,11 @@ namespace Devart.ReviewAssistant
                 if (_markAsUnreadCommand == null)
                 {
                     _markAsUnreadCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             return NoChanges;
                         },
-                        delegate
+                        () =>
                         {
                             IsRead = false;
                         }
@@ -358,11 +358,11 @@ namespace Devart.ReviewAssistant
                 if (_markAsReadCommand == null)
                 {
                     _markAsReadCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             return !NoChanges;
                         },
-                        delegate
+                        () =>
                         {
                             UnreadTracker.Instance.BeginUpdate();
                             try
@@ -418,7 +418,7 @@ namespace Devart.ReviewAssistant
                 if (_copyLinkCommand == null)
                 {
                     _copyLinkCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             ClipboardService.SetText(ReviewUriHandler.GetReviewUri(NumericId, Editable.Project.Name));
                         }
@@ -435,7 +435,7 @@ namespace Devart.ReviewAssistant
                 if (_exportCommand == null)
                 {
                     _exportCommand = new DelegateCommand(
-                        delegate
+                        () =>
                         {
                             GlobalServiceProvider.GetService<IReportManager>().ExportReview(Editable.Id);
                         }
@@ -727,7 +727,7 @@ namespace Devart.ReviewAssistant
                 {
                     return false;
                 }
-                return Editable.Project.Users.Any(a => a.UserId == userId && a.Role != ProjectUserRole.NotMember);
+                return Editable.Project.Users.Any(a => a.UserId == userId && a.Role != ProjectRole.NotMember);
             }
         }
 
@@ -1051,7 +1051,7 @@ namespace Devart.ReviewAssistant
                     IEnumerable<Guid> currentReviewers = (from ProjectUser user in Editable.Project.Users
                                                           where user.User.IsDeleted == false &&
                                                                   user.IsDeleted == false &&
-                                                                  user.Role != ProjectUserRole.NotMember
+                                                                  user.Role != ProjectRole.NotMember
                                                           select user.User.Id);
 
                     if (currentReviewStatus == ReviewStatus.Completed && SimpleWorkflow)
@@ -1171,8 +1171,8 @@ namespace Devart.ReviewAssistant
 
         void RegisterTransitionCommand(ReviewTransitionType transitionType, Func<bool> condition)
         {
-            _viewTransitionCommands[transitionType] = new DelegateCommand(
-                        delegate
+            _viewTransitionCommands[transitionType] = new DelegateCommand(condition,
+                        () =>
                         {
                             ApplyCurrentReviewerStatusTransition(transitionType);
                         }
@@ -1243,12 +1243,22 @@ namespace Devart.ReviewAssistant
             IList<ReviewRole> currentCoderRoles;
             GetReviewParticipants(out currentCoderRoles, out currentCoderReviewerStatus);
 
-            if (this.SimpleWorkflow && transitionType == ReviewTransitionType.Close && this.Status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Author))
+            return CanDoTransition(transitionType, currentCoderRoles, Status, currentCoderReviewerStatus, this.SimpleWorkflow);
+        }
+
+        /// <summary>
+        /// The rule the transition commands' can-execute checks apply to the current user's roles and
+        /// reviewer status: the workflow's, and in the simple workflow the author may also close a
+        /// completed review.
+        /// </summary>
+        internal static bool CanDoTransition(ReviewTransitionType transitionType, IList<ReviewRole> currentCoderRoles, ReviewStatus status, ReviewerStatus? currentCoderReviewerStatus, bool simpleWorkflow)
+        {
+            if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Author))
             {
                 return true;
             }
 
-            return ReviewWorkflow.CanDoTransition(transitionType, currentCoderRoles, Status, currentCoderReviewerStatus, currentCoderReviewerStatus);
+            return ReviewWorkflow.CanDoTransition(transitionType, currentCoderRoles, status, currentCoderReviewerStatus, currentCoderReviewerStatus);
         }
 
         void GetReviewParticipants(out IList<ReviewRole> roles, out ReviewerStatus? reviewerStatus)

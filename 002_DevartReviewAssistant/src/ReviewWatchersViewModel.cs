@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
+using Devart.ReviewAssistant.Resources;
 using Devart.ReviewAssistant.Store;
 using Devart.ReviewAssistant.View;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Resources;
 using Devart.ReviewAssistant.Store;
 using Devart.ReviewAssistant.VersionControl;
 using Devart.ReviewAssistant.View;

@@ -38,7 +38,7 @@ namespace Devart.ReviewAssistant
                                                    {
                                                        e.Param.Add(
                                                            new ChangeItem(
-                                                               ChangeSource.CurrentView,
+                                                               ChangeSource.Board,
                                                                "Current review has been modified. Do you want to save changes?",
                                                                ApplyChanges, RevertChanges));
                                                    }
@@ -65,7 +65,7 @@ namespace Devart.ReviewAssistant
             }
             set
             {
-                if (value == null || value.Type == CommentParentType.None)
+                if (value == null || value.Type == CommentParentType.Unknown)
                 {
                     this.Review = null;
                     return;
@@ -121,7 +121,7 @@ namespace Devart.ReviewAssistant
             get
             {
                 if (addReviewCommand == null)
-                    addReviewCommand = this.ActionsManager.CreateDelegateCommand<AddReviewAction>(this);
+                    addReviewCommand = ActionsManager.CreateDelegateCommand<AddReviewAction>(this);
                 return addReviewCommand;
             }
         }
@@ -131,7 +131,7 @@ namespace Devart.ReviewAssistant
             get
             {
                 if (addInitialReviewCommand == null)
-                    addInitialReviewCommand = this.ActionsManager.CreateDelegateCommand<AddInitialReviewAction>(this);
+                    addInitialReviewCommand = ActionsManager.CreateDelegateCommand<AddInitialReviewAction>(this);
                 return addInitialReviewCommand;
             }
         }
@@ -200,12 +200,12 @@ namespace Devart.ReviewAssistant
 
             this.UpdateSelectedReview(selectedReviewId);
 
-            foreach (ItemChange<Review> change in e.GetChanges(ItemChangeType.None, ItemChangeType.Updated))
+            foreach (ItemChange<Review> change in e.GetChanges(ItemChangeType.Added, ItemChangeType.Removed))
             {
                 if (change.Item == null)
                     continue;
 
-                if (change.ChangeType == ItemChangeType.Updated)
+                if (change.ChangeType == ItemChangeType.Removed)
                 {
                     reviewRemoved |= this.Review != null && this.Review.Review != null &&
                                     this.Review.Review.Entity.Id == change.Item.Id;

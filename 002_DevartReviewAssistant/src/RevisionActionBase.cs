@@ -71,7 +71,7 @@ namespace Devart.ReviewAssistant
 				}
 
 				if ((operationInfo.ComparisonUsage == ComparisonUsage.Always || (operationInfo.BaseFileKey != null && operationInfo.FileKey != null)) &&
-					ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.VisualStudio &&
+					ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.Internal &&
 					GlobalServiceProvider.GetService<IResourceManager>().GetVsVersion() < 17 &&
 					!GlobalServiceProvider.GetService<IDiffExecutor>().IsCodeCompareVsIpcInstalled() &&
 					!AskAboutCodeCompareStandalone(operationInfo))
@@ -242,8 +242,8 @@ namespace Devart.ReviewAssistant
 				int vsVersion = GlobalServiceProvider.GetService<IResourceManager>().GetVsVersion();
 				IDiffExecutor diffExecutor = GlobalServiceProvider.GetService<IDiffExecutor>();
 
-				bool forceDiffViewer = ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.VisualStudio && vsVersion >= 17;
-				bool activeCommentHighlight = ((ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.VisualStudio && diffExecutor.IsCodeCompareVsIpcInstalled()) ||
+				bool forceDiffViewer = ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.Internal && vsVersion >= 17;
+				bool activeCommentHighlight = ((ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.Internal && diffExecutor.IsCodeCompareVsIpcInstalled()) ||
 					(ReviewAssistantOptions.Instance.DiffToolOptions.ComparisonType == DiffToolOptions.ComparerType.CodeCompare && vsVersion > 10)) | forceDiffViewer;
 
 				ICommentHighlighter commentHighlighter = GlobalServiceProvider.GetService<ICommentHighlighter>();

@@ -29,11 +29,11 @@ namespace Devart.ReviewAssistant
 			{
 				// Handlers are stored wrapped by MakeWeak together with UnregisterCancel, which
 				// removes a given delegate from cancelingEvent.
-				cancelingEvent = (CancelParamEventHandler<TModel>)Delegate.Combine(cancelingEvent, value.MakeWeak(UnregisterCancel));
+				cancelingEvent = (CancelParamEventHandler<TModel>)Delegate.Combine(cancelingEvent, WeakCancelParamEventHandler.MakeWeak(value, UnregisterCancel));
 			}
 			remove
 			{
-				cancelingEvent = (CancelParamEventHandler<TModel>)Delegate.Remove(cancelingEvent, cancelingEvent.Unregister(value));
+				cancelingEvent = (CancelParamEventHandler<TModel>)Delegate.Remove(cancelingEvent, WeakCancelParamEventHandler.Unregister(cancelingEvent, value));
 			}
 		}
 

@@ -243,12 +243,12 @@ namespace Devart.ReviewAssistant
 			{
 				switch (ReviewAssistantOptions.Instance.LayoutOptions.Layout)
 				{
-					case LayoutType.Board:
-						return LayoutType.Details;
-					case LayoutType.Details:
-						return LayoutType.CurrentWork;
+					case LayoutType.OneColumn:
+						return LayoutType.TwoColumns;
+					case LayoutType.TwoColumns:
+						return LayoutType.ThreeColumns;
 					default:
-						return LayoutType.Board;
+						return LayoutType.OneColumn;
 				}
 			}
 		}
@@ -379,8 +379,8 @@ namespace Devart.ReviewAssistant
 			{
 				return !string.IsNullOrEmpty(this.SearchText) &&
 					!this.closeCommentFilterAlarm &&
-					((ReviewAssistantOptions.Instance.LayoutOptions.Layout == LayoutType.Board && this.boardViewModel.LayoutViewModel.IsCurrentReviewVisible)
-					|| ReviewAssistantOptions.Instance.LayoutOptions.Layout != LayoutType.Board);
+					((ReviewAssistantOptions.Instance.LayoutOptions.Layout == LayoutType.OneColumn && this.boardViewModel.LayoutViewModel.IsCurrentReviewVisible)
+					|| ReviewAssistantOptions.Instance.LayoutOptions.Layout != LayoutType.OneColumn);
 			}
 		}
 

@@ -1,6 +1,5 @@
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
-using Devart.ReviewAssistant.Core;
 
 internal sealed class UnopenableFileAction : RevisionCommentAction
 {
@@ -14,7 +13,7 @@ internal sealed class UnopenableFileAction : RevisionCommentAction
         return Devart.ReviewAssistant.Resources.Strings.FileCanNotBeOpened;
     }
 
-    protected override bool GetFileKeysAndContext(RevisionActionBase.OperationInfo operationInfo)
+    protected override bool OnPrepareFileItemInfo(RevisionActionBase.OperationInfo operationInfo)
     {
         operationInfo.BaseFileKey = null;
         operationInfo.FileKey = GetFileKey(operationInfo, string.Empty);

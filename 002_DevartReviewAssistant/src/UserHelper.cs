@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
+using Devart.Common;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Store;

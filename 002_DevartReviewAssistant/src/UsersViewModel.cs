@@ -509,7 +509,7 @@ public override bool CanRemoveEntity
 				}
 			}
 
-			if (!Storage.Instance.CheckAndResolveChanges(ChangeSource.Users, false, true, true))
+			if (!Storage.Instance.CheckAndResolveChanges(ChangeSource.Options, false, true, true))
 			{
 				return false;
 			}

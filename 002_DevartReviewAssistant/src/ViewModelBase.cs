@@ -9,6 +9,8 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using Devart.Common;
 
 namespace Devart.ReviewAssistant
@@ -77,9 +79,17 @@ namespace Devart.ReviewAssistant
             PropertyChangedHandlerCore(propertyName, explicitlyChanged);
         }
 
-        protected void OnPropertyChanged(string propertyName)
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChangedHandlerCore(propertyName, true);
+        }
+
+        /// <summary>
+        /// Raises the notice for the property the expression reads, e.g. () => IsDirty.
+        /// </summary>
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            PropertyChangedHandlerCore(((MemberExpression)property.Body).Member.Name, true);
         }
         /// <summary>
         /// Raises the first name as explicit and each other name as implicit, skipping any that

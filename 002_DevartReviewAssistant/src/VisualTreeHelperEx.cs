@@ -12,7 +12,7 @@ using System;
 
 namespace Devart.ReviewAssistant
 {
-	internal static class VisualTreeHelperEx
+	internal static partial class VisualTreeHelperEx
 	{
 		/// <summary>
 		/// Возвращает первый элемент указанного типа, находящийся в дереве элементов над указанным элементом

@@ -29,7 +29,7 @@ namespace Devart.ReviewAssistant.Resources {
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager(global::StringResolver.GetString(1489241911), typeof(Strings).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Devart.ReviewAssistant.Resources.Strings", typeof(Strings).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -55,7 +55,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string BoardToolWindowTitle {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241926), resourceCulture);
+                return ResourceManager.GetString("BoardToolWindowTitle", resourceCulture);
             }
         }
         
@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CancelChangesQuestion {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241965), resourceCulture);
+                return ResourceManager.GetString("CancelChangesQuestion", resourceCulture);
             }
         }
         
@@ -73,7 +73,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CanNotCreateWindow {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241737), resourceCulture);
+                return ResourceManager.GetString("CanNotCreateWindow", resourceCulture);
             }
         }
         
@@ -82,7 +82,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CommentDeleteConfirmation {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241782), resourceCulture);
+                return ResourceManager.GetString("CommentDeleteConfirmation", resourceCulture);
             }
         }
         
@@ -91,7 +91,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CommentEmptyAssignee {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241814), resourceCulture);
+                return ResourceManager.GetString("CommentEmptyAssignee", resourceCulture);
             }
         }
         
@@ -100,7 +100,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CommentEmptyDescription {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241853), resourceCulture);
+                return ResourceManager.GetString("CommentEmptyDescription", resourceCulture);
             }
         }
         
@@ -109,7 +109,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string CurrentLicenseAllowsOneProject {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241631), resourceCulture);
+                return ResourceManager.GetString("CurrentLicenseAllowsOneProject", resourceCulture);
             }
         }
         
@@ -118,7 +118,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string FileCanBeAddedLater {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241648), resourceCulture);
+                return ResourceManager.GetString("FileCanBeAddedLater", resourceCulture);
             }
         }
         
@@ -128,7 +128,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string FileCanBeRemovedEarly {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241694), resourceCulture);
+                return ResourceManager.GetString("FileCanBeRemovedEarly", resourceCulture);
             }
         }
         
@@ -138,7 +138,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string FileCanBeRemovedNowOrEarly {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241722), resourceCulture);
+                return ResourceManager.GetString("FileCanBeRemovedNowOrEarly", resourceCulture);
             }
         }
         
@@ -147,7 +147,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string FileCanNotBeOpened {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240475), resourceCulture);
+                return ResourceManager.GetString("FileCanNotBeOpened", resourceCulture);
             }
         }
         
@@ -156,7 +156,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string FolderPathNotExist {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240448), resourceCulture);
+                return ResourceManager.GetString("FolderPathNotExist", resourceCulture);
             }
         }
         
@@ -165,7 +165,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string GetFileRevisionsError {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240489), resourceCulture);
+                return ResourceManager.GetString("GetFileRevisionsError", resourceCulture);
             }
         }
         
@@ -174,7 +174,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string OptionsToolWindowTitle {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240533), resourceCulture);
+                return ResourceManager.GetString("OptionsToolWindowTitle", resourceCulture);
             }
         }
         
@@ -183,7 +183,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReportsToolWindowTitle {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240566), resourceCulture);
+                return ResourceManager.GetString("ReportsToolWindowTitle", resourceCulture);
             }
         }
         
@@ -192,7 +192,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewAddFileDialogFilter {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240339), resourceCulture);
+                return ResourceManager.GetString("ReviewAddFileDialogFilter", resourceCulture);
             }
         }
         
@@ -201,7 +201,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewAddFileDialogMultipleFiles {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240371), resourceCulture);
+                return ResourceManager.GetString("ReviewAddFileDialogMultipleFiles", resourceCulture);
             }
         }
         
@@ -210,7 +210,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewAddFileDialogNotInRepository {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240394), resourceCulture);
+                return ResourceManager.GetString("ReviewAddFileDialogNotInRepository", resourceCulture);
             }
         }
         
@@ -219,7 +219,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewAddFileDialogSingleFile {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240419), resourceCulture);
+                return ResourceManager.GetString("ReviewAddFileDialogSingleFile", resourceCulture);
             }
         }
         
@@ -228,7 +228,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewAddFilesDialogTitle {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240199), resourceCulture);
+                return ResourceManager.GetString("ReviewAddFilesDialogTitle", resourceCulture);
             }
         }
         
@@ -237,7 +237,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewControl_UnableOpenWorkItem {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240231), resourceCulture);
+                return ResourceManager.GetString("ReviewControl_UnableOpenWorkItem", resourceCulture);
             }
         }
         
@@ -246,7 +246,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewCreatedBeforeFileCommitted {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240318), resourceCulture);
+                return ResourceManager.GetString("ReviewCreatedBeforeFileCommitted", resourceCulture);
             }
         }
         
@@ -256,7 +256,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewEmptyTitle {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240081), resourceCulture);
+                return ResourceManager.GetString("ReviewEmptyTitle", resourceCulture);
             }
         }
         
@@ -266,7 +266,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoAssignee {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240120), resourceCulture);
+                return ResourceManager.GetString("ReviewNoAssignee", resourceCulture);
             }
         }
         
@@ -276,7 +276,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoAuthor {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240099), resourceCulture);
+                return ResourceManager.GetString("ReviewNoAuthor", resourceCulture);
             }
         }
         
@@ -286,7 +286,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoModerator {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240148), resourceCulture);
+                return ResourceManager.GetString("ReviewNoModerator", resourceCulture);
             }
         }
         
@@ -296,7 +296,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoReviewer {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240188), resourceCulture);
+                return ResourceManager.GetString("ReviewNoReviewer", resourceCulture);
             }
         }
         
@@ -306,7 +306,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoReviewers {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240167), resourceCulture);
+                return ResourceManager.GetString("ReviewNoReviewers", resourceCulture);
             }
         }
         
@@ -317,7 +317,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewNoWatcher {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240975), resourceCulture);
+                return ResourceManager.GetString("ReviewNoWatcher", resourceCulture);
             }
         }
         
@@ -326,7 +326,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewParticipantsNoMembersToAdd {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241009), resourceCulture);
+                return ResourceManager.GetString("ReviewParticipantsNoMembersToAdd", resourceCulture);
             }
         }
         
@@ -335,7 +335,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusAuthoredByMe {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241032), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusAuthoredByMe", resourceCulture);
             }
         }
         
@@ -344,7 +344,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusFinishedByMe {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489241067), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusFinishedByMe", resourceCulture);
             }
         }
         
@@ -353,7 +353,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusModeratedByMe {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240842), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusModeratedByMe", resourceCulture);
             }
         }
         
@@ -362,7 +362,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusNeedtoClose {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240874), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusNeedtoClose", resourceCulture);
             }
         }
         
@@ -371,7 +371,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusRequested {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240916), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusRequested", resourceCulture);
             }
         }
         
@@ -380,7 +380,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusResponseRequired {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240944), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusResponseRequired", resourceCulture);
             }
         }
         
@@ -389,7 +389,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusReviewedByMe {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240727), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusReviewedByMe", resourceCulture);
             }
         }
         
@@ -398,7 +398,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewStatusReworkNeeded {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240758), resourceCulture);
+                return ResourceManager.GetString("ReviewStatusReworkNeeded", resourceCulture);
             }
         }
         
@@ -407,7 +407,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewUriHandlerConnectionFailed {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240785), resourceCulture);
+                return ResourceManager.GetString("ReviewUriHandlerConnectionFailed", resourceCulture);
             }
         }
         
@@ -416,7 +416,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewUriHandlerFailedOpenReview {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240808), resourceCulture);
+                return ResourceManager.GetString("ReviewUriHandlerFailedOpenReview", resourceCulture);
             }
         }
         
@@ -425,7 +425,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewUriHandlerProjectNotSpecified {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240579), resourceCulture);
+                return ResourceManager.GetString("ReviewUriHandlerProjectNotSpecified", resourceCulture);
             }
         }
         
@@ -434,7 +434,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewUriHandlerResourceNotFound {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240665), resourceCulture);
+                return ResourceManager.GetString("ReviewUriHandlerResourceNotFound", resourceCulture);
             }
         }
         
@@ -443,7 +443,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewViewModelAcceptOnly {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489240688), resourceCulture);
+                return ResourceManager.GetString("ReviewViewModelAcceptOnly", resourceCulture);
             }
         }
         
@@ -452,7 +452,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ReviewViewModelCloseReview {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489243536), resourceCulture);
+                return ResourceManager.GetString("ReviewViewModelCloseReview", resourceCulture);
             }
         }
         
@@ -461,7 +461,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string ThirdPartyError {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489243569), resourceCulture);
+                return ResourceManager.GetString("ThirdPartyError", resourceCulture);
             }
         }
         
@@ -470,7 +470,7 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string UpdateRepositoryError {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489243611), resourceCulture);
+                return ResourceManager.GetString("UpdateRepositoryError", resourceCulture);
             }
         }
         
@@ -479,7 +479,475 @@ namespace Devart.ReviewAssistant.Resources {
         /// </summary>
         public static string WorkingDirectoryIsEmpty {
             get {
-                return ResourceManager.GetString(global::StringResolver.GetString(1489243591), resourceCulture);
+                return ResourceManager.GetString("WorkingDirectoryIsEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You are not allowed to add comments to this review..
+        /// </summary>
+        public static string AddCommentsForbidden {
+            get {
+                return ResourceManager.GetString("AddCommentsForbidden", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Approved.
+        /// </summary>
+        public static string ApproveStatus {
+            get {
+                return ResourceManager.GetString("ApproveStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changesets.
+        /// </summary>
+        public static string Changesets {
+            get {
+                return ResourceManager.GetString("Changesets", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Changesets range.
+        /// </summary>
+        public static string ChangesetsRangeFolderMsg {
+            get {
+                return ResourceManager.GetString("ChangesetsRangeFolderMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add files.
+        /// </summary>
+        public static string CommandAddFiles {
+            get {
+                return ResourceManager.GetString("CommandAddFiles", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New review.
+        /// </summary>
+        public static string CommandNewReview {
+            get {
+                return ResourceManager.GetString("CommandNewReview", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fixed.
+        /// </summary>
+        public static string DefectFixedTag {
+            get {
+                return ResourceManager.GetString("DefectFixedTag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An error occurred while tracking an opened or changed document ({0})..
+        /// </summary>
+        public static string DocumentObserverOpenChangedExceptionFormat {
+            get {
+                return ResourceManager.GetString("DocumentObserverOpenChangedExceptionFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  repository.
+        /// </summary>
+        public static string DropDownListPostfixRepository {
+            get {
+                return ResourceManager.GetString("DropDownListPostfixRepository", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No review or comment is selected..
+        /// </summary>
+        public static string EmptyReviewOrComment {
+            get {
+                return ResourceManager.GetString("EmptyReviewOrComment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select only one file..
+        /// </summary>
+        public static string ErrorMultipleFilesSelected {
+            get {
+                return ResourceManager.GetString("ErrorMultipleFilesSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select a file..
+        /// </summary>
+        public static string ErrorNoFilesSelected {
+            get {
+                return ResourceManager.GetString("ErrorNoFilesSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select a review..
+        /// </summary>
+        public static string ErrorNoReviewSelected {
+            get {
+                return ResourceManager.GetString("ErrorNoReviewSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Executable Files (*.exe)|*.exe|All Files (*.*)|*.*.
+        /// </summary>
+        public static string ExecutableFilesFilter {
+            get {
+                return ResourceManager.GetString("ExecutableFilesFilter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to open the link..
+        /// </summary>
+        public static string FailedToOpenLink {
+            get {
+                return ResourceManager.GetString("FailedToOpenLink", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} files depend on your revision..
+        /// </summary>
+        public static string FilesDependsOnYourRevision {
+            get {
+                return ResourceManager.GetString("FilesDependsOnYourRevision", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fix.
+        /// </summary>
+        public static string FinishDefect {
+            get {
+                return ResourceManager.GetString("FinishDefect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Resolve.
+        /// </summary>
+        public static string FinishNonDefect {
+            get {
+                return ResourceManager.GetString("FinishNonDefect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {1}: {0} revision.
+        /// </summary>
+        public static string FormatBetweenRevisionsCountRevisions {
+            get {
+                return ResourceManager.GetString("FormatBetweenRevisionsCountRevisions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide read files.
+        /// </summary>
+        public static string Hide {
+            get {
+                return ResourceManager.GetString("Hide", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You do not have enough rights to perform this operation..
+        /// </summary>
+        public static string InsufficientRights {
+            get {
+                return ResourceManager.GetString("InsufficientRights", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Modified: .
+        /// </summary>
+        public static string ModifiedDate {
+            get {
+                return ResourceManager.GetString("ModifiedDate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New Review.
+        /// </summary>
+        public static string NewReviewProject {
+            get {
+                return ResourceManager.GetString("NewReviewProject", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No discussions are associated with the work item {0}..
+        /// </summary>
+        public static string NoDiscussionsAssociated {
+            get {
+                return ResourceManager.GetString("NoDiscussionsAssociated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Resolved.
+        /// </summary>
+        public static string NonDefectFixedTag {
+            get {
+                return ResourceManager.GetString("NonDefectFixedTag", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Not supported.
+        /// </summary>
+        public static string NotSupported {
+            get {
+                return ResourceManager.GetString("NotSupported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to One file depends on your revision..
+        /// </summary>
+        public static string OneFileDependsOnYourRevision {
+            get {
+                return ResourceManager.GetString("OneFileDependsOnYourRevision", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The operation failed..
+        /// </summary>
+        public static string OperationFailed {
+            get {
+                return ResourceManager.GetString("OperationFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The operation is not available: the project &apos;{0}&apos; has no repository on the server {1}..
+        /// </summary>
+        public static string OperationNotAvailable {
+            get {
+                return ResourceManager.GetString("OperationNotAvailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please fill in the &apos;Name&apos; field..
+        /// </summary>
+        public static string ProjectNameEmptyError {
+            get {
+                return ResourceManager.GetString("ProjectNameEmptyError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rejected.
+        /// </summary>
+        public static string RejectStatus {
+            get {
+                return ResourceManager.GetString("RejectStatus", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Are you sure you want to delete the reply?.
+        /// </summary>
+        public static string RemoveReplyQuestion {
+            get {
+                return ResourceManager.GetString("RemoveReplyQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Are you sure you want to remove the user?.
+        /// </summary>
+        public static string RemoveUserQuestion {
+            get {
+                return ResourceManager.GetString("RemoveUserQuestion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 1 reply.
+        /// </summary>
+        public static string ReplyCount {
+            get {
+                return ResourceManager.GetString("ReplyCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} replies.
+        /// </summary>
+        public static string ReplyCountN {
+            get {
+                return ResourceManager.GetString("ReplyCountN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Repository.
+        /// </summary>
+        public static string Repository {
+            get {
+                return ResourceManager.GetString("Repository", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The repository is unavailable..
+        /// </summary>
+        public static string RepositoryIsUnavailable {
+            get {
+                return ResourceManager.GetString("RepositoryIsUnavailable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The repository is obsolete. Please recreate it..
+        /// </summary>
+        public static string RepositoryObsolete {
+            get {
+                return ResourceManager.GetString("RepositoryObsolete", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to  (deleted).
+        /// </summary>
+        public static string RespositoryNameDeleted {
+            get {
+                return ResourceManager.GetString("RespositoryNameDeleted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No watchers.
+        /// </summary>
+        public static string Review_MultiUsers_Watchers {
+            get {
+                return ResourceManager.GetString("Review_MultiUsers_Watchers", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Watchers:.
+        /// </summary>
+        public static string Review_MultiUsers_Watchers_Items {
+            get {
+                return ResourceManager.GetString("Review_MultiUsers_Watchers_Items", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The review is closed. Do you want to reopen it to add a comment?.
+        /// </summary>
+        public static string ReviewStatusOpenComment {
+            get {
+                return ResourceManager.GetString("ReviewStatusOpenComment", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to s.
+        /// </summary>
+        public static string RevisionsPlurality {
+            get {
+                return ResourceManager.GetString("RevisionsPlurality", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select File.
+        /// </summary>
+        public static string SelectFileDialogTitle {
+            get {
+                return ResourceManager.GetString("SelectFileDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Folder.
+        /// </summary>
+        public static string SelectFolderDialogTitle {
+            get {
+                return ResourceManager.GetString("SelectFolderDialogTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shelvesets.
+        /// </summary>
+        public static string Shelvesets {
+            get {
+                return ResourceManager.GetString("Shelvesets", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Shelvesets range.
+        /// </summary>
+        public static string ShelvesetsRangeFolderMsg {
+            get {
+                return ResourceManager.GetString("ShelvesetsRangeFolderMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show read files.
+        /// </summary>
+        public static string Show {
+            get {
+                return ResourceManager.GetString("Show", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Assignee: .
+        /// </summary>
+        public static string SinglePartyReviewAssigneeName {
+            get {
+                return ResourceManager.GetString("SinglePartyReviewAssigneeName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You are not logged in. Please connect to the server..
+        /// </summary>
+        public static string UnknownUser {
+            get {
+                return ResourceManager.GetString("UnknownUser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to (varies between revisions).
+        /// </summary>
+        public static string VariesBetweenRevisions {
+            get {
+                return ResourceManager.GetString("VariesBetweenRevisions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The code repository of the work item was not found..
+        /// </summary>
+        public static string Error_CodeRepository_NotFound {
+            get {
+                return ResourceManager.GetString("Error_CodeRepository_NotFound", resourceCulture);
             }
         }
     }

@@ -67,7 +67,7 @@ namespace Devart.ReviewAssistant.View
 
       foreach (ItemChange<Project> change in e.Changes)
       {
-        if (change.ChangeType != ItemChangeType.Remove)
+        if (change.ChangeType != ItemChangeType.Removed)
         {
           SelectProject(change.Item.Id);
           return;

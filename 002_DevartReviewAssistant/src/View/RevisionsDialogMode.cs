@@ -7,6 +7,9 @@ namespace Devart.ReviewAssistant.View
 	{
 		Add,
 		Edit,
-		View
+		View,
+
+		// The name ChooseRevisionsDialog uses for Add (choosing the revisions of a new review).
+		Get = Add
 	}
 }

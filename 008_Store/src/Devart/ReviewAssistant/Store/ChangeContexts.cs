@@ -12,14 +12,16 @@ namespace Devart.ReviewAssistant.Store
             Storage.Instance.Updated.AddHandler(this, OnStorageUpdated);
         }
 
-        public static readonly ItemsChangeContext<User> Users = new StorageChangeContext(Storage.Instance).Users;
-        public static readonly ProjectsChangeContext Projects = new StorageChangeContext(Storage.Instance).Projects;
-        public static readonly ItemsChangeContext<Review> Reviews = new StorageChangeContext(Storage.Instance).Reviews;
-        public static readonly ItemsChangeContext<Comment> Comments = new StorageChangeContext(Storage.Instance).Comments;
-        public static readonly RepliesChangeContext Replies = new StorageChangeContext(Storage.Instance).Replies;
+        private static readonly StorageChangeContext Context = new StorageChangeContext(Storage.Instance);
+
+        public static readonly ItemsChangeContext<User> Users = Context.Users;
+        public static readonly ProjectsChangeContext Projects = Context.Projects;
+        public static readonly ItemsChangeContext<Review> Reviews = Context.Reviews;
+        public static readonly ItemsChangeContext<Comment> Comments = Context.Comments;
+        public static readonly RepliesChangeContext Replies = Context.Replies;
 
 
-        private ChangeContexts _instance = new ChangeContexts();
+        private static readonly ChangeContexts _instance = new ChangeContexts();
 
 
         void OnStorageUpdated(Object sender, StorageChangeEventArgs e)

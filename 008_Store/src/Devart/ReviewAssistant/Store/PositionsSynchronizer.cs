@@ -28,7 +28,7 @@ namespace Devart.ReviewAssistant.Store
 
 		private CommentPositions ExistingPositions
 		{
-			get { return Storage.GetCurrentData().CommentPositions; }
+			get { return Storage.GetCurrentData().Positions; }
 		}
 
 		private Storage Storage
@@ -196,7 +196,7 @@ namespace Devart.ReviewAssistant.Store
 			foreach (var remove in args.GetChanges(ItemChangeType.Removed))
 			{
 				unsavedPositions.Remove(remove.Item.Id);
-				Storage.GetCurrentData().CommentPositions.Remove(remove.Item.Id);
+				Storage.GetCurrentData().Positions.Remove(remove.Item.Id);
 			}
 
 			HashSet<Guid> process = new HashSet<Guid>();
@@ -235,7 +235,7 @@ namespace Devart.ReviewAssistant.Store
 			foreach (var removeComment in FindCommentsByReviews(removed))
 			{
 				unsavedPositions.Remove(removeComment);
-				Storage.GetCurrentData().CommentPositions.Remove(removeComment);
+				Storage.GetCurrentData().Positions.Remove(removeComment);
 			}
 
 			HashSet<Guid> process = new HashSet<Guid>();

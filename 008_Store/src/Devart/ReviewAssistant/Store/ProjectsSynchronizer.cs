@@ -31,7 +31,7 @@ namespace Devart.ReviewAssistant.Store
 			if (_allRepositories == null)
 			{
 				_allRepositories = new Dictionary<Guid, Repository>();
-				foreach (Project project in this.Storage.StorageData.Projects)
+				foreach (Project project in this.Storage.GetCurrentData().Projects)
 					foreach (Repository repository in project.Repositories)
 						_allRepositories.Add(repository.Id, repository);
 			}
@@ -85,7 +85,7 @@ namespace Devart.ReviewAssistant.Store
 
 		#endregion
 
-		protected override GuidItemCollection<Project> GetItemCollection() { return Storage.StorageData.Projects; }
+		protected override GuidItemCollection<Project> GetItemCollection() { return Storage.GetCurrentData().Projects; }
 
 		protected override void StorageDataChanged(object sender, EventArgs e)
 		{

@@ -17,14 +17,14 @@ namespace Devart.ReviewAssistant.Store
 		public List<Reply> GetReplies(Guid commentId)
 		{
 			List<Reply> result;
-			if (!Storage.StorageData.Replies.GetCommentToRepliesMap().TryGetValue(commentId, out result))
+			if (!Storage.GetCurrentData().Replies.GetCommentToRepliesMap().TryGetValue(commentId, out result))
 				result = new List<Reply>();
 			return result;
 		}
 
 		#endregion
 
-		protected override GuidItemCollection<Reply> GetItemCollection() { return this.Storage.StorageData.Replies; }
+		protected override GuidItemCollection<Reply> GetItemCollection() { return this.Storage.GetCurrentData().Replies; }
 
 		protected override OperationResult SendItemInternal(IReviewAssistantService reviewAssistantService, LoginInfo loginInfo, Reply item)
 		{

@@ -67,16 +67,17 @@ namespace Devart.ReviewAssistant.Store
 			switch (serverType)
 			{
 				case RepositoryType.Svn:
-					return new DelegatingValidator();
-				case RepositoryType.Hg:
 					return new HostDescriptionValidator();
+				case RepositoryType.Hg:
+					return new ChainedValidator();
 				case RepositoryType.Git:
 					return new ChainedValidator();
 				case RepositoryType.None:
 				case RepositoryType.Unknown:
-					return new FullRepositoryValidator();
+					return new ChainedValidator();
 				case RepositoryType.Cvs:
-					return new ForwardingValidator();
+				case RepositoryType.Tfs:
+					return new FullRepositoryValidator();
 				default:
 					return null;
 			}

@@ -4,9 +4,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
-using Devart.ReviewAssistant.VersionControl.Windows;
 using Devart.Common;
-using Devart.ReviewAssistant.Contracts.DataContracts;
 
 namespace Devart.ReviewAssistant.Store
 {
@@ -189,7 +187,7 @@ namespace Devart.ReviewAssistant.Store
       {
         TimeSpan difference = DateTimeHelper.Normalize(DateTime.UtcNow, true) - DateTimeHelper.Normalize(DateTime.Now, true);
 
-        var commentReadStates = UnreadOptions.Comments.UnsafeCollection;
+        var commentReadStates = UnreadOptions.Comments.serializationAdapter;
         foreach (var commentReadState in commentReadStates.GetAllItems())
         {
           var datePair = commentReadState.Value.Stamp;
@@ -202,7 +200,7 @@ namespace Devart.ReviewAssistant.Store
             commentReadStates.Remove(commentReadState.Key);
         }
 
-        var reviewReadStates = UnreadOptions.Reviews.UnsafeCollection;
+        var reviewReadStates = UnreadOptions.Reviews.serializationAdapter;
         foreach (var reviewReadState in reviewReadStates.GetAllItems())
         {
           if (reviewReadState.Value.Stamp != DateTime.MinValue)

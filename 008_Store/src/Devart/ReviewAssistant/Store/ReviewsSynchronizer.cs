@@ -104,7 +104,7 @@ namespace Devart.ReviewAssistant.Store
 
     protected override GuidItemCollection<Review> GetItemCollection()
     {
-      return Storage.ItemsCollection.Reviews;
+      return Storage.GetCurrentData().Reviews;
     }
 
     protected override OperationResult SendItemInternal(IReviewAssistantService reviewAssistantService,

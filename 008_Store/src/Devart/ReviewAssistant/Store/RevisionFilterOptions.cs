@@ -15,6 +15,8 @@ namespace Devart.ReviewAssistant.Store
       myAuthors = new Dictionary<RepositoryType, ItemCollection<string>>();
       foreach (RepositoryType repositoryType in Enum.GetValues(typeof(RepositoryType)))
       {
+        if (myAuthors.ContainsKey(repositoryType))
+          continue;
         ItemCollection<string> authors = new ItemCollection<string>();
         authors.Changed += ItemCollectionChanged;
         myAuthors.Add(repositoryType, authors);

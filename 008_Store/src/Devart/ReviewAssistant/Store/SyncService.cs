@@ -6,6 +6,7 @@ namespace Devart.ReviewAssistant.Store {
   using System.ServiceModel;
   using System.ServiceModel.Channels;
   using System.Threading;
+  using System.Windows.Threading;
 
   using Devart.Common;
   using Devart.ReviewAssistant.Common;
@@ -216,18 +217,18 @@ namespace Devart.ReviewAssistant.Store {
             storageArg = result.Item1;
             return result.Item2;
           } catch (Exception ex) {
-            SafeInvoker.Invoke(new Action<ErrorInfo>(OnError), new ErrorInfo(ex, null, !Storage.Instance.IsManualUpdating));
+            SafeInvoker.BeginInvoke(new Action<ErrorInfo>(OnError), DispatcherPriority.Normal, new ErrorInfo(ex, null, !Storage.Instance.IsManualUpdating));
             Trace.WriteLine(ex);
           }
 
           return null;
         });
       } catch (Exception ex) {
-        SafeInvoker.Invoke(new Action<ErrorInfo>(OnError), new ErrorInfo(ex, null, !Storage.Instance.IsManualUpdating));
+        SafeInvoker.BeginInvoke(new Action<ErrorInfo>(OnError), DispatcherPriority.Normal, new ErrorInfo(ex, null, !Storage.Instance.IsManualUpdating));
         Trace.WriteLine(ex);
       }
 
-      SafeInvoker.Invoke(new Action<StorageSnapshot>(Sync), storageArg);
+      SafeInvoker.BeginInvoke(new Action<StorageSnapshot>(Sync), DispatcherPriority.Normal, storageArg);
     }
 
     void Sync(StorageSnapshot data) {
@@ -598,7 +599,7 @@ namespace Devart.ReviewAssistant.Store {
       Binding binding;
 
       TimeSpan timeout = new TimeSpan(0, 0, GetConnectionOptions().Timeout);
-      bool useSecureTransport = serverUri.Scheme == ResourceStrings.GetString(-170844268);
+      bool useSecureTransport = serverUri.Scheme == Uri.UriSchemeHttps;
       if (is_0_0_compatible) {
         binding = BindingHelper.CreateCompatibleBinding(timeout, timeout, useSecureTransport);
       } else {

@@ -17,7 +17,7 @@ namespace Devart.ReviewAssistant.Store
     private string subversionPath;
     private string gitPath;
     private string perforcePath;
-    public VersionControlOptions() { logins_sa = logins.From(); }
+    public VersionControlOptions() { logins_sa = DictionarySerializationAdapter.From(logins); }
 
     [XmlArray("Logins"), XmlArrayItem("Login"), EditorBrowsable(EditorBrowsableState.Never)]
     public DictionarySerializationAdapter<RepositoryInfo, VCLogOnInfo> LoginsSerializationAdapter { get { return logins_sa; } }

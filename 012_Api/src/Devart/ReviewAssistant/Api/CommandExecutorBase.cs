@@ -56,9 +56,9 @@ namespace Devart.ReviewAssistant.Api
 
                 if (this.GetParameters().UseUtf8ForOutput)
                 {
-                    Console.OutputEncoding = Encoding.UTF8;
+                    Console.OutputEncoding = new UTF8Encoding(false);
                 }
-                else if (IsOutputRedirected())
+                else if (IsOutputRedirected() && Console.OutputEncoding.CodePage != Encoding.Default.CodePage)
                 {
                     Console.OutputEncoding = Encoding.Default;
                 }
@@ -194,19 +194,7 @@ namespace Devart.ReviewAssistant.Api
         /// <returns><value>true</value> if console output has been redirected, otherwise <value>false</value>.</returns>
         private static bool IsOutputRedirected()
         {
-            var handle = UnsafeNativeMethods.GetStdHandle(unchecked((uint)-11 & 0xFFFFFFFF));
-
-            GC.SuppressFinalize(handle);
-
-            // Is it not a character device?
-            if ((UnsafeNativeMethods.GetFileType(handle) & 2) != 2)
-            {
-                return true;
-            }
-
-            // Is it a console?
-            int mode;
-            return !UnsafeNativeMethods.GetConsoleMode(handle, out mode);
+            return Console.IsOutputRedirected;
         }
         #endregion
     }

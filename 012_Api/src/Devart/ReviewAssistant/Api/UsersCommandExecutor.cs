@@ -12,9 +12,9 @@ namespace Devart.ReviewAssistant.Api
     {
     }
 
-    protected override string CommandName()
+    protected override string CommandName
     {
-      return Resources.UsersCommandName;
+      get { return Resources.UsersCommandName; }
     }
 
     protected override ParametersBase GetParameters()
@@ -22,7 +22,7 @@ namespace Devart.ReviewAssistant.Api
       return this.parameters;
     }
     
-    protected override OperationResult Execute(IReportWriter writer, IReviewAssistantService service, LoginInfo login)
+    protected override OperationResult ExecuteProtected(IReportWriter writer, IReviewAssistantService service, LoginInfo login)
     {
       DataFilter filter = new DataFilter();
       filter.Version = -1;
