@@ -42,7 +42,9 @@ namespace Devart.ReviewAssistant.Contracts
 
             // encoder must be first
             binding.Elements.Add(encodingElement);
-            binding.Elements.Add(new ReliableSessionBindingElement());
+            // Mono's WCF does not implement reliable sessions (NotImplementedException when a host or channel opens).
+            if (Type.GetType("Mono.Runtime") == null)
+                binding.Elements.Add(new ReliableSessionBindingElement());
             binding.Elements.Add(httpElement);
             return binding;
         }

@@ -56,6 +56,7 @@ namespace Devart.ReviewAssistant.Data
     public virtual DbSet<Review> Reviews { get; set; }
     public virtual DbSet<ReviewEdition> ReviewEditions { get; set; }
     public virtual DbSet<Reviewer> Reviewers { get; set; }
+    public virtual DbSet<ReviewAssignee> ReviewAssignees { get; set; }
     public virtual DbSet<ReviewRepository> ReviewRepositories { get; set; }
     public virtual DbSet<User> Users { get; set; }
 

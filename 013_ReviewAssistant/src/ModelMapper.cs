@@ -26,7 +26,6 @@ public static class ModelMapper
     {
         dst.CommentId = src.CommentId;
         dst.Revision = src.Revision;
-        dst.RelativePath = src.RelativePath;
         dst.CodeSnapEx = src.CodeSnapEx;
         dst.RowInfo.Created = src.RowInfo.Created;
         dst.RowInfo.Modified = src.RowInfo.Modified;
@@ -42,7 +41,6 @@ public static class ModelMapper
     {
         dst.CommentId = src.CommentId;
         dst.Revision = src.Revision;
-        dst.RelativePath = src.RelativePath;
         dst.CodeSnapEx = src.CodeSnapEx;
         RowInfoMerger.ApplyRowInfo(dst, src.RowInfo);
     }
@@ -66,6 +64,7 @@ public static class ModelMapper
         return dst;
     }
 
+#if OLD_SCHEMA // no model class of DatabaseParameter exists
     /// <summary>
     /// Only Key and Value exist on this pair, so no Id and no row metadata cross in either
     /// direction.
@@ -95,6 +94,7 @@ public static class ModelMapper
         FillDatabaseParameterData(dst, src);
         return dst;
     }
+#endif
 
     /// <summary>
     /// Id is copied too, so a model built here and later passed back to FillFileItemData keeps the
@@ -143,6 +143,7 @@ public static class ModelMapper
         return dst;
     }
 
+#if OLD_SCHEMA // the log-entry tables of the old schema (dropped by migration DeletedLogEntriesAndNotifyQueueLogEntries)
     /// <summary>
     /// Type, Message and the three link ids are copied unchanged; whichever of UserId, ReviewId or
     /// CommentId the source holds, this method passes them all along without choosing between them.
@@ -248,6 +249,7 @@ public static class ModelMapper
         FillNotifyQueueLogEntryData(dst, src);
         return dst;
     }
+#endif
 
     /// <summary>
     /// The workflow and external link settings are copied as they stand; no check ties
@@ -737,7 +739,7 @@ public static class ModelMapper
     }
 
     /// <summary>
-    /// Copies the plain fields, including Revision and HasDefect, then runs CommentMappingCore as
+    /// Copies the plain fields, including Revision, Type and RelativePath, then runs CommentMappingCore as
     /// the last step.
     /// </summary>
     public static void FillCommentModel(Models.Comment dst, Data.Comment src)
@@ -753,7 +755,8 @@ public static class ModelMapper
         dst.AuthorId = src.AuthorId;
         dst.AssigneeId = src.AssigneeId;
         dst.ReviewId = src.ReviewId;
-        dst.HasDefect = src.HasDefect;
+        dst.Type = src.Type;
+        dst.RelativePath = src.RelativePath;
         dst.RepositoryId = src.RepositoryId;
         dst.NumericId = src.NumericId;
         dst.Revision = src.Revision;
@@ -773,7 +776,8 @@ public static class ModelMapper
         dst.AuthorId = src.AuthorId;
         dst.AssigneeId = src.AssigneeId;
         dst.ReviewId = src.ReviewId;
-        dst.HasDefect = src.HasDefect;
+        dst.Type = src.Type;
+        dst.RelativePath = src.RelativePath;
         dst.RepositoryId = src.RepositoryId;
         dst.NumericId = src.NumericId;
         dst.Revision = src.Revision;

@@ -99,6 +99,8 @@ public static class TemplateRenderer
         return "ReviewResolved";
       case FormatKind.ReviewCompleted:
         return "ReviewCompleted";
+      case FormatKind.Json:
+        return "Json";
       default:
         throw new InvalidOperationException("Unknown template");
     }

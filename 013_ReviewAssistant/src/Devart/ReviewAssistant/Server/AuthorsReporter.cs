@@ -9,7 +9,7 @@ namespace Devart.ReviewAssistant.Server
     /// <summary>
     /// Формирование отчета по участникам обзора
     /// </summary>
-    internal sealed class AuthorsReporter : Reporter
+    internal sealed partial class AuthorsReporter : Reporter
     {
         private Dictionary<Guid, ReviewInfo> reviewInfos = new Dictionary<Guid, ReviewInfo>();
 

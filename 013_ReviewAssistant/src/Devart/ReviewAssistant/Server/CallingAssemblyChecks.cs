@@ -12,7 +12,7 @@ namespace Devart.ReviewAssistant.Server
     /// </summary>
     internal static class CallingAssemblyChecks
     {
-        internal static bool IsValidCallingAssembly(Assembly assembly, al context)
+        internal static bool IsValidCallingAssembly(Assembly assembly, object context)
         {
             byte[] token;
             bool matchesFirst;

@@ -44,7 +44,7 @@ namespace Devart.ReviewAssistant.Server
         /// Формирует отчет
         /// </summary>
         /// <returns>Структура отчета</returns>
-        protected override ReportData OnCreateReport()
+        protected override ReportData GetReportData()
         {
             bool needReviewColumn;
             Dictionary<Guid, List<RevisionData>> dictionary = this.GetRepositoriesAndRevisions();

@@ -10,11 +10,16 @@ namespace Devart.ReviewAssistant.Server
     using Devart.ReviewAssistant.Data;
     using Devart.ReviewAssistant.Models;
     using Devart.ReviewAssistant.Resources;
+    using Reviewer = Devart.ReviewAssistant.Data.Reviewer;
+    using ReviewAssignee = Devart.ReviewAssistant.Data.ReviewAssignee;
+    using ReviewRepository = Devart.ReviewAssistant.Data.ReviewRepository;
+    using RepositoryInfo = Devart.ReviewAssistant.Data.RepositoryInfo;
+    using ReviewEdition = Devart.ReviewAssistant.Data.ReviewEdition;
 
     /// <summary>
     /// Формирование отчета с детальными результатами ревизий по выбранным обзорам
     /// </summary>
-    internal sealed class CodeReviewDetailsReporter : Reporter
+    internal sealed partial class CodeReviewDetailsReporter : Reporter
     {
         /// <summary>
         /// Инициализирует новый экземпляр <see cref="CodeReviewDetailsReporter"/>

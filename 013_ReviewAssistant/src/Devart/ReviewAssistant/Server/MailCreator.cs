@@ -8,6 +8,9 @@ using System.Text;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
+using NotifycationService = Devart.ReviewAssistant.Server.ReviewOperationResult;
+using CommentNotificationInfo = Devart.ReviewAssistant.Server.CommentNotificationLogEntry;
+using CommentReplyNotificationInfo = Devart.ReviewAssistant.Server.ReplyNotificationLogEntry;
 
 namespace Devart.ReviewAssistant.Server
 {

@@ -16,7 +16,7 @@ using Devart.ReviewAssistant.Data;
 
 namespace Devart.ReviewAssistant.Server
 {
-  internal static class MailQueueService
+  internal static partial class MailQueueService
   {
     private static bool _certificateCallbackSet;
     private static volatile Thread _queueThread;

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Data;
+using SubscriptionNotificationRuleType = Devart.ReviewAssistant.Common.NotificationLevel;
 
 namespace Devart.ReviewAssistant.Server
 {
-  sealed class NotificationLog
+  sealed partial class NotificationLog
   {
     private readonly ReviewAssistantContext modelContext;
     private readonly HashSet<Guid> recipients = new HashSet<Guid>();

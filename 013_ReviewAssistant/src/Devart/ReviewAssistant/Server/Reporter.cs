@@ -8,10 +8,11 @@ using Data = Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Common;
 using System.Linq.Expressions;
 using System.Data.SqlTypes;
+using User = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {
-  internal abstract class Reporter
+  internal abstract partial class Reporter
   {
     private ReviewAssistantService _service;
     private Assistant.LoginInfo _loginInfo;

@@ -6,6 +6,7 @@ using Devart.Common;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
+using Principal = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {
@@ -89,7 +90,7 @@ namespace Devart.ReviewAssistant.Server
                         }
 
                         {
-                            User badUser = ServiceUtils.FindDuplicate(users.Values, x => x.UserName, x => String.IsNullOrEmpty(x.UserName) || x.IsDeleted);
+                            User badUser = ServiceUtils.FindDuplicate(users.Values, x => x.Name, x => String.IsNullOrEmpty(x.Name) || x.IsDeleted);
                             if (badUser != null)
                                 return new OperationResult(OperationResultStatus.ValidationError, String.Format("Users with AD accounts with name that is too long are restricted. User \"{0}\" has too long AD account name.", badUser.FullName));
                         }
@@ -301,7 +302,7 @@ namespace Devart.ReviewAssistant.Server
         public IList<string> GetAvailableDomains(LoginInfo loginInfo)
         {
             System.Collections.Generic.List<string> domains = new System.Collections.Generic.List<string>();
-            foreach (DomainDirectoryUnit unit in DomainUtils.AllUnits)
+            foreach (DomainDirectoryUnit unit in DomainLookup.AllUnits)
             {
                 domains.Add(unit.Name);
             }
@@ -313,7 +314,7 @@ namespace Devart.ReviewAssistant.Server
             DateTime now = DateTimeHelper.Now;
             try
             {
-                return Reporter.CreateReport(this, loginInfo, parameters, out report);
+                return Reporter.MakeReport(this, loginInfo, parameters, out report);
             }
             catch (Exception ex)
             {

@@ -9,6 +9,8 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
+using Subject = Devart.ReviewAssistant.Server.UserLogin;
+using ReviewRepository = Devart.ReviewAssistant.Data.ReviewRepository;
 
 namespace Devart.ReviewAssistant.Server
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.ServiceModel;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
+using RoleDefinition = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {

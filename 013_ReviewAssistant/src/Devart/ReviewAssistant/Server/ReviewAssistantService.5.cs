@@ -14,7 +14,7 @@ namespace Devart.ReviewAssistant.Server
   {
     #region Private fields
 
-    private readonly Dictionary<string, Tuple<OperationResultStatus, UserLogin, Guid?>> authenticationCache;
+    private Dictionary<string, Tuple<OperationResultStatus, UserLogin, Guid?>> authenticationCache { get { return fLicenseCache; } }
 
     #endregion Private fields
 
@@ -79,7 +79,7 @@ namespace Devart.ReviewAssistant.Server
 
       if (loginInfo.PrincipalGuid != null)
       {
-        DomainUser user = DomainUtils.FindUser((Guid)loginInfo.PrincipalGuid);
+        DomainUser user = DomainLookup.FindUser((Guid)loginInfo.PrincipalGuid);
         if (user != null)
         {
           principalSearchResult = CheckAdditionalUsers(context, users, u => u.PrincipalGuid == user.Guid, out login);
@@ -102,7 +102,7 @@ namespace Devart.ReviewAssistant.Server
         principalSearchResult = CheckAdditionalUsers(context, users, u => string.Equals(u.Name, loginInfo.UserName, StringComparison.InvariantCultureIgnoreCase) && u.Password == (loginInfo.Password ?? String.Empty), out login);
         if (principalSearchResult == OperationResultStatus.FaultNotFound)
         {
-          DomainUser user = DomainUtils.FindUser(loginInfo.UserName, PasswordEncodeHelper.DecodePassword(loginInfo.Password));
+          DomainUser user = DomainLookup.FindUser(loginInfo.UserName, PasswordEncodeHelper.DecodePassword(loginInfo.Password));
           if (user != null)
           {
             principalSearchResult = CheckAdditionalUsers(context, users, u => u.PrincipalGuid == user.Guid, out login);

@@ -3,12 +3,15 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
-using Devart.ReviewAssistant.Server.Properties;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Linq;
+using ProjectSession = Devart.ReviewAssistant.Server.ServerInfo;
+using SessionUser = Devart.ReviewAssistant.Server.UserLogin;
+using UserRights = Devart.ReviewAssistant.Server.UserProjectRole;
+using ReviewSenderSharedContext = Devart.ReviewAssistant.Server.ReviewPermissions;
 
 namespace Devart.ReviewAssistant.Server
 {
@@ -16,7 +19,7 @@ namespace Devart.ReviewAssistant.Server
   {
     #region Nested types
 
-    sealed partial class ReviewSender : SenderBase
+    sealed partial class ReviewSender : HistoryActionHandler
     {
       private readonly ReviewInfo reviewInfo;
       private ProjectSession _Project;
@@ -35,7 +38,7 @@ namespace Devart.ReviewAssistant.Server
         return reviewInfo;
       }
 
-      protected override OperationResult OnExecute()
+      protected override OperationResult Execute()
       {
         #region Data validation
 
@@ -135,7 +138,7 @@ namespace Devart.ReviewAssistant.Server
       }
     }
 
-    sealed partial class CommentSender : SenderBase
+    sealed partial class CommentSender : HistoryActionHandler
     {
       private OperationResult ApplyCommentPositions(ProjectSession session, SessionUser user)
       {
@@ -290,7 +293,7 @@ namespace Devart.ReviewAssistant.Server
       }
     }
 
-    sealed class HierarchyDataReciever
+    sealed partial class HierarchyDataReciever
     {
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Models;
+using UserAccount = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {
@@ -12,7 +13,7 @@ namespace Devart.ReviewAssistant.Server
 	sealed internal partial class ReviewAssistantService : IReviewAssistantHelp, IReviewAssistantService
 	{
 
-        private sealed partial class ReviewSender : RequestHandler
+        private sealed partial class ReviewSender : HistoryActionHandler
 		{
 		    private ReviewInfo LoadReview(out Data.Review result)
 			{

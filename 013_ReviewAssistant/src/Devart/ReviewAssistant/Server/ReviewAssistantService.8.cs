@@ -18,6 +18,7 @@ using ReviewRole = Devart.ReviewAssistant.Models.ReviewRole;
 using ReviewRepository = Devart.ReviewAssistant.Data.ReviewRepository;
 using ReviewEdition = Devart.ReviewAssistant.Data.ReviewEdition;
 using FileItem = Devart.ReviewAssistant.Data.FileItem;
+using CurrentUser = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {
@@ -25,7 +26,7 @@ namespace Devart.ReviewAssistant.Server
     {
         #region Private Classes
 
-        private sealed partial class ReviewSender : ReviewsMailSender
+        private sealed partial class ReviewSender : HistoryActionHandler
         {
             #region Private methods
 
@@ -302,8 +303,8 @@ namespace Devart.ReviewAssistant.Server
                         repInfo.Id = repository.Id;
                         repInfo.Name = repository.Repository.Description;
                         repInfo.Revisions = string.Empty;
-                        foreach (ReviewEdition edition in repository.Editions.OrderBy(edition => edition.Editor.CreateTime))
-                            repInfo.Revisions += edition.RevisionsEx + "; ";
+                        foreach (ReviewEdition edition in repository.Editions.OrderBy(edition => edition.RowInfo.Created))
+                            repInfo.Revisions += edition.RevisionsEx + ";";
                         repInfo.Revisions = repInfo.Revisions.Trim(';');
                         result.Add(repInfo);
                     }
@@ -315,7 +316,7 @@ namespace Devart.ReviewAssistant.Server
             {
                 Review review = dataReview;
                 Project accessibleProject = accessibleProjects.FirstOrDefault(project => project.Id == review.ProjectId);
-                actualReviewApiInfo.Review = ModelMapper.Map(review);
+                actualReviewApiInfo.Review = ModelMapper.ToReviewModel(review);
                 actualReviewApiInfo.Project = accessibleProject;
             }
 
@@ -337,7 +338,7 @@ namespace Devart.ReviewAssistant.Server
             {
                 reviews.Sort((r1, r2) =>
                 {
-                    int result = r2.Review.ModifyTime.CompareTo(r1.Review.ModifyTime);
+                    int result = r2.Review.RowInfo.Modified.CompareTo(r1.Review.RowInfo.Modified);
                     if (result == 0)
                         return r2.Review.Id.CompareTo(r1.Review.Id);
                     return result;

@@ -7,7 +7,6 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
-using Message = Devart.ReviewAssistant.Models.Message;
 using Project = Devart.ReviewAssistant.Data.Project;
 using Review = Devart.ReviewAssistant.Data.Review;
 using ReviewAssistantContext = Devart.ReviewAssistant.Data.ReviewAssistantContext;

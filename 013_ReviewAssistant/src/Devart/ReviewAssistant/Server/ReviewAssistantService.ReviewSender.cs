@@ -6,6 +6,11 @@ using System.Data;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
+using ReviewSendKind = Devart.ReviewAssistant.Server.ReviewPermissions;
+using NotificationArgs = Devart.ReviewAssistant.Server.ReviewOperationResult;
+using ProjectRoleType = Devart.ReviewAssistant.Common.ProjectRole;
+using ResolutionStatus = Devart.ReviewAssistant.Common.CommentStatus;
+using Reviewer = Devart.ReviewAssistant.Server.ReviewerFilters;
 
 namespace Devart.ReviewAssistant.Server
 {

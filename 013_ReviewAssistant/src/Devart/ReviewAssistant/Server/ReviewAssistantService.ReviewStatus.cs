@@ -6,6 +6,11 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
+using User = Devart.ReviewAssistant.Server.UserLogin;
+using Comment = Devart.ReviewAssistant.Data.Comment;
+using Project = Devart.ReviewAssistant.Data.Project;
+using Review = Devart.ReviewAssistant.Data.Review;
+using Reviewer = Devart.ReviewAssistant.Data.Reviewer;
 
 namespace Devart.ReviewAssistant.Server {
   sealed partial class ReviewAssistantService {

@@ -13,6 +13,7 @@ using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
 
 using global::Devart.Common;
+using Project = Devart.ReviewAssistant.Server.UserLogin;
 
 namespace Devart.ReviewAssistant.Server
 {
@@ -98,8 +99,9 @@ namespace Devart.ReviewAssistant.Server
 				FileHelper.CheckCreated();
 				foreach (var ep in fServiceHost.Description.Endpoints)
 				{
-					ep.Behaviors.Add(new ServiceRuntimeVersionInspector());
-					ep.SetupEndPoint();
+					ep.Behaviors.Add(new RoutingEndpointBehavior());
+					ep.Behaviors.Add(new CatchAllOperationBehavior());
+					BindingHelper.SetupEndPoint(ep);
 				}
 
 				fServiceHost.Open();
@@ -123,7 +125,7 @@ namespace Devart.ReviewAssistant.Server
 
 		public Message Help()
 		{
-			return new HelpMessage();
+			return new VersionMessage();
 		}
 
 		public int GetContractVersion()

@@ -14,7 +14,7 @@ namespace Devart.ReviewAssistant.Server {
 
     #endregion
 
-    protected override ReportData OnGenerateReportData() {
+    protected override ReportData GetReportData() {
       ReportColumn[] columns = new ReportColumn[] {
         new ReportColumn(OperationMessages.ReportReviewerCaption, ReportColumnType.User),
         new ReportColumn(OperationMessages.CountOfReviews, ReportColumnType.Integer, ReportColumnOptions.Sortable | ReportColumnOptions.Descending),

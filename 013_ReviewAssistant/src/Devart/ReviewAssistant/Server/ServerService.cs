@@ -61,7 +61,7 @@ namespace Devart.ReviewAssistant.Server
 
         if (InitializeDatabase())
         {
-          ReviewAssistantService.StartService(ServerSettings.Instance.Url, 30);
+          ReviewAssistantService.Open(ServerSettings.Instance.Url, 30);
           EventLogger.WriteEntry(Resources.LogSuccessfullyStartedService);
         }
         else
@@ -91,7 +91,7 @@ namespace Devart.ReviewAssistant.Server
     {
       try
       {
-        ReviewAssistantService.StopService();
+        ReviewAssistantService.Close();
         EventLogger.WriteEntry(Resources.LogSuccessfullyStoppedService);
       }
       catch (Exception e)
@@ -207,8 +207,15 @@ namespace Devart.ReviewAssistant.Server
 
       if (dataOld)
       {
-        string val =
-          RegistryHelper.GetHKLM64StringValue(ProductPaths.RegistryKey, RegistryKeyNames.MsSqlDbType);
+        string val = null;
+        try
+        {
+          val = RegistryHelper.GetHKLM64StringValue(ProductPaths.RegistryKey, RegistryKeyNames.MsSqlDbType);
+        }
+        catch (DllNotFoundException)
+        {
+          // advapi32 is not there under Mono: no installer has written the value (the demo data is for a LocalDB install).
+        }
         if (!String.IsNullOrEmpty(val) && val.ToLower() == MsSqlDatabaseHelper.LocalDbKeyType)
         {
           RegistryHelper.SetHKLM64StringValue(ProductPaths.RegistryKey, RegistryKeyNames.MsSqlDbType,

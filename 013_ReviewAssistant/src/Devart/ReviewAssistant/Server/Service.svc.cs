@@ -6,16 +6,17 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
-using Devart.ReviewAssistant.Server.Authorization;
+using AccessChecker = Devart.ReviewAssistant.Server.UserLogin;
 using Comment = Devart.ReviewAssistant.Data.Comment;
 using Reply = Devart.ReviewAssistant.Data.Reply;
 using Review = Devart.ReviewAssistant.Data.Review;
+using RowInfo = Devart.ReviewAssistant.Data.RowInfo;
 
 namespace Devart.ReviewAssistant.Server
 {
 	internal sealed partial class ReviewAssistantService : IReviewAssistantService, IReviewAssistantHelp
 	{
-		private sealed partial class CommentSender : Retrier
+		private sealed partial class CommentSender : HistoryActionHandler
 		{
 			protected override OperationResult Execute()
 			{

@@ -17,10 +17,11 @@ namespace Devart.ReviewAssistant.Server
     using ReviewStatus = Common.ReviewStatus;
     using RevisionStatus = Contracts.RevisionStatus;
 
-    internal static class ServiceUtils
+    internal static partial class ServiceUtils
     {
         private static object _syncRoot = new object();
 
+#if HIDDEN_STRINGS // hidden strings (StringDecryptor): the plain copy of this job stands in ServiceUtils.Plain.cs
         public static ServerInfo GetServerInfo(ReviewAssistantContext dataContext, DateTime startTime)
         {
             int lastVersion = 0;
@@ -52,12 +53,14 @@ namespace Devart.ReviewAssistant.Server
                 }
             }
         }
+#endif
 
         public static OperationResult HandleError(ReviewAssistantContext context, string methodName, Exception exception, DateTime startTime)
         {
             return HandleError(context, methodName, exception, startTime, null);
         }
 
+#if HIDDEN_STRINGS // hidden strings (StringDecryptor): the plain copy of this job stands in ServiceUtils.Plain.cs
         public static OperationResult HandleError(ReviewAssistantContext context, string methodName, Exception exception,
                                                   DateTime startTime, string additionalInfo)
         {
@@ -96,6 +99,7 @@ namespace Devart.ReviewAssistant.Server
             EventLogger.WriteEntry(errorMessage, EventLogEntryType.Error);
             return new OperationResult(OperationResultStatus.Error, errorMessage, startTime);
         }
+#endif
 
         public static TItem FindDuplicate<TItem, TValue>(IEnumerable<TItem> items, Converter<TItem, TValue> matchCondition, Predicate<TItem> exceptionCondition) where TItem : class
         {
@@ -115,12 +119,14 @@ namespace Devart.ReviewAssistant.Server
             return null;
         }
 
+#if HIDDEN_STRINGS // hidden strings (StringDecryptor): the plain copy of this job stands in ServiceUtils.Plain.cs
         public static int GetLastVersion(ReviewAssistantContext context)
         {
             int lastVersion;
             int.TryParse(context.GetDatabaseParameter(StringDecryptor.Decrypt(-653350720)), out lastVersion);
             return lastVersion;
         }
+#endif
 
         public static void ResolveAndSetRowInfo(ServerInfo serverInfo, IRowInfoDataModel dataObject)
         {
@@ -256,7 +262,6 @@ namespace Devart.ReviewAssistant.Server
             switch (reviewStatus)
             {
                 case ReviewStatus.New:
-                case ReviewStatus.Draft:
                     return RevisionStatus.InProgress;
                 case ReviewStatus.ResolutionProposed:
                 case ReviewStatus.Done:

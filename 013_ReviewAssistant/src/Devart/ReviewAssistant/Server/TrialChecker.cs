@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace Devart.ReviewAssistant.Server
 {
-    public static class TrialChecker
+    public static partial class TrialChecker
     {
         static TrialChecker()
         {

@@ -7,7 +7,7 @@ using Devart.ReviewAssistant.Data;
 
 namespace Devart.ReviewAssistant.Server
 {
-    internal sealed class UserStatusReporter : Reporter
+    internal sealed partial class UserStatusReporter : Reporter
     {
         public UserStatusReporter()
         {
