@@ -66,8 +66,7 @@ namespace Devart.ReviewAssistant.Tests
   /// through the service first (names made unique by a tag) and deletes the users and the project afterwards, so the
   /// other classes of the collection find the licence's one project free.
   /// </summary>
-  [Collection(ServerCollection.Name)]
-  public class ApiTestsWithServer : IDisposable
+  public class ApiTestsWithServer : IDisposable, IClassFixture<ServerFixture>
   {
     private readonly ServerFixture server;
     private readonly ApiSeed seed;

@@ -15,8 +15,7 @@ namespace Devart.ReviewAssistant.Tests
   /// The fresh install has no licence: its trial allows three users besides the default administrator and one
   /// project, so every test works in the one project the scenario creates.
   /// </summary>
-  [Collection(ServerCollection.Name)]
-  public class ServerOperationsTests
+  public class ServerOperationsTests : IClassFixture<ServerFixture>
   {
     private static readonly object scenarioLock = new object();
     private static Scenario scenario;

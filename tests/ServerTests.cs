@@ -10,8 +10,7 @@ namespace Devart.ReviewAssistant.Tests
   /// The server's start and the operations a client calls first, through the real host (ServerFixture) and a
   /// WCF channel made by BindingHelper, as the clients make it.
   /// </summary>
-  [Collection(ServerCollection.Name)]
-  public class ServerTests
+  public class ServerTests : IClassFixture<ServerFixture>
   {
     private readonly ServerFixture server;
 

@@ -17,8 +17,7 @@ namespace Devart.ReviewAssistant.Tests
   /// store does goes through its own code (Storage, the synchronizers, the change contexts, SyncService);
   /// the server side is seen through a separate WCF client.
   /// </summary>
-  [Collection(ServerCollection.Name)]
-  public class StoreTests
+  public class StoreTests : IClassFixture<ServerFixture>
   {
     private readonly ServerFixture _server;
 
