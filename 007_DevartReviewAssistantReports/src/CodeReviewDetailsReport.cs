@@ -342,13 +342,13 @@ namespace Devart.ReviewAssistant.Reports
             // 
             // dateTimeParameter0
             // 
-            this.dateTimeParameter0.Name = "dateTimeParameter0";
+            this.dateTimeParameter0.Name = "StartDate";
             this.dateTimeParameter0.Type = typeof(System.DateTime);
             this.dateTimeParameter0.Visible = false;
             // 
             // dateTimeParameter1
             // 
-            this.dateTimeParameter1.Name = "dateTimeParameter1";
+            this.dateTimeParameter1.Name = "EndDate";
             this.dateTimeParameter1.Type = typeof(System.DateTime);
             this.dateTimeParameter1.Visible = false;
             // 

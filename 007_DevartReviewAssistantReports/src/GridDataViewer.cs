@@ -48,58 +48,6 @@ namespace Devart.ReviewAssistant.Reports
 
         private readonly RevisionStatusToTextConverter _revisionStatusConverter = new RevisionStatusToTextConverter();
 
-        private static Type GetColumnType(ReportColumn column)
-        {
-            switch (column.ColumnType)
-            {
-                case ReportColumnType.Double:
-                    return typeof(double);
-                case ReportColumnType.Integer:
-                    return typeof(int);
-                case ReportColumnType.DateTime:
-                    return typeof(DateTime);
-                case ReportColumnType.RevisionStatus:
-                    return typeof(RevisionStatus);
-                case ReportColumnType.ReviewValue:
-                    return typeof(ReportReviewValue);
-                default:
-                    return typeof(string);
-            }
-        }
-
-        private static object GetReportValue(ReportValue value)
-        {
-            var intValue = value as ReportIntValue;
-            if (intValue != null)
-                return intValue.Value;
-            var doubleValue = value as ReportDoubleValue;
-            if (doubleValue != null)
-                return doubleValue.Value;
-            var dateTimeValue = value as ReportDateTimeValue;
-            if (dateTimeValue != null)
-                return dateTimeValue.Value;
-            var revisionStatusValue = value as ReportRevisionStatusValue;
-            if (revisionStatusValue != null)
-                return revisionStatusValue.Value;
-            return value;
-        }
-
-        private static void LoadReportData(DataTable dataTable, ReportData reportData)
-        {
-            if (dataTable == null)
-                throw new ArgumentNullException("dataTable");
-
-            foreach (var column in reportData.Columns)
-                dataTable.Columns.Add(column.Name, GetColumnType(column));
-            foreach (var row in reportData.Rows)
-            {
-                var dataRow = dataTable.NewRow();
-                for (var ind = 0; ind < row.Values.Length; ind++)
-                    dataRow[ind] = GetReportValue(row.Values[ind]);
-                dataTable.Rows.Add(dataRow);
-            }
-        }
-
         private void GridControlCustomColumnSort(object sender, CustomColumnSortEventArgs e)
         {
             if (!string.IsNullOrEmpty(_durationColumnName) && e.Column.FieldName == _durationColumnName)
@@ -122,7 +70,7 @@ namespace Devart.ReviewAssistant.Reports
             NotifyGridSettingsChanges(false);
             var notifyRowExpanding = _gridControl.IsVisible;
             var dataTable = new DataTable { Locale = CultureInfo.CurrentCulture };
-            LoadReportData(dataTable, reportData);
+            ReportDataLoader.LoadReportData(dataTable, reportData);
             _gridControl.TotalSummary.Clear();
             foreach (GridColumn column in _gridControl.Columns)
             {

@@ -105,7 +105,7 @@ namespace Devart.ReviewAssistant.Reports {
             FloatingContainerParameters parameters = new FloatingContainerParameters() {
                 Title = "Filter",
                 AllowSizing = true,
-                Icon = ImageHelper.CreateImageFromCoreEmbeddedResource("Filter_16x16.png")
+                Icon = DevExpress.Xpf.Core.Native.ImageHelper.CreateImageFromCoreEmbeddedResource("Filter_16x16.png")
             };
             parameters.ClosedDelegate += delegate(Nullable<bool> yes) {
                 if (yes.HasValue && yes.Value) {

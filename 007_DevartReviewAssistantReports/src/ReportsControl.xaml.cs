@@ -113,8 +113,8 @@ namespace Devart.ReviewAssistant.Reports {
     public CollectionView ReportTypes {
       get {
         if(this._reportTypes == null) {
-          List<EnumDescription<ReportType>> reportTypes = EnumDescription<ReportType>.GetAllDescriptions();
-          this._reportTypes = new ListCollectionView(reportTypes.OrderBy(p => p).ToList());
+          List<EnumDescription<ReportType>> reportTypes = EnumDescription<ReportType>.GetAllDescriptions().ToList();
+          this._reportTypes = new ListCollectionView(reportTypes.OrderBy(p => p.Description).ToList());
           this._reportTypes.CurrentChanged += this.ReportTypesCurrentChanged;
         }
         return this._reportTypes;

@@ -12,6 +12,7 @@ using Devart.ReviewAssistant.Store;
 using Devart.ReviewAssistant.View;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Printing;
+using ColorConverter = System.Windows.Media.ColorConverter;
 
 namespace Devart.ReviewAssistant.Reports
 {
@@ -74,7 +75,7 @@ namespace Devart.ReviewAssistant.Reports
                 var report = PageDataViewer.GetCodeReviewDetailsReport(reportData, DateTime.Now, DateTime.Now);
                 if (report == null)
                     return;
-                report.FilterString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "NumericId = \\\'{0}\\\'", review.Id.ToString("N"));
+                report.FilterString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "NumericId = {0}", review.NumericId);
                 string reportTypeString = EnumDescription.FromValue(parameters.ReportType).ToString();
 
                 DocumentPreviewWindow documentPreviewWindow = new DocumentPreviewWindow();
