@@ -18,9 +18,9 @@ namespace Devart.ReviewAssistant
 					{
 						if (_teamFoundationServerAssembly == null)
 						{
-							_teamFoundationServerAssembly = AppDomain.CurrentDomain.Load("ReviewAssistant.TeamFoundationServer.Integration");
+							_teamFoundationServerAssembly = AppDomain.CurrentDomain.Load("Devart.ReviewAssistant.VersionControl.Tfs");
 						}
-						return _teamFoundationServerAssembly.GetType("Devart.ReviewAssistant.TeamFoundationServerIntegration", true);
+						return _teamFoundationServerAssembly.GetType("Devart.ReviewAssistant.TeamFoundation.TfsIntegration", true);
 					});
 				_factories.Add(IntegrationSystem.ActiveDirectory, () => typeof(ActiveDirectoryIntegration));
 			}

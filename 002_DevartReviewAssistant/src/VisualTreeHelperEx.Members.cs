@@ -3,7 +3,8 @@
  * View controls), written from those calls on top of the searches in VisualTreeHelperEx.cs:
  * parents and ancestors go upward through GetParentElement, children and descendants downward
  * through the visual tree. cse is the name one caller (ChooseRevisionsDialog) uses for the
- * first descendant of a type.
+ * first descendant of a type. GetDescendantByType, GetDescendent and GetAncestor are the extension
+ * forms the View controls call (LinkButton, ReviewParticipantBaseControl).
  */
 using System;
 using System.Windows;
@@ -60,6 +61,26 @@ namespace Devart.ReviewAssistant
 		public static TElement GetChildOfType<TElement>(DependencyObject obj, Func<TElement, bool> findCondition) where TElement : DependencyObject
 		{
 			return FindDescendantByPredicate(obj, findCondition);
+		}
+
+		public static TElement GetDescendantByType<TElement>(this DependencyObject obj) where TElement : DependencyObject
+		{
+			return FindDescendantOfType<TElement>(obj);
+		}
+
+		public static TElement GetDescendent<TElement>(this DependencyObject obj) where TElement : DependencyObject
+		{
+			return FindDescendantOfType<TElement>(obj);
+		}
+
+		public static TElement GetDescendent<TElement>(this DependencyObject obj, Func<TElement, bool> findCondition) where TElement : DependencyObject
+		{
+			return FindDescendantByPredicate(obj, findCondition);
+		}
+
+		public static TElement GetAncestor<TElement>(this DependencyObject obj) where TElement : DependencyObject
+		{
+			return FindAncestorOfType<TElement>(obj);
 		}
 	}
 }

@@ -37,6 +37,11 @@ namespace Devart.ReviewAssistant.View
 		/// Indicates an ellipsis will be applied to words in order to fit text into the available space. 
 		/// See Also: Trimming property
 		/// </summary>
-		Word = 0x00000008
+		Word = 0x00000008,
+
+		/// <summary>
+		/// Indicates an ellipsis in the middle of text, keeping both its start and its end (PathLabel).
+		/// </summary>
+		Both = Start | End
 	}
 }

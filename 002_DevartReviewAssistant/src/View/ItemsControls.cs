@@ -55,6 +55,7 @@ namespace Devart.ReviewAssistant.View
         public static readonly string AlternativeBackgroundKey = ReviewAssistantPrefix + "AlternativeBackground";
         public static readonly string OptionsListBoxItemSelectedForegroundKey = ReviewAssistantPrefix + "OptionsListBoxItemSelectedForeground";
         public static readonly string FocusedBorderBrushKey = ReviewAssistantPrefix + "FocusedBorderBrush";
+        public static readonly string MatchCaseKey = ReviewAssistantPrefix + "MatchCase";
 
         public static object MainBackgroundKey => Common.GlobalServiceProvider.GetService<IResourceManager>().VsBrushesStorage.MainBackgroundKey;
 

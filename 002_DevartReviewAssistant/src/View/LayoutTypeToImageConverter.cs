@@ -25,9 +25,9 @@ namespace Devart.ReviewAssistant.View
             {
                 case LayoutType.OneColumn:
                     return Images.LayoutOneColumnKey;
-                case LayoutType.TwoColumn:
+                case LayoutType.TwoColumns:
                     return Images.LayoutTwoColumnKey;
-                case LayoutType.ThreeColumn:
+                case LayoutType.ThreeColumns:
                     return Images.LayoutThreeColumnKey;
                 default:
                     return null;

@@ -4,6 +4,7 @@ using System.Windows.Data;
 
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
+using Strings = Devart.ReviewAssistant.Resources.Strings;
 
 namespace Devart.ReviewAssistant.View
 {
