@@ -1,5 +1,5 @@
 [System.Diagnostics.DebuggerNonUserCodeAttribute(), System.Runtime.CompilerServices.CompilerGeneratedAttribute(), System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
-internal sealed class Resources
+internal sealed partial class Resources
 {
     private static global::System.Resources.ResourceManager resourceMan;
     private static global::System.Globalization.CultureInfo resourceCulture;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Devart.Common;
 using Devart.ReviewAssistant;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;

@@ -131,7 +131,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
             // Passing true makes GetType throw when the type is missing from the loaded assembly,
             // instead of returning null.
-            return tfsAssembly.GetType("Devart.ReviewAssistant.VersionControl.Tfs.TfsConnection", true);
+            return tfsAssembly.GetType("Devart.ReviewAssistant.TeamFoundation.TfsConnection", true);
         }
 
         private static ITfsRevisionProvider CreateTfsRevisionProvider(IServiceContainer container, Type serviceType)
@@ -141,7 +141,7 @@ namespace Devart.ReviewAssistant.VersionControl
                 tfsAssembly = AppDomain.CurrentDomain.Load("Devart.ReviewAssistant.VersionControl.Tfs" + StaticInfo.OneEightySixAssemblySuffix);
             }
 
-            return (ITfsRevisionProvider)Activator.CreateInstance(tfsAssembly.GetType("Devart.ReviewAssistant.VersionControl.Tfs.TfsRevisionProvider", true));
+            return (ITfsRevisionProvider)Activator.CreateInstance(tfsAssembly.GetType("Devart.ReviewAssistant.TeamFoundation.TfsRevisionProvider", true));
         }
     }
 }

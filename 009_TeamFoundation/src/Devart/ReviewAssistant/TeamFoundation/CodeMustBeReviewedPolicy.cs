@@ -151,7 +151,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       ReviewCache.FillFileHashes(selectedFiles, selectedFilePaths);
     }
 
-    private static bool IsChanged(Dictionary<string, byte[]> source, Dictionary<string, byte[]> target)
+    internal static bool IsChanged(Dictionary<string, byte[]> source, Dictionary<string, byte[]> target)
     {
       foreach (var pair in target)
       {
@@ -181,7 +181,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       foreach (var repository1 in collection)
       {
         var repository = repository1;
-        var count = changes.RemoveAll(change => new FileItem(repository.Info.RemoteDirectory, change.ServerItem).RelativePath != null);
+        var count = changes.RemoveAll(change => PathHelper.IsPathInDirectory(change.ServerItem, repository.Info.RemoteDirectory));
         if (count > 0)
         {
           result.Add(repository, count);
@@ -223,7 +223,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       }
       var workspace = this.PendingCheckin.PendingChanges.Workspace;
       var changes = this.PendingCheckin.PendingChanges.CheckedPendingChanges;
-      var collection = changes.Where(c => c.ItemType == ItemType.File && !String.IsNullOrEmpty(c.ServerItem)).Select(c => new VCRevisionChange(repository.Info.RootDirectory, c.ServerItem, c.ChangeType == ChangeType.Add ? RevisionChangeAction.Add : RevisionChangeAction.Edit));
+      var collection = changes.Where(c => c.ItemType == ItemType.File && !String.IsNullOrEmpty(c.ServerItem)).Select(c => TfsConnection.GetChange(repository.Info.RemoteDirectory, c.ServerItem, c.ChangeType));
       var changeSet = new VCRevisionChangeSet(new List<VCRevision>(), collection.ToList());
       var list = key.Repositories.Where(repo => !repo.IsDeleted && repo.Info.Type == RepositoryType.TeamFoundation).ToList();
       var dictionary = changeSet.SplitByRepositories(repository.Id, list).ToDictionary(pair => key.Repositories.Find(repo => repo.Id == pair.Key), pair => pair.Value);
@@ -232,6 +232,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       var action = new ShelvesetReviewAction(dictionary, shelveset);
       if (action.Enabled)
       {
+        ReviewCache.AddResolvedInPolicyRepositories(dictionary.Keys.Select(repo => repo.Id));
         workspace.Shelve(shelveset, changes, ShelvingOptions.Move);
         action.Execute();
         _isAlreadyActivated = true;
@@ -293,7 +294,8 @@ namespace Devart.ReviewAssistant.TeamFoundation
           {
             Storage.Instance.GetData(false);
           }
-          while (Storage.Instance.IsInUpdate && num < 600)
+          // The sync ends on the UI thread (SafeInvoker), so only another thread may wait for it here.
+          while (Storage.Instance.IsInUpdate && num < 600 && Dispatcher.FromThread(Thread.CurrentThread) == null)
           {
             Thread.Sleep(100);
             ++num;

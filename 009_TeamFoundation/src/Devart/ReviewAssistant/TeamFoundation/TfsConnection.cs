@@ -21,7 +21,7 @@ using Devart.ReviewAssistant.WorkItems;
 
 namespace Devart.ReviewAssistant.TeamFoundation
 {
-  public class TfsConnection : VCConnection
+  public partial class TfsConnection : VCConnection
   {
     static TfsConnection()
     {
@@ -63,7 +63,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
     }
 
     public static VCRevisionChange GetChange(string repositoryRemotePath, string serverItem, ChangeType changeType,
-      ReadOnlyCollection<MergeSource> mergeSources = null)
+      System.Collections.ObjectModel.ReadOnlyCollection<MergeSource> mergeSources = null)
     {
       string id = ToRelativePath(repositoryRemotePath, serverItem);
       string originalId = null;
@@ -161,14 +161,14 @@ namespace Devart.ReviewAssistant.TeamFoundation
             foreach (Change change in changeset.Changes)
             {
               string relativePath = ToRelativePath(RepositoryInfo.RemoteDirectory, change.Item.ServerItem);
-              VCRevisionChange vcRevisionChange = VCRevisionChange.Create(change.ChangeType, relativePath);
+              VCRevisionChange vcRevisionChange = new VCRevisionChange(relativePath, GetFileItemOperation(change.ChangeType));
 
               IEnumerable<MergeSource> mergeSourcesOnChangeItem = change.MergeSources;
               if (mergeSourcesOnChangeItem.Any(source => source.IsRename))
               {
                 MergeSource source =
                   mergeSourcesOnChangeItem.First(mergeSource => mergeSource.IsRename);
-                vcRevisionChange.SetOriginalId(ToRelativePath(RepositoryInfo.RemoteDirectory, source.ServerItem));
+                vcRevisionChange.OldRelativeFilePath = ToRelativePath(RepositoryInfo.RemoteDirectory, source.ServerItem);
               }
 
               AddCachedChange(revisionToChangesMap, revisionId, vcRevisionChange);
@@ -182,7 +182,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
               {
                 string relativePath = ToRelativePath(RepositoryInfo.RemoteDirectory, pendingChange.ServerItem);
                 VCRevisionChange vcRevisionChange =
-                  VCRevisionChange.Create(pendingChange.ChangeType, relativePath);
+                  new VCRevisionChange(relativePath, GetFileItemOperation(pendingChange.ChangeType));
 
                 AddCachedChange(revisionToChangesMap, revisionId, vcRevisionChange);
               }
@@ -206,7 +206,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
         }
       });
 
-      if (revisionId == Resources.InitialRevisionId)
+      if (revisionId == global::Resources.InitialRevisionId)
       {
         return null;
       }
@@ -363,8 +363,8 @@ namespace Devart.ReviewAssistant.TeamFoundation
     /// <returns>Returns relative path of <paramref name="serverItem"/> according to <paramref name="repositoryRemotePath"/>.</returns>
     private static string ToRelativePath(string repositoryRemotePath, string serverItem)
     {
-      serverItem = PathHelper.TrimPath(serverItem);
-      string trimPath = PathHelper.TrimPath(repositoryRemotePath);
+      serverItem = TrimPath(serverItem);
+      string trimPath = TrimPath(repositoryRemotePath);
       if (string.IsNullOrEmpty(trimPath) || string.IsNullOrEmpty(serverItem))
       {
         return serverItem;
@@ -601,13 +601,13 @@ namespace Devart.ReviewAssistant.TeamFoundation
 
     private string ToAbsolutePath(string relativePath)
     {
-      string result = PathHelper.TrimPath(RepositoryInfo.RemoteDirectory ?? string.Empty);
+      string result = TrimPath(RepositoryInfo.RemoteDirectory ?? string.Empty);
       if (relativePath == null)
       {
         return result;
       }
 
-      relativePath = PathHelper.TrimPath(relativePath);
+      relativePath = TrimPath(relativePath);
       if (relativePath.Length == 0)
       {
         return result;

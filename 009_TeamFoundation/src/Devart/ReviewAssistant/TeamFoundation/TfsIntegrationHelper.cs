@@ -19,7 +19,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 	{
 		public static readonly string VersionControlServiceNotFound = TamperGuard.cf(-1763373763);
 
-		public static IntegrationUser[] GetAllUsers(TfsConnection tfsConnection, ProjectInfo[] projectsInformation)
+		public static IntegrationUser[] GetAllUsers(Microsoft.TeamFoundation.Client.TfsConnection tfsConnection, ProjectInfo[] projectsInformation)
 		{
 			List<Microsoft.TeamFoundation.Framework.Client.TeamFoundationIdentity> list = new List<Microsoft.TeamFoundation.Framework.Client.TeamFoundationIdentity>();
 			Dictionary<string, HashSet<string>> projectNameListByEntitySid = new Dictionary<string, HashSet<string>>();
@@ -109,7 +109,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			}
 			else if (projectPicker.SelectedProjects.Length == 0)
 			{
-				MessageWindow.Show("You should select at least one project", MessageIconType.Information);
+				MessageWindow.Show("You should select at least one project", MessageIconType.Info);
 				result = false;
 			}
 			else
@@ -151,7 +151,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			return null;
 		}
 
-		public static bool CheckConnection(TfsConnection tfsConnection)
+		public static bool CheckConnection(Microsoft.TeamFoundation.Client.TfsConnection tfsConnection)
 		{
 			try
 			{
@@ -190,6 +190,13 @@ namespace Devart.ReviewAssistant.TeamFoundation
 				}
 			}
 			return projectUsers;
+		}
+
+		// The server folder of an imported team project (written from its caller, the project import).
+		public static string GetImportedProjectServerItem(Microsoft.TeamFoundation.Client.TfsConnection tfsConnection, ProjectInfo project)
+		{
+			Microsoft.TeamFoundation.VersionControl.Client.TeamProject teamProject = tfsConnection.GetService<Microsoft.TeamFoundation.VersionControl.Client.VersionControlServer>().TryGetTeamProject(project.Name);
+			return teamProject != null ? teamProject.ServerItem : "$/" + project.Name;
 		}
 
 		private static IntegrationUser[] DuplicateUsers(IntegrationUser[] integrationUsers)

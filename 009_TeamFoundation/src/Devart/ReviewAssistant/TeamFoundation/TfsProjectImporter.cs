@@ -13,6 +13,7 @@ using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Store;
 using Devart.ReviewAssistant.View;
+using ProjectInfo = Microsoft.TeamFoundation.Server.ProjectInfo;
 
 namespace Devart.ReviewAssistant.TeamFoundation
 {
@@ -136,13 +137,13 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			for (int i = 0; i < tfsUsers.Length; i++)
 			{
 				TfsIntegrationUser integrationUser = (TfsIntegrationUser)tfsUsers[i];
-				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => pair.Value.Id == integrationUser.Id).Key;
+				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => pair.Value.Guid == integrationUser.Guid).Key;
 
 				if (user == null)
 					user = findFromCurrentUsers(integrationUser);
 
 				if (user == null)
-					user = currentUsers.FirstOrDefault(u => u.Id == integrationUser.Id);
+					user = currentUsers.FirstOrDefault(u => u.Id == integrationUser.Guid);
 
 				if (user == null || user.IsDeleted)
 				{
@@ -209,13 +210,13 @@ namespace Devart.ReviewAssistant.TeamFoundation
 				if (Guid.TryParse(tfsProject.Uri, out Guid tfsProjectId))
 				{
 					importedProject = (from item in Storage.Instance.Projects.Items
-									   where item.GitTeamProjectId == tfsProjectId || item.GitTeamVCRootDir == IntegrationConvertor.FixNotEmptyPath(tfsProject.Name).ToLower()
+									   where item.ExternalProjectId == tfsProjectId.ToString() || item.Name.ToLower() == IntegrationConvertor.FixNotEmptyPath(tfsProject.Name).ToLower()
 									   select item).FirstOrDefault();
 				}
 				else
 				{
 					importedProject = (from item in Storage.Instance.Projects.Items
-									   where item.GitTeamProjectId == null && item.GitTeamVCRootDir == IntegrationConvertor.FixNotEmptyPath(tfsProject.Name).ToLower()
+									   where string.IsNullOrEmpty(item.ExternalProjectId) && item.Name.ToLower() == IntegrationConvertor.FixNotEmptyPath(tfsProject.Name).ToLower()
 									   select item).FirstOrDefault();
 				}
 				
@@ -224,7 +225,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 					OperationResult operationResult = Storage.Instance.Projects.CommitItem(importedProject);
 					if (operationResult.IsError)
 					{
-						ErrorHelper.ShowError(operationResult.Comment);
+						ErrorHelper.ShowError(operationResult.Message);
 						return false;
 					}
 				}
@@ -236,10 +237,10 @@ namespace Devart.ReviewAssistant.TeamFoundation
 						Name = IntegrationConvertor.FixNotEmptyPath(tfsProject.Name)
 					};
 
-					OperationResult operationResult = Storage.Instance.Projects.CommitNewItem(importedProject);
+					OperationResult operationResult = Storage.Instance.Projects.CommitItem(importedProject);
 					if (operationResult.IsError)
 					{
-						ErrorHelper.ShowError(operationResult.Comment);
+						ErrorHelper.ShowError(operationResult.Message);
 						return false;
 					}
 				}
@@ -251,6 +252,12 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			}
 
 			return true;
+		}
+
+		// The users dialog of the import, filled with the users of the selected projects (written from its caller).
+		private static ImportUsersDialog GetImportUsersDialog(TfsProjectSettings tfsProjectSettings)
+		{
+			return new ImportUsersDialog(new TfsIntegration(tfsProjectSettings), true);
 		}
 
 		private enum ImportMode

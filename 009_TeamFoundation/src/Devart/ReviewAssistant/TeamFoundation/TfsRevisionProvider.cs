@@ -17,6 +17,9 @@ namespace Devart.ReviewAssistant.TeamFoundation
 	/// </summary>
 	public class TfsRevisionProvider : ITfsRevisionProvider
 	{
+		// The root of the server's version control, which lies in no team project.
+		private const string EmptyRootPath = "$/";
+
 		private object syncLock = new object();
 		private IServiceProvider serviceProvider;
 		private VersionControlExt vcExt;
@@ -142,7 +145,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 
 		private TeamProject GetCurrentTeamProject(string itemPath)
 		{
-			if (itemPath == PathHelper.EmptyRootPath)
+			if (itemPath == EmptyRootPath)
 				return null;
 
 			bool localPath = !itemPath.StartsWith(@"$/");
