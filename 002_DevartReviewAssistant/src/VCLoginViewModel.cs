@@ -96,6 +96,7 @@ namespace Devart.ReviewAssistant
 				this.selectedAuthentication = value;
 				this.loginInfo.UseWindowsAuthentication = value == AuthenticationMode.WindowsAuthentication.GetEnumDescription();
 				this.OnPropertyChanged("SelectedAuthentication");
+				this.OnPropertyChanged("ShowLoginAndPassword");
 			}
 		}
 

@@ -23,6 +23,13 @@ internal sealed class AddReviewFromTfsHistoryAction : Devart.ReviewAssistant.Add
         get { return ResourceStringLoader.DecodeString( -128138893 ); }
     }
 
+    // The context that TfsRevisionProvider.GetRevisions (009) reads as the selection of the TFS History window:
+    // the same value as 009's ReviewTextKeyWords.SelectionContext (this assembly does not reference 009).
+    protected override string DocumentPath
+    {
+        get { return "Selection"; }
+    }
+
     /// <inheritdoc />
     protected override bool GetEnabledInternal()
     {

@@ -17,7 +17,7 @@ namespace Devart.ReviewAssistant.View
 
         public ReviewParticipantBaseControl()
         {
-            this.Style = ResourceHelper.GetResource("ReviewControlStyle")["CommonReviewerControlStyle"] as Style;
+            this.Style = ResourceHelper.GetResource("/Devart.ReviewAssistant;component/View/Styles/ReviewControlStyle.xaml")["CommonReviewerControlStyle"] as Style;
 
             this.KeyDown += (s, e) =>
             {

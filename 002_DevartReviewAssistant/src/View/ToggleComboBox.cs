@@ -1,14 +1,20 @@
 /*
  * Written from its callers (BehaviorHelpers/ConnectionSettingsWindow, ConnectionControl): a combo box
  * that chooses between two texts and reads as a bool. TrueText and FalseText are the two items,
- * TrueFirst puts the true item on top; IsChecked is true while the true item is selected.
+ * TrueFirst puts the true item on top; IsChecked is true while the true item is selected. IsChecked
+ * is a dependency property so ConnectionControl can bind it (two-way).
  */
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Devart.ReviewAssistant.View
 {
     public class ToggleComboBox : ComboBox
     {
+        public static readonly DependencyProperty IsCheckedProperty =
+            DependencyProperty.Register("IsChecked", typeof(bool), typeof(ToggleComboBox),
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsCheckedChanged));
+
         private string trueText = bool.TrueString;
         private string falseText = bool.FalseString;
         private bool trueFirst;
@@ -38,8 +44,21 @@ namespace Devart.ReviewAssistant.View
 
         public bool IsChecked
         {
-            get { return SelectedIndex == (trueFirst ? 0 : 1); }
-            set { SelectedIndex = value == trueFirst ? 0 : 1; }
+            get { return (bool)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            if (SelectedIndex >= 0)
+                IsChecked = SelectedIndex == (trueFirst ? 0 : 1);
+            base.OnSelectionChanged(e);
+        }
+
+        private static void OnIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var comboBox = (ToggleComboBox)d;
+            comboBox.SelectedIndex = (bool)e.NewValue == comboBox.trueFirst ? 0 : 1;
         }
 
         private void UpdateItems()
@@ -48,7 +67,7 @@ namespace Devart.ReviewAssistant.View
             Items.Clear();
             Items.Add(trueFirst ? trueText : falseText);
             Items.Add(trueFirst ? falseText : trueText);
-            IsChecked = isChecked;
+            SelectedIndex = isChecked == trueFirst ? 0 : 1;
         }
     }
 }

@@ -8,11 +8,13 @@ using System.Windows.Markup;
 
 namespace Devart.ReviewAssistant.View
 {
-    public class UserContentControl : DisposableControl, IComponentConnector
+    public partial class UserContentControl : DisposableControl, IComponentConnector
     {
         public static readonly DependencyProperty ShowIsAdminProperty = DependencyProperty.Register(StringResolver.GetString(1489271618), typeof (bool), typeof (UserContentControl), new UIPropertyMetadata(true));
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from UserContentControl.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
         internal TextBox ContentTextBox;
+#endif
 
         public UserContentControl()
         {
@@ -31,6 +33,7 @@ namespace Devart.ReviewAssistant.View
             }
         }
 
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from UserContentControl.xaml; this pasted copy loads by a hidden-string URI
         [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
         public void InitializeComponent()
         {
@@ -59,5 +62,6 @@ namespace Devart.ReviewAssistant.View
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

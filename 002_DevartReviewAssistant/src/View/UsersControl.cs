@@ -11,12 +11,14 @@ namespace Devart.ReviewAssistant.View
     using System;
     using System.Windows;
 
-    public class UsersControl : DisposableControl, IComponentConnector
+    public partial class UsersControl : DisposableControl, IComponentConnector
     {
         private GuidSelectableItemIdentifier _userToSelectId = null;
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from UsersControl.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
         internal BehaviorHelpers.ColorButton UserListHost;
         internal CustomListBox UserListBox;
+#endif
 
         public UsersControl()
         {
@@ -63,6 +65,7 @@ namespace Devart.ReviewAssistant.View
             }
         }
 
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from UsersControl.xaml; this pasted copy loads by a hidden-string URI
         [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
         public void InitializeComponent()
         {
@@ -96,5 +99,6 @@ namespace Devart.ReviewAssistant.View
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

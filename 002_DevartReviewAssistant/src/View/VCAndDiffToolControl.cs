@@ -7,15 +7,18 @@ using System.Windows.Markup;
 
 namespace Devart.ReviewAssistant.View
 {
-    public class VCAndDiffToolControl : DisposableControl, IComponentConnector
+    public partial class VCAndDiffToolControl : DisposableControl, IComponentConnector
     {
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VCAndDiffToolControl.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
+#endif
 
         public VCAndDiffToolControl()
         {
             this.InitializeComponent();
         }
 
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VCAndDiffToolControl.xaml; this pasted copy loads by a hidden-string URI
         [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
         public void InitializeComponent()
         {
@@ -39,5 +42,6 @@ namespace Devart.ReviewAssistant.View
         {
             this._contentLoaded = true;
         }
+#endif
     }
 }

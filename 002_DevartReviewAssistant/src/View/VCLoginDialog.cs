@@ -28,19 +28,21 @@ namespace Devart.ReviewAssistant.View
     using System.Globalization;
     using System.Threading.Tasks;
 
-    public class VCLoginDialog : Window, IComponentConnector
+    public partial class VCLoginDialog : Window, IComponentConnector
     {
         /// <summary>
         /// Set only by ClickOk, so Escape, Cancel or closing the window leaves it false and
         /// ShowDialog returns false.
         /// </summary>
         private bool _dialogResult;
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VCLoginDialog.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
         internal TextBox LoginTextBox;
         internal EncodedPasswordBox PasswordBox;
         internal CheckBox AllowSavePasswordCheckBox;
         internal Button btCancel;
         internal Button OkButton;
+#endif
 
         public VCLoginDialog()
         {
@@ -282,6 +284,7 @@ namespace Devart.ReviewAssistant.View
             this.Close();
         }
 
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VCLoginDialog.xaml; this pasted copy loads by a hidden-string URI
         [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
         public void InitializeComponent()
         {
@@ -339,5 +342,6 @@ namespace Devart.ReviewAssistant.View
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

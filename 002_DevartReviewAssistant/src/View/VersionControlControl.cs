@@ -8,9 +8,11 @@ using System.Windows.Markup;
 
 namespace Devart.ReviewAssistant.View
 {
-    public class VersionControlControl : DisposableControl, IComponentConnector
+    public partial class VersionControlControl : DisposableControl, IComponentConnector
     {
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VersionControlControl.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
+#endif
 
         public VersionControlControl()
         {
@@ -56,6 +58,22 @@ namespace Devart.ReviewAssistant.View
             }
         }
 
+        // The Git path picker: the pasted Connect attached this body as a lambda to the third
+        // button; VersionControlControl.xaml attaches it by this name.
+        private void GitPathClick(object sender, RoutedEventArgs e)
+        {
+            VersionControlViewModel dataContext = this.DataContext as VersionControlViewModel;
+            if (dataContext != null)
+            {
+                string path = dataContext.GitPath;
+                if (DialogHelper.SelectFile(StringResolver.GetString(1489257753), ref path))
+                {
+                    dataContext.GitPath = path;
+                }
+            }
+        }
+
+#if PASTED_GENERATED_LOADER // the XAML compiler generates these from VersionControlControl.xaml; this pasted copy loads by a hidden-string URI
         [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
         public void InitializeComponent()
         {
@@ -107,5 +125,6 @@ namespace Devart.ReviewAssistant.View
             }
             this._contentLoaded = true;
         }
+#endif
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
 using System.Windows;
+using Devart.Common;
 using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Store;
@@ -16,6 +17,10 @@ namespace Devart.ReviewAssistant {
     }
 
     protected abstract string DocumentPath {
+      get;
+    }
+
+    protected abstract string VersionHistoryGuid {
       get;
     }
 

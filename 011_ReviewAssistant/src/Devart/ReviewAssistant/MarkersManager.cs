@@ -17,7 +17,6 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.Resources;
 using Devart.ReviewAssistant.Store;
-using Markers;
 
 namespace Devart.ReviewAssistant
 {
@@ -358,6 +357,22 @@ namespace Devart.ReviewAssistant
       TextHighlightBorderTager tagger = TextHighlightTaggerProvider.FindHighlighter(this.view);
       if (tagger != null)
         tagger.RemoveAllTags();
+    }
+
+    /// <summary>
+    /// Highlights the text of the comment under the mouse in a marker (MarkerUICompound, MarkerUIItem).
+    /// </summary>
+    internal void SetSelectedComment(Guid commentId, bool checkCache)
+    {
+      HighlightComment(commentId, checkCache);
+    }
+
+    /// <summary>
+    /// Removes the highlight set by <see cref="SetSelectedComment"/>.
+    /// </summary>
+    internal void ClearSelectedComment()
+    {
+      ClearHighlight();
     }
 
     /// <summary>
@@ -757,11 +772,11 @@ namespace Devart.ReviewAssistant
     /// </summary>
     private void OnStorageCommentsChanged(object sender, ItemChangesEventArgs<Comment> e)
     {
-      if (e.HasChanges(ItemChangeType.Update, ItemChangeType.Add, ItemChangeType.Delete))
+      if (e.HasChanges(ItemChangeType.Changed, ItemChangeType.Added, ItemChangeType.Removed))
       {
         this.RefreshMarkers();
         foreach (var item in e.Changes)
-          if (item.ChangeType == ItemChangeType.Update && this.commentsPositions.ContainsKey(item.Item.Id))
+          if (item.ChangeType == ItemChangeType.Changed && this.commentsPositions.ContainsKey(item.Item.Id))
           {
             RefreshComment(item.Item.Id);
             return;

@@ -102,7 +102,10 @@ namespace Devart.ReviewAssistant
         IpcService.Instance.IpcCommandReceived += new IpcCommandEventHandler<IpcCommandContainer, IpcResult>((param0, param1) =>
         {
           if (AppCloseListener.MainWindowHandle == IntPtr.Zero)
+          {
+            param1.Result = IpcResult.Error;
             return;
+          }
           param1.Result = IpcResult.Done;
           List<Action> actionList1 = new List<Action>();
           List<Action> actionList2 = new List<Action>();
@@ -302,7 +305,7 @@ namespace Devart.ReviewAssistant
       System.Drawing.Color name = System.Drawing.ColorTranslator.FromWin32((int) pdwSysColorValue);
       service.GetVSSysColorEx(-98, out pdwSysColorValue);
       System.Drawing.Color win32 = System.Drawing.ColorTranslator.FromWin32((int) pdwSysColorValue);
-      VisualStudioTheme theme = !ColorHelper.IsDarkColor(win32) ? (!ColorHelper.IsBlueColor(name) ? VisualStudioTheme.Default : VisualStudioTheme.Blue) : VisualStudioTheme.Dark;
+      VisualStudioTheme theme = !ColorHelper.IsDarkColor(win32) ? (!ColorHelper.IsBlueColor(name) ? VisualStudioTheme.Light : VisualStudioTheme.Blue) : VisualStudioTheme.Dark;
       ReportsCore.SetReportsTheme(theme);
     }
 

@@ -11,7 +11,7 @@ namespace Devart.ReviewAssistant
   public abstract class ReviewAssistantToolWindow : ToolWindowPane, IOleCommandTarget
   {
     public ReviewAssistantToolWindow(string caption, int bitmapIndex, string toolWindowId, Func<Control> createControl)
-      : base((IServiceProvider) null)
+      : base((System.IServiceProvider) null)
     {
       string str = toolWindowId;
       try

@@ -138,7 +138,7 @@ namespace Devart.ReviewAssistant
       DiffToolOptions diffToolOptions = ReviewAssistantOptions.Instance.DiffToolOptions;
       DiffToolOptions.ComparerType comparerType = diffToolOptions.ComparisonType;
       bool useInternalComparer = comparerType == DiffToolOptions.ComparerType.CodeCompare && VsDocumentUtils.GetVSVersion() >= 17; // 17 : VS 2022
-      if (comparerType == DiffToolOptions.ComparerType.VisualStudio || useInternalComparer)
+      if (comparerType == DiffToolOptions.ComparerType.Internal || useInternalComparer)
       {
         if (VsDocumentUtils.GetVSVersion() > 10)
         {
@@ -189,7 +189,7 @@ namespace Devart.ReviewAssistant
           }
 
           path = Path.Combine(ccInstallDirectory, "CodeCompare.exe");
-          args = "_ORIGINAL_ _MODIFIED_ " + (ccVsIpcInstalled ? "/vsIpc e9121810-f690-47fe-9cfe-d0d4ed2f0e77" : "/closesession");
+          args = "{0} {1} " + (ccVsIpcInstalled ? "/vsIpc e9121810-f690-47fe-9cfe-d0d4ed2f0e77" : "/closesession");
         }
         if (!string.IsNullOrEmpty(path))
         {
@@ -255,7 +255,7 @@ namespace Devart.ReviewAssistant
     // Comparing two files in VS editor
     private static void CompareFiles(string diffTitle, RepositoryFileInfo baseFile, RepositoryFileInfo file)
     {
-      string caption = string.Format(Resources.CodeComparisonWindowCaption, baseFile.Title, file.Title);
+      string caption = string.Format(Properties.Resources.CodeComparisonWindowCaption, baseFile.Title, file.Title);
 
       List<string> comparedFiles = new List<string>(2);
       foreach (RepositoryFileInfo fileInfo in new[] { baseFile, file })
@@ -267,7 +267,7 @@ namespace Devart.ReviewAssistant
         else
         {
           fileInfo.FilePath = Path.GetTempFileName();
-          fileInfo.Title = Resources.EmptyFileTitle;
+          fileInfo.Title = Properties.Resources.EmptyFileTitle;
         }
       }
 
@@ -306,13 +306,13 @@ namespace Devart.ReviewAssistant
                 rightLabelEsc, //const wchar_t* RightLabelEsc
                 null, //const wchar_t* LeftLabelEscWT,
                 null, //const wchar_t* RightLabelEscWT,
-                50u // DLG_LARGE
+                50u // __VSDIFFSERVICEOPTIONS: DetectBinaryFiles | LeftFileIsTemporary | RightFileIsTemporary
             };
 
-      Guid diffPackageGuid = new Guid("0b0aa732-069c-4ac7-8e43-3d49c2535af0");
+      Guid diffPackageGuid = typeof(SVsDifferenceService).GUID;
 
       object package = ServiceProvider.GlobalProvider.GetService(diffPackageGuid);
-      package.GetType().GetMethod("CompareFiles").Invoke(package, OleArgs);
+      typeof(IVsDifferenceService).GetMethod("OpenComparisonWindow2").Invoke(package, OleArgs);
     }
 
     // Executes third-party diff utility

@@ -292,14 +292,14 @@ namespace Devart.ReviewAssistant
         {
             if (docFrame == null || GetDocumentParentHwnd(docFrame) == IntPtr.Zero)
                 return null;
-            return GetDocumentProperty(docFrame, (int)__VSFPROPID.VSFPROPID_ParentFrame, false) as IVsWindowFrame;
+            return GetDocumentProperty(docFrame, (int)__VSFPROPID2.VSFPROPID_ParentFrame, false) as IVsWindowFrame;
         }
 
         public static IntPtr GetDocumentParentHwnd(IVsWindowFrame docFrame)
         {
             if (docFrame == null)
                 return IntPtr.Zero;
-            return new IntPtr(Convert.ToInt32(GetDocumentProperty(docFrame, (int)__VSFPROPID.VSFPROPID_ParentHwnd, false)));
+            return new IntPtr(Convert.ToInt32(GetDocumentProperty(docFrame, (int)__VSFPROPID2.VSFPROPID_ParentHwnd, false)));
         }
 
         public static IVsCodeWindow GetCodeWindow(IVsWindowFrame docFrame)
@@ -432,7 +432,7 @@ namespace Devart.ReviewAssistant
 
         public static bool SetDocumentParentFrame(IVsWindowFrame childFrame, IVsWindowFrame parentFrame, bool isThrowException)
         {
-            return SetDocumentProperty(childFrame, (int)__VSFPROPID.VSFPROPID_ParentFrame, parentFrame, isThrowException);
+            return SetDocumentProperty(childFrame, (int)__VSFPROPID2.VSFPROPID_ParentFrame, parentFrame, isThrowException);
         }
 
         public static bool SetDocumentParentHwnd(IVsWindowFrame childFrame, IntPtr hwnd)
@@ -442,7 +442,7 @@ namespace Devart.ReviewAssistant
 
         public static bool SetDocumentParentHwnd(IVsWindowFrame childFrame, IntPtr hwnd, bool isThrowException)
         {
-            return SetDocumentProperty(childFrame, (int)__VSFPROPID.VSFPROPID_ParentHwnd, hwnd, isThrowException);
+            return SetDocumentProperty(childFrame, (int)__VSFPROPID2.VSFPROPID_ParentHwnd, hwnd, isThrowException);
         }
 
         public static bool SetDocumentViewHelper(IVsWindowFrame docFrame, object viewHelper)
@@ -472,7 +472,7 @@ namespace Devart.ReviewAssistant
 
         public static bool SetUIHierarchyIsNewUnsavedItem(IVsUIHierarchy pUIHier, uint itemID, bool isNew, bool isThrowException)
         {
-            return SetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID2.VSHPROPID_IsNewUnsavedItem, isNew, isThrowException);
+            return SetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID.VSHPROPID_IsNewUnsavedItem, isNew, isThrowException);
         }
 
         public static bool SetUIHierarchyName(IVsUIHierarchy pUIHier, uint itemID, string name)
@@ -509,7 +509,7 @@ namespace Devart.ReviewAssistant
 
         public static bool SetUIHierarchyOnlyItemCaptionShowing(IVsUIHierarchy pUIHier, uint itemID, bool value, bool isThrowException)
         {
-            return SetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID2.VSHPROPID_ShowOnlyItemCaption, value, isThrowException);
+            return SetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID.VSHPROPID_ShowOnlyItemCaption, value, isThrowException);
         }
 
         public static void SetVsCommandText(string text, ref IntPtr pCmdText)
@@ -612,7 +612,7 @@ namespace Devart.ReviewAssistant
                 }
             }
 
-            string closeActionText = string.Format(Resources.Msg_CloseOpenedFilesConfirmation, string.Join(", ", openedFileNames.ToArray()), openedFileNames.Count > 1 ? "s" : string.Empty);
+            string closeActionText = string.Format(Properties.Resources.Msg_CloseOpenedFilesConfirmation, string.Join(", ", openedFileNames.ToArray()), openedFileNames.Count > 1 ? "s" : string.Empty);
 
             if (System.Windows.Forms.MessageBox.Show(closeActionText, string.Empty, System.Windows.Forms.MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
             {
@@ -654,7 +654,7 @@ namespace Devart.ReviewAssistant
             {
                 if (pUIHier != null)
                 {
-                    object result = GetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID2.VSHPROPID_IsNewUnsavedItem);
+                    object result = GetUIHierarchyProperty(pUIHier, itemID, (int)__VSHPROPID.VSHPROPID_IsNewUnsavedItem);
                     return result is bool && (bool)result;
                 }
             }
@@ -786,7 +786,7 @@ namespace Devart.ReviewAssistant
         public static void CloseAllDocuments()
         {
             // Get the RDT
-            var rdt = ServiceProvider.GetService(typeof(IVsRunningDocumentTable)) as IVsRunningDocumentTable;
+            var rdt = ServiceProvider.GetService(typeof(SVsRunningDocumentTable)) as IVsRunningDocumentTable;
             if (rdt != null)
             {
                 // Get the enumeration of all running documents
@@ -840,7 +840,7 @@ namespace Devart.ReviewAssistant
 
         public static IVsWindowFrame GetFrameByCoockie(uint docCookie)
         {
-            var runningTable = ServiceProvider.GetService(typeof(IVsRunningDocumentTable)) as IVsRunningDocumentTable;
+            var runningTable = ServiceProvider.GetService(typeof(SVsRunningDocumentTable)) as IVsRunningDocumentTable;
             if (runningTable == null)
                 return null;
 
@@ -869,7 +869,7 @@ namespace Devart.ReviewAssistant
         public static ISet<uint> GetOpenedDocumentCoockies()
         {
             var cookies = new HashSet<uint>();
-            var runningTable = ServiceProvider.GetService(typeof(IVsRunningDocumentTable)) as IVsRunningDocumentTable;
+            var runningTable = ServiceProvider.GetService(typeof(SVsRunningDocumentTable)) as IVsRunningDocumentTable;
             var cook = new uint[1];
             IEnumRunningDocuments flags;
             if (runningTable != null

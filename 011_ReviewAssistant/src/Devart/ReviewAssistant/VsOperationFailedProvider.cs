@@ -112,7 +112,7 @@ namespace Devart.ReviewAssistant
       {
         text = text.Insert(0, string.Format(CultureInfo.CurrentCulture, "{0}{1}{2}", addinitionalInfo, Environment.NewLine, Environment.NewLine));
       }
-      if (!Devart.Common.SendMail.Send(subject, from, to, text, null, IntPtr.Zero))
+      if (!Devart.Common.SendMail.Send(to, from, subject, text, null, IntPtr.Zero))
       {
         StringBuilder stringBuilder = new StringBuilder("Send Mail failed.");
         bool? flag = IsElevated();

@@ -18,7 +18,7 @@ namespace Devart.ReviewAssistant
         {
           try
           {
-            Properties val = dTE.get_Properties(category, page);
+            EnvDTE.Properties val = dTE.get_Properties(category, page);
             if (val.Count > 0)
             {
               value = val.Item(propertyName);

@@ -39,7 +39,7 @@ namespace Devart.ReviewAssistant
       ((Array)imageData.Pixels).CopyTo((Array)array, 0);
       try
       {
-        VsDocumentUtils.ThemeDIBits((uint)array.Length, array, (uint)imageData.Width, (uint)imageData.Height, fInvert: true, (uint)currentImageBackground);
+        VsDocumentUtils.ThemeDIBits((uint)array.Length, array, (uint)imageData.Width, (uint)imageData.Height, fIsTopDownBitmap: true, (uint)currentImageBackground);
       }
       catch (Exception ex)
       {

@@ -152,7 +152,7 @@ namespace Devart.ReviewAssistant
           return typeof (BoardToolWindow);
         case ToolWindowType.Options:
           return typeof (OptionsToolWindow);
-        case ToolWindowType.Report:
+        case ToolWindowType.Reports:
           return typeof (ReportsToolWindow);
         default:
           return (System.Type) null;
