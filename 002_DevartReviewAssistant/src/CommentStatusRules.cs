@@ -10,13 +10,13 @@ using Devart.ReviewAssistant.Models;
 
 namespace Devart.ReviewAssistant
 {
-	internal static class CommentStatusRules
+	public static class CommentStatusRules
 	{
 		/// <summary>
 		/// A defect, or any comment of a project that does not use the simple workflow, is closed
 		/// strictly (once fixed).
 		/// </summary>
-		internal static CommentTransitionType GetCloseTransition(bool hasDefect, bool simpleWorkflow)
+		public static CommentTransitionType GetCloseTransition(bool hasDefect, bool simpleWorkflow)
 		{
 			if (hasDefect || !simpleWorkflow)
 			{
@@ -25,7 +25,7 @@ namespace Devart.ReviewAssistant
 			return CommentTransitionType.Close;
 		}
 
-		internal static bool CanDoTransition(CommentTransitionType type, IList<CommentRole> roles, CommentStatus status, bool hasDefect)
+		public static bool CanDoTransition(CommentTransitionType type, IList<CommentRole> roles, CommentStatus status, bool hasDefect)
 		{
 			return CommentWorkflow.CanDoTransition(type, roles, status, hasDefect);
 		}

@@ -56,7 +56,7 @@ namespace Devart.ReviewAssistant
         /// Whether the link's command is the one NavigateToUri opens ("Review", in any case); the
         /// project and the ids it then reads are the link's UriExtensions.Project, ReviewId and CommentId.
         /// </summary>
-        internal static bool IsReviewUri(Uri reviewUri)
+        public static bool IsReviewUri(Uri reviewUri)
         {
             string commandName = reviewUri.CommandName().ToUpperInvariant();
             return commandName == "REVIEW";

@@ -1251,7 +1251,7 @@ namespace Devart.ReviewAssistant
         /// reviewer status: the workflow's, and in the simple workflow the author may also close a
         /// completed review.
         /// </summary>
-        internal static bool CanDoTransition(ReviewTransitionType transitionType, IList<ReviewRole> currentCoderRoles, ReviewStatus status, ReviewerStatus? currentCoderReviewerStatus, bool simpleWorkflow)
+        public static bool CanDoTransition(ReviewTransitionType transitionType, IList<ReviewRole> currentCoderRoles, ReviewStatus status, ReviewerStatus? currentCoderReviewerStatus, bool simpleWorkflow)
         {
             if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Author))
             {
