@@ -32,10 +32,20 @@ namespace Devart.ReviewAssistant.Tests
     private readonly byte[] savedSettings;
     private readonly string serverConnectionString;
     private readonly StringBuilder output = new StringBuilder();
+    private readonly string extraSettings;
     private Process process;
 
     public ServerFixture()
+      : this(null)
     {
+    }
+
+    /// <summary>
+    /// A server whose settings file also holds the extra elements (XML inside ServerSettings, e.g. the mail settings).
+    /// </summary>
+    internal ServerFixture(string extraSettings)
+    {
+      this.extraSettings = extraSettings;
       var builder = new MySqlConnectionStringBuilder(Environment.GetEnvironmentVariable("RA_TEST_DB") ?? "server=127.0.0.1;database=ra_test;user id=ra;password=ra");
       DatabaseName = builder.Database + "_server_" + Process.GetCurrentProcess().Id;
       builder.Database = DatabaseName;
@@ -197,8 +207,8 @@ namespace Devart.ReviewAssistant.Tests
       Url = string.Format("http://127.0.0.1:{0}/ra/server/", port);
       Directory.CreateDirectory(ProductPaths.CommonAppDataFolder);
       File.WriteAllText(settingsFile, string.Format(
-        "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ServerSettings>\n  <Url>{0}</Url>\n  <ConnectionString>{1}</ConnectionString>\n</ServerSettings>\n",
-        Url, ConnectionString), Encoding.UTF8);
+        "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ServerSettings>\n  <Url>{0}</Url>\n  <ConnectionString>{1}</ConnectionString>\n{2}</ServerSettings>\n",
+        Url, ConnectionString, extraSettings), Encoding.UTF8);
     }
 
     private void Start()

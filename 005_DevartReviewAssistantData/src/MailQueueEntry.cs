@@ -24,6 +24,10 @@ namespace Devart.ReviewAssistant.Data
 
     public Guid ReferenceId { get; set; }
 
+    // The failed attempts to send the mail (the queue keeps it), as the migration that made the table has them.
+    public virtual DateTime LastRetry { get; set; }
+    public virtual int NumberOfAttempts { get; set; }
+
     public virtual RowInfo RowInfo { get; set; }
   }
 }

@@ -1,6 +1,6 @@
 /*
  * The kinds of template TemplateRenderer fills, written from its callers: the mail templates its name switch
- * lists, and the JSON the help message (VersionMessage) writes.
+ * lists, the JSON the help message (VersionMessage) writes, and the mail's parts (EmailCreationHelper).
  */
 public enum FormatKind
 {
@@ -13,5 +13,14 @@ public enum FormatKind
   ReviewRejectedByModerator,
   ReviewResolved,
   ReviewCompleted,
-  Json
+  Json,
+
+  // The mail's parts as MailCreator names them (EmailType).
+  ReviewNotification,
+  CommentNotification,
+  Dummy,
+  DotSeparatorStyle,
+  Body,
+  Property,
+  KeyValue
 }

@@ -101,6 +101,20 @@ public static class TemplateRenderer
         return "ReviewCompleted";
       case FormatKind.Json:
         return "Json";
+      case FormatKind.ReviewNotification:
+        return "ReviewNotification";
+      case FormatKind.CommentNotification:
+        return "CommentNotification";
+      case FormatKind.Dummy:
+        return "Dummy";
+      case FormatKind.DotSeparatorStyle:
+        return "DotSeparatorStyle";
+      case FormatKind.Body:
+        return "Body";
+      case FormatKind.Property:
+        return "Property";
+      case FormatKind.KeyValue:
+        return "KeyValue";
       default:
         throw new InvalidOperationException("Unknown template");
     }

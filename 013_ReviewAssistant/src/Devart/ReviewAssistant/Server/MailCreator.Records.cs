@@ -1,6 +1,6 @@
 /*
- * The MailCreator members its callers (ReviewSender, CommentSender) and its other part name, written from them:
- * the three mail builders under the callers' names, and the cached user and project records the builders read.
+ * The MailCreator members its other part names, written from it: the cached user and project records the mail
+ * builders read.
  */
 using System;
 using System.Linq;
@@ -12,21 +12,6 @@ namespace Devart.ReviewAssistant.Server
 {
   public sealed partial class MailCreator
   {
-    internal MailQueueEntry CreateFor(ReviewOperationResult args, ReviewInfo review, ReviewInfo oldReview, Guid senderId, Guid recipientId)
-    {
-      return CreateReviewEmail(args, review, oldReview, senderId, recipientId);
-    }
-
-    internal MailQueueEntry CreateCommentMessage(NotificationEventType objectType, CommentNotificationLogEntry commentInfo, Guid senderId, Guid recipientId)
-    {
-      return CreateCommentEmail(objectType, commentInfo, senderId, recipientId);
-    }
-
-    internal MailQueueEntry CreateReplyMessage(NotificationEventType objectType, ReplyNotificationLogEntry reply, Guid senderId, Guid recipientId)
-    {
-      return CreateCommentReplyEmail(objectType, reply, senderId, recipientId);
-    }
-
     /// <summary>
     /// The user's name, e-mail and notification preferences; null for an unknown user.
     /// </summary>

@@ -34,7 +34,7 @@ namespace Devart.ReviewAssistant.Server
 				string url = ServerSettings.Instance.Url;
 				if (url.Contains("localhost")) {
 					try {
-						url = url.Replace("localhost", string.Concat("://", Dns.GetHostEntry("localhost").HostName));
+						url = url.Replace("://localhost", string.Concat("://", Dns.GetHostEntry("localhost").HostName));
 					}
 					catch (SocketException) { 
 					}
@@ -43,7 +43,7 @@ namespace Devart.ReviewAssistant.Server
 				if (index >= 0) {
 					url = url.Substring(index + 3);
 				}
-				serverUrl = "https://" + url;
+				serverUrl = "https://" + url.TrimEnd('/');
 			}
 			return serverUrl;
 		}
@@ -145,7 +145,7 @@ namespace Devart.ReviewAssistant.Server
 					info.Mail.Title = "Comment edited:";
 					break;
 				case NotificationEventType.CommentDelete:
-					info.Mail.Title = "New reply:";
+					info.Mail.Title = "Comment deleted:";
 					break;
 				default:
 					info.SetEmailType(EmailType.Dummy);
@@ -176,7 +176,7 @@ namespace Devart.ReviewAssistant.Server
 			}
 
 			if (!string.IsNullOrEmpty(relativePath)) {
-				builder.AppendLine(this.GetAnchorHtml("Attached file:", WebUtility.HtmlEncode(relativePath)));
+				builder.AppendLine(this.GetAnchorHtml("Attached file", WebUtility.HtmlEncode(relativePath)));
 			}
 
 			if (objectType == NotificationEventType.CommentEdit && commentInfo.Comment.Status != commentInfo.OldComment.Status) {
@@ -292,12 +292,12 @@ namespace Devart.ReviewAssistant.Server
 		}
 
 		private static string GetSubject(string projectName, string subjectIdentifier) {
-			return Truncate(string.Format("{0}review: {1}", Truncate(projectName, 128), subjectIdentifier), 256);
+			return Truncate(string.Format("{0} review: {1}", Truncate(projectName, 128), subjectIdentifier), 256);
 		}
 
 		private static void AppendStatusLines(string text, string oldText, StringBuilder builder) {
-			builder.AppendLine(string.Format("Old Status: {0}", WebUtility.HtmlEncode(text)));
-			builder.AppendLine(string.Format("New Status: {0}", WebUtility.HtmlEncode(oldText)));
+			builder.AppendLine(string.Format("Old Status: {0}", WebUtility.HtmlEncode(oldText)));
+			builder.AppendLine(string.Format("New Status: {0}", WebUtility.HtmlEncode(text)));
 		}
 
 		private string GetStatusLine(Models.Comment comment, Data.Comment oldComment) {

@@ -4,8 +4,8 @@
  * twice: NotifycationService (MailCreator) and NotificationArgs (ReviewSender) are ReviewOperationResult;
  * CommentNotificationInfo and CommentReplyNotificationInfo (MailCreator) are the comment and reply log entries.
  *
- * The mail's HTML templates are not in the repository: EmailCreationHelper renders no mail yet (the mail issue
- * writes them). The notification log adds recipients only when ServerSettings.MailServer is set.
+ * EmailCreationHelper fills the mail's HTML templates (Resources/MessageTemplates/<EmailType>.htm, embedded) through
+ * TemplateRenderer. The notification log adds recipients only when ServerSettings.MailServer is set.
  */
 using System;
 using System.Collections.Generic;
@@ -144,87 +144,6 @@ namespace Devart.ReviewAssistant.Server
       return eventType == NotificationEventType.ReplyAdded || eventType == NotificationEventType.ReplyUpdated
         || eventType == NotificationEventType.ReplyRemoved;
     }
-
-    public static bool IsCommentManagementEvent(this NotificationEventType eventType)
-    {
-      return IsCommentEvent(eventType);
-    }
-
-    public static bool IsReplyManagementEvent(this NotificationEventType eventType)
-    {
-      return IsReplyEvent(eventType);
-    }
-  }
-
-  internal sealed partial class NotificationLog
-  {
-    public void AddRecipients(NotificationEventType eventType, Guid projectId, Func<User, bool> predicate)
-    {
-      AddProjectMembersWithPredicate(eventType, projectId, predicate);
-    }
-
-    public void FillUsersBy(NotificationEventType eventType, Guid projectId, Func<User, bool> predicate)
-    {
-      AddProjectMembersWithPredicate(eventType, projectId, predicate);
-    }
-
-    public void AddRecipient(Guid userId, NotificationEventType eventType)
-    {
-      AddMemberForId(userId, eventType);
-    }
-
-    public void FillUserBy(Guid userId, NotificationEventType eventType)
-    {
-      AddMemberForId(userId, eventType);
-    }
-
-    public void AddRecipient(User recipient, NotificationEventType eventType)
-    {
-      AddMember(recipient, eventType);
-    }
-
-    public void SetSender(Guid currentUserId)
-    {
-      SetSkipAuthor(currentUserId);
-    }
-
-    public void RegisterNotificationParent(Guid currentUserId)
-    {
-      SetSkipAuthor(currentUserId);
-    }
-
-    public Guid[] GetRecipientIds()
-    {
-      return GetRecipients();
-    }
-
-    public Guid[] GetNotifiedUserIds()
-    {
-      return GetRecipients();
-    }
-  }
-
-  internal static partial class MailQueueService
-  {
-    public static void Start()
-    {
-      StartQueue();
-    }
-
-    public static void Stop()
-    {
-      StopQueue();
-    }
-
-    public static bool CheckTaskIsAlive()
-    {
-      return QueueRunning();
-    }
-
-    public static void EnsureTaskIsAlive()
-    {
-      StartQueue();
-    }
   }
 
   internal enum EmailType
@@ -293,11 +212,12 @@ namespace Devart.ReviewAssistant.Server
   internal static class EmailCreationHelper
   {
     /// <summary>
-    /// Fills the mail template of the type with the values. The templates are not in the repository yet.
+    /// Fills the mail template of the type (the embedded resource Resources/MessageTemplates/<type>.htm) with the values.
     /// </summary>
     public static string GetStyleContent(EmailType emailType, TemplateProperties values)
     {
-      throw new NotSupportedException("The mail template " + emailType + " is not in the repository.");
+      // FormatKind names the mail's templates as EmailType does.
+      return TemplateRenderer.RenderTemplate((FormatKind)Enum.Parse(typeof(FormatKind), emailType.ToString()), values);
     }
   }
 

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceProcess;
 using System.Threading;
@@ -16,7 +18,7 @@ using Devart.ReviewAssistant.Data;
 
 namespace Devart.ReviewAssistant.Server
 {
-  internal static partial class MailQueueService
+  internal static class MailQueueService
   {
     private static bool _certificateCallbackSet;
     private static volatile Thread _queueThread;
@@ -148,6 +150,7 @@ namespace Devart.ReviewAssistant.Server
 
       bool ok = true;
       List<MailQueueEntry> sentMails = new List<MailQueueEntry>();
+      List<MailQueueEntry> failedMails = new List<MailQueueEntry>();
       var mailingRecipients = mailQueue.GroupBy(t => t.RecipientId);
       foreach (var mailingRecipient in mailingRecipients)
       {
@@ -171,6 +174,7 @@ namespace Devart.ReviewAssistant.Server
             }
             else
             {
+              failedMails.Add(entry);
               break; //if couldn't send because temporary problems with destination server, sending other messages would be useless
             }
           }
@@ -183,6 +187,7 @@ namespace Devart.ReviewAssistant.Server
       }
 
       ok &= RemoveSentMails(sentMails, dateTimeNow);
+      ok &= CountFailedAttempts(failedMails, dateTimeNow);
       return ok;
     }
 
@@ -211,7 +216,8 @@ namespace Devart.ReviewAssistant.Server
       {
         return true;
       }
-      return sender is SmtpClient;
+      // Mono passes the SslStream of the SMTP connection, .NET the SmtpClient.
+      return sender is SmtpClient || sender is SslStream;
     }
 
     private static bool RemoveSentMails(List<MailQueueEntry> sentMails, DateTime dateTimeNow)
@@ -244,6 +250,37 @@ namespace Devart.ReviewAssistant.Server
           catch (Exception e)
           {
             ServiceUtils.HandleDbQueryException(modelContext, Resources.MailService_RemoveSentMailsError, e, dateTimeNow);
+            ok = false;
+          }
+        }
+      }
+      return ok;
+    }
+
+    // The mails kept in the queue after a failed attempt: each counts the attempt and its time.
+    private static bool CountFailedAttempts(List<MailQueueEntry> failedMails, DateTime dateTimeNow)
+    {
+      var ok = true;
+      if (failedMails.Count > 0)
+      {
+        using (var modelContext = ReviewAssistantContext.Create())
+        {
+          try
+          {
+            foreach (var failedMail in failedMails)
+            {
+              MailQueueEntry entry = modelContext.MailQueueEntries.Find(failedMail.Id);
+              if (entry != null)
+              {
+                entry.NumberOfAttempts++;
+                entry.LastRetry = dateTimeNow;
+              }
+            }
+            modelContext.SaveChanges();
+          }
+          catch (Exception e)
+          {
+            ServiceUtils.HandleDbQueryException(modelContext, Resources.Service_DbQueryError, e, dateTimeNow);
             ok = false;
           }
         }
@@ -302,7 +339,10 @@ namespace Devart.ReviewAssistant.Server
             }
             if ((e.StatusCode == SmtpStatusCode.MailboxBusy) ||
               (e.StatusCode == SmtpStatusCode.MailboxUnavailable) ||
-              (e.InnerException is IOException))
+              (e.InnerException is IOException) ||
+              // no connection (refused, unreachable) or a failed TLS handshake: the mail stays in the queue
+              (e.InnerException is SocketException) || (e.InnerException is WebException) ||
+              (e.InnerException is AuthenticationException))
             {
               return false;
             }

@@ -7,7 +7,7 @@ using SubscriptionNotificationRuleType = Devart.ReviewAssistant.Common.Notificat
 
 namespace Devart.ReviewAssistant.Server
 {
-  sealed partial class NotificationLog
+  sealed class NotificationLog
   {
     private readonly ReviewAssistantContext modelContext;
     private readonly HashSet<Guid> recipients = new HashSet<Guid>();

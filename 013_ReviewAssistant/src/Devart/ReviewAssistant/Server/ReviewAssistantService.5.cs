@@ -187,9 +187,9 @@ namespace Devart.ReviewAssistant.Server
       public OperationResult Handle()
       {
         OperationResult operationResult = this.Execute();
-        if (operationResult.IsOk && !MailQueueService.CheckTaskIsAlive())
+        if (operationResult.IsOk && !MailQueueService.QueueRunning())
         {
-          MailQueueService.EnsureTaskIsAlive();
+          MailQueueService.StartQueue();
         }
         return operationResult;
       }

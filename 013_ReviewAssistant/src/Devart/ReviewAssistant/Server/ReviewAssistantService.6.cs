@@ -204,48 +204,48 @@ namespace Devart.ReviewAssistant.Server
       {
         Guid projectId = (comment != null) ? comment.ProjectId : storedComment.ProjectId;
 
-        if (eventType.IsCommentManagementEvent())
+        if (eventType.IsCommentEvent())
         {
-          notificationLog.AddRecipients(eventType, projectId, u => u.NotificationPreferences.NotifyComments == NotificationLevel.EntireProject);
+          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyComments == NotificationLevel.EntireProject);
         }
-        else if (eventType.IsReplyManagementEvent())
+        else if (eventType.IsReplyEvent())
         {
-          notificationLog.AddRecipients(eventType, projectId, u => u.NotificationPreferences.NotifyReplies == NotificationLevel.EntireProject);
+          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyReplies == NotificationLevel.EntireProject);
         }
         if (comment != null)
         {
           if (comment.AssigneeId != null)
           {
-            notificationLog.AddRecipient(comment.AssigneeId.Value, eventType);
+            notificationLog.AddMemberForId(comment.AssigneeId.Value, eventType);
           }
-          notificationLog.AddRecipient(comment.AuthorId, eventType);
+          notificationLog.AddMemberForId(comment.AuthorId, eventType);
         }
         if (storedComment != null)
         {
           if (storedComment.AssigneeId != null)
           {
-            notificationLog.AddRecipient(storedComment.AssigneeId.Value, eventType);
+            notificationLog.AddMemberForId(storedComment.AssigneeId.Value, eventType);
           }
-          notificationLog.AddRecipient(storedComment.AuthorId, eventType);
+          notificationLog.AddMemberForId(storedComment.AuthorId, eventType);
         }
 
         if (storedReview != null)
         {
           if (storedReview.ModeratorId != null)
           {
-            notificationLog.AddRecipient(storedReview.ModeratorId.Value, eventType);
+            notificationLog.AddMemberForId(storedReview.ModeratorId.Value, eventType);
           }
           foreach (Data.ReviewAssignee assignee in storedReview.Assignees)
           {
-            notificationLog.AddRecipient(assignee.UserId, eventType);
+            notificationLog.AddMemberForId(assignee.UserId, eventType);
           }
           foreach (Data.Reviewer reviewer in storedReview.Reviewers)
           {
-            notificationLog.AddRecipient(reviewer.UserId, eventType);
+            notificationLog.AddMemberForId(reviewer.UserId, eventType);
           }
           foreach (Data.Watcher watcher in storedReview.Watchers)
           {
-            notificationLog.AddRecipient(watcher.UserId, eventType);
+            notificationLog.AddMemberForId(watcher.UserId, eventType);
           }
         }
       }

@@ -34,37 +34,37 @@ namespace Devart.ReviewAssistant.Server
             {
                 if (eventType == NotificationEventType.Created)
                 {
-                    notificationLog.FillUsersBy(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.All);
+                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.All);
                     if (bbp != null && bbp.IsAuthor && bbn.Reviewers.Length == 0)
-                        notificationLog.FillUsersBy(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.OnlyMe);
+                        notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.OnlyMe);
                 }
                 else
                 {
-                    notificationLog.FillUsersBy(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyOldReviews == NotificationLevel.All);
+                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyOldReviews == NotificationLevel.All);
                 }
                 if (currentReview.ModeratorId != null)
-                    notificationLog.FillUserBy(currentReview.ModeratorId.Value, eventType);
+                    notificationLog.AddMemberForId(currentReview.ModeratorId.Value, eventType);
                 if (newReviewInfo != null)
                 {
                     if (newReviewInfo.Assignees != null)
                         foreach (ReviewAssignee assignee in newReviewInfo.Assignees)
-                            notificationLog.FillUserBy(assignee.UserId, eventType);
+                            notificationLog.AddMemberForId(assignee.UserId, eventType);
                     if (newReviewInfo.Reviewers != null)
                         foreach (Reviewer reviwer in newReviewInfo.Reviewers)
-                            notificationLog.FillUserBy(reviwer.UserId, eventType);
+                            notificationLog.AddMemberForId(reviwer.UserId, eventType);
                     if (newReviewInfo.Watchers != null)
                         foreach (Watcher watcher in newReviewInfo.Watchers)
-                            notificationLog.FillUserBy(watcher.UserId, eventType);
+                            notificationLog.AddMemberForId(watcher.UserId, eventType);
                 }
                 if (bbn.Assignees != null)
                     foreach (ReviewAssignee assignee in bbn.Assignees)
-                        notificationLog.FillUserBy(assignee.UserId, eventType);
+                        notificationLog.AddMemberForId(assignee.UserId, eventType);
                 if (bbn.Reviewers != null)
                     foreach (Reviewer reviwer in bbn.Reviewers)
-                        notificationLog.FillUserBy(reviwer.UserId, eventType);
+                        notificationLog.AddMemberForId(reviwer.UserId, eventType);
                 if (bbn.Watchers != null)
                     foreach (Watcher watcher in bbn.Watchers)
-                        notificationLog.FillUserBy(watcher.UserId, eventType);
+                        notificationLog.AddMemberForId(watcher.UserId, eventType);
             }
 
             private bool IsModeratorOrReviewerOrAssignee(ReviewInfo previousReviewInfo, CurrentUser user)

@@ -238,7 +238,7 @@ namespace Devart.ReviewAssistant.Server
 
           NotificationArgs args = CollectNotificationArgs(currentData, bbn);
           
-          log.RegisterNotificationParent(userId);
+          log.SetSkipAuthor(userId);
           
           if (args.NeedToNotify())
           {
@@ -251,9 +251,9 @@ namespace Devart.ReviewAssistant.Server
 
             AddNotification(review, args.IsNewReview() ? null : currentData, log, args.GetUsers());
 
-            foreach (Guid notifiedUserId in log.GetNotifiedUserIds())
+            foreach (Guid notifiedUserId in log.GetRecipients())
             {
-              MailQueueEntry entry = mailCreator.CreateFor(args, bbn, currentData, userId, notifiedUserId);
+              MailQueueEntry entry = mailCreator.CreateReviewEmail(args, bbn, currentData, userId, notifiedUserId);
               entry.RowInfo = new RowInfo(bbo.GetCreateTimeStamp(), bbo.GetCreateTimeStamp(), bbo.GetModifyTimeStamp());
               newContext.MailQueueEntries.Add(entry);
             }

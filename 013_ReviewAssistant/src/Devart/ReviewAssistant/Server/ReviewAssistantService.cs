@@ -105,7 +105,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 
 				fServiceHost.Open();
-				MailQueueService.Start();
+				MailQueueService.StartQueue();
 			}
 			catch
 			{
@@ -120,7 +120,7 @@ namespace Devart.ReviewAssistant.Server
 				return;
 			fServiceHost.Close();
 			fServiceHost = null;
-			MailQueueService.Stop();
+			MailQueueService.StopQueue();
 		}
 
 		public Message Help()

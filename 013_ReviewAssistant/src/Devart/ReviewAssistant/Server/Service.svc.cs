@@ -289,7 +289,7 @@ namespace Devart.ReviewAssistant.Server
 				{
 					var mailCreator = new MailCreator(ctx);
 					var notificationLog = new NotificationLog(ctx);
-					notificationLog.SetSender(authorId);
+					notificationLog.SetSkipAuthor(authorId);
 
 					var eventType = NotificationEventType.CommentAdded;
 					var commentEntry = logEntry as CommentNotificationLogEntry;
@@ -310,7 +310,7 @@ namespace Devart.ReviewAssistant.Server
 									foreach (var reply in commentEntry.GetOldComment().Replies)
 									{
 										if (!reply.IsDeleted)
-											notificationLog.AddRecipient(reply.Author, eventType);
+											notificationLog.AddMember(reply.Author, eventType);
 									}
 							}
 						}
@@ -328,13 +328,13 @@ namespace Devart.ReviewAssistant.Server
 						CollectRecipients(null, replyEntry.GetComment(), notificationLog, eventType, replyEntry.GetReview());
 					}
 
-					foreach (var recipientId in notificationLog.GetRecipientIds())
+					foreach (var recipientId in notificationLog.GetRecipients())
 					{
 						MailQueueEntry mail = null;
 						if (commentEntry != null)
-							mail = mailCreator.CreateCommentMessage(eventType, commentEntry, authorId, recipientId);
+							mail = mailCreator.CreateCommentEmail(eventType, commentEntry, authorId, recipientId);
 						if (replyEntry != null)
-							mail = mailCreator.CreateReplyMessage(eventType, replyEntry, authorId, recipientId);
+							mail = mailCreator.CreateCommentReplyEmail(eventType, replyEntry, authorId, recipientId);
 						if (mail != null)
 						{
 							mail.RowInfo = new RowInfo(timestamp, timestamp, rowVersion);
