@@ -313,6 +313,8 @@ namespace Devart.ReviewAssistant.Contracts
                 SuggestedSolutionColumn = Columns.Add("SuggestedSolution", typeof(string));
                 FolderColumn = Columns.Add("Folder", typeof(string));
                 FileNameColumn = Columns.Add("FileName", typeof(string));
+                // The lines of the file the comment is on ("11" or "11-14", 1-based); the server fills it.
+                LinesColumn = Columns.Add("Lines", typeof(string));
             }
 
             public DataColumn IdColumn { get; private set; }
@@ -325,6 +327,7 @@ namespace Devart.ReviewAssistant.Contracts
             public DataColumn SuggestedSolutionColumn { get; private set; }
             public DataColumn FolderColumn { get; private set; }
             public DataColumn FileNameColumn { get; private set; }
+            public DataColumn LinesColumn { get; private set; }
 
             public CommentsRow NewCommentsRow()
             {
@@ -420,6 +423,12 @@ namespace Devart.ReviewAssistant.Contracts
             {
                 get { return GetString(this, table.FileNameColumn); }
                 set { SetString(this, table.FileNameColumn, value); }
+            }
+
+            public string Lines
+            {
+                get { return GetString(this, table.LinesColumn); }
+                set { SetString(this, table.LinesColumn, value); }
             }
         }
 

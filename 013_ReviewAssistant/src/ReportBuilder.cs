@@ -12,9 +12,10 @@ using System.Linq;
 using Devart.ReviewAssistant.Data;
 using Contracts = Devart.ReviewAssistant.Contracts;
 using Common = Devart.ReviewAssistant.Common;
+using Resources = Devart.ReviewAssistant.Server.ReportResources;
 
 
-internal sealed partial class ReportBuilder: ReportGenerator
+internal sealed partial class ReportBuilder: Devart.ReviewAssistant.Server.Reporter
 {
   /// <summary>
   /// Caches keyed by id; a null entry records that the id was not found, so it is not queried
@@ -153,7 +154,7 @@ internal sealed partial class ReportBuilder: ReportGenerator
     }
   }
 
-  protected override Contracts.ReportData BuildReportData()
+  protected override Contracts.ReportData GetReportData()
   {
     // A Project column is added only when more than one project is selected.
     bool additionalColumn = ProjectIds.Count > 1;
@@ -246,11 +247,11 @@ internal sealed partial class ReportBuilder: ReportGenerator
 
     foreach (Guid projectId in ProjectIds)
     {
-      // Reviews are filtered to the current project and to those neither completed nor deleted,
+      // Reviews are filtered to the current project and to those neither closed nor deleted,
       // with reviewers and assignees loaded in the same query.
       foreach (Review review in
         GetContext().Reviews.Include(r => r.Reviewers).Include(r => r.Assignees).
-        Where(r => (int)r.Status != (int)Common.ReviewStatus.Completed && !r.IsDeleted && r.ProjectId == projectId))
+        Where(r => (int)r.Status != (int)Common.ReviewStatus.Closed && !r.IsDeleted && r.ProjectId == projectId))
       {
         ReviewRecord reviewInfo = new ReviewRecord(review.NumericId, review.Title, review.ProjectId, review.ModeratorId);
         foreach (Reviewer reviewer in review.Reviewers)

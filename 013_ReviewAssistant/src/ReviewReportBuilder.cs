@@ -10,12 +10,13 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 
-internal sealed partial class ReviewReportBuilder : ReportGenerator
+internal sealed partial class ReviewReportBuilder : Devart.ReviewAssistant.Server.Reporter
 {
-	protected override ReportData BuildReportData()
+	protected override ReportData GetReportData()
 	{
 		ReportColumn[] columns =
 		{

@@ -73,15 +73,19 @@ namespace Devart.ReviewAssistant.Server
             };
             if (needReviewColumn)
             {
-                list.Insert(0, new ReportColumn(Resource.Review, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
+                list.Insert(0, new ReportColumn(Resource.Repository, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
             }
             if (needRepositoryColumn)
             {
-                list.Insert(0, new ReportColumn(Resource.Repository, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
+                list.Insert(0, new ReportColumn(Resources.Project, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
             }
             List<ReportRow> rows = new List<ReportRow>(0x3e8);
             foreach (KeyValuePair<Guid, List<RevisionData>> pair in dictionary)
             {
+                if (!this.repositories.ContainsKey(pair.Key))
+                {
+                    continue;
+                }
                 DateTime? minDate = null;
                 string[] revisionIds = Array.ConvertAll<RevisionData, string>(pair.Value.ToArray(), revision =>
                 {

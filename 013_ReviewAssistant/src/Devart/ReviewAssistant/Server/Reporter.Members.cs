@@ -1,10 +1,8 @@
 /*
  * The Reporter members its subclasses and the service call, written from those callers: the accessors under the
- * names the subclasses use, the login check, and the report bodies the repository does not hold.
- *
- * Only what compiles the service is here (the reports issue checks and completes the reports): three reports
- * have no body in the repository (Authors, UserStatus, CodeReviewDetails) and refuse to run until it writes them;
- * the helpers the other three call are written from their callers.
+ * names the subclasses use (the global-namespace report classes built on it use ReportGenerator's names), the
+ * refusal of a named project the caller may not report on, the per-user dictionary, and the helpers the reports
+ * call that the repository does not hold.
  */
 using System;
 using System.Collections.Generic;
@@ -59,9 +57,17 @@ namespace Devart.ReviewAssistant.Server
       return result;
     }
 
-    protected static ReportData NotWritten(ReportType reportType)
+    protected Dictionary<Guid, T> GetDictionary<T>(Func<Guid, string, T> factory)
     {
-      throw new NotSupportedException(string.Format("The report {0} has no body in the repository yet.", reportType));
+      return AddUserInfo(factory);
+    }
+
+    /// <summary>
+    /// A project named in the parameters that the caller may not report on (MakeReport answers AccessDenied).
+    /// </summary>
+    private bool IsProjectRefused()
+    {
+      return Parameters.ProjectId.HasValue && !ItemsId.Contains(Parameters.ProjectId.Value);
     }
   }
 
@@ -105,42 +111,6 @@ namespace Devart.ReviewAssistant.Server
     }
   }
 
-  internal sealed partial class ReviewStatusReporter
-  {
-    private const string NamesSeparator = ",";
-
-    private IList<Guid> _projectIds
-    {
-      get { return ItemsId; }
-    }
-
-    /// <summary>
-    /// The open reviews of the report's projects, by review id.
-    /// </summary>
-    private Dictionary<Guid, ReviewInfo> FillReview2Info()
-    {
-      IList<Guid> projectIds = _projectIds;
-      var result = new Dictionary<Guid, ReviewInfo>();
-      var reviews = Context.Reviews.Where(r => projectIds.Contains(r.ProjectId) && !r.IsDeleted && r.Status != ReviewStatus.Closed)
-        .Select(r => new
-        {
-          r.Id, r.NumericId, r.Title, r.ProjectId, r.ModeratorId, r.Status, r.RowInfo.Modified,
-          Reviewers = r.Reviewers.Select(x => x.UserId), Watchers = r.Watchers.Select(x => x.UserId), Assignees = r.Assignees.Select(x => x.UserId)
-        }).ToList();
-      foreach (var review in reviews)
-      {
-        var info = new ReviewInfo(review.NumericId, review.Title, review.ProjectId, review.ModeratorId, review.Status);
-        info.LastUpdateTime = review.Modified;
-        info.ReviewerIds.AddRange(review.Reviewers);
-        info.ObserverIds.AddRange(review.Watchers);
-        foreach (Guid assigneeId in review.Assignees)
-          info.TesterIds.Add(assigneeId);
-        result[review.Id] = info;
-      }
-      return result;
-    }
-  }
-
   internal sealed partial class CodeCoverageReporter
   {
     /// <summary>
@@ -152,43 +122,7 @@ namespace Devart.ReviewAssistant.Server
       if (reviewIds.Count == 0)
         return;
       foreach (var review in Context.Reviews.Where(r => reviewIds.Contains(r.Id)).Select(r => new { r.Id, r.Title, r.NumericId, r.ProjectId }).ToList())
-        reviewDetails[review.Id] = new ReviewDetails(review.Title, review.NumericId, review.ProjectId);
-    }
-  }
-
-  internal sealed partial class AuthorsReporter
-  {
-    protected override ReportData GetReportData()
-    {
-      return NotWritten(ReportType.AuthorsStatistics);
-    }
-  }
-
-  internal sealed partial class UserStatusReporter
-  {
-    protected override ReportData GetReportData()
-    {
-      return NotWritten(ReportType.UserStatus);
-    }
-  }
-
-  internal sealed partial class CodeReviewDetailsReporter
-  {
-    protected override ReportData GetReportData()
-    {
-      return NotWritten(ReportType.CodeReviewDetails);
-    }
-  }
-
-  /// <summary>
-  /// The typed data set of the Code Review Details report, as far as CodeReviewDetailsReporter uses it (the
-  /// reports issue writes the whole set, shared with the client's report view).
-  /// </summary>
-  internal sealed class CodeReviewDetailsReportDataSet
-  {
-    public sealed class RepositoriesRow
-    {
-      public string Revisions { get; set; }
+        reviewDetails[review.Id] = new ReviewDetails(TextHelper.GetPlainText(review.Title, true), review.NumericId, review.ProjectId);
     }
   }
 }

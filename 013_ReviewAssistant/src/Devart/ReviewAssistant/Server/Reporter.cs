@@ -107,6 +107,8 @@ namespace Devart.ReviewAssistant.Server
         else
         {
           reporter._senderInfo = senderInfo;
+          if (reporter.IsProjectRefused())
+            return new Assistant.OperationResult(Assistant.OperationResultStatus.AccessDenied, Resources.InsufficientRights, now);
           reportData = reporter.GetReportData();
 
           result = new Assistant.OperationResult(Assistant.OperationResultStatus.Success, now);
@@ -129,8 +131,8 @@ namespace Devart.ReviewAssistant.Server
       {
         case Assistant.ReportType.Reviewers: return new ReviewersReporter();
         case Assistant.ReportType.Authors: return new AuthorsReporter();
-        case Assistant.ReportType.UserStatus: return new UserStatusReporter();
-        case Assistant.ReportType.ReviewStatus: return new ReviewStatusReporter();
+        case Assistant.ReportType.UserStatus: return new ReviewReportBuilder();
+        case Assistant.ReportType.ReviewStatus: return new ReportBuilder();
         case Assistant.ReportType.CodeCoverage: return new CodeCoverageReporter();
         case Assistant.ReportType.CodeReviewDetails: return new CodeReviewDetailsReporter();
       }
