@@ -17,6 +17,12 @@ namespace Devart.ReviewAssistant
       get { return rootFolder; }
     }
 
+    // The dialog's tree lists the root folder (ChooseFilesDialog.xaml binds Items).
+    public IList<FolderTreeViewModel> Items
+    {
+      get { return new List<FolderTreeViewModel> { rootFolder }; }
+    }
+
     public IList<TreeNodeViewModelBase> AllFilesAndFolders
     {
       get {

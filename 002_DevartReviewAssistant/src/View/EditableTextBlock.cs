@@ -1,7 +1,7 @@
 /*
  * Written from its callers (ReviewControl's title and description, CommentControl's and
  * ReplyEditorControl's text): a text shown as a TextBlock (PopupTextControl) that turns into a
- * TextBox for editing while IsReadOnly is false. Text is the edited text (two-way).
+ * TextBox for editing while IsEditable is true. Text is the edited text (two-way).
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -15,9 +15,9 @@ namespace Devart.ReviewAssistant.View
             DependencyProperty.Register("Text", typeof(string), typeof(EditableTextBlock),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public static readonly DependencyProperty IsReadOnlyProperty =
-            DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(EditableTextBlock),
-                new FrameworkPropertyMetadata(true, OnIsReadOnlyChanged));
+        public static readonly DependencyProperty IsEditableProperty =
+            DependencyProperty.Register("IsEditable", typeof(bool), typeof(EditableTextBlock),
+                new FrameworkPropertyMetadata(false, OnIsEditableChanged));
 
         private readonly TextBox textBox;
         private readonly TextBlock textBlock;
@@ -42,10 +42,10 @@ namespace Devart.ReviewAssistant.View
             set { SetValue(TextProperty, value); }
         }
 
-        public bool IsReadOnly
+        public bool IsEditable
         {
-            get { return (bool)GetValue(IsReadOnlyProperty); }
-            set { SetValue(IsReadOnlyProperty, value); }
+            get { return (bool)GetValue(IsEditableProperty); }
+            set { SetValue(IsEditableProperty, value); }
         }
 
         public TextBox TextBox
@@ -58,12 +58,12 @@ namespace Devart.ReviewAssistant.View
             get { return textBlock; }
         }
 
-        private static void OnIsReadOnlyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnIsEditableChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var control = (EditableTextBlock)d;
-            bool isReadOnly = (bool)e.NewValue;
-            control.textBlock.Visibility = isReadOnly ? Visibility.Visible : Visibility.Collapsed;
-            control.textBox.Visibility = isReadOnly ? Visibility.Collapsed : Visibility.Visible;
+            bool isEditable = (bool)e.NewValue;
+            control.textBlock.Visibility = isEditable ? Visibility.Collapsed : Visibility.Visible;
+            control.textBox.Visibility = isEditable ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
