@@ -32,6 +32,7 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal(BadArgument, run.ExitCode);
       Assert.Contains("Unknown option: bogus", run.Error);
       Assert.Equal("users", run.OutputLines.Last());
+      Assert.Equal("projects", ApiRun.Start("projects", "-bogus").OutputLines.Last());
     }
 
     [Fact]
@@ -42,7 +43,7 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Contains("Unknown command.", command.Error);
       Assert.Contains("Usage:", command.Output);
 
-      var value = ApiRun.Start("comments", "-limit", "many");
+      var value = ApiRun.Start("reviews", "-limit", "many");
       Assert.Equal(BadArgument, value.ExitCode);
       Assert.Contains("'many'", value.Error);
 
@@ -52,7 +53,7 @@ namespace Devart.ReviewAssistant.Tests
 
       var none = ApiRun.Start();
       Assert.Equal(4, none.ExitCode);
-      Assert.Contains("  comments", none.Output);
+      Assert.Contains("  projects", none.Output);
       Assert.Contains("-password, -pw <value>", none.Output);
 
       var help = ApiRun.Start("-?");
@@ -102,15 +103,15 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
-    public void ReviewsListsProjectsFilteredByProjectAndVerbose()
+    public void ProjectsListsProjectsFilteredByProjectAndVerbose()
     {
-      var all = Api("reviews");
+      var all = Api("projects");
       Assert.True(all.ExitCode == ApiTests.Success, all.ToString());
       Assert.Equal("Projects", all.OutputLines[0]);
       Assert.Contains("    Name  " + seed.Project.Name, all.OutputLines);
       Assert.DoesNotContain("    Repositories", all.OutputLines);
 
-      var one = Api("reviews", "-pr", seed.Project.Name.ToLowerInvariant(), "-v");
+      var one = Api("projects", "-pr", seed.Project.Name.ToLowerInvariant(), "-v");
       Assert.True(one.ExitCode == ApiTests.Success, one.ToString());
       Assert.Equal(new[]
       {
@@ -137,18 +138,18 @@ namespace Devart.ReviewAssistant.Tests
         "        Role  " + ProjectRole.Member,
       }, one.OutputLines);
 
-      var byId = Api("reviews", "--project=" + seed.Project.Id);
+      var byId = Api("projects", "--project=" + seed.Project.Id);
       Assert.Equal(new[] { "Projects", "  Project", "    Id  " + seed.Project.Id, "    Name  " + seed.Project.Name }, byId.OutputLines);
 
-      var none = Api("reviews", "-pr", "no such project", "-v");
+      var none = Api("projects", "-pr", "no such project", "-v");
       Assert.Equal(new[] { "Projects" }, none.OutputLines);
     }
 
     [Fact]
-    public void CommentsListsReviewsThroughTheFilters()
+    public void ReviewsListsReviewsThroughTheFilters()
     {
       string project = seed.Project.Name;
-      var all = Api("comments", "-pr", project);
+      var all = Api("reviews", "-pr", project);
       Assert.True(all.ExitCode == ApiTests.Success, all.ToString());
       Assert.Equal("Reviews", all.OutputLines[0]);
       Assert.Equal(2, all.OutputLines.Count(l => l == "  Review"));
@@ -159,19 +160,19 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Contains("    Status  Pending", all.OutputLines);
       Assert.DoesNotContain("    Participants", all.OutputLines);
 
-      Assert.Equal(new[] { "Api second review" }, Titles(Api("comments", "-pr", project, "-t", "SECOND")));
-      Assert.Equal(new[] { "Api first review" }, Titles(Api("comments", "-pr", project, "-u", seed.John.Name, "-role", "Reviewer")));
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-u", seed.John.Name, "-role", "Author")));
-      Assert.Equal(2, Titles(Api("comments", "-pr", project, "-st", "Pending", "-cs", "1D", "-ms", "2h")).Length);
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-st", "Closed")));
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-ct", "2000-01-01")));
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-mt=1D")));
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-c", "no such comment")));
-      Assert.Empty(Titles(Api("comments", "-pr", project, "-r", "no-such-revision")));
-      Assert.Single(Titles(Api("comments", "-pr", project, "-limit", "1")));
-      Assert.Empty(Titles(Api("comments", "-pr", "no such project")));
+      Assert.Equal(new[] { "Api second review" }, Titles(Api("reviews", "-pr", project, "-t", "SECOND")));
+      Assert.Equal(new[] { "Api first review" }, Titles(Api("reviews", "-pr", project, "-u", seed.John.Name, "-role", "Reviewer")));
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-u", seed.John.Name, "-role", "Author")));
+      Assert.Equal(2, Titles(Api("reviews", "-pr", project, "-st", "Pending", "-cs", "1D", "-ms", "2h")).Length);
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-st", "Closed")));
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-ct", "2000-01-01")));
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-mt=1D")));
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-c", "no such comment")));
+      Assert.Empty(Titles(Api("reviews", "-pr", project, "-r", "no-such-revision")));
+      Assert.Single(Titles(Api("reviews", "-pr", project, "-limit", "1")));
+      Assert.Empty(Titles(Api("reviews", "-pr", "no such project")));
 
-      var verbose = Api("comments", "-pr", project, "-t", "first", "-v");
+      var verbose = Api("reviews", "-pr", project, "-t", "first", "-v");
       Assert.True(verbose.ExitCode == ApiTests.Success, verbose.ToString());
       string[] lines = verbose.OutputLines;
       int reviewer = Array.IndexOf(lines, "        Name  " + seed.John.FullName);
@@ -188,7 +189,7 @@ namespace Devart.ReviewAssistant.Tests
     [Fact]
     public void XmlOutputIsAnElementPerSectionAndField()
     {
-      var run = Api("comments", "-pr", seed.Project.Name, "-xml", "-utf8");
+      var run = Api("reviews", "-pr", seed.Project.Name, "-xml", "-utf8");
 
       Assert.True(run.ExitCode == ApiTests.Success, run.ToString());
       XElement root = XDocument.Parse(run.Output).Root;
@@ -209,9 +210,10 @@ namespace Devart.ReviewAssistant.Tests
       Assert.True(jane.ExitCode == ApiTests.Success, jane.ToString());
       Assert.Contains("    Name  " + seed.Jane.FullName, jane.OutputLines);
 
-      var badStatus = Api("comments", "-st", "Nonsense");
+      var badStatus = Api("reviews", "-st", "Nonsense");
       Assert.True(badStatus.ExitCode == ApiTests.BadArgument, badStatus.ToString());
       Assert.Contains("'Nonsense'", badStatus.Error);
+      Assert.Equal("reviews", badStatus.OutputLines.Last());
 
       var none = ApiRun.Start("users", "-s", "http://127.0.0.1:" + ApiSeed.ClosedPort() + "/ra/server/", "-l", ServerFixture.AdminLogin, "-pw", ServerFixture.AdminLogin);
       Assert.True(none.ExitCode == ApiTests.EndpointNotFound, none.ToString());

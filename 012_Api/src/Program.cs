@@ -88,8 +88,8 @@ internal sealed class Program
         switch (commandLine.ToUpperInvariant())
         {
             case "USERS": return new UsersCommandExecutor();
-            case "REVIEWS": return new ProjectsCommandExecutor();
-            case "COMMENTS": return new ReviewsCommandExecutor();
+            case "PROJECTS": return new ProjectsCommandExecutor();
+            case "REVIEWS": return new ReviewsCommandExecutor();
             default:
                 return null;
         }
