@@ -131,11 +131,11 @@ namespace Devart.ReviewAssistant.Tests
         "      User",
         "        Id  " + seed.Jane.Id,
         "        FullName  " + seed.Jane.FullName,
-        "        Role  " + ProjectRole.Owner,
+        "        Role  Owner",
         "      User",
         "        Id  " + seed.John.Id,
         "        FullName  " + seed.John.FullName,
-        "        Role  " + ProjectRole.Member,
+        "        Role  Member",
       }, one.OutputLines);
 
       var byId = Api("projects", "--project=" + seed.Project.Id);

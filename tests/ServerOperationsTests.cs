@@ -253,7 +253,7 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
-    public void AMemberWithoutTheRoleIsRefused()
+    public void AMemberWritesCommentsAndRepliesButMayNotChangeOthersAndAViewerIsRefused()
     {
       // Bob (a member) may not change another user, nor the project (that takes its owner or an administrator).
       User alice = new User { Id = scenario.Alice.Id, Name = scenario.Alice.Name, FullName = "Renamed by Bob", Password = scenario.Alice.Password };
@@ -265,11 +265,21 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal(OperationResultStatus.Error, project.Status);
       Assert.Contains("no rights over the specified project", project.Message);
 
-      // Nor send comments: a member's role is not one ProjectAccessHelper.CanModifyComments allows.
-      ReviewInfo review = SendNewReview("Refused comment", "r-member");
+      // The review's reviewer Bob (a member) comments and replies; Carol (a viewer) may not comment.
+      ReviewInfo review = SendNewReview("Member's comment", "r-member");
+      LoginInfo bob = scenario.Login(scenario.Bob);
       var comment = new Comment { Id = Guid.NewGuid(), ProjectId = scenario.ProjectId, ReviewId = review.Review.Id, AuthorId = scenario.Bob.Id, Text = "by Bob", NumericId = -1 };
       Dictionary<Guid, int> ids = null;
-      OperationResult comments = Call(s => s.SendComments(scenario.Login(scenario.Bob), new CommentsData { Comments = new[] { comment } }, out ids));
+      AssertOk(Call(s => s.SendComments(bob, new CommentsData { Comments = new[] { comment } }, out ids)));
+      var reply = new Reply { Id = Guid.NewGuid(), CommentId = comment.Id, AuthorId = scenario.Bob.Id, Text = "Bob's reply" };
+      AssertOk(Call(s => s.SendComments(bob, new CommentsData { Replies = new[] { reply } }, out ids)));
+      ReviewAssistantData data = null;
+      AssertOk(Call(s => s.GetData(bob, AllData(), out data)));
+      Assert.Equal("by Bob", data.CommentsData.Comments.Single(c => c.Id == comment.Id).Text);
+      Assert.Equal("Bob's reply", data.CommentsData.Replies.Single(r => r.Id == reply.Id).Text);
+
+      var viewerComment = new Comment { Id = Guid.NewGuid(), ProjectId = scenario.ProjectId, ReviewId = review.Review.Id, AuthorId = scenario.Carol.Id, Text = "by Carol", NumericId = -1 };
+      OperationResult comments = Call(s => s.SendComments(scenario.Login(scenario.Carol), new CommentsData { Comments = new[] { viewerComment } }, out ids));
       Assert.Equal(OperationResultStatus.ConstraintViolated, comments.Status);
       Assert.Contains("insufficient rights", comments.Message);
     }

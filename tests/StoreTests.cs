@@ -59,6 +59,9 @@ namespace Devart.ReviewAssistant.Tests
           Assert.NotNull(loadedProject);
           Assert.Equal("Store project A", loadedProject.Name);
           Assert.Equal(ProjectRole.Member, storage.Projects.GetProjectUserRole(project.Id, member.Id));
+          // Options, the project's members: the role picker offers the three roles.
+          var picker = new ProjectUserViewModel(loadedProject.Users.Single(u => u.UserId == member.Id));
+          Assert.Equal(new[] { ProjectRole.Viewer, ProjectRole.Member, ProjectRole.Owner }, picker.Roles.Select(r => r.Value).ToArray());
 
           Review loadedReview = storage.Reviews.GetItemById(review.Id);
           Assert.NotNull(loadedReview);

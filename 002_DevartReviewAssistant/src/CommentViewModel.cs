@@ -854,7 +854,7 @@ namespace Devart.ReviewAssistant
 			{
 				return roles;
 			}
-			if (Storage.Instance.Projects.GetProjectUserRole(Editable.ProjectId) == ProjectRole.None)
+			if (Storage.Instance.Projects.GetProjectUserRole(Editable.ProjectId) == ProjectRole.Viewer)
 			{
 				return roles;
 			}

@@ -148,7 +148,7 @@ namespace Devart.ReviewAssistant
         /// <returns>New instance of <see cref="ProjectUser"/>.</returns>
         private ProjectUser CreateProjectUser()
         {
-            return new ProjectUser { Id = GuidHelper.NewGuid(), Project = this.project, Role = ProjectRole.Observer };
+            return new ProjectUser { Id = GuidHelper.NewGuid(), Project = this.project, Role = ProjectRole.Viewer };
         }
 
         private void ProjectUser_Changed(object sender, EventArgs e)

@@ -53,7 +53,7 @@ namespace Devart.ReviewAssistant
                         foreach (Guid u in ug.Users)
                         {
                             var pu = project.Users.GetProjectUser(u);
-                            if (pu == null || pu.Role == ProjectRole.Unassigned)
+                            if (pu == null || pu.Role == ProjectRole.Viewer)
                             {
                                 allowed = false;
                                 break;

@@ -155,7 +155,7 @@ namespace Devart.ReviewAssistant
                         u =>
                         {
                             var projectRole = Storage.Instance.Projects.GetProjectUserRole(projectId, u.UserId);
-                            return projectRole != ProjectRole.None && !addedUsers.Contains(u.User);
+                            return projectRole != ProjectRole.Viewer && !addedUsers.Contains(u.User);
                         });
 
                     _allUsers.Filter = _parentContainer.GetUsersFilter();

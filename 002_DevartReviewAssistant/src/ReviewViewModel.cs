@@ -727,7 +727,7 @@ namespace Devart.ReviewAssistant
                 {
                     return false;
                 }
-                return Editable.Project.Users.Any(a => a.UserId == userId && a.Role != ProjectRole.NotMember);
+                return Editable.Project.Users.Any(a => a.UserId == userId && a.Role != ProjectRole.Viewer);
             }
         }
 
@@ -1051,7 +1051,7 @@ namespace Devart.ReviewAssistant
                     IEnumerable<Guid> currentReviewers = (from ProjectUser user in Editable.Project.Users
                                                           where user.User.IsDeleted == false &&
                                                                   user.IsDeleted == false &&
-                                                                  user.Role != ProjectRole.NotMember
+                                                                  user.Role != ProjectRole.Viewer
                                                           select user.User.Id);
 
                     if (currentReviewStatus == ReviewStatus.Completed && SimpleWorkflow)

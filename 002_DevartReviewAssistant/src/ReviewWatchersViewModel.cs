@@ -45,7 +45,7 @@ namespace Devart.ReviewAssistant
             foreach (var userId in watchers.Users)
             {
               var user = project.Users.GetProjectUser(userId);
-              if (user == null || user.Role == ProjectRole.None || !createIsAbleFunc(user.UserId))
+              if (user == null || user.Role == ProjectRole.Viewer || !createIsAbleFunc(user.UserId))
               {
                 isAble = false;
                 break;

@@ -206,7 +206,7 @@ namespace Devart.ReviewAssistant.Reports {
 
       foreach(Project p in Storage.Instance.Projects.Items) {
         if(Storage.Instance.Projects.GetProjectUserRole(p.Id) != null) {
-          if(Storage.Instance.Projects.GetProjectUserRole(p.Id).Value == ProjectRole.ProjectManager) {
+          if(Storage.Instance.Projects.GetProjectUserRole(p.Id).Value == ProjectRole.Owner) {
             projectsToDisplay.Add(p);
             if((defaultProject != null) && (p.Id == defaultProject.Id)) {
               preferredProject = p;

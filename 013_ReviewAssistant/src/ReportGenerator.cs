@@ -194,7 +194,7 @@ abstract class ReportGenerator
 
       if (UseRoleFilter())
       {
-        projectIds.RemoveAll(item => (m_securityInfo.GetProjectRole(item) != ProjectRole.Author));
+        projectIds.RemoveAll(item => (m_securityInfo.GetProjectRole(item) != ProjectRole.Owner));
       }
       else
       {

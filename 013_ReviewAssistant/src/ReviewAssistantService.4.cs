@@ -92,10 +92,10 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
 					var isReviewer = r.Reviewers.Count() == 0 && 
 					                 (!r.Assignees.Any(a => a.UserId == session.UserId) && 
 					                  (r.ModeratorId == null || r.ModeratorId != session.UserId)) && 
-					                 session.GetActualProjectRole(r.ProjectId) != ProjectRole.None;
+					                 session.GetActualProjectRole(r.ProjectId) != ProjectRole.Viewer;
 
 					var roles = ReviewHelpers.BuildReviewRoles(
-						session.GetActualProjectRole(r.ProjectId) == ProjectRole.Administrator,
+						session.GetActualProjectRole(r.ProjectId) == ProjectRole.Owner,
 
 						r.ModeratorId != null && r.ModeratorId == session.UserId, rstatus != null, // moderator, reviewer
 						r.Assignees.Any(x => x.UserId == session.UserId),

@@ -52,7 +52,7 @@ sealed partial class ReviewAssistantService : IReviewAssistantHelp, IReviewAssis
       // For state views, the second check tests the admin, author and assignee roles built for
       // this comment.
       if (isStateView) {
-        var roles = ReviewHelpers.BuildCommentRoles(session.GetProjectRole(cc.ProjectId) == ProjectRole.Admin,
+        var roles = ReviewHelpers.BuildCommentRoles(session.GetProjectRole(cc.ProjectId) == ProjectRole.Owner,
           cc.AuthorId == session.UserId,
           cc.AssigneeId.HasValue && cc.AssigneeId.Value == session.UserId, false);
         if (!Models.CommentFilters.IsCommentMatched(filter.FilterType, s, roles))

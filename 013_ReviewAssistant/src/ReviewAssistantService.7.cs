@@ -97,7 +97,7 @@ internal sealed partial class ReviewAssistantService : Contracts.IReviewAssistan
 													break;
 												}
 											}
-											bool isAdministrator = projectRole == Common.ProjectRole.Administrator;
+											bool isAdministrator = projectRole == Common.ProjectRole.Owner;
 											bool isModerator = review.ModeratorId == access.Target.UserId;
 											bool isAssignee = review.Assignees.Any(access.IsAssigneeOfReview);
 											bool isWatcher = review.Watchers.Any(access.IsWatchingReview);
@@ -153,7 +153,7 @@ internal sealed partial class ReviewAssistantService : Contracts.IReviewAssistan
 								// Because && binds tighter than ||, a comment with no review
 								// treats a project administrator as moderator; a comment in a
 								// review treats only the review's moderator that way.
-								bool isModerator = review == null && projectRole == Common.ProjectRole.Administrator ||
+								bool isModerator = review == null && projectRole == Common.ProjectRole.Owner ||
 									review != null && review.ModeratorId == access.Target.UserId;
 								bool isAssignee = commentProto.AssigneeId == access.Target.UserId ||
 									review != null && review.Assignees.Any(access.MatchesReviewAssignee);

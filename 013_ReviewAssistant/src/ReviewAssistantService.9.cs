@@ -87,7 +87,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 									break;
 								}
 							}
-							bool isProjectModerator = currentUser.GetProjectRole(review.ProjectId) == ProjectRole.Moderator;
+							bool isProjectModerator = currentUser.GetProjectRole(review.ProjectId) == ProjectRole.Owner;
 							Guid? moderatorId = review.ModeratorId;
 							Guid userId = currentUser.UserId;
 							bool isReviewModerator = moderatorId.HasValue && moderatorId.GetValueOrDefault() == userId;
@@ -129,7 +129,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 								this.GetReviewStatus2().CommentId = comment.Id;
 								if (flag)
 								{
-									bool isProjectModerator2 = currentUser.GetProjectRole(comment.ProjectId) == ProjectRole.Moderator;
+									bool isProjectModerator2 = currentUser.GetProjectRole(comment.ProjectId) == ProjectRole.Owner;
 									bool isAuthor2 = comment.AuthorId == currentUser.UserId;
 									Guid? assigneeId = comment.AssigneeId;
 									Guid userId = currentUser.UserId;
@@ -305,7 +305,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 			bool isAssignee = true;
 			bool isReviewer = true;
 			bool isAuthor = true;
-			bool isProjectModerator = access.GetProjectRole() == ProjectRole.Moderator;
+			bool isProjectModerator = access.GetProjectRole() == ProjectRole.Owner;
 			bool isWatcher = true;
 			bool canModifyRoles = false;
 			HashSet<Guid> hashSet = new HashSet<Guid>();

@@ -180,12 +180,12 @@ internal sealed partial class DatabaseSeeder
         _context.Repositories.Add(repository);
 
         var projectUsers = new List<Tuple<Guid, ProjectRole>>();
-        projectUsers.Add(Tuple.Create(projectAdminId, global::Devart.ReviewAssistant.Common.ProjectRole.ProjectAdministrator));
-        projectUsers.Add(Tuple.Create(_glebKotov, ProjectRole.ProjectAdministrator));
-        projectUsers.Add(Tuple.Create(_alexOrlov, ProjectRole.ReviewerAuthor));
-        projectUsers.Add(Tuple.Create(_borisLebedev, ProjectRole.ReviewerAuthor));
-        projectUsers.Add(Tuple.Create(_denisVolkov, ProjectRole.ReviewerAuthor));
-        projectUsers.Add(Tuple.Create(_egorZaitsev, ProjectRole.Reviewer));
+        projectUsers.Add(Tuple.Create(projectAdminId, global::Devart.ReviewAssistant.Common.ProjectRole.Owner));
+        projectUsers.Add(Tuple.Create(_glebKotov, ProjectRole.Owner));
+        projectUsers.Add(Tuple.Create(_alexOrlov, ProjectRole.Member));
+        projectUsers.Add(Tuple.Create(_borisLebedev, ProjectRole.Member));
+        projectUsers.Add(Tuple.Create(_denisVolkov, ProjectRole.Member));
+        projectUsers.Add(Tuple.Create(_egorZaitsev, ProjectRole.Member));
 
         foreach (var projectUserPair in projectUsers)
         {

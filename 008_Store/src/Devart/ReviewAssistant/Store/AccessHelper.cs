@@ -94,7 +94,7 @@ namespace Devart.ReviewAssistant.Store
                 }
 
             ProjectRole? projectRole = Storage.Instance.Projects.GetProjectUserRole(review.ProjectId);
-            if (projectRole == null || projectRole == ProjectRole.NotMember)
+            if (projectRole == null || projectRole == ProjectRole.Viewer)
                 return;
 
             if (IsOwner(review.ProjectId))

@@ -88,7 +88,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 							{
 								Id = GuidHelper.NewGuid(),
 								Project = importedProject,
-								Role = user.Id == Storage.Instance.CurrentUser.Id ? ProjectRole.ProjectAdministrator : ProjectRole.ProjectMember,
+								Role = user.Id == Storage.Instance.CurrentUser.Id ? ProjectRole.Owner : ProjectRole.Member,
 								User = user,
 							});
 				}

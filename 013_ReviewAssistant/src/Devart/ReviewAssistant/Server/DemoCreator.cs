@@ -119,12 +119,12 @@ namespace Devart.ReviewAssistant.Server
 			var repository = new Repository { Id = Guid.NewGuid(), RowInfo = GetNotModified(), DefaultWorkingDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), string.Format(@"{0}\Projects", ProductPaths.ConfigFolderName)), Project = project, Description = "Beatles Don't Have Vacation Project" };
 			_context.Repositories.Add(repository);
 			var demoUsersData = new List<Tuple<Guid, ProjectRole>>();
-			demoUsersData.Add(Tuple.Create(GuidHelper.FixedAdminId, ProjectRole.Administrator));
-			demoUsersData.Add(Tuple.Create(PaulId, ProjectRole.Administrator));
-			demoUsersData.Add(Tuple.Create(JohnId, ProjectRole.Developer));
-			demoUsersData.Add(Tuple.Create(GeorgeId, ProjectRole.Developer));
-			demoUsersData.Add(Tuple.Create(RingoId, ProjectRole.Developer));
-			demoUsersData.Add(Tuple.Create(NoDeleteId, ProjectRole.None));
+			demoUsersData.Add(Tuple.Create(GuidHelper.FixedAdminId, ProjectRole.Owner));
+			demoUsersData.Add(Tuple.Create(PaulId, ProjectRole.Owner));
+			demoUsersData.Add(Tuple.Create(JohnId, ProjectRole.Member));
+			demoUsersData.Add(Tuple.Create(GeorgeId, ProjectRole.Member));
+			demoUsersData.Add(Tuple.Create(RingoId, ProjectRole.Member));
+			demoUsersData.Add(Tuple.Create(NoDeleteId, ProjectRole.Viewer));
 			foreach (var userData in demoUsersData)
 			{
 				_context.ProjectUsers.Add(new ProjectUser { Id = Guid.NewGuid(), UserId = userData.Item1, Role = userData.Item2, ProjectId = ProjectId, RowInfo = Next() });

@@ -179,7 +179,7 @@ namespace Devart.ReviewAssistant.Server
 
     private bool IsNotProjectManager(Guid projectId)
     {
-      return _senderInfo.GetProjectRoleFor(projectId) != ProjectRole.Manager;
+      return _senderInfo.GetProjectRoleFor(projectId) != ProjectRole.Owner;
     }
     private bool HasNoProjectManagerRole(Guid projectId)
     {

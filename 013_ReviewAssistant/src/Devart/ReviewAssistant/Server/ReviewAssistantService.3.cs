@@ -73,11 +73,11 @@ namespace Devart.ReviewAssistant.Server
                   !review.Reviewers.Any()
                   && !review.Assignees.Any(ra => ra.UserId == subject.UserId)
                   && review.ModeratorId != subject.UserId
-                  && subject.GetProjectRole(review.ProjectId) != ProjectRole.None;
+                  && subject.GetProjectRole(review.ProjectId) != ProjectRole.Viewer;
 
                 var projectRole = subject.GetProjectRole(review.ProjectId);
                 
-                bool isReviewer = projectRole == ProjectRole.ReviewReader;
+                bool isReviewer = projectRole == ProjectRole.Owner;
                 bool isModerator = review.ModeratorId.HasValue && review.ModeratorId == subject.UserId;
                 bool isMemberOfResource = reviewerStatus.HasValue;
                 bool isAssignee = review.Assignees.Any(ra => ra.UserId == subject.UserId);

@@ -41,7 +41,7 @@ namespace Devart.ReviewAssistant.Server
 				{
 					if (roleFilter)
 					{
-						bool isReviewer = roleDefinition.GetProjectRole(comment.ProjectId) == Common.ProjectRole.Reviewer;
+						bool isReviewer = roleDefinition.GetProjectRole(comment.ProjectId) == Common.ProjectRole.Member;
 						bool isAuthor = comment.AuthorId == roleDefinition.CurrentUserId;
 						bool isAssignee = comment.AssigneeId != null && comment.AssigneeId == roleDefinition.CurrentUserId;
 						var currentRoles = ServiceUtils.GetCurrentRoles(isReviewer, isAuthor, isAssignee, false);

@@ -40,7 +40,7 @@ namespace Devart.ReviewAssistant.Server
 				bool any2 = true;
 				bool any3 = true;
 				bool any4 = true;
-                bool isProject = userRole.GetProjectRole() == ProjectRole.ProjectDeveloper;
+                bool isProject = userRole.GetProjectRole() == ProjectRole.Owner;
 				bool flag = true;
 				bool flag2 = false;
 				HashSet<Guid> hashSet = new HashSet<Guid>();

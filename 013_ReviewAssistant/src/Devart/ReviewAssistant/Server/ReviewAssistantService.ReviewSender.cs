@@ -153,7 +153,7 @@ namespace Devart.ReviewAssistant.Server
         if (bbn.Reviewers == null || bbn.Reviewers.Length == 0) return ReviewStatus.New;
 
         Guid[] ignoredReviewerIds = currentData.Project.ProjectMembers
-                                     .Where(m => m.IsRoleIn(ProjectRoleType.Observer))
+                                     .Where(m => m.IsRoleIn(ProjectRoleType.Viewer))
                                      .Select(m => m.UserId).ToArray();
 
         List<Guid> notIgnoredReviewerIds = bbn.Reviewers.Where(r => !ignoredReviewerIds.Contains(r.UserId)).Select(r => r.UserId).ToList();

@@ -78,7 +78,7 @@ namespace Devart.ReviewAssistant.Server {
               }
             }
 
-            bool isManager = actionBy.GetProjectRole(review.ProjectId) == ProjectRole.Manager;
+            bool isManager = actionBy.GetProjectRole(review.ProjectId) == ProjectRole.Owner;
 
             List<ReviewRole> roles = ServiceUtils.GetReviewRoles(isManager, review.ModeratorId == actionBy.Id, reviewerStatus.HasValue,
                 review.Assignees.Any(a => a.UserId == actionBy.Id), review.AuthorId == actionBy.Id,
@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Server {
             this.ReviewStatusData.CommentId = comment.Id;
 
             if (isStandaloneComment) {
-              bool isManager = actionBy.GetProjectRole(comment.ProjectId) == ProjectRole.Manager;
+              bool isManager = actionBy.GetProjectRole(comment.ProjectId) == ProjectRole.Owner;
               bool isAuthor = comment.AuthorId == actionBy.Id;
 
               List<CommentRole> commentRoles = ServiceUtils.GetCommentRoles(isManager, isAuthor, comment.AssigneeId == actionBy.Id, false);

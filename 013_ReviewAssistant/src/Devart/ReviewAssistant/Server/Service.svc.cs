@@ -75,7 +75,7 @@ namespace Devart.ReviewAssistant.Server
 										{
 											var anyReviewer = review.Reviewers.FirstOrDefault(x => x.UserId == accessChecker.CurrentUserId);
 
-											var isModerator = projectRole == ProjectRole.Moderator;
+											var isModerator = projectRole == ProjectRole.Owner;
 											var isReviewTeamMember = review.ModeratorId == accessChecker.CurrentUserId;
 											var isReviewAssignee = review.Assignees.Any(x => x.UserId == accessChecker.CurrentUserId);
 											var isReviewWatcher = review.Watchers.Any(x => x.UserId == accessChecker.CurrentUserId);
@@ -121,7 +121,7 @@ namespace Devart.ReviewAssistant.Server
 												Resources.TransferringCommentToAnotherReview, GetRequestTime());
 
 										var isEditor =
-											(review == null && projectRole == ProjectRole.Moderator) ||
+											(review == null && projectRole == ProjectRole.Owner) ||
 												(review != null && review.ModeratorId == accessChecker.CurrentUserId);
 
 										var isAssignee = comment.AssigneeId == accessChecker.CurrentUserId ||

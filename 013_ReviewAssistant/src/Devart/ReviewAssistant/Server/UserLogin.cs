@@ -61,12 +61,12 @@ namespace Devart.ReviewAssistant.Server
     }
 
     /// <summary>
-    /// The caller's role in the project; ProjectRole.None where he is no member.
+    /// The caller's role in the project; ProjectRole.Viewer where he is no member.
     /// </summary>
     public ProjectRole GetProjectRole(Guid projectId)
     {
       ProjectRole role;
-      return projectRoles.TryGetValue(projectId, out role) ? role : ProjectRole.None;
+      return projectRoles.TryGetValue(projectId, out role) ? role : ProjectRole.Viewer;
     }
 
     public ProjectRole GetUserProjectRole(Guid projectId)
@@ -86,7 +86,7 @@ namespace Devart.ReviewAssistant.Server
 
     public bool HasProjectManagerRoleFor(Guid projectId)
     {
-      return GetProjectRole(projectId) == ProjectRole.Manager;
+      return GetProjectRole(projectId) == ProjectRole.Owner;
     }
 
     /// <summary>
@@ -196,7 +196,7 @@ namespace Devart.ReviewAssistant.Server
 
     public bool IsManager()
     {
-      return projectRole == ProjectRole.Manager;
+      return projectRole == ProjectRole.Owner;
     }
   }
 
