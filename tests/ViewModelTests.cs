@@ -86,6 +86,28 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
+    public void ALinkToTheConnectedServerOpensThereAndOneToAnotherHostGoesToANewServer()
+    {
+      ConnectionOptions options = ReviewAssistantOptions.Instance.ConnectionOptions;
+      string serverUrl = options.ServerUrl;
+      try
+      {
+        options.ServerUrl = BindingHelper.DefaultUrl;
+        ReviewUriParser.Register();
+
+        // EnsureSameServer opens the review where it is when the link's server equals the client's.
+        var ownLink = new Uri(ReviewUriHandler.GetReviewUri(12, "P1"));
+        Assert.Equal(new Uri(options.ServerUrl), ReviewUriHandler.GetServerUri(ownLink, Uri.UriSchemeHttp).Uri);
+        var otherLink = new Uri(ownLink.AbsoluteUri.Replace("localhost", "other-host"));
+        Assert.NotEqual(new Uri(options.ServerUrl), ReviewUriHandler.GetServerUri(otherLink, Uri.UriSchemeHttp).Uri);
+      }
+      finally
+      {
+        options.ServerUrl = serverUrl;
+      }
+    }
+
+    [Fact]
     public void ReviewCommandsOfferTheWorkflowsTransitions()
     {
       var moderator = new List<ReviewRole> { ReviewRole.Moderator };

@@ -93,6 +93,18 @@ namespace Devart.ReviewAssistant
         }
 
 
+        /// <summary>
+        /// The server URL a link names, in the form of the client's server URL
+        /// (ProductResources.DefaultServerUrl): e.g. http://host:8765/ra/server/8765/ for
+        /// devartreview://host:8765/ra/Review?...
+        /// </summary>
+        public static UriBuilder GetServerUri(Uri reviewUri, string scheme)
+        {
+            return new UriBuilder(scheme, reviewUri.Host, reviewUri.Port,
+                string.Format(CultureInfo.InvariantCulture, "{0}/server/{1}/", reviewUri.ServiceName(), reviewUri.Port));
+        }
+
+
         private static bool EnsureSameServer(Uri reviewUri)
         {
             Uri currentServerUri = null;
@@ -109,7 +121,7 @@ namespace Devart.ReviewAssistant
             {
             }
 
-            var newServerUri = new UriBuilder(schemeToUse, reviewUri.Host, reviewUri.Port, reviewUri.ServiceName());
+            var newServerUri = GetServerUri(reviewUri, schemeToUse);
             if (Storage.Instance.IsEmpty || currentServerUri == null || !newServerUri.Uri.Equals(currentServerUri))
             {
                 if (NavigateToNewServer(newServerUri, useDefaultPort))

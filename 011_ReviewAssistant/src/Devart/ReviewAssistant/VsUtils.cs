@@ -28,7 +28,7 @@ namespace Devart.ReviewAssistant
           if (!string.IsNullOrEmpty(strA))
           {
             strA = Path.GetFileName(strA);
-            if (string.Equals(strA, ReservedStrings.DevEnvExeName, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(strA, ReservedStrings.DevEnvExeName, StringComparison.OrdinalIgnoreCase))
               flag = false;
           }
           VsUtils._isSupportedIDE = new bool?(flag);
