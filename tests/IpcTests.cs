@@ -19,10 +19,10 @@ namespace Devart.ReviewAssistant.Tests
       {
         if (IpcService.Instance.Listener == null)
         {
-          IpcService.Instance.InitializeListener(ListenerType.SingleInstance);
+          IpcService.Instance.InitializeListener(ListenerType.VisualStudio);
           IpcService.Instance.IpcCommandReceived += (sender, e) =>
           {
-            e.Result = IpcResult.Done;
+            e.Result = IpcResult.Success;
             foreach (IpcCommand command in e.Command.Commands)
               lastReceived = command;
           };
@@ -39,7 +39,7 @@ namespace Devart.ReviewAssistant.Tests
     {
       PipeIdentifier listener = StartListener();
       // The handler finds the client among the active listeners as GUI.
-      Assert.Contains(listener, IpcService.Instance.GetActiveListeners().FindAll(l => l.ListenerType == ListenerType.GUI));
+      Assert.Contains(listener, IpcService.Instance.GetActiveListeners().FindAll(l => l.ListenerType == ListenerType.VisualStudio));
       lastReceived = null;
       IpcResult result = IpcService.Instance.Send(listener, new IpcCommandContainer(command), 20000, true);
       Assert.Equal(IpcResult.Success, result);
@@ -65,7 +65,7 @@ namespace Devart.ReviewAssistant.Tests
     public void SendWithNoListenerGivesTheNoProcessResult()
     {
       // RassHandler maps IpcResult.Timeout and a TimeoutException from GetCommandHandler to ExitCode.NoProcess.
-      PipeIdentifier nobody = PipeIdentifier.Create("ReviewAssistant", ListenerType.GUI);
+      PipeIdentifier nobody = PipeIdentifier.Create("ReviewAssistant", ListenerType.VisualStudio);
       Assert.Equal(IpcResult.Timeout, IpcService.Instance.Send(nobody, new IpcCommandContainer(new IpcActivateCommand()), 1000, true));
       Assert.Throws<TimeoutException>(() => IpcService.Instance.GetCommandHandler(ListenerType.Standalone));
     }

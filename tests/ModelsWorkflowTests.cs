@@ -12,27 +12,27 @@ namespace Devart.ReviewAssistant.Tests
       var moderator = new[] { ReviewRole.Moderator };
       var reviewer = new[] { ReviewRole.Reviewer };
 
-      Assert.Equal(ReviewTransitionType.Close, ReviewWorkflow.GetTransition(moderator, ReviewStatus.Started, ReviewStatus.Closed).TransitionType);
+      Assert.Equal(ReviewTransitionType.Close, ReviewWorkflow.GetTransition(moderator, ReviewStatus.Pending, ReviewStatus.Closed).TransitionType);
       Assert.True(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Reopen, new[] { ReviewRole.Assignee }, ReviewStatus.Closed, null));
-      Assert.True(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed));
+      Assert.True(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Pending, ReviewerStatus.Pending));
 
       // A reviewer may not close a review, and a closed review can't be completed.
-      Assert.False(ReviewWorkflow.CanDoTransition(reviewer, ReviewStatus.Started, ReviewStatus.Closed));
-      Assert.False(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Closed, ReviewerStatus.NotReviewed));
+      Assert.False(ReviewWorkflow.CanDoTransition(reviewer, ReviewStatus.Pending, ReviewStatus.Closed));
+      Assert.False(ReviewWorkflow.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Closed, ReviewerStatus.Pending));
     }
 
     [Fact]
     public void CommentAndReviewFiltersMatchByStatusAndRole()
     {
       Assert.True(CommentFilters.IsCommentMatched(DataFilterType.MyToRework, CommentStatus.Open, new[] { CommentRole.Reviewer }));
-      Assert.False(CommentFilters.IsCommentMatched(DataFilterType.MyToRework, CommentStatus.Open, new[] { CommentRole.Author }));
-      Assert.True(CommentFilters.IsCommentMatched(DataFilterType.MyToSummarize, CommentStatus.Decided, new[] { CommentRole.Author }));
-      Assert.Equal(new[] { CommentStatus.Open, CommentStatus.Decided }, CommentFilters.GetStatuses(DataFilterType.MyReviews).ToArray());
+      Assert.False(CommentFilters.IsCommentMatched(DataFilterType.MyToRework, CommentStatus.Open, new[] { CommentRole.Creator }));
+      Assert.True(CommentFilters.IsCommentMatched(DataFilterType.MyToSummarize, CommentStatus.Fixed, new[] { CommentRole.Creator }));
+      Assert.Equal(new[] { CommentStatus.Open, CommentStatus.Fixed }, CommentFilters.GetStatuses(DataFilterType.MyReviews).ToArray());
 
       var reviewer = new[] { ReviewRole.Reviewer };
-      Assert.True(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Assigned, reviewer, ReviewerStatus.NotReviewed));
-      Assert.False(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Assigned, reviewer, ReviewerStatus.Reviewed));
-      Assert.Equal(DataFilterType.MyToRework, ReviewFilters.GetReviewFilterType(ReviewStatus.Rework, new[] { ReviewRole.Assignee }, null, true));
+      Assert.True(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Pending, reviewer, ReviewerStatus.Pending));
+      Assert.False(ReviewFilters.IsReviewMatched(DataFilterType.MyToReview, ReviewStatus.Pending, reviewer, ReviewerStatus.Accepted));
+      Assert.Equal(DataFilterType.MyToRework, ReviewFilters.GetReviewFilterType(ReviewStatus.ReworkNeeded, new[] { ReviewRole.Assignee }, null, true));
       Assert.Equal(new[] { ReviewStatus.Closed }, ReviewFilters.GetStatuses(DataFilterType.AllClosed).ToArray());
     }
   }

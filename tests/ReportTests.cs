@@ -60,7 +60,7 @@ namespace Devart.ReviewAssistant.Tests
           Repositories = new[]
           {
             NewRepository(MainRepositoryId, "main repository", new RepositoryInfo { Type = RepositoryType.Git, Host = "https://git.example.com/main" }),
-            NewRepository(DocsRepositoryId, "docs repository", new RepositoryInfo { Type = RepositoryType.Svn, Host = "https://svn.example.com/docs" })
+            NewRepository(DocsRepositoryId, "docs repository", new RepositoryInfo { Type = RepositoryType.SVN, Host = "https://svn.example.com/docs" })
           }
         };
         AssertOk(Call(server, s => s.SendHierarchy(server.AdminLoginInfo, new HierarchyData { Users = new[] { Alice, Bob, Carol }, Projects = new[] { project } })));

@@ -114,7 +114,8 @@ namespace Devart.ReviewAssistant.Tests
     /// <summary>
     /// The Code Review Details page report: the server's typed data set, sent as XML, read back into the same
     /// class (as PageDataViewer.GetCodeReviewDetailsReport does) and printed by CodeReviewDetailsReport with its
-    /// StartDate/EndDate parameters and the single-review filter that ReportsCore.ExportReview sets.
+    /// StartDate/EndDate parameters and the single-review filter that ReportsCore.ExportReview sets; an Open, a Fixed
+    /// and a Closed comment each print their status.
     /// </summary>
     [Fact]
     public void CodeReviewDetailsDataSetFillsThePageReport()
@@ -129,16 +130,9 @@ namespace Devart.ReviewAssistant.Tests
       revision.Author = "jane";
       revision.Comment = "Add cache";
       server.Revisions.AddRevisionsRow(revision);
-      var comment = server.Comments.NewCommentsRow();
-      comment.ReviewId = secondId;
-      comment.Author = "john";
-      comment.Text = "Evict old entries";
-      comment.CommentType = 0;
-      comment.CommentStatus = 0;
-      comment.HasSuggestedSolution = 0;
-      comment.Folder = "src";
-      comment.FileName = "Cache.cs";
-      server.Comments.AddCommentsRow(comment);
+      AddComment(server, secondId, "Evict old entries", 0);
+      AddComment(server, secondId, "Lock the cache", 1);
+      AddComment(server, secondId, "Rename the field", 2);
       var data = RoundTrip(new ReportData(server.GetXml()));
 
       var client = new CodeReviewDetailsReportDataSet();
@@ -146,7 +140,7 @@ namespace Devart.ReviewAssistant.Tests
         client.ReadXml(reader);
       Assert.Equal(2, client.Reviews.Rows.Count);
       Assert.Equal(secondId, ((CodeReviewDetailsReportDataSet.ReviewsRow)client.Reviews.Rows[1]).ReviewId);
-      Assert.Single(client.Reviews.Rows[1].GetChildRows("Comments"));
+      Assert.Equal(3, client.Reviews.Rows[1].GetChildRows("Comments").Length);
 
       var report = new CodeReviewDetailsReport();
       report.DataSource = client;
@@ -164,6 +158,8 @@ namespace Devart.ReviewAssistant.Tests
       Assert.DoesNotContain("Parser review", html);
       Assert.Contains("r42", html);
       Assert.Contains("Evict old entries", html);
+      Assert.Contains("Lock the cache", html);
+      Assert.Contains("Rename the field", html);
       Assert.Contains("Cache.cs", html);
       Assert.Contains(new DateTime(2024, 3, 31).ToShortDateString(), html);
     }
@@ -180,6 +176,20 @@ namespace Devart.ReviewAssistant.Tests
       review.Status = "Open";
       review.ProjectName = "Demo";
       dataSet.Reviews.AddReviewsRow(review);
+    }
+
+    private static void AddComment(CodeReviewDetailsReportDataSet dataSet, Guid reviewId, string text, int status)
+    {
+      var comment = dataSet.Comments.NewCommentsRow();
+      comment.ReviewId = reviewId;
+      comment.Author = "john";
+      comment.Text = text;
+      comment.CommentType = 0;
+      comment.CommentStatus = status;
+      comment.HasSuggestedSolution = 0;
+      comment.Folder = "src";
+      comment.FileName = "Cache.cs";
+      dataSet.Comments.AddCommentsRow(comment);
     }
 
     private static DataColumn[] CopyColumns(DataTable table)

@@ -103,7 +103,7 @@ namespace Devart.ReviewAssistant.Tests
           Commit2(work, () => Run(work, "hg", "mv", "r.txt", "s.txt"));
           Run(work, "hg", "addremove", "-q");
           Run(work, "hg", "commit", "-u", "bob <bob@example.org>", "-l", MessageFile(kind, SecondMessage));
-          info.Type = RepositoryType.Hg;
+          info.Type = RepositoryType.Mercurial;
           connection = new HgConnection(info, work);
           break;
 

@@ -93,29 +93,29 @@ namespace Devart.ReviewAssistant.Tests
       var author = new List<ReviewRole> { ReviewRole.Author };
 
       // An open review: the moderator may close it, nobody may reopen it.
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, moderator, ReviewStatus.Started, null, false));
-      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Reopen, moderator, ReviewStatus.Started, null, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, moderator, ReviewStatus.Pending, null, false));
+      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Reopen, moderator, ReviewStatus.Pending, null, false));
 
       // A reviewer who has not reviewed yet may complete, but not close or reopen for himself.
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.CompleteReview, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
-      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
-      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.InProgress, ReviewerStatus.Accepted, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.CompleteReview, reviewer, ReviewStatus.Pending, ReviewerStatus.Pending, false));
+      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, reviewer, ReviewStatus.Pending, ReviewerStatus.Pending, false));
+      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.Pending, ReviewerStatus.Pending, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.ReworkNeeded, ReviewerStatus.Accepted, false));
 
       // The author reopens a closed review and answers a review that requires a response.
       Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Reopen, author, ReviewStatus.Closed, null, false));
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenRequireResponse, author, ReviewStatus.RequiredResponse, ReviewerStatus.ResponseRequired, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenRequireResponse, author, ReviewStatus.ResponseRequired, ReviewerStatus.ResponseRequired, false));
 
       // Closing a completed review is the author's only in the simple workflow.
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, author, ReviewStatus.Completed, null, true));
-      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, author, ReviewStatus.Completed, null, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, author, ReviewStatus.Accepted, null, true));
+      Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, author, ReviewStatus.Accepted, null, false));
     }
 
     [Fact]
     public void CommentStatusCommandsOfferTheWorkflowsTransitions()
     {
       var assignee = new List<CommentRole> { CommentRole.Assignee };
-      var author = new List<CommentRole> { CommentRole.Author };
+      var author = new List<CommentRole> { CommentRole.Creator };
       var reviewer = new List<CommentRole> { CommentRole.Reviewer };
 
       // Finish (the "fixed" command): the assignee, from Open only.

@@ -40,7 +40,7 @@ namespace Devart.ReviewAssistant
 					if (MessageWindow.ShowPromptYesNo(Strings.ReviewStatusOpenComment))
 					{
 						var newReview = ChangeContexts.Reviews.EditItem(review);
-						newReview.Status = ReviewStatus.Open;
+						newReview.Status = ReviewStatus.Pending;
 						var operationResult = ChangeContexts.Reviews.CommitItem(newReview);
 						if (operationResult.IsError)
 						{
@@ -53,9 +53,9 @@ namespace Devart.ReviewAssistant
 				}
 			}
 
-			var commentType = CommentType.UsualComment;
+			var commentType = CommentType.Comment;
 			if (review != null && !CommentViewModel.TryGetRecentCommentType(review.Id, out commentType))
-				commentType = CommentType.UsualComment;
+				commentType = CommentType.Comment;
 
 			return new Comment
 				{

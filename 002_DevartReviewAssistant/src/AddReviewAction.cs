@@ -34,7 +34,7 @@ namespace Devart.ReviewAssistant
 					Id = GuidHelper.NewGuid(),
 					Project = currentProject,
 					Author = currentUser,
-					Status = ReviewStatus.Open
+					Status = ReviewStatus.Pending
 				};
 			if (!currentProject.SimpleWorkflow)
 				review.Moderator = currentUser;

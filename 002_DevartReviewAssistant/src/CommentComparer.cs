@@ -19,9 +19,9 @@ namespace Devart.ReviewAssistant
       int result = base.Compare(x, y);
       if (result != 0) return result;
 
-      result = (x.Status == CommentStatus.Resolved).CompareTo(y.Status == CommentStatus.Resolved);
+      result = (x.Status == CommentStatus.Closed).CompareTo(y.Status == CommentStatus.Closed);
       if (result == 0) {
-        result = (x.Status == CommentStatus.WontFix).CompareTo(y.Status == CommentStatus.WontFix);
+        result = (x.Status == CommentStatus.Fixed).CompareTo(y.Status == CommentStatus.Fixed);
       }
       if (result == 0) {
         result = x.RowInfo.Created.CompareTo(y.RowInfo.Created);

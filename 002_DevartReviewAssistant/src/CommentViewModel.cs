@@ -55,7 +55,7 @@ namespace Devart.ReviewAssistant
 			_statusCommands = new Dictionary<CommentStatus, ICommand>();
 			_statusCanExecuteDelegates = new Dictionary<CommentStatus, Func<bool>>();
 			InitStatusCommand(CommentStatus.Open, () => this.CanReopen);
-			InitStatusCommand(CommentStatus.Verified, () => this.CanFinish);
+			InitStatusCommand(CommentStatus.Fixed, () => this.CanFinish);
 			InitStatusCommand(CommentStatus.Closed, () => this.CanClose);
 			_allowExpandedChangeHandling = true;
 		}
@@ -107,7 +107,7 @@ namespace Devart.ReviewAssistant
 
 		public bool CanPerformReviewOperation
 		{
-			get { return CanNavigateToEditor && Editable.Repository != null && Editable.Repository.Info.Type != RepositoryType.Local; }
+			get { return CanNavigateToEditor && Editable.Repository != null && Editable.Repository.Info.Type != RepositoryType.None; }
 		}
 
 		public string Text
@@ -210,7 +210,7 @@ namespace Devart.ReviewAssistant
 			get
 			{
 				List<EnumDescription<CommentType>> list = new List<EnumDescription<CommentType>>();
-				foreach (CommentType ct in new[] { CommentType.Defect, CommentType.Suggestion, CommentType.Improvement, CommentType.Question })
+				foreach (CommentType ct in new[] { CommentType.Defect, CommentType.Comment, CommentType.Recommendation, CommentType.Question })
 				{
 					list.Add(EnumDescription.FromValue(ct));
 				}
@@ -358,7 +358,7 @@ namespace Devart.ReviewAssistant
 								type == DiffToolOptions.ComparerType.Internal
 								&& vsVersion > 10;
 							RepositoryType repType = Editable.Repository.Info.Type;
-							if (!string.IsNullOrEmpty(Revision) && useVs201x && repType != RepositoryType.Local)
+							if (!string.IsNullOrEmpty(Revision) && useVs201x && repType != RepositoryType.None)
 							{
 								ActionsManager.Get<OpenRemovedFileAction>().Execute(this);
 							}
@@ -425,7 +425,7 @@ namespace Devart.ReviewAssistant
 
 		public ICommand FinishCommand
 		{
-			get { return _statusCommands[CommentStatus.Verified]; }
+			get { return _statusCommands[CommentStatus.Fixed]; }
 		}
 
 		public ICommand CloseCommand
@@ -496,7 +496,7 @@ namespace Devart.ReviewAssistant
 		{
 			get
 			{
-				return TypeValue == CommentType.Defect || TypeValue == CommentType.Improvement
+				return TypeValue == CommentType.Defect || TypeValue == CommentType.Recommendation
 					? Strings.FinishDefect
 					: Strings.FinishNonDefect;
 			}
@@ -506,7 +506,7 @@ namespace Devart.ReviewAssistant
 		{
 			get
 			{
-				return TypeValue == CommentType.Defect || TypeValue == CommentType.Improvement
+				return TypeValue == CommentType.Defect || TypeValue == CommentType.Recommendation
 					? Strings.DefectFixedTag
 					: Strings.NonDefectFixedTag;
 			}
@@ -860,13 +860,13 @@ namespace Devart.ReviewAssistant
 			}
 			if (Editable.AuthorId == currentUser.Id)
 			{
-				roles.Add(CommentRole.Author);
+				roles.Add(CommentRole.Creator);
 			}
 			if(this.Editable.Review == null)
 			{
 				if (AccessHelper.IsOwner(Editable.ProjectId))
 				{
-					roles.Add(CommentRole.Administrator);
+					roles.Add(CommentRole.Moderator);
 				}
 
 				if(Editable.AssigneeId == currentUser.Id)
@@ -878,7 +878,7 @@ namespace Devart.ReviewAssistant
 			{
 				if (Editable.Review.ModeratorId == currentUser.Id)
 				{
-					roles.Add(CommentRole.Administrator);
+					roles.Add(CommentRole.Moderator);
 				}
 				if (Editable.Review.Assignees.Any(a => a.UserId == currentUser.Id))
 				{

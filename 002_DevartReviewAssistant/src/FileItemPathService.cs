@@ -218,7 +218,7 @@ namespace Devart.ReviewAssistant
                 return false;
             switch (repository.Info.Type)
             {
-                case RepositoryType.RemoteVss:
+                case RepositoryType.SVN:
                     string remoteDirectory = repository.Info.Host;
                     if (remoteDirectory.Length > 0 && remoteDirectory[remoteDirectory.Length - 1] != '/')
                         remoteDirectory += '/';
@@ -234,7 +234,7 @@ namespace Devart.ReviewAssistant
                     }
                     break;
 
-                case RepositoryType.LocalSvn:
+                case RepositoryType.TFS:
                     // VSS can return a remote project name in the format:
                     // "\<RemoteVssRepository.WorkingDirectory folder name>\remaining\path"
                     // In this case, we construct a relative path as we would for a file in a working directory.
@@ -257,7 +257,7 @@ namespace Devart.ReviewAssistant
                     }
                     break;
 
-                case RepositoryType.Remote:
+                case RepositoryType.Perforce:
                     // CVS can return a remote project name in the format:
                     // "RemoteDirectory/remaining/path"
                     // In this case, we construct a relative path as we would for a file in a working directory.
@@ -271,7 +271,7 @@ namespace Devart.ReviewAssistant
                     }
                     break;
 
-                default: // RepositoryType.LocalVss
+                default: // RepositoryType.None
                     if (PathHelper.IsPathInDirectory(path, repository.WorkingDirectory))
                     {
                         relativePath = PathHelper.GetRelativePath(repository.WorkingDirectory, path);

@@ -193,7 +193,7 @@ namespace Devart.ReviewAssistant
                         if (parameter is FileItemReviewOperation)
                             fileItemReviewOperation = (FileItemReviewOperation)parameter;
 
-                        if (this.ReviewRepositoryViewModel.Editable.Repository.Info.Type == RepositoryType.LocalVss)
+                        if (this.ReviewRepositoryViewModel.Editable.Repository.Info.Type == RepositoryType.None)
                             fileItemReviewOperation = FileItemReviewOperation.OpenWorkingCopy;
 
                         FileItemOpenAction action = GetOperationAction(fileItemReviewOperation);
@@ -306,7 +306,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                return ReviewRepository != null && ReviewRepository.Repository != null && ReviewRepository.Repository.Info.Type != RepositoryType.LocalVss;
+                return ReviewRepository != null && ReviewRepository.Repository != null && ReviewRepository.Repository.Info.Type != RepositoryType.None;
             }
         }
         #endregion
@@ -375,7 +375,7 @@ namespace Devart.ReviewAssistant
             FileItemViewModel oldVersionViewModel = null;
             if (fileItemViewModels.Count == 2)
             {
-                oldVersionViewModel = fileItemViewModels.Find(fileItemViewModel => fileItemViewModel.ChangeType == FileItemOperation.Deleted);
+                oldVersionViewModel = fileItemViewModels.Find(fileItemViewModel => fileItemViewModel.ChangeType == FileItemOperation.Removed);
                 if (oldVersionViewModel == null)
                     oldVersionViewModel = fileItemViewModels.Find(fileItemViewModel => fileItemViewModel.ChangeType == FileItemOperation.Modified);
                 newVersionViewModel = fileItemViewModels.Find(fileItemViewModel => fileItemViewModel.ChangeType == FileItemOperation.Added);

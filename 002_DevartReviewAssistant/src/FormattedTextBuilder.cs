@@ -20,7 +20,7 @@ namespace Devart.ReviewAssistant
       List<FormattedTextStyles> styles = TextHelper.GetCharStyles(text);
       List<char> chars = new List<char>(text.ToCharArray());
       for (int i = styles.Count - 1; i >= 0; --i)
-        if (styles[i] == FormattedTextStyles.Tag)
+        if (styles[i] == FormattedTextStyles.Ignore)
         {
           styles.RemoveAt(i);
           chars.RemoveAt(i);
@@ -34,11 +34,11 @@ namespace Devart.ReviewAssistant
 
         for (int pos = 1; pos < styles.Count + 1; ++pos)
         {
-          FormattedTextStyles currentStyle = pos < styles.Count ? styles[pos] : FormattedTextStyles.Tag;
+          FormattedTextStyles currentStyle = pos < styles.Count ? styles[pos] : FormattedTextStyles.Ignore;
           if (currentStyle != lastStyle)
           {
             Run run = new Run(text.Substring(lastStyleIndex, pos - lastStyleIndex));
-            if (lastStyle == FormattedTextStyles.HyperLink)
+            if (lastStyle == FormattedTextStyles.Hyperlink)
             {
               try
               {

@@ -97,7 +97,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                if (Entity.Info.Type == RepositoryType.Git || Entity.Info.Type == RepositoryType.Cvs)
+                if (Entity.Info.Type == RepositoryType.Git || Entity.Info.Type == RepositoryType.Perforce)
                     return StringResolver.GetString(1489254935);
                 else
                     return StringResolver.GetString(1489254963);
@@ -108,9 +108,9 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                if (Entity.Info.Type == RepositoryType.Git || Entity.Info.Type == RepositoryType.Cvs)
+                if (Entity.Info.Type == RepositoryType.Git || Entity.Info.Type == RepositoryType.Perforce)
                     return StringResolver.GetString(1489255000);
-                if (Entity.Info.Type == RepositoryType.Clearcase)
+                if (Entity.Info.Type == RepositoryType.None)
                     return StringResolver.GetString(1489241595);
                 return StringResolver.GetString(1489241399);
             }
@@ -155,12 +155,12 @@ namespace Devart.ReviewAssistant
                 if (!IsReadonly)
                 {
                     foreach (RepositoryType type in new RepositoryType[] {
-                        RepositoryType.Svn,
-                        RepositoryType.Tfs,
+                        RepositoryType.SVN,
+                        RepositoryType.TFS,
                         RepositoryType.Git,
-                        RepositoryType.Cvs,
-                        RepositoryType.CSVN,
-                        RepositoryType.Clearcase })
+                        RepositoryType.Perforce,
+                        RepositoryType.Mercurial,
+                        RepositoryType.None })
                     {
                         result.Add(EnumDescription.FromValue(type));
                     }
@@ -257,7 +257,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                if (Entity.Info.Type == RepositoryType.CSVN)
+                if (Entity.Info.Type == RepositoryType.Mercurial)
                     return StringResolver.GetString(1489241133);
                 else
                     return StringResolver.GetString(1489241154);
@@ -268,7 +268,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                if (Entity.Info.Type == RepositoryType.CSVN)
+                if (Entity.Info.Type == RepositoryType.Mercurial)
                     return StringResolver.GetString(1489242008);
                 else
                     return StringResolver.GetString(1489242045);

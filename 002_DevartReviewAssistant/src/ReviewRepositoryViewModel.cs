@@ -193,12 +193,12 @@ namespace Devart.ReviewAssistant
 
         public bool CanAddRevisions
         {
-            get { return Review.CanModifyFileItems && ShowAdd && Review.Status != ReviewStatus.ReadyForArchive; }
+            get { return Review.CanModifyFileItems && ShowAdd && Review.Status != ReviewStatus.Closed; }
         }
         
         public bool CanEditRevisionsRange
         {
-            get { return Review.CanModifyFileItems && ShowEditRevisionsRange && Review.Status != ReviewStatus.ReadyForArchive; }
+            get { return Review.CanModifyFileItems && ShowEditRevisionsRange && Review.Status != ReviewStatus.Closed; }
         }
         
         public bool CanDeleteFile
@@ -436,7 +436,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                return Editable.Repository != null && this.RepositoryType != RepositoryType.Local && !Review.IsNew;
+                return Editable.Repository != null && this.RepositoryType != RepositoryType.None && !Review.IsNew;
             }
         }
 
@@ -444,7 +444,7 @@ namespace Devart.ReviewAssistant
         {
             get
             {
-                return Editable.Repository != null && this.RepositoryType != RepositoryType.Local && !Editable.AllowFileAdd;
+                return Editable.Repository != null && this.RepositoryType != RepositoryType.None && !Editable.AllowFileAdd;
             }
         }
 
@@ -792,7 +792,7 @@ namespace Devart.ReviewAssistant
             filesDialog = DialogHelper.PerformWithWaitCursor(() => 
             {
                 IFileProvider fileProvider = null;
-                if (this.RepositoryType == RepositoryType.Local)
+                if (this.RepositoryType == RepositoryType.None)
                 {
                     fileProvider = new LocalFileProvider(Editable.Repository.WorkingDirectory);
                 }
@@ -823,7 +823,7 @@ namespace Devart.ReviewAssistant
                 {
                     return false;
                 }
-                if (addRevisions && this.RepositoryType != RepositoryType.Local)
+                if (addRevisions && this.RepositoryType != RepositoryType.None)
                 {
                     using (var connection = VCConnectionFactory.CreateConnection(Editable.Repository))
                     {
@@ -856,7 +856,7 @@ namespace Devart.ReviewAssistant
                     {
                         Id = GuidHelper.NewGuid(),
                         ReviewEdition = EndEdition,
-                        Operation = FileItemOperation.Add,
+                        Operation = FileItemOperation.Added,
                         RelativePath = file,
                         RowInfo = RowInfo.Now
                     });
@@ -978,10 +978,10 @@ namespace Devart.ReviewAssistant
                     // Apply button pressed on ChooseRevisionsDialog
                     parameters.OnApply = (changeSet) =>
                     {
-                        if (this.RepositoryType == RepositoryType.TFSGit)
+                        if (this.RepositoryType == RepositoryType.TFS)
                         {
                             string workItemTfsRepostioryUrl = Editable.Repository.Info.Host;
-                            var tfsGitRepositoryList = Editable.Review.Project.Repositories.Where(x => !x.IsDeleted && x.Info.Type == RepositoryType.TFSGit && x.Info.Host.Equals(workItemTfsRepostioryUrl, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                            var tfsGitRepositoryList = Editable.Review.Project.Repositories.Where(x => !x.IsDeleted && x.Info.Type == RepositoryType.TFS && x.Info.Host.Equals(workItemTfsRepostioryUrl, StringComparison.InvariantCultureIgnoreCase)).ToList();
                             var tfsGitChangeSetList = changeSet.SplitByRepositories(this.Editable.RepositoryId, tfsGitRepositoryList);
 
                             if (tfsGitChangeSetList.Count > 1 || !tfsGitChangeSetList.ContainsKey(this.Editable.RepositoryId))
@@ -1451,7 +1451,7 @@ namespace Devart.ReviewAssistant
             this.ticksToolTips = null;
             this.ExpandReview();
 
-            if (this.RepositoryType == RepositoryType.TFSGit)
+            if (this.RepositoryType == RepositoryType.TFS)
             {
                 this.Review.WorkItems.RefreshWorkItems();
                 this.Review.WorkItems.ShowRelatedWorkItems = true;

@@ -1036,14 +1036,14 @@ namespace Devart.ReviewAssistant
 
                 if (Editable.Status != currentReviewStatus)
                 {
-                    if (currentReviewStatus == ReviewStatus.Requested && forceApply &&
-                        Editable.Status == ReviewStatus.RequireResponse && !GetLogin())
+                    if (currentReviewStatus == ReviewStatus.Pending && forceApply &&
+                        Editable.Status == ReviewStatus.ResponseRequired && !GetLogin())
                         return;
 
                     if (currentReviewStatus == ReviewStatus.Closed)
                     {
                         if (Editable.ModeratorId == userId && currentReviewer != null)
-                            currentReviewer.Status = ReviewerStatus.AccordedOrClosed;
+                            currentReviewer.Status = ReviewerStatus.Accepted;
                         if (!PromtForComplete())
                             return;
                     }
@@ -1054,10 +1054,10 @@ namespace Devart.ReviewAssistant
                                                                   user.Role != ProjectRole.NotMember
                                                           select user.User.Id);
 
-                    if (currentReviewStatus == ReviewStatus.Completed && SimpleWorkflow)
+                    if (currentReviewStatus == ReviewStatus.Accepted && SimpleWorkflow)
                     {
                         if (Participants.Reviewers.Participants.Where(a => a.CurrentUserId.HasValue && currentReviewers.Contains(a.CurrentUserId.Value)).
-                            All(a => a.StatusValue == ReviewerStatus.AccordedOrClosed))
+                            All(a => a.StatusValue == ReviewerStatus.Accepted))
                         {
                             IEnumerable<Guid> reviewerUserIds = (from Reviewer reviewer in Editable.Reviewers select reviewer.UserId);
                             bool noCommentsForMeFromReviewers = !(from Comment comment in Storage.Instance.Comments.Items
@@ -1073,7 +1073,7 @@ namespace Devart.ReviewAssistant
                             }
                         }
                     }
-                    if (currentReviewStatus != ReviewStatus.Requested)
+                    if (currentReviewStatus != ReviewStatus.Pending)
                     {
                         GlobalServiceProvider.GetService<IDiffExecutor>().CloseUnmodifiedComparisons();
                     }
@@ -1117,18 +1117,18 @@ namespace Devart.ReviewAssistant
                                                            comment.Status == CommentStatus.Open
                                                      select comment.Type).Distinct();
 
-            currentReviewStatus = ReviewStatus.Completed;
-            currentReviewerStatus = ReviewerStatus.AccordedOrClosed;
+            currentReviewStatus = ReviewStatus.Accepted;
+            currentReviewerStatus = ReviewerStatus.Accepted;
 
             if (commentTypes.Contains(CommentType.Defect) || commentTypes.Contains(CommentType.Question))
             {
-                currentReviewStatus = ReviewStatus.RequireResponse;
-                currentReviewerStatus = ReviewerStatus.Rework;
+                currentReviewStatus = ReviewStatus.ResponseRequired;
+                currentReviewerStatus = ReviewerStatus.ReworkNeeded;
             }
-            else if (commentTypes.Contains(CommentType.NotDefect))
+            else if (commentTypes.Contains(CommentType.Recommendation))
             {
-                currentReviewStatus = ReviewStatus.Accordanced;
-                currentReviewerStatus = ReviewerStatus.AccordanceComplete;
+                currentReviewStatus = ReviewStatus.Accepted;
+                currentReviewerStatus = ReviewerStatus.Accepted;
             }
         }
 
@@ -1155,7 +1155,7 @@ namespace Devart.ReviewAssistant
             bool shouldBeAccorded = true;
             foreach (Reviewer reviewer in Editable.Reviewers)
             {
-                if (reviewer.UserId != Storage.Instance.CurrentUser.Id && reviewer.Status != ReviewerStatus.AccordedOrClosed)
+                if (reviewer.UserId != Storage.Instance.CurrentUser.Id && reviewer.Status != ReviewerStatus.Accepted)
                 {
                     hasPosibleProblem = true;
                     break;
@@ -1230,8 +1230,8 @@ namespace Devart.ReviewAssistant
             if (!CanDoTransition(transitionType, out currentCoderReviewerStatus))
                 return false;
 
-            if (unassigneRole && ((currentCoderReviewerStatus == ReviewerStatus.AccordedOrClosed) ||
-                (currentCoderReviewerStatus == ReviewerStatus.Rework)))
+            if (unassigneRole && ((currentCoderReviewerStatus == ReviewerStatus.Accepted) ||
+                (currentCoderReviewerStatus == ReviewerStatus.ReworkNeeded)))
             {
                 return false;
             }
@@ -1253,7 +1253,7 @@ namespace Devart.ReviewAssistant
         /// </summary>
         public static bool CanDoTransition(ReviewTransitionType transitionType, IList<ReviewRole> currentCoderRoles, ReviewStatus status, ReviewerStatus? currentCoderReviewerStatus, bool simpleWorkflow)
         {
-            if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Author))
+            if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Accepted && currentCoderRoles.Contains(ReviewRole.Author))
             {
                 return true;
             }
@@ -1318,10 +1318,10 @@ namespace Devart.ReviewAssistant
         {
             if (_editingSummaryInformation && (!_reviewerUpdating) && (!IsNew))
             {
-                if (Entity.Reviewers.Any(a => a.Status != ReviewerStatus.Accordanced))
+                if (Entity.Reviewers.Any(a => a.Status != ReviewerStatus.Accepted))
                 {
                     ApplyCurrentReviewerStatusTransition(ReviewTransitionType.ReopenForAll);
-                    if (Status == ReviewStatus.RequireResponse)
+                    if (Status == ReviewStatus.ResponseRequired)
                     {
                         return new OperationResult(OperationResultStatus.Cancelled);
                     }
@@ -1361,8 +1361,8 @@ namespace Devart.ReviewAssistant
                     IList<ReviewRole> currentCoderReviewRoles;
                     ReviewerStatus? reviewerStatus;
                     GetReviewParticipants(out currentCoderReviewRoles, out reviewerStatus);
-                    if (!ReviewFilters.IsReviewMatched(filterType, ReviewStatus.Requested, currentCoderReviewRoles, reviewerStatus) &&
-                        ReviewFilters.IsReviewMatched(DataFilterType.All, ReviewStatus.Requested, currentCoderReviewRoles, reviewerStatus))
+                    if (!ReviewFilters.IsReviewMatched(filterType, ReviewStatus.Pending, currentCoderReviewRoles, reviewerStatus) &&
+                        ReviewFilters.IsReviewMatched(DataFilterType.All, ReviewStatus.Pending, currentCoderReviewRoles, reviewerStatus))
                     {
                         ViewOptions.Instance.FilterOptions.FilterType = DataFilterType.All;
                     }

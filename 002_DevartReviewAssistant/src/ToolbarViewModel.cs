@@ -540,10 +540,10 @@ namespace Devart.ReviewAssistant
 				{
 					text = text.Substring(start);
 					List<FormattedTextStyles> styles = TextHelper.GetCharStyles(text);
-					if (styles[0] == FormattedTextStyles.Url)
+					if (styles[0] == FormattedTextStyles.Hyperlink)
 					{
 						int i = 1;
-						for (; i < styles.Count && styles[i] == FormattedTextStyles.Url; i++)
+						for (; i < styles.Count && styles[i] == FormattedTextStyles.Hyperlink; i++)
 						{
 						}
 

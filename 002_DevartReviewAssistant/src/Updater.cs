@@ -152,8 +152,8 @@ namespace Devart.ReviewAssistant
       if (obj is int)
         currentValue = (LicenseType) ((int) obj);
       else
-        currentValue = LicenseType.Commercial;
-      if (currentValue == LicenseType.Commercial)
+        currentValue = LicenseType.Subscription;
+      if (currentValue == LicenseType.Subscription)
         link += "&CL=1";
       
       IResourceManager resourceManager = GlobalServiceProvider.GetService<IResourceManager>();

@@ -353,7 +353,7 @@ public override bool CanRemoveEntity
 			get
 			{
 				var result = new List<EnumDescription<NotificationLevel>>();
-				foreach (var item in new[] { NotificationLevel.Never, NotificationLevel.Everyday, NotificationLevel.Weekly })
+				foreach (var item in new[] { NotificationLevel.None, NotificationLevel.AllEvents, NotificationLevel.OnlyUserIsInvolved })
 				{
 					result.Add(EnumDescription.FromValue(item));
 				}

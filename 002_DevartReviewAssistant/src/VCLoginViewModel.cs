@@ -105,7 +105,7 @@ namespace Devart.ReviewAssistant
 			get
 			{
 
-				if (this.repositoryInfo.Type == RepositoryType.Tfs
+				if (this.repositoryInfo.Type == RepositoryType.TFS
 					&& this.SelectedAuthentication != AuthenticationMode.BasicAuthentication.GetEnumDescription()
 				)
 				{

@@ -14,27 +14,6 @@ namespace Devart.ReviewAssistant.Common
 		Creator = 2,
 
 		[Description("Reviewer")]
-		Reviewer = 3,
-
-		// Other names callers use for the same roles.
-
-		[Description("Moderator")]
-		Administrator = Moderator,
-
-		[Description("Moderator")]
-		None = Moderator,
-
-		[Description("Moderator")]
-		ProjectMember = Moderator,
-
-		// The comment's author, i.e. its creator.
-		[Description("Creator")]
-		Author = Creator,
-
-		[Description("Creator")]
-		AuthorProject = Creator,
-
-		[Description("Reviewer")]
-		Any = Reviewer
+		Reviewer = 3
 	}
 }

@@ -11,44 +11,6 @@ namespace Devart.ReviewAssistant.Common
 		Added = 1,
 
 		[Description("Removed")]
-		Removed = 2,
-
-		// Other names callers use for the same operations (the stored value is the one above).
-
-		[Description("Modified")]
-		Modify = Modified,
-
-		[Description("Modified")]
-		Modification = Modified,
-
-		[Description("Modified")]
-		Updated = Modified,
-
-		[Description("Modified")]
-		Edit = Modified,
-
-		[Description("Modified")]
-		None = Modified,
-
-		[Description("Added")]
-		Add = Added,
-
-		[Description("Added")]
-		Addition = Added,
-
-		[Description("Added")]
-		New = Added,
-
-		[Description("Removed")]
-		Delete = Removed,
-
-		[Description("Removed")]
-		Deleted = Removed,
-
-		[Description("Removed")]
-		Deletion = Removed,
-
-		[Description("Removed")]
-		Replaced = Removed
+		Removed = 2
 	}
 }

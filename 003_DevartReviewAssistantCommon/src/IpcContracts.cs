@@ -18,6 +18,5 @@ namespace Devart.ReviewAssistant.Common
 		NotSupported,
 		Timeout,
 		Error,
-		Done = Success,
 	}
 }

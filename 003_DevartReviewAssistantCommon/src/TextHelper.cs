@@ -12,9 +12,6 @@ namespace Devart.ReviewAssistant.Common
 		None,
 		Ignore,
 		Hyperlink,
-		Tag = Ignore,
-		HyperLink = Hyperlink,
-		Url = Hyperlink,
 	}
 
 	public static class TextHelper

@@ -8,10 +8,10 @@ namespace Devart.ReviewAssistant.Data
   {
     public NotificationPreferences()
     {
-      NotifyNewReviews = NotificationLevel.OnMyReview;
-      NotifyOldReviews = NotificationLevel.OnComment;
-      NotifyComments = NotificationLevel.OnComment;
-      NotifyReplies = NotificationLevel.OnComment;
+      NotifyNewReviews = NotificationLevel.OnlyUserIsInvolved;
+      NotifyOldReviews = NotificationLevel.OnlyUserIsInvolved;
+      NotifyComments = NotificationLevel.OnlyUserIsInvolved;
+      NotifyReplies = NotificationLevel.OnlyUserIsInvolved;
     }
 
     public NotificationPreferences(NotificationLevel notifyNewReviews, NotificationLevel notifyOldReviews, NotificationLevel notifyComments, NotificationLevel notifyReplies)

@@ -10,11 +10,11 @@ namespace Devart.ReviewAssistant.Models
 			(
 				new []
 				{
-					CommentStatus.Open, CommentStatus.Decided
+					CommentStatus.Open, CommentStatus.Fixed
 				},
 				new []
 				{
-					CommentRole.Author, CommentRole.Reviewer, CommentRole.None
+					CommentRole.Creator, CommentRole.Reviewer, CommentRole.Moderator
 				}
 			);
 
@@ -29,16 +29,16 @@ namespace Devart.ReviewAssistant.Models
 
 		private static readonly CommentFilter MyToSummarizeFilter = new CommentFilter
 			(
-				CommentStatus.Decided,
+				CommentStatus.Fixed,
 				new []
 				{
-					CommentRole.Author
+					CommentRole.Creator
 				}
 			);
 
 		private static readonly CommentFilter MyCompletedFilter = new CommentFilter
 			(
-				CommentStatus.Decided,
+				CommentStatus.Fixed,
 				new[]
 				{
 					CommentRole.Reviewer
@@ -50,7 +50,7 @@ namespace Devart.ReviewAssistant.Models
 				CommentStatus.Closed,
 				new[]
 				{
-					CommentRole.Author, CommentRole.Reviewer, CommentRole.None
+					CommentRole.Creator, CommentRole.Reviewer, CommentRole.Moderator
 				}
 			);
 
@@ -58,7 +58,7 @@ namespace Devart.ReviewAssistant.Models
 			(
 				new[]
 				{
-					CommentStatus.Open, CommentStatus.Decided
+					CommentStatus.Open, CommentStatus.Fixed
 				},
 				null
 			);

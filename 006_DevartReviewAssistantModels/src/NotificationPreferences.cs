@@ -17,10 +17,10 @@ namespace Devart.ReviewAssistant.Models {
     /// Initializes a new instance of the <see cref="NotificationPreferences"/> class with the defaults of a new user.
     /// </summary>
     public NotificationPreferences() {
-      _notifyNewReviews = NotificationLevel.OnMyReview;
-      _notifyOldReviews = NotificationLevel.OnComment;
-      _notifyComments = NotificationLevel.OnComment;
-      _notifyReplies = NotificationLevel.OnComment;
+      _notifyNewReviews = NotificationLevel.OnlyUserIsInvolved;
+      _notifyOldReviews = NotificationLevel.OnlyUserIsInvolved;
+      _notifyComments = NotificationLevel.OnlyUserIsInvolved;
+      _notifyReplies = NotificationLevel.OnlyUserIsInvolved;
     }
 
     [DataMember]

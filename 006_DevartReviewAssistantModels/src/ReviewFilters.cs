@@ -26,18 +26,18 @@ namespace Devart.ReviewAssistant.Models {
     static ReviewFilters() {
       AuthoredByMeFilter = new ReviewFilter(DataFilterType.AuthoredByMe, null, null, false, ReviewRole.Assignee);
       ModeratedByMeFilter = new ReviewFilter(DataFilterType.ModeratedByMe, null, null, false, ReviewRole.Moderator);
-      MyCompletedAsAssigneeFilter = new ReviewFilter(DataFilterType.MyCompleted, ReviewStatus.Completed, null, true, ReviewRole.Assignee);
+      MyCompletedAsAssigneeFilter = new ReviewFilter(DataFilterType.MyCompleted, ReviewStatus.Accepted, null, true, ReviewRole.Assignee);
       MyClosedFilter = new ReviewFilter(DataFilterType.MyClosed, ReviewStatus.Closed, null, true, ReviewRole.Assignee, ReviewRole.Moderator, ReviewRole.Reviewer);
-      MyReviewsFilter = new ReviewFilter(DataFilterType.MyReviews, new ReviewStatus[4] { ReviewStatus.Assigned, ReviewStatus.Completed, ReviewStatus.Rework, ReviewStatus.WaitResponse }, null, true, ReviewRole.Reviewer, ReviewRole.Moderator, ReviewRole.Assignee, ReviewRole.ImplicitWatcher, ReviewRole.Watcher);
-      MyCompletedAsReviewerFilter = new ReviewFilter(DataFilterType.MyCompleted, new ReviewStatus[3] { ReviewStatus.Completed, ReviewStatus.Assigned, ReviewStatus.Rework }, new ReviewerStatus[2] { ReviewerStatus.Reviewed, ReviewerStatus.RecommendedForApprove }, true, ReviewRole.Reviewer);
-      MyToReviewFilter = new ReviewFilter(DataFilterType.MyToReview, new ReviewStatus[2] { ReviewStatus.Assigned, ReviewStatus.WaitResponse }, new ReviewerStatus[1] { ReviewerStatus.NotReviewed }, true, ReviewRole.Reviewer, ReviewRole.ImplicitWatcher);
-      MyToReviewAsWatcherFilter = new ReviewFilter(DataFilterType.MyToReview, ReviewStatus.Assigned, null, false, ReviewRole.ImplicitWatcher);
-      MyResponseRequiredFilter = new ReviewFilter(DataFilterType.MyResponseRequired, ReviewStatus.WaitResponse, null, true, ReviewRole.Assignee);
-      MyToReworkFilter = new ReviewFilter(DataFilterType.MyToRework, ReviewStatus.Rework, null, true, ReviewRole.Assignee);
-      MyToSummarizeFilter = new ReviewFilter(DataFilterType.MyToSummarize, ReviewStatus.Completed, null, true, ReviewRole.Moderator);
+      MyReviewsFilter = new ReviewFilter(DataFilterType.MyReviews, new ReviewStatus[4] { ReviewStatus.Pending, ReviewStatus.Accepted, ReviewStatus.ReworkNeeded, ReviewStatus.ResponseRequired }, null, true, ReviewRole.Reviewer, ReviewRole.Moderator, ReviewRole.Assignee, ReviewRole.ImplicitWatcher, ReviewRole.Watcher);
+      MyCompletedAsReviewerFilter = new ReviewFilter(DataFilterType.MyCompleted, new ReviewStatus[3] { ReviewStatus.Accepted, ReviewStatus.Pending, ReviewStatus.ReworkNeeded }, new ReviewerStatus[2] { ReviewerStatus.Accepted, ReviewerStatus.ReworkNeeded }, true, ReviewRole.Reviewer);
+      MyToReviewFilter = new ReviewFilter(DataFilterType.MyToReview, new ReviewStatus[2] { ReviewStatus.Pending, ReviewStatus.ResponseRequired }, new ReviewerStatus[1] { ReviewerStatus.Pending }, true, ReviewRole.Reviewer, ReviewRole.ImplicitWatcher);
+      MyToReviewAsWatcherFilter = new ReviewFilter(DataFilterType.MyToReview, ReviewStatus.Pending, null, false, ReviewRole.ImplicitWatcher);
+      MyResponseRequiredFilter = new ReviewFilter(DataFilterType.MyResponseRequired, ReviewStatus.ResponseRequired, null, true, ReviewRole.Assignee);
+      MyToReworkFilter = new ReviewFilter(DataFilterType.MyToRework, ReviewStatus.ReworkNeeded, null, true, ReviewRole.Assignee);
+      MyToSummarizeFilter = new ReviewFilter(DataFilterType.MyToSummarize, ReviewStatus.Accepted, null, true, ReviewRole.Moderator);
       ReviewedByMeFilter = new ReviewFilter(DataFilterType.ReviewedByMe, null, null, false, ReviewRole.Reviewer);
       AllClosedFilter = new ReviewFilter(DataFilterType.AllClosed, ReviewStatus.Closed, null, true, null);
-      AllReviewsFilter = new ReviewFilter(DataFilterType.AllReviews, new ReviewStatus[4] { ReviewStatus.Assigned, ReviewStatus.WaitResponse, ReviewStatus.Completed, ReviewStatus.Rework }, null, true, null);
+      AllReviewsFilter = new ReviewFilter(DataFilterType.AllReviews, new ReviewStatus[4] { ReviewStatus.Pending, ReviewStatus.ResponseRequired, ReviewStatus.Accepted, ReviewStatus.ReworkNeeded }, null, true, null);
       RecentlyClosedFilter = new ReviewFilter(DataFilterType.RecentlyClosed, ReviewStatus.Closed, null, true, null);
       AllFilters = new List<ReviewFilter>() { MyToReviewFilter, MyToReviewAsWatcherFilter, MyToReworkFilter, MyResponseRequiredFilter, MyToSummarizeFilter, MyCompletedAsReviewerFilter, ReviewedByMeFilter, AuthoredByMeFilter, ModeratedByMeFilter, MyCompletedAsAssigneeFilter, RecentlyClosedFilter, MyClosedFilter, AllClosedFilter, MyReviewsFilter, AllReviewsFilter };
 

@@ -8,12 +8,12 @@ namespace Devart.ReviewAssistant.Models
     {
       switch (reviewerStatus)
       {
-        case ReviewerStatus.Reviewed:
-          return ReviewStatus.PendingFinalization;
-        case ReviewerStatus.Completed:
-          return ReviewStatus.InProgress;
+        case ReviewerStatus.Accepted:
+          return ReviewStatus.Accepted;
+        case ReviewerStatus.ReworkNeeded:
+          return ReviewStatus.ReworkNeeded;
         default:
-          return ReviewStatus.Started;
+          return ReviewStatus.Pending;
       }
     }
 
@@ -21,12 +21,12 @@ namespace Devart.ReviewAssistant.Models
     {
       switch (reviewStatus)
       {
-        case  ReviewStatus.InProgress:
-          return ReviewerStatus.Completed;
-        case ReviewStatus.PendingFinalization:
-          return ReviewerStatus.Reviewed;
-        case ReviewStatus.Started:
-          return ReviewerStatus.NotReviewed;
+        case  ReviewStatus.ReworkNeeded:
+          return ReviewerStatus.ReworkNeeded;
+        case ReviewStatus.Accepted:
+          return ReviewerStatus.Accepted;
+        case ReviewStatus.Pending:
+          return ReviewerStatus.Pending;
         default:
           return null;
       }

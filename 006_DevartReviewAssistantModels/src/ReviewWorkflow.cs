@@ -41,32 +41,32 @@ namespace Devart.ReviewAssistant.Models
     {
       new ReviewTransition(ReviewTransitionType.Reopen, 
         new[] { ReviewRole.Moderator, ReviewRole.Assignee },
-        new[] { ReviewStatus.InProgress, ReviewStatus.PendingFinalization, ReviewStatus.Closed }, ReviewStatus.Started,
-        ReviewerStatus.NotReviewed, true),
+        new[] { ReviewStatus.ReworkNeeded, ReviewStatus.Accepted, ReviewStatus.Closed }, ReviewStatus.Pending,
+        ReviewerStatus.Pending, true),
       new ReviewTransition(ReviewTransitionType.ReopenForAll, 
         new[] { ReviewRole.Moderator, ReviewRole.Assignee },
-        new[] { ReviewStatus.InProgress, ReviewStatus.PendingFinalization, ReviewStatus.Closed, ReviewStatus.Started }, ReviewStatus.Started,
-        ReviewerStatus.NotReviewed, true),
+        new[] { ReviewStatus.ReworkNeeded, ReviewStatus.Accepted, ReviewStatus.Closed, ReviewStatus.Pending }, ReviewStatus.Pending,
+        ReviewerStatus.Pending, true),
       new ReviewTransition(ReviewTransitionType.ReopenRequireResponse, 
         new[] {ReviewRole.Assignee},
-        new[] { ReviewStatus.RequiredResponse }, ReviewStatus.Started,
-        new[] { ReviewerStatus.ResponseRequired }, ReviewerStatus.NotReviewed, false),
+        new[] { ReviewStatus.ResponseRequired }, ReviewStatus.Pending,
+        new[] { ReviewerStatus.ResponseRequired }, ReviewerStatus.Pending, false),
       new ReviewTransition(ReviewTransitionType.ReopenForMe, 
         new[] { ReviewRole.Reviewer },
-        new[] {ReviewStatus.InProgress, ReviewStatus.PendingFinalization, ReviewStatus.Closed,
-          ReviewStatus.RequiredResponse, ReviewStatus.Started},
-        ReviewStatus.Started, 
-        new[] { ReviewerStatus.Reviewed, ReviewerStatus.Completed, ReviewerStatus.ResponseRequired}, 
-        ReviewerStatus.NotReviewed, false),
+        new[] {ReviewStatus.ReworkNeeded, ReviewStatus.Accepted, ReviewStatus.Closed,
+          ReviewStatus.ResponseRequired, ReviewStatus.Pending},
+        ReviewStatus.Pending, 
+        new[] { ReviewerStatus.Accepted, ReviewerStatus.ReworkNeeded, ReviewerStatus.ResponseRequired}, 
+        ReviewerStatus.Pending, false),
       new ReviewTransition(ReviewTransitionType.Close, 
         new ReviewRole[1],
-        new[] { ReviewStatus.Started, ReviewStatus.InProgress, ReviewStatus.PendingFinalization, ReviewStatus.RequiredResponse },
+        new[] { ReviewStatus.Pending, ReviewStatus.ReworkNeeded, ReviewStatus.Accepted, ReviewStatus.ResponseRequired },
         ReviewStatus.Closed, null, true),
       new ReviewTransition(ReviewTransitionType.Complete,
         new[] { ReviewRole.Reviewer },
-        new[] { ReviewStatus.Started, ReviewStatus.RequiredResponse },
+        new[] { ReviewStatus.Pending, ReviewStatus.ResponseRequired },
         null,
-        new[] { ReviewerStatus.NotReviewed },
+        new[] { ReviewerStatus.Pending },
         null, false)
     };
 
@@ -149,9 +149,9 @@ namespace Devart.ReviewAssistant.Models
         ReviewRole.Assignee
       }) && new List<ReviewStatus>()
       {
-        ReviewStatus.InProgress,
-        ReviewStatus.Started,
-        ReviewStatus.RequiredResponse
+        ReviewStatus.ReworkNeeded,
+        ReviewStatus.Pending,
+        ReviewStatus.ResponseRequired
       }.Contains(reviewStatus);
     }
 

@@ -183,7 +183,7 @@ namespace Devart.ReviewAssistant.Reports
 
             var typeValue = (CommentType?)this.CommentDetail.GetCurrentColumnValue<int>("CommentType");
             if (typeValue.HasValue)
-                label.Text = typeValue == CommentType.CodeReview ? string.Empty : EnumDescription.FromValue(typeValue.Value).Description;
+                label.Text = typeValue == CommentType.Comment ? string.Empty : EnumDescription.FromValue(typeValue.Value).Description;
         }
 
         private void XrReportHeader_BeforePrint(object sender, PrintEventArgs e)

@@ -260,7 +260,7 @@ internal sealed partial class ReportBuilder: Devart.ReviewAssistant.Server.Repor
           // Who must act next: undecided reviewers, every assignee while the review is in Fix
           // status, and the moderator while it is in moderator-opinion discussion; the set drops
           // duplicates.
-          if (reviewer.Status == Common.ReviewerStatus.Undecided)
+          if (reviewer.Status == Common.ReviewerStatus.Pending)
           {
             reviewInfo.GetActiveUserIds().Add(reviewer.UserId);
           }
@@ -268,12 +268,12 @@ internal sealed partial class ReportBuilder: Devart.ReviewAssistant.Server.Repor
         foreach (ReviewAssignee reviewAssignee in review.Assignees)
         {
           reviewInfo.GetAssigneeUserIds().Add(reviewAssignee.UserId);
-          if (review.Status == Common.ReviewStatus.Fix)
+          if (review.Status == Common.ReviewStatus.ReworkNeeded)
           {
             reviewInfo.GetActiveUserIds().Add(reviewAssignee.UserId);
           }
         }
-        if (review.Status == Common.ReviewStatus.DiscussionOnModeratorOpinion)
+        if (review.Status == Common.ReviewStatus.ResponseRequired)
         {
           if (reviewInfo.GetModeratorId() != null)
             reviewInfo.GetActiveUserIds().Add(reviewInfo.GetModeratorId().Value);

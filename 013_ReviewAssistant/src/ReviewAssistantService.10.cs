@@ -90,8 +90,8 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
             {
                 // A new review always starts in Preparing, whatever status the client sent, and
                 // every reviewer is forced to Preparing too.
-                newReview.Status = ReviewStatus.Preparing;
-                reviewerStatusChanged = ReviewerStatus.Preparing;
+                newReview.Status = ReviewStatus.Pending;
+                reviewerStatusChanged = ReviewerStatus.Pending;
                 forcedStatus = true;
                 return;
             }
@@ -144,7 +144,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
             
 			// Moderator fallbacks for changes with no workflow transition. A moderator who is also
 			// a reviewer and sets ChangesRequired forces every reviewer to Ready.
-			if (access.IsModerator() && newReview.Status == ReviewStatus.ChangesRequired && caller.GetRoles().Contains(ReviewRole.Reviewer))
+			if (access.IsModerator() && newReview.Status == ReviewStatus.ReworkNeeded && caller.GetRoles().Contains(ReviewRole.Reviewer))
             {
                 forcedStatus = true;
                 reviewerStatusChanged = ReviewerStatus.Ready;
@@ -153,7 +153,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
 
             // A moderator moving ChangesRequired back to Preparing is accepted as forced, with no
             // reviewer status to spread.
-            if (access.IsModerator() && oldReview.Status == ReviewStatus.ChangesRequired && newReview.Status == ReviewStatus.Preparing)
+            if (access.IsModerator() && oldReview.Status == ReviewStatus.ReworkNeeded && newReview.Status == ReviewStatus.Pending)
             {
                 forcedStatus = true;
                 return;
@@ -246,7 +246,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
                     // When a forced save ends in ChangesRequired, the caller's own stored row is
                     // set to Ready. Rows the status was not meant for revert to their stored
                     // status, so a client cannot change other reviewers' statuses.
-                    if (caller.CanRead() && reviewer.UserId == caller.CurrentUser.Id && forcedStatus && currentInfo.Review.Status == ReviewStatus.ChangesRequired)
+                    if (caller.CanRead() && reviewer.UserId == caller.CurrentUser.Id && forcedStatus && currentInfo.Review.Status == ReviewStatus.ReworkNeeded)
                         reviewer.Status = ReviewerStatus.Ready;
                     else if (!isReviewerStatusChanged)
                         reviewer.Status = reviewerEntity.Status;
@@ -438,17 +438,17 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantService, 
 	    private ReviewStatus ComputeReviewStatus(Data.Review review)
 	    {
 	        if (currentInfo.Reviewers == null || currentInfo.Reviewers.Length == 0)
-	            return ReviewStatus.Preparing;
+	            return ReviewStatus.Pending;
 
             var hasDiscussing = currentInfo.Reviewers.Any(IsReviewerUnreviewed);
             var hasReviewers = currentInfo.Reviewers.Any(IsReviewerBlocked);
 
             if (hasDiscussing)
-                return ReviewStatus.Preparing;
+                return ReviewStatus.Pending;
             if (hasReviewers)
-                return ReviewStatus.InProgress;
+                return ReviewStatus.ReworkNeeded;
             
-            return ReviewStatus.Approved;
+            return ReviewStatus.Accepted;
         }
         #endregion
     }

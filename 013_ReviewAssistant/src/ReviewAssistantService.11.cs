@@ -94,18 +94,18 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 
         // deleteReviewers holds when the stored review is Reviewed and the incoming reviewer list
         // contains someone other than the incoming moderator.
-        bool deleteReviewers = currentReview.Status == ReviewStatus.Reviewed && value != null && value.Reviewers.Any(r => r.UserId != value.Review.ModeratorId);
+        bool deleteReviewers = currentReview.Status == ReviewStatus.Accepted && value != null && value.Reviewers.Any(r => r.UserId != value.Review.ModeratorId);
 
         var reviewers = currentInfo.Reviewers ?? value.Reviewers;
         // deleteAssignee needs some reviewer list, taken from currentInfo or else from value, and
         // a move of the status away from Active.
-        bool deleteAssignee = reviewers != null && currentReview.Status == ReviewStatus.Active && value != null && value.Review.Status != ReviewStatus.Active;
+        bool deleteAssignee = reviewers != null && currentReview.Status == ReviewStatus.Pending && value != null && value.Review.Status != ReviewStatus.Pending;
 
         bool deleteReviewWork = value != null && !value.Review.IsDeleted && currentReview.IsDeleted;
 
         // Completed and InProgress reviews always notify. Other states notify only for a new
         // review, a change in people, or one of the three flags above.
-        if (currentReview.Status == ReviewStatus.Completed || currentReview.Status == ReviewStatus.InProgress
+        if (currentReview.Status == ReviewStatus.Accepted || currentReview.Status == ReviewStatus.ReworkNeeded
           || log.Type == LogEntryType.New || doUpdateUsers || deleteReviewers || deleteAssignee || deleteReviewWork)
         {
           // After a change in people the incoming lists are dropped, so only project users, the
@@ -262,10 +262,10 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
           // approved is logged as Completed. All returns true for an empty list, so a review with
           // no reviewers also counts. Only the logged text changes, not the review.
           bool simpleWorkflow = context.GetDataContext().Projects.Any(p => !p.IsDeleted && p.Id == modelAfter.ProjectId && p.SimpleWorkflow);
-          if (statusAfter.Value == ReviewStatus.Reviewed)
+          if (statusAfter.Value == ReviewStatus.Accepted)
           {
             if (simpleWorkflow && valueAfter.Reviewers.All(IsReviewerApproved))
-              statusAfter = ReviewStatus.Completed;
+              statusAfter = ReviewStatus.Accepted;
           }
           log.AppendLine(string.Format(ResourceDecoder.GetText(-1621925020), formatLiteral, EnumDescription.GetText<ReviewStatus>(statusAfter.Value)));
         }

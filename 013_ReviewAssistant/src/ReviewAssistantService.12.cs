@@ -91,12 +91,12 @@ internal sealed partial class ReviewAssistantService
     /// </summary>
     private static bool IsReviewerUnreviewed(Models.Reviewer r)
     {
-      return r.Status == Common.ReviewerStatus.NeedApprove;
+      return r.Status == Common.ReviewerStatus.Pending;
     }
 
     private static bool IsReviewerBlocked(Models.Reviewer r)
     {
-      return r.Status == Common.ReviewerStatus.NotApproved;
+      return r.Status == Common.ReviewerStatus.ReworkNeeded;
     }
 
     private static Guid GetReviewerId(Models.Reviewer r)
@@ -118,7 +118,7 @@ internal sealed partial class ReviewAssistantService
     private static bool NotifiesOnAllNewReviews(Data.User u)
     {
       // True only for the OnlyOwnElements level of NotifyNewReviews.
-      return u.NotificationPreferences.NotifyNewReviews == Common.NotificationLevel.OnlyOwnElements;
+      return u.NotificationPreferences.NotifyNewReviews == Common.NotificationLevel.OnlyUserIsInvolved;
     }
 
     private static bool NotifiesOnOldReviews(Data.User u)
@@ -128,7 +128,7 @@ internal sealed partial class ReviewAssistantService
 
     private static bool IsReviewerApproved(Models.Reviewer r)
     {
-      return r.Status == Common.ReviewerStatus.Approved;
+      return r.Status == Common.ReviewerStatus.Accepted;
     }
 
     private static Guid GetAssigneeUser(Models.ReviewAssignee a)

@@ -39,9 +39,9 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
             // Only these two type groups reach every project user, and only users whose preference
             // for comments or for replies is All.
             if (ValidationHelpers.IsSpecialLogType(logType))
-                context.AddAllLogUsers(logEntry, projectId, user => user.NotificationPreferences.NotifyComments == NotificationLevel.All);
+                context.AddAllLogUsers(logEntry, projectId, user => user.NotificationPreferences.NotifyComments == NotificationLevel.AllEvents);
             else if (ValidationHelpers.IsOtherLogType(logType))
-                context.AddAllLogUsers(logEntry, projectId, user => user.NotificationPreferences.NotifyReplies == NotificationLevel.All);
+                context.AddAllLogUsers(logEntry, projectId, user => user.NotificationPreferences.NotifyReplies == NotificationLevel.AllEvents);
 
             if (comment != null)
             {
@@ -161,7 +161,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 
             // For a new comment the baseline is status New with no assignee, so only values that
             // differ from these are reported.
-            CommentStatus curStatus = commentOld == null ? CommentStatus.New : commentOld.Status;
+            CommentStatus curStatus = commentOld == null ? CommentStatus.Open : commentOld.Status;
             Guid? curAssigneeId = commentOld == null ? null : commentOld.AssigneeId;
             // curText is never set from the old comment, so the text line is written whenever the
             // new text is non-empty.

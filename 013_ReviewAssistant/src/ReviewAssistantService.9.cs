@@ -142,7 +142,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 									else
 									{
 										bool hasRoles = userRoles2.Count > 0;
-										if (comment.Status == CommentStatus.Resolved)
+										if (comment.Status == CommentStatus.Closed)
 										{
 											this.GetReviewStatus2().FilterType = (hasRoles ? DataFilterType.ModerateResolvedComments : DataFilterType.AnyResolvedComments);
 										}
@@ -244,7 +244,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
 			bool flag = reviewInfoFromData == null;
 			if (flag)
 			{
-				review.Status = ReviewStatus.Open;
+				review.Status = ReviewStatus.Pending;
 				review.RowInfo.Created = this.context.GetUpdatedTime();
 				review2 = new Data.Review();
 				this.context.GetDataContext().Reviews.Add(review2);

@@ -176,17 +176,16 @@ static class ReviewHelpers
   {
     switch (status)
     {
-      case ReviewStatus.NewEdition:
+      case ReviewStatus.Pending:
         return RevisionStatus.NotChecked;
 
-      case ReviewStatus.Revision:
-      case ReviewStatus.Reviewed:
+      case ReviewStatus.ReworkNeeded:
         return RevisionStatus.HaveProblems;
       
-      case ReviewStatus.Archive:
+      case ReviewStatus.Closed:
         return RevisionStatus.ResolvedProblems;
       
-      case ReviewStatus.Checked:
+      case ReviewStatus.Accepted:
         return RevisionStatus.Checked;
       
       // Unlisted review statuses count as NotChecked.

@@ -40,17 +40,17 @@ internal sealed class ReviewReportFormatter : ReportGenerator {
         // Only Svn and Tfs contribute a directory; CvsStandalone links to the host alone, and any
         // other type yields an empty link.
         switch (repositoryInfo.Type) {
-            case RepositoryType.Svn:
+            case RepositoryType.SVN:
                 directory = repositoryInfo.RemoteDirectory;
                 if (directory != null)
                     directory = directory.TrimStart(new char[] { '$' });
                 break;
 
-            case RepositoryType.Tfs:
+            case RepositoryType.TFS:
                 directory = repositoryInfo.RemoteDirectory;
                 break;
 
-            case RepositoryType.CvsStandalone:
+            case RepositoryType.Perforce:
                 break;
 
             default:

@@ -13,7 +13,7 @@ public static class ValidationHelpers {
   /// first property read.
   /// </summary>
   public static bool AllNotificationsOff(Models.NotificationPreferences notificationPreferences) {
-    return notificationPreferences.NotifyComments == Common.NotificationLevel.Off && notificationPreferences.NotifyNewReviews == Common.NotificationLevel.Off && notificationPreferences.NotifyOldReviews == Common.NotificationLevel.Off && notificationPreferences.NotifyReplies == Common.NotificationLevel.Off;
+    return notificationPreferences.NotifyComments == Common.NotificationLevel.None && notificationPreferences.NotifyNewReviews == Common.NotificationLevel.None && notificationPreferences.NotifyOldReviews == Common.NotificationLevel.None && notificationPreferences.NotifyReplies == Common.NotificationLevel.None;
   }
 
   /// <summary>

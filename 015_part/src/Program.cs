@@ -63,7 +63,7 @@ static class InstanceGate {
         code = GetMutex();
         if (code == ExitCode.Ok) {
           try {
-            var handler = IpcService.Instance.GetCommandHandler(Devart.Common.Ipc.ListenerType.GUI);
+            var handler = IpcService.Instance.GetCommandHandler(Devart.Common.Ipc.ListenerType.VisualStudio);
             var commandCont = new IpcCommandContainer(command);
             var status = IpcService.Instance.Send(handler, commandCont, 20000, true);
             if (status != IpcResult.Success) {

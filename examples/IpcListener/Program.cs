@@ -15,10 +15,10 @@ namespace Devart.ReviewAssistant.Examples
 	{
 		private static void Main()
 		{
-			IpcService.Instance.InitializeListener(ListenerType.SingleInstance);
+			IpcService.Instance.InitializeListener(ListenerType.VisualStudio);
 			IpcService.Instance.IpcCommandReceived += new IpcCommandEventHandler<IpcCommandContainer, IpcResult>((param0, param1) =>
 			{
-				param1.Result = IpcResult.Done;
+				param1.Result = IpcResult.Success;
 				foreach (IpcCommand command in param1.Command.Commands)
 				{
 					if (!(command is IpcPingCommand))

@@ -70,7 +70,7 @@ namespace Devart.ReviewAssistant.View
 
                     if (RevisionChange.ChangeType == FileItemOperation.Added)
                         return !hasOldRelativeFilePath ? Text.RevisionTypeAdded : Text.RevisionTypeAddedAndMoved;
-                    if (RevisionChange.ChangeType == FileItemOperation.Delete)
+                    if (RevisionChange.ChangeType == FileItemOperation.Removed)
                         return !hasOldRelativeFilePath ? Text.RevisionTypeDeleted : Text.RevisionTypeDeletedAndMoved;
                     else
                         return Text.RevisionTypeMoved;

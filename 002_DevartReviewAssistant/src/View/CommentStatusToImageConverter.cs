@@ -14,7 +14,7 @@ namespace Devart.ReviewAssistant.View
 
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      CommentStatusWithDefect status = CommentStatusWithDefect.Normal;
+      CommentStatusWithDefect status = CommentStatusWithDefect.Open;
       if (value is CommentStatusWithDefect)
       {
         status = (CommentStatusWithDefect)value;
@@ -30,11 +30,11 @@ namespace Devart.ReviewAssistant.View
           return Images.CommentBugFixedKey;
         case CommentStatusWithDefect.DefectClosed:
           return Images.CommentBugClosedKey;
-        case CommentStatusWithDefect.Defect:
+        case CommentStatusWithDefect.HasDefect:
           return Images.CommentBugKey;
-        case CommentStatusWithDefect.NormalFixed:
+        case CommentStatusWithDefect.Fixed:
           return Images.CommentNormalFixedKey;
-        case CommentStatusWithDefect.NormalClosed:
+        case CommentStatusWithDefect.Closed:
           return Images.CommentNormalClosedKey;
         default:
           return Images.CommentNormalKey;

@@ -17,13 +17,13 @@ namespace Devart.ReviewAssistant.View
             if (item != null)
                 switch(item.ChangeType)
                 {
-                    case Common.FileItemOperation.Add:
+                    case Common.FileItemOperation.Added:
                         // An Add that still carries an old relative path gets no added icon: Add
                         // with OldRelativePath set returns null.
                         if (!string.IsNullOrEmpty(item.OldRelativePath))
                             return null;
                         return Images.RepositoryFileAddedKey;
-                    case Common.FileItemOperation.Delete:
+                    case Common.FileItemOperation.Removed:
                         return Images.RepositoryFileDeletedKey;
                 }
             return null;

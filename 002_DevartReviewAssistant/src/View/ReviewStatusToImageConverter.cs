@@ -44,13 +44,13 @@ namespace Devart.ReviewAssistant.View
 
             switch (status)
             {
-                case ReviewStatus.Reworking:
+                case ReviewStatus.ReworkNeeded:
                     return Images.ReviewReworkingKey;
-                case ReviewStatus.Completed:
+                case ReviewStatus.Accepted:
                     return Images.ReviewCompletedKey;
                 case ReviewStatus.Closed:
                     return Images.ReviewClosedKey;
-                case ReviewStatus.Opened:
+                case ReviewStatus.Pending:
                     return Images.ReviewWaintingKey;
                 case ReviewStatus.ResponseRequired:
                     return Images.ReviewResponseRequiredKey;

@@ -28,10 +28,10 @@ namespace Devart.ReviewAssistant.View
 
             switch (reviewerStatus)
             {
-                case ReviewerStatus.Approved:
+                case ReviewerStatus.Accepted:
                     return Images.ReviewerAcceptKey;
 
-                case ReviewerStatus.Rejected:
+                case ReviewerStatus.ReworkNeeded:
                     return Images.ReviewerRejectKey;
 
                 default:

@@ -28,16 +28,16 @@ namespace Devart.ReviewAssistant.View
             if (value is VCRevisionChange)
             {
                 var revisionChange = (VCRevisionChange)value;
-                if ((revisionChange.OldRelativeFilePath != null) && (revisionChange.ChangeType != FileItemOperation.Delete))
+                if ((revisionChange.OldRelativeFilePath != null) && (revisionChange.ChangeType != FileItemOperation.Removed))
                 {
                     return Brushes.Blue;
                 }
 
                 switch (revisionChange.ChangeType)
                 {
-                    case FileItemOperation.Add:
+                    case FileItemOperation.Added:
                         return Brushes.Green;
-                    case FileItemOperation.Delete:
+                    case FileItemOperation.Removed:
                         return Brushes.Red;
                     default:
                         return Brushes.Blue;

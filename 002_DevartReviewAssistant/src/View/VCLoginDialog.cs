@@ -88,7 +88,7 @@ namespace Devart.ReviewAssistant.View
                 // Studio version of 14 or higher and no Windows authentication or stored user. For
                 // example, version 14 with an empty user picks it, while user "a" falls to basic.
                 // Saving the password is switched off in that mode.
-                if (((repositoryInfo.Type == RepositoryType.TeamFoundation) && (vsVersion >= 14)) && (!loginInfo.UseWindowsAuthentication && string.IsNullOrEmpty(loginInfo.User)))
+                if (((repositoryInfo.Type == RepositoryType.TFS) && (vsVersion >= 14)) && (!loginInfo.UseWindowsAuthentication && string.IsNullOrEmpty(loginInfo.User)))
                 {
                     authenticationMode = AuthenticationMode.VisualStudioAuthentication;
                     loginInfoCopy.AllowSavePassword = false;
@@ -200,7 +200,7 @@ namespace Devart.ReviewAssistant.View
                 {
                     string messageText = exception.Message;
                     SafeInvoker.BeginInvoke(new Action(delegate {
-                        ShowError(RepositoryType.TeamFoundation, messageText, false);
+                        ShowError(RepositoryType.TFS, messageText, false);
                     }), DispatcherPriority.Background, new object[0]);
                 }
                 return false;

@@ -1199,7 +1199,7 @@ namespace Devart.ReviewAssistant.VersionControl
         // user name.
         bool defaultCredentialsAreUsed =
           (logonInfo.UseWindowsAuthentication || string.IsNullOrEmpty(logonInfo.User)) &&
-          this.RepositoryInfo.Type == RepositoryType.Local;
+          this.RepositoryInfo.Type == RepositoryType.None;
 
         // Decides whether the credentials dialog may open. It may always open during
         // TestConnection and after an error, and never right after a successful connect or on a

@@ -415,7 +415,7 @@ namespace Devart.ReviewAssistant.VersionControl
                                 if ("MDACUTXR".Contains(changeAndType[0]))
                                 {
                                     if (changeAndType == "D")
-                                        operation = FileItemOperation.Deleted;
+                                        operation = FileItemOperation.Removed;
                                     else if (changeAndType == "A")
                                         operation = FileItemOperation.Added;
                                     else if (changeAndType.StartsWith("R"))

@@ -314,13 +314,13 @@ namespace Devart.ReviewAssistant.VersionControl
         {
           string action = reader.GetAttribute("action");
           string path = reader.ReadElementContentAsString().Replace('/', '\\');
-          FileItemOperation operation = FileItemOperation.Modification;
+          FileItemOperation operation = FileItemOperation.Modified;
           if (action == "I")
             continue;
           else if (action == "A")
-            operation = FileItemOperation.Addition;
+            operation = FileItemOperation.Added;
           else if (action == "R")
-            operation = FileItemOperation.Deletion;
+            operation = FileItemOperation.Removed;
 
           result.Add(new VCRevisionChange(path, operation));
         }
@@ -446,7 +446,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
           oldFilePath = oldFilePath.Replace('/', '\\');
           newFilePath = newFilePath.Replace('/', '\\');
-          VCRevisionChange change = changes.FirstOrDefault(x => x.RelativeFilePath == newFilePath && x.ChangeType == FileItemOperation.Addition);
+          VCRevisionChange change = changes.FirstOrDefault(x => x.RelativeFilePath == newFilePath && x.ChangeType == FileItemOperation.Added);
           if (change != null)
             change.OldRelativeFilePath = oldFilePath;
         }

@@ -488,11 +488,11 @@ namespace Devart.ReviewAssistant.VersionControl
 
 					FileItemOperation? operation;
 					if (fileItemOperation == "edit")
-						operation = FileItemOperation.Modify;
+						operation = FileItemOperation.Modified;
 					else if (fileItemOperation.EndsWith("delete"))
-						operation = FileItemOperation.Delete;
+						operation = FileItemOperation.Removed;
 					else if (fileItemOperation.Contains("move") || fileItemOperation == "integrate" || fileItemOperation == "branch" || fileItemOperation == "add")
-						operation = FileItemOperation.Add;
+						operation = FileItemOperation.Added;
 					else
 						operation = null;
 					if (operation != null)

@@ -23,10 +23,10 @@ namespace Devart.ReviewAssistant.VersionControl
 		{
 			if (earlierOperation != laterOperation)
 			{
-				if (!isRenamed && earlierOperation == FileItemOperation.Add && laterOperation == FileItemOperation.Modify)
-					return FileItemOperation.Add;
-				if (laterOperation == FileItemOperation.Add)
-					return FileItemOperation.Modify;
+				if (!isRenamed && earlierOperation == FileItemOperation.Added && laterOperation == FileItemOperation.Modified)
+					return FileItemOperation.Added;
+				if (laterOperation == FileItemOperation.Added)
+					return FileItemOperation.Modified;
 			}
 
 			return laterOperation;

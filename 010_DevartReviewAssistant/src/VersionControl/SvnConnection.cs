@@ -163,11 +163,11 @@ namespace Devart.ReviewAssistant.VersionControl
 										{
 											FileItemOperation operation = FileItemOperation.Modified;
 											if (action == "A")
-												operation = FileItemOperation.New;
+												operation = FileItemOperation.Added;
 											else if (action == "R")
-												operation = FileItemOperation.Replaced;
+												operation = FileItemOperation.Removed;
 											else if (action == "D")
-												operation = FileItemOperation.Deleted;
+												operation = FileItemOperation.Removed;
 
 											string destinationRelativePath = null;
 											if (!string.IsNullOrEmpty(destFile))

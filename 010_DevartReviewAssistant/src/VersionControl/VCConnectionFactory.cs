@@ -112,11 +112,11 @@ namespace Devart.ReviewAssistant.VersionControl
             // only once.
             if (typesCache.Count == 0)
             {
-                typesCache.Add(RepositoryType.Svn, () => typeof(SvnConnection));
-                typesCache.Add(RepositoryType.Hg, () => typeof(HgConnection));
+                typesCache.Add(RepositoryType.SVN, () => typeof(SvnConnection));
+                typesCache.Add(RepositoryType.Mercurial, () => typeof(HgConnection));
                 typesCache.Add(RepositoryType.Git, () => typeof(GitConnection));
                 typesCache.Add(RepositoryType.Perforce, () => typeof(PerforceConnection));
-                typesCache.Add(RepositoryType.Tfs, LoadTfsConnectionType);
+                typesCache.Add(RepositoryType.TFS, LoadTfsConnectionType);
 
                 GlobalServiceProvider.AddService<ITfsRevisionProvider>(CreateTfsRevisionProvider);
             }

@@ -29,7 +29,7 @@ namespace Devart.ReviewAssistant.VersionControl
         public static bool HasBranches(RepositoryType repositoryType)
         {
             // Only Hg and Git report branches; SupportsPulling uses the same pair.
-            return repositoryType == RepositoryType.Hg || repositoryType == RepositoryType.Git;
+            return repositoryType == RepositoryType.Mercurial || repositoryType == RepositoryType.Git;
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
             // True only for Svn. GetDisplayRootFolder likewise takes the Svn root from Host rather
             // than from RemoteDirectory.
-            return repositoryType == RepositoryType.Svn;
+            return repositoryType == RepositoryType.SVN;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
             // Tfs and Perforce are the only types with a host, and HasRemoteDirectory returns
             // exactly the same set.
-            return repositoryType == RepositoryType.Tfs || repositoryType == RepositoryType.Perforce;
+            return repositoryType == RepositoryType.TFS || repositoryType == RepositoryType.Perforce;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Devart.ReviewAssistant.VersionControl
         /// <returns>True if the specified type of repository has a remote directory; otherwise, false.</returns>
         public static bool HasRemoteDirectory(RepositoryType repositoryType)
         {
-            return repositoryType == RepositoryType.Tfs || repositoryType == RepositoryType.Perforce;
+            return repositoryType == RepositoryType.TFS || repositoryType == RepositoryType.Perforce;
         }
 
         /// <summary>
@@ -74,8 +74,8 @@ namespace Devart.ReviewAssistant.VersionControl
         public static bool HasConnection(RepositoryType repositoryType)
         {
             // The same three types as HasFlatRevisionList: Tfs, Svn and Perforce.
-            return repositoryType == RepositoryType.Tfs
-                || repositoryType == RepositoryType.Svn
+            return repositoryType == RepositoryType.TFS
+                || repositoryType == RepositoryType.SVN
                 || repositoryType == RepositoryType.Perforce;
         }
 
@@ -97,7 +97,7 @@ namespace Devart.ReviewAssistant.VersionControl
         /// <returns>True if the specified type of repository has a shelveset; otherwise, false.</returns>
         public static bool HasShelvesets(RepositoryType repositoryType)
         {
-            return (RepositoryType.Tfs == repositoryType);
+            return (RepositoryType.TFS == repositoryType);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
             // No type is both flat and local: this method takes Tfs, Svn and Perforce, against
             // Git, Hg and None in IsLocalRepository.
-            return repositoryType == RepositoryType.Tfs || repositoryType == RepositoryType.Svn || repositoryType == RepositoryType.Perforce;
+            return repositoryType == RepositoryType.TFS || repositoryType == RepositoryType.SVN || repositoryType == RepositoryType.Perforce;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Devart.ReviewAssistant.VersionControl
         {
             // None counts as local, so GetDisplayRootFolder uses the working directory for it, as
             // it does for Git and Hg.
-            return repositoryType == RepositoryType.Git || repositoryType == RepositoryType.Hg || repositoryType == RepositoryType.None;
+            return repositoryType == RepositoryType.Git || repositoryType == RepositoryType.Mercurial || repositoryType == RepositoryType.None;
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Devart.ReviewAssistant.VersionControl
         /// <returns>True if the specified type of repository supports pulling; otherwise, false.</returns>
         public static bool SupportsPulling(RepositoryType repositoryType)
         {
-            return repositoryType == RepositoryType.Hg || repositoryType == RepositoryType.Git;
+            return repositoryType == RepositoryType.Mercurial || repositoryType == RepositoryType.Git;
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Devart.ReviewAssistant.VersionControl
             {
                 rootFolder = repository.WorkingDirectory;
             }
-            else if (repository.Info.Type == RepositoryType.Svn)
+            else if (repository.Info.Type == RepositoryType.SVN)
             {
                 rootFolder = repository.Info.Host;
             }
@@ -215,7 +215,7 @@ namespace Devart.ReviewAssistant.VersionControl
                 // Builds a temporary Tfs connection with an empty working directory only to ask
                 // whether the client libraries are present. On first use, creating it loads the
                 // Tfs assembly through VCConnectionFactory.
-                VCConnection connection = VCConnectionFactory.CreateConnection(new RepositoryInfo { Type = RepositoryType.Tfs }, string.Empty);
+                VCConnection connection = VCConnectionFactory.CreateConnection(new RepositoryInfo { Type = RepositoryType.TFS }, string.Empty);
 
                 if (connection != null)
                 {

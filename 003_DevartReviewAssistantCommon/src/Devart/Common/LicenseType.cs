@@ -14,13 +14,6 @@ namespace Devart.Common
 		Full = 2,
 
 		[Description("Free")]
-		Free = 3,
-
-		// Other names callers use: a licence that is paid for.
-		[Description("Subscription")]
-		Paid = Subscription,
-
-		[Description("Subscription")]
-		Commercial = Subscription
+		Free = 3
 	}
 }

@@ -38,7 +38,7 @@ namespace Devart.ReviewAssistant {
           Repository repository = null;
           foreach (var project in AccessHelper.AllActiveProjects()) {
             var repositories = from repo in project.Repositories
-                               where repo.Info.Type == RepositoryType.TF &&
+                               where repo.Info.Type == RepositoryType.TFS &&
                                     !repo.IsDeleted
                                orderby repo.Info.RemoteDirectory.Length descending
                                select repo;

@@ -230,10 +230,10 @@ namespace Devart.ReviewAssistant
     /// <returns>Returns the style of the comment tag.</returns>
     public string GetCommentTagBorderStyle(Comment comment)
     {
-      if (comment.HasDefect && comment.Status == CommentStatus.Opened)
+      if (comment.HasDefect && comment.Status == CommentStatus.Open)
         return Const.CommentTagHasDefectBorderStyle;
 
-      if (comment.Status == CommentStatus.Resolved)
+      if (comment.Status == CommentStatus.Closed)
         return Const.CommentTagClosedBorderStyle;
 
       return Const.CommentTagNormalBorderStyle;

@@ -60,8 +60,8 @@ namespace Devart.ReviewAssistant
         sourceControl == ResourceStringLoader.DecodeString(-128137861) || sourceControl == ResourceStringLoader.DecodeString(-128137871) ? RepositoryType.TFS :
         sourceControl == ResourceStringLoader.DecodeString(-128137889) || sourceControl == ResourceStringLoader.DecodeString(-128137900) ? RepositoryType.Git :
         sourceControl == ResourceStringLoader.DecodeString(-128137915) ? RepositoryType.Mercurial :
-        sourceControl == ResourceStringLoader.DecodeString(-128137797) || sourceControl == ResourceStringLoader.DecodeString(-128137807) ? RepositoryType.TFVC :
-        sourceControl == ResourceStringLoader.DecodeString(-128137953) || sourceControl == ResourceStringLoader.DecodeString(-128137964) ? RepositoryType.Svn : RepositoryType.NotSupported, 
+        sourceControl == ResourceStringLoader.DecodeString(-128137797) || sourceControl == ResourceStringLoader.DecodeString(-128137807) ? RepositoryType.TFS :
+        sourceControl == ResourceStringLoader.DecodeString(-128137953) || sourceControl == ResourceStringLoader.DecodeString(-128137964) ? RepositoryType.SVN : RepositoryType.Unknown, 
         filePath, repositoryFilePath, revisionId);
     }
 

@@ -98,7 +98,7 @@ namespace Devart.ReviewAssistant
         VCConnectionFactory.VCConnectionCreated += new EventHandler<VCConnectionEventArgs>(ReviewAssistantService.VCConnectionFactory_VCConnectionCreated);
         DelegateCommand.CommandExecuting += new ParamEventHandler<DelegateCommand, object>(this.DelegateCommand_CommandExecuting);
         DelegateCommand.CommandFailed += new ParamEventHandler<DelegateCommand, Exception>(this.DelegateCommand_CommandFailed);
-        IpcService.Instance.InitializeListener(ListenerType.SingleInstance);
+        IpcService.Instance.InitializeListener(ListenerType.VisualStudio);
         IpcService.Instance.IpcCommandReceived += new IpcCommandEventHandler<IpcCommandContainer, IpcResult>((param0, param1) =>
         {
           if (AppCloseListener.MainWindowHandle == IntPtr.Zero)
@@ -106,7 +106,7 @@ namespace Devart.ReviewAssistant
             param1.Result = IpcResult.Error;
             return;
           }
-          param1.Result = IpcResult.Done;
+          param1.Result = IpcResult.Success;
           List<Action> actionList1 = new List<Action>();
           List<Action> actionList2 = new List<Action>();
           foreach (IpcCommand command in param1.Command.Commands)
@@ -277,7 +277,7 @@ namespace Devart.ReviewAssistant
       VCConnection connection = e.Connection;
       switch (connection.RepositoryInfo.Type)
       {
-        case RepositoryType.Subversion:
+        case RepositoryType.SVN:
           connection.CommandLineClientFullPath = ReviewAssistantOptions.Instance.VersionControlOptions.SubversionPath;
           break;
         case RepositoryType.Git:

@@ -217,7 +217,7 @@ internal sealed partial class DatabaseSeeder
         var review = new ReviewSeed();
         review.SetTitle(@"Первый ревью, открытый");
         review.SetDescription(ResourceDecoder.GetText(-1621930159));
-        review.SetStatus(ReviewStatus.Opened);
+        review.SetStatus(ReviewStatus.Pending);
         review.SetAuthorId(_borisLebedev);
         review.SetModeratorId(_borisLebedev);
         review.GetFilePaths().Add(@"Devart.ReviewAssistant2008/Forms/NewReviewForm.Designer.cs");
@@ -227,11 +227,11 @@ internal sealed partial class DatabaseSeeder
 
         var reviewer = new ReviewerSeed();
         reviewer.SetUserId(_alexOrlov);
-        reviewer.SetStatus(ReviewerStatus.NotReviewed);
+        reviewer.SetStatus(ReviewerStatus.Pending);
         review.GetReviewers().Add(reviewer);
 
         var comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 1 Плохое имя");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(false);
@@ -245,7 +245,7 @@ this.components = new System.ComponentModel.Container();");
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 2 Плохое имя");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(true);
@@ -283,7 +283,7 @@ this.textBoxMessage.SelectionLength = 0;
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 3 Плохое расположение");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(false);
@@ -301,7 +301,7 @@ this.components = new System.ComponentModel.Container();");
         review = new ReviewSeed();
         review.SetTitle(@"Первый ревью, закрытый");
         review.SetDescription(ResourceDecoder.GetText(-1621931619));
-        review.SetStatus(ReviewStatus.Opened);
+        review.SetStatus(ReviewStatus.Pending);
         review.SetAuthorId(_glebKotov);
         review.SetModeratorId(_borisLebedev);
         review.GetFilePaths().Add(@"DevartCustom/Devart.ReviewAssistant/TemporaryPrograms/Patterns/NewReviewForm.Pattern.cs");
@@ -310,16 +310,16 @@ this.components = new System.ComponentModel.Container();");
 
         reviewer = new ReviewerSeed();
         reviewer.SetUserId(_alexOrlov);
-        reviewer.SetStatus(ReviewerStatus.Discarded);
+        reviewer.SetStatus(ReviewerStatus.ReworkNeeded);
         review.GetReviewers().Add(reviewer);
 
         reviewer = new ReviewerSeed();
         reviewer.SetUserId(_denisVolkov);
-        reviewer.SetStatus(ReviewerStatus.NotReviewed);
+        reviewer.SetStatus(ReviewerStatus.Pending);
         review.GetReviewers().Add(reviewer);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 1 Плохое имя");
         comment.SetAuthorId(_denisVolkov);
         comment.SetHasDefect(false);
@@ -350,7 +350,7 @@ namespace Devart.ReviewAssistant
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 2. Ошибка в имени сущности");
         comment.SetAuthorId(_denisVolkov);
         comment.SetAssigneeId(_borisLebedev);
@@ -382,7 +382,7 @@ namespace Devart.ReviewAssistant.Server
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 3. Не верный модификатор видимости");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(true);
@@ -417,7 +417,7 @@ namespace Devart.ReviewAssistant
         review = new ReviewSeed();
         review.SetTitle(@"Второй ревью, анулированный");
         review.SetDescription(ResourceDecoder.GetText(-1621928940));
-        review.SetStatus(ReviewStatus.Discarded);
+        review.SetStatus(ReviewStatus.Closed);
         review.SetAuthorId(_denisVolkov);
         review.SetModeratorId(_denisVolkov);
         review.GetFilePaths().Add(@"Devart.ReviewAssistant2008/Common/ReviewAssistantTemplateService.cs");
@@ -426,16 +426,16 @@ namespace Devart.ReviewAssistant
 
         reviewer = new ReviewerSeed();
         reviewer.SetUserId(_alexOrlov);
-        reviewer.SetStatus(ReviewerStatus.Agreed);
+        reviewer.SetStatus(ReviewerStatus.Accepted);
         review.GetReviewers().Add(reviewer);
 
         reviewer = new ReviewerSeed();
         reviewer.SetUserId(_borisLebedev);
-        reviewer.SetStatus(ReviewerStatus.Agreed);
+        reviewer.SetStatus(ReviewerStatus.Accepted);
         review.GetReviewers().Add(reviewer);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.Deleted);
+        comment.SetStatus(CommentStatus.Closed);
         comment.SetText(@"Замечание 1 Плохое имя");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(false);
@@ -642,7 +642,7 @@ namespace Devart.ReviewAssistant
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 2. Избыточный код");
         comment.SetAuthorId(_alexOrlov);
         comment.SetHasDefect(false);
@@ -653,7 +653,7 @@ namespace Devart.ReviewAssistant
         review.GetComments().Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 3. Не верный модификатор видимости");
         comment.SetAuthorId(_borisLebedev);
         comment.SetHasDefect(false);
@@ -672,7 +672,7 @@ namespace Devart.ReviewAssistant
         var result = new List<CommentSeed>();
 
         var comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 1 Слишком скудная документация");
         comment.SetAuthorId(_alexOrlov);
         comment.SetAssigneeId(_borisLebedev);
@@ -684,7 +684,7 @@ namespace Devart.ReviewAssistant
         result.Add(comment);
 
         comment = new CommentSeed();
-        comment.SetStatus(CommentStatus.NotChecked);
+        comment.SetStatus(CommentStatus.Open);
         comment.SetText(@"Замечание 2 Не верно указана информация об авторе");
         comment.SetAuthorId(_glebKotov);
         comment.SetAssigneeId(_borisLebedev);
@@ -812,7 +812,7 @@ namespace Devart.ReviewAssistant
                         RowInfo = GetRowInfo(),
                         Edition = reviewEdition,
                         RelativePath = file.ToString(),
-                        Operation = FileItemOperation.Edit
+                        Operation = FileItemOperation.Modified
                     };
                     reviewEdition.FileItems.Add(item);
                 }
@@ -821,7 +821,7 @@ namespace Devart.ReviewAssistant
                 if (!string.IsNullOrEmpty(reviewData.GetDescription()))
                 {
                     var comment = new CommentSeed();
-                    comment.SetStatus(CommentStatus.Deleted);
+                    comment.SetStatus(CommentStatus.Closed);
                     comment.SetText(reviewData.GetDescription());
                     comment.SetAuthorId(reviewData.GetAuthorId());
                     commentList.Add(comment);

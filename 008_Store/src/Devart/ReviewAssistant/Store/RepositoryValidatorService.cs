@@ -66,17 +66,17 @@ namespace Devart.ReviewAssistant.Store
 		{
 			switch (serverType)
 			{
-				case RepositoryType.Svn:
+				case RepositoryType.SVN:
 					return new HostDescriptionValidator();
-				case RepositoryType.Hg:
+				case RepositoryType.Mercurial:
 					return new ChainedValidator();
 				case RepositoryType.Git:
 					return new ChainedValidator();
 				case RepositoryType.None:
 				case RepositoryType.Unknown:
 					return new ChainedValidator();
-				case RepositoryType.Cvs:
-				case RepositoryType.Tfs:
+				case RepositoryType.Perforce:
+				case RepositoryType.TFS:
 					return new FullRepositoryValidator();
 				default:
 					return null;

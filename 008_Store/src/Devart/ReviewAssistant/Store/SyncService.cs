@@ -517,8 +517,8 @@ namespace Devart.ReviewAssistant.Store {
             if (!license.IsExpired) {
               if (license.LicenseType == LicenseType.Free) {
                 coreLicenseType = LicenseType.Free;
-              } else if (license.LicenseType == LicenseType.Paid) {
-                coreLicenseType = LicenseType.Paid;
+              } else if (license.LicenseType == LicenseType.Subscription) {
+                coreLicenseType = LicenseType.Subscription;
                 break;
               }
             }

@@ -177,7 +177,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       if (project.IsReadOnly)
         return result;
       var changes = this.PendingCheckin.PendingChanges.CheckedPendingChanges.Where(change => change.ItemType == ItemType.File && !String.IsNullOrEmpty(change.ServerItem) && !String.IsNullOrEmpty(change.LocalItem)).ToList();
-      var collection = project.Repositories.Where(repo => !repo.IsDeleted && repo.Info.Type == RepositoryType.TeamFoundation && !String.IsNullOrEmpty(repo.Info.RemoteDirectory) && !String.IsNullOrEmpty(repo.WorkingDirectory)).OrderByDescending(repo => repo.Info.RemoteDirectory.Length);
+      var collection = project.Repositories.Where(repo => !repo.IsDeleted && repo.Info.Type == RepositoryType.TFS && !String.IsNullOrEmpty(repo.Info.RemoteDirectory) && !String.IsNullOrEmpty(repo.WorkingDirectory)).OrderByDescending(repo => repo.Info.RemoteDirectory.Length);
       foreach (var repository1 in collection)
       {
         var repository = repository1;
@@ -225,7 +225,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       var changes = this.PendingCheckin.PendingChanges.CheckedPendingChanges;
       var collection = changes.Where(c => c.ItemType == ItemType.File && !String.IsNullOrEmpty(c.ServerItem)).Select(c => TfsConnection.GetChange(repository.Info.RemoteDirectory, c.ServerItem, c.ChangeType));
       var changeSet = new VCRevisionChangeSet(new List<VCRevision>(), collection.ToList());
-      var list = key.Repositories.Where(repo => !repo.IsDeleted && repo.Info.Type == RepositoryType.TeamFoundation).ToList();
+      var list = key.Repositories.Where(repo => !repo.IsDeleted && repo.Info.Type == RepositoryType.TFS).ToList();
       var dictionary = changeSet.SplitByRepositories(repository.Id, list).ToDictionary(pair => key.Repositories.Find(repo => repo.Id == pair.Key), pair => pair.Value);
       var shelveset = new Shelveset(workspace.VersionControlServer, "Review Assistant autoname: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture), workspace.OwnerName);
       shelveset.WorkItemInfo = this.PendingCheckin.WorkItems.CheckedWorkItems;
@@ -316,7 +316,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       var hashSet = new HashSet<string>();
       foreach (var reviewRepository in review.Repositories)
       {
-        if (reviewRepository.Repository.Info.Type == RepositoryType.TeamFoundation && !String.IsNullOrEmpty(reviewRepository.Repository.WorkingDirectory))
+        if (reviewRepository.Repository.Info.Type == RepositoryType.TFS && !String.IsNullOrEmpty(reviewRepository.Repository.WorkingDirectory))
         {
           var setTfsDirectory = reviewRepository.Repository.Info.RemoteDirectory.Replace('/', '\\');
           foreach (var edition in reviewRepository.Editions)

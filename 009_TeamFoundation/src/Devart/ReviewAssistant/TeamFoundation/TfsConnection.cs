@@ -454,18 +454,18 @@ namespace Devart.ReviewAssistant.TeamFoundation
     {
       if ((changeType & ChangeType.Delete) != 0)
       {
-        return FileItemOperation.Deleted;
+        return FileItemOperation.Removed;
       }
       if ((changeType & ChangeType.Edit) != 0 && (changeType & ChangeType.Rename) != 0)
       {
-        return FileItemOperation.Updated;
+        return FileItemOperation.Modified;
       }
       if ((changeType & (ChangeType.Undelete | ChangeType.Rename |
                          ChangeType.Add)) != 0)
       {
         return FileItemOperation.Added;
       }
-      return FileItemOperation.Updated;
+      return FileItemOperation.Modified;
     }
 
     private static bool IsIntersection(DateTime dateTime, DateTime? dtStart, DateTime? dtEnd)

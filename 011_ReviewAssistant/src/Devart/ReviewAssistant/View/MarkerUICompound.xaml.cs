@@ -66,8 +66,8 @@ namespace Devart.ReviewAssistant.View
 
         public string GetImageKey()
         {
-            int reviewedCount = _comments.Count(x => x.StatusValue != CommentStatus.Active);
-            int fixedCount = _comments.Count(x => x.HasDefect && x.StatusValue == CommentStatus.Active);
+            int reviewedCount = _comments.Count(x => x.StatusValue != CommentStatus.Open);
+            int fixedCount = _comments.Count(x => x.HasDefect && x.StatusValue == CommentStatus.Open);
             if (_comments.Length > 1)
             {
                 if (_comments.Length == reviewedCount)

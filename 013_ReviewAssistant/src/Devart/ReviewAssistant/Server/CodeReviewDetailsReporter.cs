@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant.Server
             string remoteDirectory = null;
             switch (reviewRepository.Type)
             {
-                case RepositoryType.Tfs:
+                case RepositoryType.TFS:
                     remoteDirectory = reviewRepository.RemoteDirectory;
                     if (remoteDirectory != null)
                     {
@@ -72,11 +72,11 @@ namespace Devart.ReviewAssistant.Server
                     }
                     break;
 
-                case RepositoryType.Local:
+                case RepositoryType.None:
                     remoteDirectory = reviewRepository.RemoteDirectory;
                     break;
 
-                case RepositoryType.Svn:
+                case RepositoryType.SVN:
                     break;
 
                 default:

@@ -254,7 +254,7 @@ namespace Devart.ReviewAssistant.Server
 				reviewRepository.Editions.Add(edition);
 				foreach (var file in rData.Files)
 				{
-					edition.FileItems.Add(new FileItem { Id = Guid.NewGuid(), RowInfo = GetNotModified(), Edition = edition, RelativePath = file, Operation = FileItemOperation.None });
+					edition.FileItems.Add(new FileItem { Id = Guid.NewGuid(), RowInfo = GetNotModified(), Edition = edition, RelativePath = file, Operation = FileItemOperation.Modified });
 				}
 				var comments = new List<DemoCommentData>(rData.CommentsData);
 				if (!string.IsNullOrEmpty(rData.ReviewCommentText))
@@ -270,7 +270,7 @@ namespace Devart.ReviewAssistant.Server
 			var comments = new List<DemoCommentData>();
 			comments.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Project-related comment by John",
 				CommentAuthor = JohnId,
 				CommentAssignee = GeorgeId,
@@ -282,11 +282,11 @@ namespace Devart.ReviewAssistant.Server
 			});
 			comments.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Project-related comment by Paul",
 				CommentAuthor = PaulId,
 				CommentAssignee = GeorgeId,
-				CommentType = CommentType.Discussion,
+				CommentType = CommentType.Question,
 				FilePath = "Project/File1.cs",
 				CommentSnapShort = "Another one snapshot.",
 				ReplyAuthor = GeorgeId,
@@ -304,34 +304,34 @@ namespace Devart.ReviewAssistant.Server
 				ReviewCommentText = "Informational comment for the review",
 				ReviewAuthor = GeorgeId,
 				ReviewAssignee = GeorgeId,
-				ReviewStatus = ReviewStatus.New
+				ReviewStatus = ReviewStatus.Pending
 			};
 			review.Files.Add("Project/ProjectFile1.cs");
 			review.Files.Add("Project/ProjectFile.pas");
 			review.Files.Add("Project/PythonFile.py");
 			review.Files.Add("Resources/sharian.pucztaka.txt");
-			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.New });
+			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.Pending });
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Review-related comment by John",
 				CommentAuthor = JohnId,
-				CommentType = CommentType.Discussion,
+				CommentType = CommentType.Question,
 				FilePath = "Project/ProjectFile.pas",
 				CommentSnapShort = "I'm John. I've written comment about Review."
 			});
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Another review-related comment by John",
 				CommentAuthor = JohnId,
-				CommentType = CommentType.Task,
+				CommentType = CommentType.Defect,
 				FilePath = "Project/ProjectFile1.cs",
 				CommentSnapShort = "More commentaries about Review."
 			});
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Yet another review-related comment by Ringo",
 				CommentAuthor = JohnId,
 				CommentType = CommentType.Question,
@@ -345,16 +345,16 @@ namespace Devart.ReviewAssistant.Server
 				ReviewCommentText = "Another informational comment for the review",
 				ReviewAuthor = PaulId,
 				ReviewAssignee = GeorgeId,
-				ReviewStatus = ReviewStatus.New
+				ReviewStatus = ReviewStatus.Pending
 			};
 			review.Files.Add("Project/ProjectFile1.cs");
 			review.Files.Add("Project/ProjectFile.pas");
 			review.Files.Add("Project/PythonFile.py");
-			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.Approved });
-			review.Reviewers.Add(new DemoReviewerData { ReviewerId = RingoId, Status = ReviewerStatus.New });
+			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.Accepted });
+			review.Reviewers.Add(new DemoReviewerData { ReviewerId = RingoId, Status = ReviewerStatus.Pending });
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Reviewer-related comment by Ringo",
 				CommentAuthor = RingoId,
 				CommentType = CommentType.Question,
@@ -363,20 +363,20 @@ namespace Devart.ReviewAssistant.Server
 			});
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Another reviewer-related comment by Ringo",
 				CommentAuthor = RingoId,
 				CommentAssignee = GeorgeId,
-				CommentType = CommentType.Task,
+				CommentType = CommentType.Defect,
 				FilePath = "Project/ProjectFile.pas",
 				CommentSnapShort = "Your last code review? Well, it's almost..."
 			});
 			review.CommentsData.Add(new DemoCommentData
 			{
-				CommentStatus = CommentStatus.Active,
+				CommentStatus = CommentStatus.Open,
 				CommentText = "Yet another reviewer-related comment by Ringo",
 				CommentAuthor = JohnId,
-				CommentType = CommentType.Task,
+				CommentType = CommentType.Defect,
 				FilePath = "Project/ProjectFile.pas",
 				CommentSnapShort = "And maybe the last comment?"
 			});
@@ -387,26 +387,26 @@ namespace Devart.ReviewAssistant.Server
 				ReviewCommentText = "Informational comment for the review 2",
 				ReviewAuthor = RingoId,
 				ReviewAssignee = RingoId,
-				ReviewStatus = ReviewStatus.Finished
+				ReviewStatus = ReviewStatus.Accepted
 			};
 			review.Files.Add("Project/ProjectFile1.cs");
 			review.Files.Add("Project/ProjectFile.pas");
 			review.Files.Add("Project/PythonFile.py");
-			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.LGTM });
-			review.Reviewers.Add(new DemoReviewerData { ReviewerId = GeorgeId, Status = ReviewerStatus.LGTM });
+			review.Reviewers.Add(new DemoReviewerData { ReviewerId = JohnId, Status = ReviewerStatus.Accepted });
+			review.Reviewers.Add(new DemoReviewerData { ReviewerId = GeorgeId, Status = ReviewerStatus.Accepted });
 			review.CommentsData.Add(new DemoCommentData
 			{
 				CommentStatus = CommentStatus.Closed,
 				CommentText = "Commentary added by John for review #2",
 				CommentAuthor = JohnId,
-				CommentType = CommentType.None,
+				CommentType = CommentType.Comment,
 				FilePath = "Project/ProjectFile1.cs",
 				CommentSnapShort = "Is it really the end?",
 				ReplyAuthor = RingoId,
 				ReplyText = "Yes, it seems so..."
 			});
-			review.CommentsData.Add(new DemoCommentData { CommentStatus = CommentStatus.Active, CommentText = "Another commentary added by John for review #2", CommentAuthor = JohnId, CommentType = CommentType.None, FilePath = "Project/ProjectFile1.cs", CommentSnapShort = "Unchanged backbone string.", ReplyAuthor = RingoId, ReplyText = "Agreed." });
-			review.CommentsData.Add(new DemoCommentData { CommentStatus = CommentStatus.Active, CommentText = "And the last commentary added by John for review #2", CommentAuthor = GeorgeId, CommentType = CommentType.None, FilePath = "Project/PythonFile.py", CommentSnapShort = "What did I mean by that?", ReplyAuthor = RingoId, ReplyText = "Noted." });
+			review.CommentsData.Add(new DemoCommentData { CommentStatus = CommentStatus.Open, CommentText = "Another commentary added by John for review #2", CommentAuthor = JohnId, CommentType = CommentType.Comment, FilePath = "Project/ProjectFile1.cs", CommentSnapShort = "Unchanged backbone string.", ReplyAuthor = RingoId, ReplyText = "Agreed." });
+			review.CommentsData.Add(new DemoCommentData { CommentStatus = CommentStatus.Open, CommentText = "And the last commentary added by John for review #2", CommentAuthor = GeorgeId, CommentType = CommentType.Comment, FilePath = "Project/PythonFile.py", CommentSnapShort = "What did I mean by that?", ReplyAuthor = RingoId, ReplyText = "Noted." });
 			reviews.Add(review);
 			return reviews;
 		}

@@ -78,11 +78,11 @@ namespace Devart.ReviewAssistant.Server
 			info.SetSubject(GetSubject(project.GetName(), review.Review.Title));
 
 			switch (notifycationService.ObjectType) {
-				case NotificationEventType.ReviewNew:
+				case NotificationEventType.ReviewAdded:
 					info.SetEmailType(EmailType.ReviewNotification);
 					info.Mail.Title = "email-distribution.xsl";
 					break;
-				case NotificationEventType.ReviewEdit:
+				case NotificationEventType.ReviewUpdated:
 					info.SetEmailType(EmailType.ReviewNotification);
 					if (notifycationService.IsAfterInitialCommentAdded) {
 						info.Mail.Title = "discussion-create.xsl";
@@ -101,7 +101,7 @@ namespace Devart.ReviewAssistant.Server
 						info.Mail.Title = "default.xsl";
 					}
 					break;
-				case NotificationEventType.ReviewDelete:
+				case NotificationEventType.ReviewRemoved:
 					info.SetEmailType(EmailType.ReviewNotification);
 					info.Mail.Title = "review-status.xsl";
 					break;
@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Server
 					break;
 			}
 
-			if (notifycationService.ObjectType != NotificationEventType.ReviewDelete) {
+			if (notifycationService.ObjectType != NotificationEventType.ReviewRemoved) {
 				info.Mail.MailUrl = CreateMailUrl(project.GetName(), review.Review.NumericId, 0);
 			}
 			return CreateMailQueueEntry(senderId, recipientId, review.Review.Id, info);
@@ -138,13 +138,13 @@ namespace Devart.ReviewAssistant.Server
 			info.Mail.Intro = "project-comment.xsl";
 
 			switch (objectType) {
-				case NotificationEventType.CommentNew:
+				case NotificationEventType.CommentAdded:
 					info.Mail.Title = "New comment:";
 					break;
-				case NotificationEventType.CommentEdit:
+				case NotificationEventType.CommentUpdated:
 					info.Mail.Title = "Comment edited:";
 					break;
-				case NotificationEventType.CommentDelete:
+				case NotificationEventType.CommentRemoved:
 					info.Mail.Title = "Comment deleted:";
 					break;
 				default:
@@ -179,7 +179,7 @@ namespace Devart.ReviewAssistant.Server
 				builder.AppendLine(this.GetAnchorHtml("Attached file", WebUtility.HtmlEncode(relativePath)));
 			}
 
-			if (objectType == NotificationEventType.CommentEdit && commentInfo.Comment.Status != commentInfo.OldComment.Status) {
+			if (objectType == NotificationEventType.CommentUpdated && commentInfo.Comment.Status != commentInfo.OldComment.Status) {
 				builder.AppendLine(this.GetStatusLine(commentInfo.Comment, commentInfo.OldComment));
 			}
 
@@ -187,7 +187,7 @@ namespace Devart.ReviewAssistant.Server
 
 			info.Mail.ProjectName = projectName;
 			info.Mail.SubjectIdentifier = reviewTitle;
-			if (objectType != NotificationEventType.CommentDelete) {
+			if (objectType != NotificationEventType.CommentRemoved) {
 				info.Mail.MailUrl = CreateMailUrl(projectName, commentInfo.Review != null ? commentInfo.Review.NumericId : 0, commentInfo.Comment.NumericId);
 			}
 			return CreateMailQueueEntry(senderId, recipientId, referenceId, info);
@@ -217,13 +217,13 @@ namespace Devart.ReviewAssistant.Server
 			info.SetEmailType(EmailType.CommentNotification);
 			info.Mail.Intro = "comment-reply.xsl";
 
-			if (objectType == NotificationEventType.CommentReplyNew) {
+			if (objectType == NotificationEventType.ReplyAdded) {
 				info.Mail.Title = "New reply:";
 			}
-			else if (objectType == NotificationEventType.CommentReplyEdit) {
+			else if (objectType == NotificationEventType.ReplyUpdated) {
 				info.Mail.Title = "Reply edited:";
 			}
-			else if (objectType == NotificationEventType.CommentReplyDelete) {
+			else if (objectType == NotificationEventType.ReplyRemoved) {
 				info.Mail.Title = "Reply deleted:";
 			}
 
@@ -233,7 +233,7 @@ namespace Devart.ReviewAssistant.Server
 
 			info.Mail.ProjectName = projectName;
 			info.Mail.SubjectIdentifier = reviewTitle;
-			if (objectType != NotificationEventType.CommentReplyDelete) {
+			if (objectType != NotificationEventType.ReplyRemoved) {
 				info.Mail.MailUrl = CreateMailUrl(projectName, reply.Review != null ? reply.Review.NumericId : 0, reply.Comment.NumericId);
 			}
 			return CreateMailQueueEntry(senderId, recipientId, referenceId, info);
@@ -309,12 +309,12 @@ namespace Devart.ReviewAssistant.Server
 		}
 
 		private bool IsInformationalReviewComment(CommentType commentType, CommentStatus commentStatus) {
-			return (commentType == CommentType.Issue || commentType == CommentType.Comment) && commentStatus == CommentStatus.Ignored;
+			return (commentType == CommentType.Defect || commentType == CommentType.Comment) && commentStatus == CommentStatus.Closed;
 		}
 
 		private string GetReplyText(NotificationEventType objectType, CommentReplyNotificationInfo reply) {
 			StringBuilder builder = new StringBuilder();
-			if (objectType == NotificationEventType.CommentReplyEdit) {
+			if (objectType == NotificationEventType.ReplyUpdated) {
 				AppendStatusLines(reply.Reply.Text, reply.OldReply.Text, builder);
 			} else {
 				builder.AppendLine(string.Format(@"<span class=""increased-size reference-comment"">{0}</span>", WebUtility.HtmlEncode(reply.Reply.Text)));
@@ -355,7 +355,7 @@ namespace Devart.ReviewAssistant.Server
 					}
 				}
 
-				if (notifycationService.ObjectType == NotificationEventType.ReviewNew) {
+				if (notifycationService.ObjectType == NotificationEventType.ReviewAdded) {
 					statusText = null;
 				}
 				builder.Append(this.GetReviewerRow(prefix, reviewer.UserId, 
@@ -380,10 +380,10 @@ namespace Devart.ReviewAssistant.Server
 
 		private string GetCommentDiffText(string text, string oldText, CommentType type, CommentType? oldType) {
 			string suffix = "Comment";
-			if (type == CommentType.Issue) {
+			if (type == CommentType.Defect) {
 				suffix = "Issue";
 			}
-			else if (type == CommentType.InformationalReview) {
+			else if (type == CommentType.Question) {
 				suffix = "Informational review";
 			}
 

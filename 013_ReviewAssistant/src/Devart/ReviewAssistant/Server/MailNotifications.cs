@@ -65,7 +65,7 @@ namespace Devart.ReviewAssistant.Server
 
     public bool IsNewReview()
     {
-      return objectType == NotificationEventType.Created;
+      return objectType == NotificationEventType.ReviewAdded;
     }
 
     /// <summary>

@@ -72,12 +72,12 @@ namespace Devart.ReviewAssistant.Server
       if (!string.IsNullOrEmpty(recipient.Email) && !string.IsNullOrEmpty(ServerSettings.Instance.MailServer))
       {
         var contactMe = false;
-        if (eventType == NotificationEventType.NewReview)
+        if (eventType == NotificationEventType.ReviewAdded)
         {
           contactMe = preferences.NotifyNewReviews != SubscriptionNotificationRuleType.None;
         }
-        else if (eventType == NotificationEventType.CloseReview
-            || eventType == NotificationEventType.ReopenReview)
+        else if (eventType == NotificationEventType.ReviewRemoved
+            || eventType == NotificationEventType.ReviewUpdated)
         {
           contactMe = preferences.NotifyOldReviews != SubscriptionNotificationRuleType.None;
         }

@@ -206,11 +206,11 @@ namespace Devart.ReviewAssistant.Server
 
         if (eventType.IsCommentEvent())
         {
-          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyComments == NotificationLevel.EntireProject);
+          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyComments == NotificationLevel.AllEvents);
         }
         else if (eventType.IsReplyEvent())
         {
-          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyReplies == NotificationLevel.EntireProject);
+          notificationLog.AddProjectMembersWithPredicate(eventType, projectId, u => u.NotificationPreferences.NotifyReplies == NotificationLevel.AllEvents);
         }
         if (comment != null)
         {

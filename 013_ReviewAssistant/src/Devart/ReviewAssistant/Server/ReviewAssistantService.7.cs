@@ -160,8 +160,8 @@ namespace Devart.ReviewAssistant.Server
 				{
 					if (review3 == null)
 					{
-						review2.Status = ReviewStatus.Draft;
-						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.Unresolved);
+						review2.Status = ReviewStatus.Pending;
+						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.Pending);
 						forcePersistItem = true;
 						return;
 					}
@@ -200,12 +200,12 @@ namespace Devart.ReviewAssistant.Server
 					{
 						return;
 					}
-					if (userRole.IsManager() && review2.Status == ReviewStatus.Completed && permissions.GetRoles().Contains(ReviewRole.Author))
+					if (userRole.IsManager() && review2.Status == ReviewStatus.Accepted && permissions.GetRoles().Contains(ReviewRole.Author))
 					{
 						forcePersistItem = true;
-						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.Rejected);
+						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.ReworkNeeded);
 					}
-					else if (userRole.IsManager() && review3.Status == ReviewStatus.Completed && review2.Status == ReviewStatus.Draft)
+					else if (userRole.IsManager() && review3.Status == ReviewStatus.Accepted && review2.Status == ReviewStatus.Pending)
 					{
 						forcePersistItem = true;
 					}
@@ -279,7 +279,7 @@ namespace Devart.ReviewAssistant.Server
                     if (flag)
                     {
                         ReviewerStatus? num = forcedReviewerStatus;
-                        if ((num.GetValueOrDefault() == ReviewerStatus.Unresolved & num != null) && dictionary.ContainsKey(reviewer.Id) && dictionary[reviewer.Id].Status == ReviewerStatus.Deferred && bbn.Assignees != null && bbn.Assignees.Any((ReviewAssignee a) => a.UserId == permissions.User.Id))
+                        if ((num.GetValueOrDefault() == ReviewerStatus.Pending & num != null) && dictionary.ContainsKey(reviewer.Id) && dictionary[reviewer.Id].Status == ReviewerStatus.ResponseRequired && bbn.Assignees != null && bbn.Assignees.Any((ReviewAssignee a) => a.UserId == permissions.User.Id))
                         {
                             flag = false;
 						}
@@ -293,9 +293,9 @@ namespace Devart.ReviewAssistant.Server
 					Data.Reviewer reviewer2;
 					if (dictionary.TryGetValue(reviewer.Id, out reviewer2))
 					{
-						if (((permissions.IsAuthor() && reviewer.UserId == permissions.User.Id) && forcePersistItem) && bbn.Review.Status == ReviewStatus.Completed)
+						if (((permissions.IsAuthor() && reviewer.UserId == permissions.User.Id) && forcePersistItem) && bbn.Review.Status == ReviewStatus.Accepted)
 						{
-							reviewer.Status = ReviewerStatus.Rejected;
+							reviewer.Status = ReviewerStatus.ReworkNeeded;
 						}
 						else if (flag)
 						{

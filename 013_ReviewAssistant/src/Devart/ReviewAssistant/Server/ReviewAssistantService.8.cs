@@ -32,15 +32,15 @@ namespace Devart.ReviewAssistant.Server
 
             private void FillEventMailItems(Review currentReview, ReviewInfo newReviewInfo, NotificationLog notificationLog, NotificationEventType eventType)
             {
-                if (eventType == NotificationEventType.Created)
+                if (eventType == NotificationEventType.ReviewAdded)
                 {
-                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.All);
+                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.AllEvents);
                     if (bbp != null && bbp.IsAuthor && bbn.Reviewers.Length == 0)
-                        notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.OnlyMe);
+                        notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.OnlyUserIsInvolved);
                 }
                 else
                 {
-                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyOldReviews == NotificationLevel.All);
+                    notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyOldReviews == NotificationLevel.AllEvents);
                 }
                 if (currentReview.ModeratorId != null)
                     notificationLog.AddMemberForId(currentReview.ModeratorId.Value, eventType);
@@ -108,21 +108,21 @@ namespace Devart.ReviewAssistant.Server
                 ReviewStatus? previousReviewStatus;
                 if (reviewInfo == null || reviewInfo.Review == null)
                 {
-                    result.AddNewOperation(NotificationEventType.Created);
+                    result.AddNewOperation(NotificationEventType.ReviewAdded);
                     previousReviewStatus = null;
                 }
                 else
                 {
                     if (review.IsDeleted)
                     {
-                        result.AddNewOperation(NotificationEventType.Deleted);
+                        result.AddNewOperation(NotificationEventType.ReviewRemoved);
                         return result;
                     }
-                    result.AddNewOperation(NotificationEventType.Updated);
+                    result.AddNewOperation(NotificationEventType.ReviewUpdated);
                     previousReviewStatus = previousReview.Status;
                 }
                 ReviewStatus currentReviewStatus = review.Status;
-                if ((currentReviewStatus != previousReviewStatus) && currentReviewStatus == ReviewStatus.Open)
+                if ((currentReviewStatus != previousReviewStatus) && currentReviewStatus == ReviewStatus.Pending)
                     result.IsReopen = true;
                 if (previousReview != null)
                 {
@@ -149,13 +149,13 @@ namespace Devart.ReviewAssistant.Server
                     if (newReviewInfo.Reviewers != null)
                         foreach (Reviewer reviewer in newReviewInfo.Reviewers)
                         {
-                            ReviewerStatus reviewerStatus = ReviewerStatus.NeedsReview;
+                            ReviewerStatus reviewerStatus = ReviewerStatus.Pending;
                             if (previousReviewersDict.TryGetValue(reviewer.UserId, out reviewerStatus))
                             {
                                 previousReviewersDict.Remove(reviewer.UserId);
                                 if (reviewer.Status != reviewerStatus)
                                 {
-                                    if (reviewer.Status == ReviewerStatus.NeedsReview)
+                                    if (reviewer.Status == ReviewerStatus.Pending)
                                         result.IsWaitingForDiscussion = true;
                                     result.IsReviewerStatusChanged = true;
                                 }
@@ -171,7 +171,7 @@ namespace Devart.ReviewAssistant.Server
                         }
                     }
                 }
-                if (review.Status == ReviewStatus.Completed && reviewInfo != null)
+                if (review.Status == ReviewStatus.Accepted && reviewInfo != null)
                 {
                     if (bbp.IsModerator && result.IsChangesExceptStatus())
                     {
@@ -179,13 +179,13 @@ namespace Devart.ReviewAssistant.Server
                     }
                     else
                     {
-                        result.IsModeratorCanChange = reviewInfo.Reviewers.Any(reviewer => reviewer.Status != ReviewerStatus.Approved && reviewInfo.Review.ModeratorId != reviewer.UserId);
+                        result.IsModeratorCanChange = reviewInfo.Reviewers.Any(reviewer => reviewer.Status != ReviewerStatus.Accepted && reviewInfo.Review.ModeratorId != reviewer.UserId);
                     }
                 }
 
                 Reviewer[] newReviewers = bbn.Reviewers ?? (reviewInfo != null ? reviewInfo.Reviewers : null);
-                result.IsLGTMAvailable = newReviewers != null && review.Status == ReviewStatus.New && previousReview != null &&
-                                         previousReview.Status != ReviewStatus.New;
+                result.IsLGTMAvailable = newReviewers != null && review.Status == ReviewStatus.Pending && previousReview != null &&
+                                         previousReview.Status != ReviewStatus.Pending;
                 return result;
             }
 

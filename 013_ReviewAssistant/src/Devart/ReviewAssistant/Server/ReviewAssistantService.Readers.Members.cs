@@ -89,15 +89,15 @@ namespace Devart.ReviewAssistant.Server
       private static List<ParticipantApiInfo> GetParticipants(Review review)
       {
         var participants = new List<ParticipantApiInfo>();
-        participants.Add(NewParticipant(review.Author, Models.ReviewRole.Creator, ReviewerStatus.NotReviewed));
+        participants.Add(NewParticipant(review.Author, Models.ReviewRole.Creator, ReviewerStatus.Pending));
         if (review.Moderator != null)
-          participants.Add(NewParticipant(review.Moderator, Models.ReviewRole.Moderator, ReviewerStatus.NotReviewed));
+          participants.Add(NewParticipant(review.Moderator, Models.ReviewRole.Moderator, ReviewerStatus.Pending));
         foreach (ReviewAssignee assignee in review.Assignees)
-          participants.Add(NewParticipant(assignee.User, Models.ReviewRole.Assignee, ReviewerStatus.NotReviewed));
+          participants.Add(NewParticipant(assignee.User, Models.ReviewRole.Assignee, ReviewerStatus.Pending));
         foreach (Reviewer reviewer in review.Reviewers)
           participants.Add(NewParticipant(reviewer.User, Models.ReviewRole.Reviewer, reviewer.Status));
         foreach (Watcher watcher in review.Watchers)
-          participants.Add(NewParticipant(watcher.User, Models.ReviewRole.Watcher, ReviewerStatus.NotReviewed));
+          participants.Add(NewParticipant(watcher.User, Models.ReviewRole.Watcher, ReviewerStatus.Pending));
         return participants;
       }
 

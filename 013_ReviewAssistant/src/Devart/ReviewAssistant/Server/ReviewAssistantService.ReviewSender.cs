@@ -99,7 +99,7 @@ namespace Devart.ReviewAssistant.Server
             {
               int editionNo;
 
-              if (repository.Repository.Info.Type == RepositoryType.Files)
+              if (repository.Repository.Info.Type == RepositoryType.None)
               {
                 editionNo = int.MinValue;
               }
@@ -150,7 +150,7 @@ namespace Devart.ReviewAssistant.Server
 
       private ReviewStatus SetReviewStatus(Review currentData)
       {
-        if (bbn.Reviewers == null || bbn.Reviewers.Length == 0) return ReviewStatus.New;
+        if (bbn.Reviewers == null || bbn.Reviewers.Length == 0) return ReviewStatus.Pending;
 
         Guid[] ignoredReviewerIds = currentData.Project.ProjectMembers
                                      .Where(m => m.IsRoleIn(ProjectRoleType.Observer))
@@ -159,24 +159,24 @@ namespace Devart.ReviewAssistant.Server
         List<Guid> notIgnoredReviewerIds = bbn.Reviewers.Where(r => !ignoredReviewerIds.Contains(r.UserId)).Select(r => r.UserId).ToList();
 
         bool unknownReviewerCommentExists =
-          bbn.Reviewers.Where(r => Reviewer.NotUnknownReviewer(r)).Any(r => r.Status == ReviewerStatus.Unknown);
+          bbn.Reviewers.Where(r => Reviewer.NotUnknownReviewer(r)).Any(r => r.Status == ReviewerStatus.Pending);
 
         var commentTypes =
         bbo.GetContext().Comments.Where(e => e.ReviewId == bbn.Review.Id && !e.IsDeleted &&
-            (int)e.Status == (int)ResolutionStatus.Opened && notIgnoredReviewerIds.Contains(e.AuthorId)).Select(e => e.Type).Distinct();
+            (int)e.Status == (int)ResolutionStatus.Open && notIgnoredReviewerIds.Contains(e.AuthorId)).Select(e => e.Type).Distinct();
 
-        bool acceptedCommentExists = commentTypes.Contains(CommentType.New) || commentTypes.Contains(CommentType.Resolved);
+        bool acceptedCommentExists = commentTypes.Contains(CommentType.Question) || commentTypes.Contains(CommentType.Comment);
 
-        if (commentTypes.Contains(CommentType.Unresolved) && !acceptedCommentExists)
-          return ReviewStatus.Rejected;
+        if (commentTypes.Contains(CommentType.Defect) && !acceptedCommentExists)
+          return ReviewStatus.ReworkNeeded;
 
         if (unknownReviewerCommentExists)
-          return ReviewStatus.New;
+          return ReviewStatus.Pending;
 
         if (acceptedCommentExists)
           return ReviewStatus.Accepted;
         
-        return ReviewStatus.InReview;
+        return ReviewStatus.Pending;
       }
       
       private void SaveComments(ReviewInfo currentData, ReviewSendKind reviewSendKind)

@@ -123,7 +123,7 @@ namespace Devart.ReviewAssistant.Server {
               else {
                 bool isViewAllowed = (commentRoles.Count > 0);
 
-                this.ReviewStatusData.FilterType = (comment.Status == CommentStatus.Approved) ?
+                this.ReviewStatusData.FilterType = (comment.Status == CommentStatus.Closed) ?
                     (isViewAllowed ? DataFilterType.HandledReviews : DataFilterType.ClosedReviews) : (isViewAllowed ? DataFilterType.ReviewsToPerform : DataFilterType.All);
               }
             }

@@ -69,7 +69,7 @@ namespace Devart.ReviewAssistant.Server
 
 									var mustBeNew = comment == null;
 
-									if (commentForm.Status != CommentStatus.Opened)
+									if (commentForm.Status != CommentStatus.Open)
 									{
 										if (review != null && mustBeNew)
 										{
@@ -301,11 +301,11 @@ namespace Devart.ReviewAssistant.Server
 						{
 							if (commentEntry.GetNewComment().IsDeleted)
 							{
-								eventType = NotificationEventType.CommentDeleted;
+								eventType = NotificationEventType.CommentRemoved;
 							}
 							else
 							{
-								eventType = NotificationEventType.CommentChanged;
+								eventType = NotificationEventType.CommentUpdated;
 								if (commentEntry.GetOldComment().Replies != null)
 									foreach (var reply in commentEntry.GetOldComment().Replies)
 									{
@@ -322,9 +322,9 @@ namespace Devart.ReviewAssistant.Server
 						if (replyEntry.GetOldReply() == null)
 							eventType = NotificationEventType.ReplyAdded;
 						else if (replyEntry.GetNewReply().IsDeleted)
-							eventType = NotificationEventType.ReplyDeleted;
+							eventType = NotificationEventType.ReplyRemoved;
 						else if (replyEntry.GetNewReply().Text != replyEntry.GetOldReply().Text)
-							eventType = NotificationEventType.ReplyChanged;
+							eventType = NotificationEventType.ReplyUpdated;
 						CollectRecipients(null, replyEntry.GetComment(), notificationLog, eventType, replyEntry.GetReview());
 					}
 

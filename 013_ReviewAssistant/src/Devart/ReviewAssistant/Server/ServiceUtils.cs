@@ -149,13 +149,13 @@ namespace Devart.ReviewAssistant.Server
         {
             var roles = new List<CommentRole>();
             if (projectMember)
-                roles.Add(CommentRole.ProjectMember);
+                roles.Add(CommentRole.Moderator);
             if (authorProject)
-                roles.Add(CommentRole.AuthorProject);
+                roles.Add(CommentRole.Creator);
             if (author)
-                roles.Add(CommentRole.Author);
+                roles.Add(CommentRole.Creator);
             if (any)
-                roles.Add(CommentRole.Any);
+                roles.Add(CommentRole.Reviewer);
             return roles;
         }
 
@@ -261,12 +261,12 @@ namespace Devart.ReviewAssistant.Server
         {
             switch (reviewStatus)
             {
-                case ReviewStatus.New:
+                case ReviewStatus.Pending:
                     return RevisionStatus.InProgress;
-                case ReviewStatus.ResolutionProposed:
-                case ReviewStatus.Done:
+                case ReviewStatus.Accepted:
+                case ReviewStatus.Closed:
                     return RevisionStatus.Done;
-                case ReviewStatus.ToFix:
+                case ReviewStatus.ReworkNeeded:
                     return RevisionStatus.ToFix;
                 default:
                     return RevisionStatus.None;

@@ -18,7 +18,7 @@ namespace Devart.ReviewAssistant.Server
             foreach (Guid projectId in ProjectIds)
             {
                 var reviews = from review in GetDataContext().Reviews.Include(review => review.Assignees)
-                              where review.ProjectId == projectId && !review.IsDeleted && review.Status != ReviewStatus.Done
+                              where review.ProjectId == projectId && !review.IsDeleted && review.Status != ReviewStatus.Closed
                               select review;
                 foreach (Review review in reviews)
                 {
