@@ -14,19 +14,21 @@ using Devart.ReviewAssistant.TeamFoundation;
 using Devart.ReviewAssistant.VersionControl;
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Client;
+using Microsoft.TeamFoundation.Common;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Microsoft.VisualStudio.Shell.Interop;
 using Xunit;
 using ProjectInfo = Devart.ReviewAssistant.Contracts.ProjectInfo;
 using TfsConnection = Devart.ReviewAssistant.TeamFoundation.TfsConnection;
+using TfsProjectInfo = Microsoft.TeamFoundation.Server.ProjectInfo;
 
 namespace Devart.ReviewAssistant.Tests
 {
   /// <summary>
   /// The TFS integration (009) against the TFS client stand-in under stubs/TeamFoundation, whose version
   /// control lives in memory (InMemoryTeamFoundationServer): the names 010's and 002's factories load by
-  /// reflection, the TFS connection, and the check-in policy's decision answered from the stand-in's
-  /// workspace and the real server (013) through the store (008).
+  /// reflection, the TFS connection, the project import, and the check-in policy's decision answered from
+  /// the stand-in's workspace and the real server (013) through the store (008).
   /// </summary>
   [Collection(ServerCollection.Name)]
   public class TfsTests : IDisposable
@@ -201,6 +203,79 @@ namespace Devart.ReviewAssistant.Tests
         else if (File.Exists(cacheFile))
           File.Delete(cacheFile);
       }
+    }
+
+    [Fact]
+    public void TheImportedProjectReachesTheServerWithItsRepositoryAndMembers()
+    {
+      CreateWorkspace("import", Path.Combine(_root, "import"));
+      var member = new User { Id = Guid.NewGuid(), Name = "tfs-import-member", FullName = "tfs-import-member", Password = PasswordEncodeHelper.EncodePassword("member-password") };
+      AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { member } })));
+      Guid adminId = AdminId();
+      Guid projectId = Guid.Empty;
+      try
+      {
+        StoreHost.LogIn(_server.Url, ServerFixture.AdminLogin, PasswordEncodeHelper.EncodePassword(ServerFixture.AdminLogin));
+        StoreHost.Sync();
+
+        // The import's steps after its dialogs: the team project as the project picker gives it, then the
+        // members as ImportUsers hands them (the stand-in keeps no identities to read them from).
+        var selection = new TfsProjectSettings(new[] { new TfsProjectInfo("vstfs:///Classification/TeamProject/" + Guid.NewGuid(), "PolicyProject", ProjectState.WellFormed) },
+          new TfsTeamProjectCollection(_collectionUri));
+        projectId = StoreHost.Run(() =>
+        {
+          object[] arguments = { selection, null };
+          Assert.True((bool)ImporterStep("GetProjects").Invoke(new TfsProjectImporter(), arguments));
+          Project project = ((Dictionary<Project, TfsProjectInfo>)arguments[1]).Keys.Single();
+          ImporterStep("AddProjectUsers").Invoke(null, new object[] { project, new List<User> { Storage.Instance.CurrentUser, Storage.Instance.Users.GetItemById(member.Id) } });
+          // The store's own project keeps them too.
+          Assert.Same(project, Storage.Instance.Projects.GetItemById(project.Id));
+          Assert.Equal(new[] { 1, 2 }, new[] { project.Repositories.Count, project.Users.Count });
+          return project.Id;
+        });
+
+        ProjectInfo onServer = ServerProject(projectId);
+        Repository repository = onServer.Repositories.Single(r => !r.IsDeleted);
+        Assert.Equal(RepositoryType.TFS, repository.Info.Type);
+        Assert.Equal(_collectionUri.ToString(), repository.Info.Host);
+        Assert.Equal(TeamProject, repository.Info.RemoteDirectory);
+        Assert.Equal(ProjectRole.Owner, onServer.Users.Single(u => u.UserId == adminId).Role);
+        Assert.Equal(ProjectRole.Member, onServer.Users.Single(u => u.UserId == member.Id).Role);
+        Assert.Equal(2, onServer.Users.Length);
+
+        // Still there after the store's next sync.
+        StoreHost.Sync();
+        StoreHost.Run(() =>
+        {
+          Project synced = Storage.Instance.Projects.GetItemById(projectId);
+          Assert.Equal(repository.Id, synced.Repositories.Single().Id);
+          Assert.Equal(2, synced.Users.Count);
+        });
+      }
+      finally
+      {
+        if (projectId != Guid.Empty)
+        {
+          Project project = ServerProject(projectId).Project;
+          project.IsDeleted = true;
+          AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Projects = new[] { new ProjectInfo { Project = project } } })));
+        }
+        member.IsDeleted = true;
+        AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { member } })));
+      }
+    }
+
+    private static MethodInfo ImporterStep(string name)
+    {
+      return typeof(TfsProjectImporter).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+    }
+
+    private ProjectInfo ServerProject(Guid projectId)
+    {
+      ReviewAssistantData data = null;
+      var filter = new DataFilter { FilterType = DataFilterType.AllReviews, ProjectFilter = new ProjectFilter(true), Version = -1 };
+      AssertOk(Call(s => s.GetData(_server.AdminLoginInfo, filter, out data)));
+      return data.HierarchyData.Projects.Single(p => p.Project.Id == projectId);
     }
 
     private Workspace CreateWorkspace(string name, string localFolder)

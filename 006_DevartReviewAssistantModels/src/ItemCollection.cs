@@ -138,10 +138,13 @@ namespace Devart.ReviewAssistant.Models
 
     /// <summary>
     /// Replaces the items with copies of the items of <paramref name="source"/> (items that are models are cloned),
-    /// passing each new item to <paramref name="newItemCallback"/> before it is added.
+    /// passing each new item to <paramref name="newItemCallback"/> before it is added. A collection assigned to itself
+    /// (a model committed to the store as the store's own item) keeps its items.
     /// </summary>
     public void Assign(ItemCollection<T> source, Action<T> newItemCallback)
     {
+      if (ReferenceEquals(source, this))
+        return;
       BeginUpdate();
       try
       {

@@ -97,6 +97,11 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			{
 				importedProject.Users.EndUpdate();
 			}
+
+			// The project was committed before its repository and members were added: commit them too.
+			OperationResult operationResult = Storage.Instance.Projects.CommitItem(importedProject);
+			if (operationResult.IsError)
+				ErrorHelper.ShowError(operationResult.Message);
 		}
 
 		private static void AddProjectRepository(string server, Project importedProject, string serverItem)
