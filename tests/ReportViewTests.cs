@@ -45,9 +45,9 @@ namespace Devart.ReviewAssistant.Tests
         new[]
         {
           new ReportColumn("User", ReportColumnType.User, ReportColumnOptions.GroupColumn),
-          new ReportColumn("Reviews", ReportColumnType.Integer, ReportColumnOptions.ShowSum | ReportColumnOptions.SortDescending),
+          new ReportColumn("Reviews", ReportColumnType.Int, ReportColumnOptions.ShowSum | ReportColumnOptions.SortDescending),
           new ReportColumn("Approved, %", ReportColumnType.Double, ReportColumnOptions.ShowAverage),
-          new ReportColumn("Last update", ReportColumnType.DateTime, ReportColumnOptions.ShowTime),
+          new ReportColumn("Last update", ReportColumnType.DateTime, ReportColumnOptions.ShowRelativeTime),
           new ReportColumn("Status", ReportColumnType.RevisionStatus),
           new ReportColumn("Related reviews", ReportColumnType.ReviewLink),
           new ReportColumn("Comment", ReportColumnType.String)

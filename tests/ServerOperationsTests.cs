@@ -258,11 +258,11 @@ namespace Devart.ReviewAssistant.Tests
       // Bob (a member) may not change another user, nor the project (that takes its owner or an administrator).
       User alice = new User { Id = scenario.Alice.Id, Name = scenario.Alice.Name, FullName = "Renamed by Bob", Password = scenario.Alice.Password };
       OperationResult user = Call(s => s.SendHierarchy(scenario.Login(scenario.Bob), new HierarchyData { Users = new[] { alice } }));
-      Assert.Equal(OperationResultStatus.Error, user.Status);
+      Assert.Equal(OperationResultStatus.ServerError, user.Status);
       Assert.Contains("can't change other users", user.Message);
 
       OperationResult project = Call(s => s.SendHierarchy(scenario.Login(scenario.Bob), new HierarchyData { Projects = new[] { scenario.Project } }));
-      Assert.Equal(OperationResultStatus.Error, project.Status);
+      Assert.Equal(OperationResultStatus.ServerError, project.Status);
       Assert.Contains("no rights over the specified project", project.Message);
 
       // Nor send comments: a member's role is not one ProjectAccessHelper.CanModifyComments allows.
@@ -386,7 +386,7 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Empty(licenses);
 
       OperationResult refused = Call(s => s.SetPaidLicense("not a licence key"));
-      Assert.Equal(OperationResultStatus.Error, refused.Status);
+      Assert.Equal(OperationResultStatus.ServerError, refused.Status);
       Assert.Contains("License format is incorrect", refused.Message);
     }
   }

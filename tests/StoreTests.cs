@@ -236,6 +236,38 @@ namespace Devart.ReviewAssistant.Tests
       }
     }
 
+    [Fact]
+    public void AReviewsCreatorMayRemoveItInTheStoreAsTheServerAllows()
+    {
+      // A plain member who created a review (its author) but is not its assignee.
+      var member = NewUser("store-creator");
+      var project = NewProject("Store project D", AdminId(), member);
+      AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { member } })));
+      try
+      {
+        AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, Hierarchy(project))));
+        ReviewInfo reviewInfo = Info(NewReview(project.Id, "Created by a member", member.Id, AdminId()));
+        AssertOk(Call(s => s.SendReview(_server.AdminLoginInfo, ref reviewInfo)));
+
+        StoreHost.LogIn(_server.Url, member.Name, PasswordEncodeHelper.EncodePassword("member-password"));
+        StoreHost.Sync();
+
+        // The Board's remove command asks the store's roles, as the server asks its own.
+        StoreHost.Run(() =>
+        {
+          IList<ReviewRole> roles;
+          ReviewerStatus? status;
+          AccessHelper.GetReviewRoles(Storage.Instance.Reviews.GetItemById(reviewInfo.Review.Id), out roles, out status);
+          Assert.Equal(new[] { ReviewRole.Creator }, roles);
+          Assert.True(ReviewWorkflow.CanRemoveReview(roles));
+        });
+      }
+      finally
+      {
+        Remove(project, member);
+      }
+    }
+
     private static void AssertOk(OperationResult result)
     {
       Assert.True(result.IsOk, result.Status + ": " + result.Message);

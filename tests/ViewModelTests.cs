@@ -90,14 +90,14 @@ namespace Devart.ReviewAssistant.Tests
     {
       var moderator = new List<ReviewRole> { ReviewRole.Moderator };
       var reviewer = new List<ReviewRole> { ReviewRole.Reviewer };
-      var author = new List<ReviewRole> { ReviewRole.Author };
+      var author = new List<ReviewRole> { ReviewRole.Assignee };
 
       // An open review: the moderator may close it, nobody may reopen it.
       Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, moderator, ReviewStatus.Started, null, false));
       Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Reopen, moderator, ReviewStatus.Started, null, false));
 
       // A reviewer who has not reviewed yet may complete, but not close or reopen for himself.
-      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.CompleteReview, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
+      Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.Complete, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
       Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.Close, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
       Assert.False(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.Started, ReviewerStatus.NotReviewed, false));
       Assert.True(ReviewViewModel.CanDoTransition(ReviewTransitionType.ReopenForMe, reviewer, ReviewStatus.InProgress, ReviewerStatus.Accepted, false));
@@ -124,9 +124,9 @@ namespace Devart.ReviewAssistant.Tests
       Assert.False(CommentStatusRules.CanDoTransition(CommentTransitionType.Finish, reviewer, CommentStatus.Open, true));
 
       // Close: a defect, or any comment outside the simple workflow, only once it is fixed.
-      Assert.Equal(CommentTransitionType.VerifiedToClosedWithDefect, CommentStatusRules.GetCloseTransition(true, true));
-      Assert.Equal(CommentTransitionType.VerifiedToClosedWithDefect, CommentStatusRules.GetCloseTransition(false, false));
-      Assert.Equal(CommentTransitionType.Close, CommentStatusRules.GetCloseTransition(false, true));
+      Assert.Equal(CommentTransitionType.CloseStrict, CommentStatusRules.GetCloseTransition(true, true));
+      Assert.Equal(CommentTransitionType.CloseStrict, CommentStatusRules.GetCloseTransition(false, false));
+      Assert.Equal(CommentTransitionType.CloseRegular, CommentStatusRules.GetCloseTransition(false, true));
       Assert.False(CanClose(author, CommentStatus.Open, true, true));
       Assert.True(CanClose(author, CommentStatus.Fixed, true, true));
       Assert.True(CanClose(author, CommentStatus.Open, false, true));

@@ -20,9 +20,9 @@ namespace Devart.ReviewAssistant
 		{
 			if (hasDefect || !simpleWorkflow)
 			{
-				return CommentTransitionType.VerifiedToClosedWithDefect;
+				return CommentTransitionType.CloseStrict;
 			}
-			return CommentTransitionType.Close;
+			return CommentTransitionType.CloseRegular;
 		}
 
 		public static bool CanDoTransition(CommentTransitionType type, IList<CommentRole> roles, CommentStatus status, bool hasDefect)

@@ -727,7 +727,7 @@ namespace Devart.ReviewAssistant
 		{
 			if (!CommitReplies())
 			{
-				return new OperationResult(OperationResultStatus.ValidationError);
+				return new OperationResult(OperationResultStatus.ConstraintViolated);
 			}
 			if (Entity.MemberwiseEquals(Editable))
 			{

@@ -27,7 +27,7 @@ namespace Devart.ReviewAssistant
         case OperationResultStatus.ClientUpdateNeeded:
           iconType = MessageIconType.ConnectionRestricted;
           break;
-        case OperationResultStatus.ErrorInConnection:
+        case OperationResultStatus.CommunicationError:
           iconType = MessageIconType.ConnectionError;
           break;
         case OperationResultStatus.Ok:

@@ -22,7 +22,7 @@ namespace Devart.ReviewAssistant {
         if (!IsNew) {
           Project removedEntity = b.Param;
           ProjectFilter projectFilter = ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter;
-          if (projectFilter.FilterType != ProjectFilterType.Single || projectFilter.ProjectId == removedEntity.Id) {
+          if (projectFilter.FilterType != ProjectFilterType.Specified || projectFilter.ProjectId == removedEntity.Id) {
             Storage.Instance.GetData(true, true);
           } else {
             if (!removedEntity.IsReadOnly) {
@@ -55,7 +55,7 @@ namespace Devart.ReviewAssistant {
     public bool IsCurrentProject {
       get {
         ProjectFilter currentId = ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter;
-        return currentId.FilterType == ProjectFilterType.Single && currentId.ProjectId == Editable.Id;
+        return currentId.FilterType == ProjectFilterType.Specified && currentId.ProjectId == Editable.Id;
       }
     }
 

@@ -56,18 +56,18 @@ namespace Devart.ReviewAssistant
             RegisterTransitionCommand(ReviewTransitionType.Reopen, CanReopen);
             RegisterTransitionCommand(ReviewTransitionType.ReopenForMe, CanReopenForMe);
             RegisterTransitionCommand(ReviewTransitionType.Close, () => CanClose);
-            RegisterTransitionCommand(ReviewTransitionType.CompleteReview, () => CanCompleteReview);
+            RegisterTransitionCommand(ReviewTransitionType.Complete, () => CanCompleteReview);
             RegisterTransitionCommand(ReviewTransitionType.ReopenRequireResponse, CanReopenRequireResponse);
 
             _viewStatusNames = new Dictionary<DataFilterType, string>();
-            _viewStatusNames.Add(DataFilterType.MyReviewsReview, Strings.ReviewStatusRequested);
-            _viewStatusNames.Add(DataFilterType.MyReviewsResponse, Strings.ReviewStatusResponseRequired);
-            _viewStatusNames.Add(DataFilterType.MyReviewsRework, Strings.ReviewStatusReworkNeeded);
-            _viewStatusNames.Add(DataFilterType.MyReviewsFinish, Strings.ReviewStatusNeedtoClose);
-            _viewStatusNames.Add(DataFilterType.MyReviewsFinished, Strings.ReviewStatusFinishedByMe);
-            _viewStatusNames.Add(DataFilterType.AuthoredReviews, Strings.ReviewStatusAuthoredByMe);
-            _viewStatusNames.Add(DataFilterType.ModeratedReviews, Strings.ReviewStatusModeratedByMe);
-            _viewStatusNames.Add(DataFilterType.ReviewedReviews, Strings.ReviewStatusReviewedByMe);
+            _viewStatusNames.Add(DataFilterType.MyToReview, Strings.ReviewStatusRequested);
+            _viewStatusNames.Add(DataFilterType.MyResponseRequired, Strings.ReviewStatusResponseRequired);
+            _viewStatusNames.Add(DataFilterType.MyToRework, Strings.ReviewStatusReworkNeeded);
+            _viewStatusNames.Add(DataFilterType.MyToSummarize, Strings.ReviewStatusNeedtoClose);
+            _viewStatusNames.Add(DataFilterType.MyCompleted, Strings.ReviewStatusFinishedByMe);
+            _viewStatusNames.Add(DataFilterType.AuthoredByMe, Strings.ReviewStatusAuthoredByMe);
+            _viewStatusNames.Add(DataFilterType.ModeratedByMe, Strings.ReviewStatusModeratedByMe);
+            _viewStatusNames.Add(DataFilterType.ReviewedByMe, Strings.ReviewStatusReviewedByMe);
 
             _participants = new ReviewParticipantsViewModel(this);
             _workItems = new ReviewWorkItemsViewModel(this);
@@ -126,7 +126,7 @@ namespace Devart.ReviewAssistant
                 ReviewerStatus? reviewerStatus;
                 GetReviewParticipants(out currentCoderReviewRoles, out reviewerStatus);
                 DataFilterType filterType = ReviewFilters.GetReviewFilterType
-                    (Editable.Status, currentCoderReviewRoles, reviewerStatus, false, DataFilterType.All);
+                    (Editable.Status, currentCoderReviewRoles, reviewerStatus, false, DataFilterType.AllReviews);
 
                 string statusName;
                 if (_viewStatusNames.TryGetValue(filterType, out statusName))
@@ -162,7 +162,7 @@ namespace Devart.ReviewAssistant
 
         public ICommand CompleteReviewCommand
         {
-            get { return _viewTransitionCommands[ReviewTransitionType.CompleteReview]; }
+            get { return _viewTransitionCommands[ReviewTransitionType.Complete]; }
         }
 
         public ICommand ReopenRequireResponseCommand
@@ -572,7 +572,7 @@ namespace Devart.ReviewAssistant
                     _reviewRepositoryViewModels = new List<ReviewRepositoryViewModel>();
                     ReviewRepositoryViewModel item;
                     bool canModifyFileItems = CanModifyFileItems;
-                    bool modify = GetCurrentRoles().Contains(ReviewRole.Author);
+                    bool modify = GetCurrentRoles().Contains(ReviewRole.Assignee);
 
                     foreach (ReviewRepository editable in Editable.Repositories)
                     {
@@ -999,7 +999,7 @@ namespace Devart.ReviewAssistant
             ReviewTransition transition = ReviewWorkflow.GetTransition(transitionType);
             ReviewStatus? currentReviewStatus = transition.StatusTo;
             ReviewerStatus? currentReviewerStatus = transition.ReviewerStatusTo;
-            if (transition.TransitionType == ReviewTransitionType.CompleteReview)
+            if (transition.TransitionType == ReviewTransitionType.Complete)
                 HasCommentsWithDefects(out currentReviewStatus, out currentReviewerStatus);
 
             bool forceApply = transition.ForcedTransition;
@@ -1208,7 +1208,7 @@ namespace Devart.ReviewAssistant
 
         public bool CanCompleteReview
         {
-            get { return CanDoTransition(ReviewTransitionType.CompleteReview); }
+            get { return CanDoTransition(ReviewTransitionType.Complete); }
         }
 
         bool CanReopenRequireResponse()
@@ -1253,7 +1253,7 @@ namespace Devart.ReviewAssistant
         /// </summary>
         public static bool CanDoTransition(ReviewTransitionType transitionType, IList<ReviewRole> currentCoderRoles, ReviewStatus status, ReviewerStatus? currentCoderReviewerStatus, bool simpleWorkflow)
         {
-            if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Author))
+            if (simpleWorkflow && transitionType == ReviewTransitionType.Close && status == ReviewStatus.Completed && currentCoderRoles.Contains(ReviewRole.Assignee))
             {
                 return true;
             }
@@ -1323,7 +1323,7 @@ namespace Devart.ReviewAssistant
                     ApplyCurrentReviewerStatusTransition(ReviewTransitionType.ReopenForAll);
                     if (Status == ReviewStatus.RequireResponse)
                     {
-                        return new OperationResult(OperationResultStatus.Cancelled);
+                        return new OperationResult(OperationResultStatus.SilentError);
                     }
                     _editingSummaryInformation = false;
                     return OperationResult.Ok;
@@ -1356,15 +1356,15 @@ namespace Devart.ReviewAssistant
                 }
 
                 DataFilterType filterType = ViewOptions.Instance.FilterOptions.FilterType;
-                if (filterType != DataFilterType.All && filterType != DataFilterType.Mine)
+                if (filterType != DataFilterType.AllReviews && filterType != DataFilterType.MyReviews)
                 {
                     IList<ReviewRole> currentCoderReviewRoles;
                     ReviewerStatus? reviewerStatus;
                     GetReviewParticipants(out currentCoderReviewRoles, out reviewerStatus);
                     if (!ReviewFilters.IsReviewMatched(filterType, ReviewStatus.Requested, currentCoderReviewRoles, reviewerStatus) &&
-                        ReviewFilters.IsReviewMatched(DataFilterType.All, ReviewStatus.Requested, currentCoderReviewRoles, reviewerStatus))
+                        ReviewFilters.IsReviewMatched(DataFilterType.AllReviews, ReviewStatus.Requested, currentCoderReviewRoles, reviewerStatus))
                     {
-                        ViewOptions.Instance.FilterOptions.FilterType = DataFilterType.All;
+                        ViewOptions.Instance.FilterOptions.FilterType = DataFilterType.AllReviews;
                     }
                 }
             }

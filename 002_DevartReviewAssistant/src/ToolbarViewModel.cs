@@ -176,7 +176,7 @@ namespace Devart.ReviewAssistant
 			{
 				ProjectFilter filter = ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter;
 				this.EnsureProjectsListLoaded();
-				if (this.projects.Count > 1 && filter.FilterType == ProjectFilterType.Project)
+				if (this.projects.Count > 1 && filter.FilterType == ProjectFilterType.Specified)
 				{
 					foreach (ProjectItem item in this.projects)
 					{
@@ -568,8 +568,8 @@ namespace Devart.ReviewAssistant
 
 		private static bool IsDataFilterToolTipAvailable(DataFilterType type)
 		{
-			if (type == DataFilterType.All ||
-				type == DataFilterType.Status)
+			if (type == DataFilterType.AllReviews ||
+				type == DataFilterType.MyReviews)
 			{
 				return false;
 			}

@@ -13,14 +13,5 @@ namespace Devart.ReviewAssistant.Contracts
     User = 7,
     // A column of durations; the client sorts it itself.
     Duration = 8,
-
-    // Other names callers use for the same column types.
-    Integer = Int,
-    Date = DateTime,
-    Status = RevisionStatus,
-    Revision = RevisionId,
-    Review = ReviewLink,
-    ReviewValue = ReviewLink,
-    ReviewLinks = ReviewLink,
   }
 }

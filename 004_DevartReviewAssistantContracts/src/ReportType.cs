@@ -27,20 +27,6 @@ namespace Devart.ReviewAssistant.Contracts
     /// <summary>
     /// "Code Review Details"
     /// </summary>
-    [Description("Code Review Details")] CodeReviewDetails,
-
-    // Other names callers use for the same reports.
-    [Description("Reviewers Statistics")] Reviewers = ReviewersStatistics,
-    [Description("Reviewers Statistics")] ReviewAnalysis = ReviewersStatistics,
-    [Description("Authors Statistics")] Authors = AuthorsStatistics,
-    [Description("Authors Statistics")] CommonReviews = AuthorsStatistics,
-    [Description("Users Status")] UserWorkload = UserStatus,
-    [Description("Users Status")] ProjectStructure = UserStatus,
-    [Description("Reviews Status")] OpenReviews = ReviewStatus,
-    [Description("Reviews Status")] UserActivity = ReviewStatus,
-    [Description("Code Coverage")] ProgrammerActivity = CodeCoverage,
-    [Description("Code Review Details")] DetailedReviews = CodeReviewDetails,
-    [Description("Code Review Details")] Personal = CodeReviewDetails,
-    [Description("Code Review Details")] ClosedReviews = CodeReviewDetails
+    [Description("Code Review Details")] CodeReviewDetails
   }
 }

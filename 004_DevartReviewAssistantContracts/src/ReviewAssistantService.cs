@@ -123,123 +123,13 @@ namespace Devart.ReviewAssistant.Contracts
         ErrorInTransaction = 18,
         [Description("Client update needed")]
         ClientUpdateNeeded = 19,
-
-        // Other names callers use for the same statuses.
-        [Description("OK")]
-        Success = Ok,
-        [Description("OK")]
-        NoError = Ok,
-        [Description("Invalid credentials")]
-        LoginFailed = InvalidLogin,
-        [Description("Invalid credentials")]
-        LoginError = InvalidLogin,
-        [Description("Invalid credentials")]
-        WrongCredentials = InvalidLogin,
-        [Description("Invalid credentials")]
-        InvalidUserName = InvalidLogin,
-        [Description("Invalid credentials")]
-        InvalidPassword = InvalidLogin,
-        [Description("Invalid credentials")]
-        ErrorAuthenticationFail = InvalidLogin,
-        [Description("Invalid credentials")]
-        FaultNotFound = InvalidLogin,
-        [Description("Invalid credentials")]
-        LocalUserNotFound = InvalidLogin,
-        [Description("Conflict found")]
-        ReviewIdModified = ConflictFound,
-        [Description("Constraint violated")]
-        ValidationError = ConstraintViolated,
-        [Description("Constraint violated")]
-        InvalidData = ConstraintViolated,
-        [Description("Constraint violated")]
-        Incorrect = ConstraintViolated,
-        [Description("Constraint violated")]
-        InvalidRequest = ConstraintViolated,
-        [Description("Constraint violated")]
-        InvalidArgument = ConstraintViolated,
-        [Description("Constraint violated")]
-        InvalidOperation = ConstraintViolated,
-        [Description("Constraint violated")]
-        InvalidRole = ConstraintViolated,
-        [Description("Constraint violated")]
-        WrongReviewWorkflow = ConstraintViolated,
-        [Description("Constraint violated")]
-        AlreadyExists = ConstraintViolated,
-        [Description("Constraint violated")]
-        DuplicateItem = ConstraintViolated,
-        [Description("Server exception")]
-        Error = ServerError,
-        [Description("Server exception")]
-        Exception = ServerError,
-        [Description("Server exception")]
-        DatabaseError = ServerError,
-        [Description("Server exception")]
-        ReportProviderFault = ServerError,
-        [Description("Access denied")]
-        NotAllowed = AccessDenied,
-        [Description("Access denied")]
-        UserHasInsufficientPermissions = AccessDenied,
-        [Description("Access denied")]
-        FaultUserWithoutRightsMessage = AccessDenied,
-        [Description("Access denied")]
-        SecuredOperationFailed = AccessDenied,
-        [Description("Connection error")]
-        NotConnected = CommunicationError,
-        [Description("Connection error")]
-        ServiceConnectionError = CommunicationError,
-        [Description("Connection error")]
-        ErrorInConnection = CommunicationError,
-        [Description("Current license does not allow to login with these credentials")]
-        FaultUserLimit = UsersLimitExceededOnLogin,
-        [Description("Current license does not allow to login with these credentials")]
-        UserLimitError = UsersLimitExceededOnLogin,
-        [Description("Current license does not allow to add another user")]
-        UserLimitReached = UsersLimitExceededOnAdd,
-        [Description("Current license does not allow to add another user")]
-        NotEnoughLicensesError = UsersLimitExceededOnAdd,
-        [Description("Current license allows working with one project only")]
-        ProjectLimitReached = ProjectsLimitExceeded,
-        [Description("Current license allows working with one project only")]
-        NotEnoughProjectLicensesError = ProjectsLimitExceeded,
-        [Description("Data not found")]
-        NotFound = DataNotFound,
-        [Description("Data not found")]
-        ObjectDoesntExist = DataNotFound,
-        [Description("Data not found")]
-        ItemNotExist = DataNotFound,
-        [Description("Data not found")]
-        ReviewNotExist = DataNotFound,
-        [Description("Data not found")]
-        CommentNotFound = DataNotFound,
-        [Description("Data not found")]
-        Update = DataNotFound,
-        [Description("Client cache error")]
-        IsBeingBackuped = ClientError,
-        [Description("Client cache error")]
-        CommitInProcess = ClientError,
-        [Description("Client cache error")]
-        CommitError = ClientError,
-        [Description("The password for your Review Assistant account is not set")]
-        FaultChangeCredentials = EmptyUserPassword,
-        [Description("")]
-        Cancelled = SilentError
     }
 
     public enum ProjectFilterType
     {
         None = 0,
         All = 1,
-        Specified = 2,
-
-        // Other names callers use for the same filter types.
-        AllProjects = All,
-        KeepLastSelection = All,
-        Single = Specified,
-        Project = Specified,
-        CurrentProject = Specified,
-        ActiveProject = Specified,
-        LastUsed = Specified,
-        FilterOnTarget = Specified
+        Specified = 2
     }
 
     [Flags]
@@ -258,24 +148,6 @@ namespace Devart.ReviewAssistant.Contracts
         Time = 0x80,
         HideNullText = 0x100,
         Date = 0x200,
-
-        // Other names callers use for the same options.
-        Sortable = None,
-        Visible = None,
-        HideTotal = None,
-        HideSubtotal = None,
-        AverageSummary = ShowAverage,
-        SumSummary = ShowSum,
-        Duration = ShowRelativeTime,
-        ShowTime = ShowRelativeTime,
-        Total = ShowRelativeTime,
-        Grouping = GroupColumn,
-        GroupRows = GroupColumn,
-        Minimized = GroupColumn,
-        IndentRowLabels = GroupColumn,
-        SortByAscending = SortAscending,
-        SortByDescending = SortDescending,
-        Descending = SortDescending
     }
     #endregion  // Service enums
 }

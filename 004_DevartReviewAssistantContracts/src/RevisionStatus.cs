@@ -22,19 +22,6 @@ namespace Devart.ReviewAssistant.Contracts
     /// <summary>
     /// "Rework Needed"
     /// </summary>
-    [Description("Rework Needed")] Rejected,
-
-    // Other names callers use for the same statuses.
-    [Description("")] None = NeedsReview,
-    [Description("")] NotChecked = NeedsReview,
-    [Description("")] NotChanged = NeedsReview,
-    [Description("")] Removed = NeedsReview,
-    [Description("Open")] Pending = Open,
-    [Description("Open")] InProgress = Open,
-    [Description("Accepted")] Done = Accepted,
-    [Description("Accepted")] Checked = Accepted,
-    [Description("Accepted")] ResolvedProblems = Accepted,
-    [Description("Rework Needed")] ToFix = Rejected,
-    [Description("Rework Needed")] HaveProblems = Rejected
+    [Description("Rework Needed")] Rejected
   }
 }

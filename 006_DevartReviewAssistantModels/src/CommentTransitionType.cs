@@ -21,11 +21,5 @@ namespace Devart.ReviewAssistant.Models
 
         [Description("RevertClose")]
 		RevertClose,
-
-        [Description("Close")]
-		Close = CloseRegular,
-
-        [Description("Close")]
-		VerifiedToClosedWithDefect = CloseStrict,
 	}
 }

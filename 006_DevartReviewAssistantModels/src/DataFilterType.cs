@@ -78,69 +78,7 @@ namespace Devart.ReviewAssistant.Models
         /// Все закрытые ревью.
         /// </summary>
         [Description("  All Archive")]
-        AllClosed,
-
-        // Other names callers use for the same filters.
-        [Description("My Reviews")]
-        Mine = MyReviews,
-        [Description("My Reviews")]
-        Status = MyReviews,
-        [Description("My Reviews")]
-        ReviewsToPerform = MyReviews,
-        [Description("My Reviews")]
-        ModerateActiveComments = MyReviews,
-        [Description("  To Review")]
-        MyReviewsReview = MyToReview,
-        [Description("  Response Required")]
-        MyReviewsResponse = MyResponseRequired,
-        [Description("  Rework Needed")]
-        MyReviewsRework = MyToRework,
-        [Description("  To Close")]
-        MyReviewsFinish = MyToSummarize,
-        [Description("  Finished Reviews")]
-        MyReviewsFinished = MyCompleted,
-        [Description("")]
-        ModeratedReviews = ModeratedByMe,
-        [Description("")]
-        AuthoredReviews = AuthoredByMe,
-        [Description("")]
-        ReviewedReviews = ReviewedByMe,
-        [Description("All Reviews")]
-        All = AllReviews,
-        [Description("All Reviews")]
-        ReviewsByProject = AllReviews,
-        [Description("All Reviews")]
-        LastReviews = AllReviews,
-        [Description("All Reviews")]
-        AnyActiveComments = AllReviews,
-        // The archive filters. MarkersManager shows closed comments only under these three, and
-        // Storage skips the automatic refresh for them.
-        [Description("Archive (Recent)")]
-        Canceled = RecentlyClosed,
-        [Description("Archive (Recent)")]
-        NotClosedNotDraft = RecentlyClosed,
-        [Description("Archive (Recent)")]
-        ToLatest = RecentlyClosed,
-        [Description("  My Archive")]
-        Rejected = MyClosed,
-        [Description("  My Archive")]
-        HandledReviews = MyClosed,
-        [Description("  My Archive")]
-        NotClosedByUser = MyClosed,
-        [Description("  My Archive")]
-        ByPreviousRevision = MyClosed,
-        [Description("  My Archive")]
-        ModerateResolvedComments = MyClosed,
-        [Description("  All Archive")]
-        Closed = AllClosed,
-        [Description("  All Archive")]
-        ClosedReviews = AllClosed,
-        [Description("  All Archive")]
-        NotClosed = AllClosed,
-        [Description("  All Archive")]
-        ByRevision = AllClosed,
-        [Description("  All Archive")]
-        AnyResolvedComments = AllClosed
+        AllClosed
    
 	}
 }

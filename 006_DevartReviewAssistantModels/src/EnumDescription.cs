@@ -43,12 +43,7 @@ namespace Devart.ReviewAssistant.Models
     {
       List<EnumDescription<T>> result = new List<EnumDescription<T>>();
       foreach (T value in Enum.GetValues(typeof(T)))
-      {
-        // A value that has several names is listed once.
-        EnumDescription<T> description = new EnumDescription<T>(value);
-        if (!result.Contains(description))
-          result.Add(description);
-      }
+        result.Add(new EnumDescription<T>(value));
       return result;
     }
 

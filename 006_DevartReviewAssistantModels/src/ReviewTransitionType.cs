@@ -45,7 +45,5 @@ namespace Devart.ReviewAssistant.Models
         [Description("Reopen Require Response")]
         ReopenRequireResponse,
 
-        [Description("Complete")]
-        CompleteReview = Complete,
     }
 }

@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Reports
                     column.EditTemplate = column.DisplayTemplate;
                     column.PrintCellStyle = (Style)_gridControl.FindResource("printStatusColumnCellStyleKey");
                 }
-                else if (curColumn.ColumnType == ReportColumnType.ReviewValue)
+                else if (curColumn.ColumnType == ReportColumnType.ReviewLink)
                 {
                     column.ColumnFilterMode = ColumnFilterMode.DisplayText;
                     column.CellTemplate = (DataTemplate)_gridControl.FindResource("wordWrapGridColumnTemplateKey");
@@ -126,34 +126,34 @@ namespace Devart.ReviewAssistant.Reports
                 {
                     textEditSettings.DisplayTextConverter = new GridRoundingConverter(GridHelper.TimeGridColumnRoundingPrecision);
                 }
-                else if ((columnOption & ReportColumnOptions.Duration) != 0)
+                else if ((columnOption & ReportColumnOptions.ShowRelativeTime) != 0)
                 {
                     textEditSettings.DisplayTextConverter = new DurationToStringConverter(true);
                 }
 
-                if ((columnOption & ReportColumnOptions.Grouping) != 0)
+                if ((columnOption & ReportColumnOptions.GroupColumn) != 0)
                 {
                     if (!_groupingList.Contains(column.FieldName))
                         _groupingList.Add(column.FieldName);
                 }
-                else if ((columnOption & ReportColumnOptions.SortByDescending) != 0)
+                else if ((columnOption & ReportColumnOptions.SortDescending) != 0)
                 {
                     _gridControl.SortBy(column, ColumnSortOrder.Descending);
                 }
-                else if ((columnOption & ReportColumnOptions.SortByAscending) != 0)
+                else if ((columnOption & ReportColumnOptions.SortAscending) != 0)
                 {
                     _gridControl.SortBy(column, ColumnSortOrder.Ascending);
                 }
 
                 column.EditSettings = textEditSettings;
 
-                if ((columnOption & ReportColumnOptions.AverageSummary) != 0)
+                if ((columnOption & ReportColumnOptions.ShowAverage) != 0)
                 {
                     _gridControl.TotalSummary.Add(SummaryItemType.Average, column.FieldName);
                     hasTotalSummary = true;
                 }
 
-                if ((columnOption & ReportColumnOptions.SumSummary) != 0)
+                if ((columnOption & ReportColumnOptions.ShowSum) != 0)
                 {
                     _gridControl.TotalSummary.Add(SummaryItemType.Sum, column.FieldName);
                     hasTotalSummary = true;

@@ -18,13 +18,13 @@ namespace Devart.ReviewAssistant.Reports
             {
                 case ReportColumnType.Double:
                     return typeof(double);
-                case ReportColumnType.Integer:
+                case ReportColumnType.Int:
                     return typeof(int);
                 case ReportColumnType.DateTime:
                     return typeof(DateTime);
                 case ReportColumnType.RevisionStatus:
                     return typeof(RevisionStatus);
-                case ReportColumnType.ReviewValue:
+                case ReportColumnType.ReviewLink:
                     return typeof(ReportReviewValue);
                 default:
                     return typeof(string);

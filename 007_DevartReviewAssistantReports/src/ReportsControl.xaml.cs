@@ -160,7 +160,7 @@ namespace Devart.ReviewAssistant.Reports {
 
     private void ReportTypesCurrentChanged(object sender, EventArgs e) {
       ReportType reportType = this.ReportTypes.CurrentItem.As<EnumDescription<ReportType>>().Value;
-      if((reportType == ReportType.OpenReviews) || (reportType == ReportType.UserWorkload)) {
+      if((reportType == ReportType.ReviewStatus) || (reportType == ReportType.UserStatus)) {
         this.StartDateEdit.IsEnabled = false;
         this.EndDateEdit.IsEnabled = false;
       } else {
@@ -200,7 +200,7 @@ namespace Devart.ReviewAssistant.Reports {
         prevProject = this._projects.CurrentItem as Project;
       }
 
-      if(ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.FilterOnTarget) {
+      if(ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.Specified) {
         defaultProject = Storage.Instance.CurrentProject;
       }
 
@@ -227,7 +227,7 @@ namespace Devart.ReviewAssistant.Reports {
         projectsToDisplay.Insert(0, p1);
 
         this.Projects = new ListCollectionView(projectsToDisplay);
-        if((ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.KeepLastSelection) && (prevProject != null)) {
+        if((ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.All) && (prevProject != null)) {
           foreach(Project p in projectsToDisplay) {
             if(p.Id == prevProject.Id) {
               preferredProject = p;
@@ -297,7 +297,7 @@ namespace Devart.ReviewAssistant.Reports {
           this.DataViewer = null;
         } else {
           this.InfoLabel.Visibility = Visibility.Collapsed;
-          if(reportType == ReportType.Personal) {
+          if(reportType == ReportType.CodeReviewDetails) {
             this.DataViewer = new PageDataViewer(this.WinFormsHost, this._reportParameters, data);
           } else {
             this.DataViewer = new GridDataViewer(this.CustomTableView, this._reportParameters, data);

@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant.Reports
                 {
                     StartDate = review.RowInfo.Created.Date,
                     EndDate = review.RowInfo.Created.Date.AddDays(1),
-                    ReportType = ReportType.DetailedReviews,
+                    ReportType = ReportType.CodeReviewDetails,
                     ProjectId = review.ProjectId
                 };
 

@@ -24,7 +24,7 @@ namespace Devart.ReviewAssistant.Reports
 
             switch (status)
             {
-                case RevisionStatus.Removed:
+                case RevisionStatus.NeedsReview:
                     return ReportsCore.ForegroundBrush;
 
                 default:

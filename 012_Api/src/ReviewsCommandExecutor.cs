@@ -91,12 +91,12 @@ internal sealed class ReviewsCommandExecutor : CommandExecutorBase
     private static List<ReviewRole> ConvertStringToRoles(List<string> input)
     {
         List<ReviewRole> roles = new List<ReviewRole>();
-        var editorLocalizeDescription = EnumDescription.FromValue(ReviewRole.Editor).Description;
+        var editorLocalizeDescription = EnumDescription.FromValue(ReviewRole.Assignee).Description;
         foreach (var role in input)
         {
             if (editorLocalizeDescription.Equals(role, StringComparison.OrdinalIgnoreCase))
             {
-                roles.Add(ReviewRole.Editor);
+                roles.Add(ReviewRole.Assignee);
                 continue;
             }
 

@@ -173,11 +173,11 @@ internal sealed partial class ReportBuilder: Devart.ReviewAssistant.Server.Repor
 
     List<Contracts.ReportColumn> columns = new List<Contracts.ReportColumn>();
     {
-      columns.Add(new Contracts.ReportColumn(Resources.Strings.ReviewColumnTitle, Contracts.ReportColumnType.Review));
+      columns.Add(new Contracts.ReportColumn(Resources.Strings.ReviewColumnTitle, Contracts.ReportColumnType.ReviewLink));
       columns.Add(new Contracts.ReportColumn(Resources.Strings.AssigneesColumnTitle, Contracts.ReportColumnType.String));
       columns.Add(new Contracts.ReportColumn(Resources.Strings.ReviewersColumnTitle, Contracts.ReportColumnType.String));
       columns.Add(new Contracts.ReportColumn(Resources.Strings.WaitingForColumnTitle, Contracts.ReportColumnType.String));
-      columns.Add(new Contracts.ReportColumn(Resources.Strings.LastUpdateColumnTitle, Contracts.ReportColumnType.DateTime, Contracts.ReportColumnOptions.Total));
+      columns.Add(new Contracts.ReportColumn(Resources.Strings.LastUpdateColumnTitle, Contracts.ReportColumnType.DateTime, Contracts.ReportColumnOptions.ShowRelativeTime));
       if (additionalColumn)
       {
         columns.Insert(0, new Contracts.ReportColumn(Resources.Strings.ProjectColumnTitle, Contracts.ReportColumnType.String));

@@ -21,8 +21,8 @@ internal sealed partial class ReviewReportBuilder : Devart.ReviewAssistant.Serve
 		ReportColumn[] columns =
 		{
 			new ReportColumn("User", ReportColumnType.User),
-			new ReportColumn("New",  ReportColumnType.Integer, ReportColumnOptions.HideTotal | ReportColumnOptions.HideSubtotal),
-			new ReportColumn("MRs",  ReportColumnType.Integer, ReportColumnOptions.HideTotal | ReportColumnOptions.HideSubtotal),
+			new ReportColumn("New",  ReportColumnType.Int, ReportColumnOptions.None),
+			new ReportColumn("MRs",  ReportColumnType.Int, ReportColumnOptions.None),
 			new ReportColumn("Last activity", ReportColumnType.DateTime, ReportColumnOptions.HideNullText),
 		};
 

@@ -54,7 +54,7 @@ namespace Devart.ReviewAssistant.View
     private void SelectProjectFilter()
     {
       ProjectFilter projectFilter = ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter;
-      if (projectFilter.FilterType == ProjectFilterType.LastUsed && projectFilter.ProjectId != Guid.Empty)
+      if (projectFilter.FilterType == ProjectFilterType.Specified && projectFilter.ProjectId != Guid.Empty)
       {
         SelectProject(projectFilter.ProjectId);
       }

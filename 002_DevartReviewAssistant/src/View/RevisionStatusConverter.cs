@@ -90,7 +90,7 @@ namespace Devart.ReviewAssistant.View
                 return null;
             }
 
-            if (status == RevisionStatus.Pending)
+            if (status == RevisionStatus.Open)
             {
                 return BrushHelper.PendingBrush;
             }
@@ -140,7 +140,7 @@ namespace Devart.ReviewAssistant.View
                 // parameter is tooltip
                 if (parameter != null)
                 {
-                    if (status == RevisionStatus.NotChanged)
+                    if (status == RevisionStatus.NeedsReview)
                     {
                         return parameter.ToString();
                     }

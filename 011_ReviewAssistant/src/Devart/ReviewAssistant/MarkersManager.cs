@@ -601,7 +601,7 @@ namespace Devart.ReviewAssistant
       if (comment.Status == CommentStatus.Closed)
       {
         var filterType = ViewOptions.Instance.FilterOptions.FilterType;
-        if (filterType != DataFilterType.NotClosed && filterType != DataFilterType.NotClosedNotDraft && filterType != DataFilterType.NotClosedByUser)
+        if (filterType != DataFilterType.AllClosed && filterType != DataFilterType.RecentlyClosed && filterType != DataFilterType.MyClosed)
           return;
       }
 

@@ -227,7 +227,7 @@ namespace Devart.ReviewAssistant
     {
       OperationResult serviceCommunicationResult = (OperationResult) null;
       if (e is CommunicationException || e is TimeoutException || e is UriFormatException || e is ArgumentException && ((ArgumentException) e).ParamName == ResourceStringLoader.DecodeString(-128138198))
-        serviceCommunicationResult = new OperationResult(OperationResultStatus.ServiceConnectionError, e.Message);
+        serviceCommunicationResult = new OperationResult(OperationResultStatus.CommunicationError, e.Message);
       else if (e is OperationResultException)
         serviceCommunicationResult = ((OperationResultException) e).OperationResult;
       return serviceCommunicationResult;
@@ -242,7 +242,7 @@ namespace Devart.ReviewAssistant
           string message = e.Message;
           if (appendReconnectMessage)
             message += ResourceStringLoader.DecodeString(-128138208);
-          return new OperationResult(OperationResultStatus.ServiceConnectionError, message);
+          return new OperationResult(OperationResultStatus.CommunicationError, message);
         }
       }
       return (OperationResult) null;
@@ -417,11 +417,11 @@ namespace Devart.ReviewAssistant
         return;
       }
       OperationResultStatus status = serviceCommunicationResult.Status;
-      if (status == OperationResultStatus.Cancelled || e.Param.IsSilentMode)
+      if (status == OperationResultStatus.SilentError || e.Param.IsSilentMode)
         return;
-      if (status != OperationResultStatus.Success)
+      if (status != OperationResultStatus.Ok)
         this.SetStatusBarText(string.Format((IFormatProvider) CultureInfo.InvariantCulture, ResourceStringLoader.DecodeString(-128137303), (object) EnumDescription.GetText<OperationResultStatus>(status)));
-      if (status == OperationResultStatus.WrongCredentials)
+      if (status == OperationResultStatus.EmptyUserPassword)
       {
         SetPasswordDialog setPasswordDialog = new SetPasswordDialog();
         bool? nullable = DialogHelper.ShowDialog((Window) setPasswordDialog, false);

@@ -98,7 +98,7 @@ namespace Devart.ReviewAssistant.Store
                 return;
 
             if (IsOwner(review.ProjectId))
-                roles_.Add(ReviewRole.ProjectOwner);
+                roles_.Add(ReviewRole.Owner);
 
             if (reviewerStatus != null)
                 roles_.Add(ReviewRole.Reviewer);
@@ -121,7 +121,7 @@ namespace Devart.ReviewAssistant.Store
             }
 
             if (review.AuthorId == user.Id)
-                roles_.Add(ReviewRole.Author);
+                roles_.Add(ReviewRole.Creator);
         }
 
         #endregion

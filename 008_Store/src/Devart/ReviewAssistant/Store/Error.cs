@@ -6,7 +6,7 @@ namespace Devart.ReviewAssistant.Store
 	internal static class Error
 	{
 		/// <summary>
-		/// The message of <see cref="Contracts.OperationResultStatus.IsBeingBackuped"/>: a commit made while the storage is being updated from the server.
+		/// The message of <see cref="Contracts.OperationResultStatus.ClientError"/>: a commit made while the storage is being updated from the server.
 		/// </summary>
 		public const string IsBeingBackuped = "The data is being updated from the server. Try again when the update is finished.";
 	}

@@ -169,7 +169,7 @@ namespace Devart.ReviewAssistant.Store
     /// <returns>An <see cref="OperationResult"/>.</returns>
     protected OperationResult GetRefreshError()
     {
-      return new OperationResult(OperationResultStatus.IsBeingBackuped, Error.IsBeingBackuped, DateTime.Now);
+      return new OperationResult(OperationResultStatus.ClientError, Error.IsBeingBackuped, DateTime.Now);
     }
 
     /// <summary>
@@ -297,7 +297,7 @@ namespace Devart.ReviewAssistant.Store
       if (items.Length == 0)
         return OperationResult.Ok;
 
-      OperationResult operationResult = new OperationResult(OperationResultStatus.CommitInProcess, DateTimeHelper.Now);
+      OperationResult operationResult = new OperationResult(OperationResultStatus.ClientError, DateTimeHelper.Now);
 
       try
       {
@@ -313,7 +313,7 @@ namespace Devart.ReviewAssistant.Store
       }
       catch (Exception ex)
       {
-        operationResult = new OperationResult(OperationResultStatus.CommitError, ex.Message);
+        operationResult = new OperationResult(OperationResultStatus.ClientError, ex.Message);
       }
       return operationResult;
     }

@@ -267,7 +267,7 @@ namespace Devart.ReviewAssistant.Store
 
 		private OperationResult SendCommentPositions(HashSet<Guid> commentIds)
 		{
-			OperationResult result = new OperationResult(OperationResultStatus.NotConnected);
+			OperationResult result = new OperationResult(OperationResultStatus.CommunicationError);
 
 			List<CommentPosition> positions = new List<CommentPosition>();
 			foreach (var id in commentIds)
@@ -288,7 +288,7 @@ namespace Devart.ReviewAssistant.Store
 			}
 			catch
 			{
-				result = new OperationResult(OperationResultStatus.NotConnected);
+				result = new OperationResult(OperationResultStatus.CommunicationError);
 			}
 
 			if (result.IsOk)

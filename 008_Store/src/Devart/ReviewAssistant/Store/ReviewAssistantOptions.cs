@@ -38,7 +38,7 @@ namespace Devart.ReviewAssistant.Store
     private FilterOptions _filterOptions = new FilterOptions
                                            {
                                              ProjectName = string.Empty,
-                                             FilterType = DataFilterType.ReviewsByProject
+                                             FilterType = DataFilterType.AllReviews
                                            };
 
     private ReviewAssistantOptions()

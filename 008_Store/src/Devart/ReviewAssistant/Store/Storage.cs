@@ -130,7 +130,7 @@ namespace Devart.ReviewAssistant.Store
       get
       {
         ProjectFilter projectFilter = ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter;
-        if (projectFilter.FilterType == ProjectFilterType.CurrentProject)
+        if (projectFilter.FilterType == ProjectFilterType.Specified)
           myCurrentProjectId = projectFilter.ProjectId;
 
         Project project = Projects.GetItemById(myCurrentProjectId);
@@ -191,9 +191,9 @@ namespace Devart.ReviewAssistant.Store
       if (!isManual)
       {
         if (
-          dataFilterType == DataFilterType.ByRevision ||
-          dataFilterType == DataFilterType.ByPreviousRevision ||
-          dataFilterType == DataFilterType.ToLatest)
+          dataFilterType == DataFilterType.AllClosed ||
+          dataFilterType == DataFilterType.MyClosed ||
+          dataFilterType == DataFilterType.RecentlyClosed)
           return;
 
         CancelEventArgs e = new CancelEventArgs();
@@ -205,7 +205,7 @@ namespace Devart.ReviewAssistant.Store
         }
       }
 
-      if (dataFilterType != DataFilterType.ToLatest)
+      if (dataFilterType != DataFilterType.RecentlyClosed)
         // сбрасываем параметры. На сервере Since==null прислает все данные
         // если фильтр не TO_LATEST, то при следующем запросе у нас не будет
         // изменений и нам не будет присланы новые и/или удалившиеся данные

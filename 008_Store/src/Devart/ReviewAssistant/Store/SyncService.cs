@@ -149,7 +149,7 @@ namespace Devart.ReviewAssistant.Store {
           result = e.GetReport(login, reportParameters, out data);
 
           if (!result.IsOk) {
-            if (result.Status == OperationResultStatus.ReportProviderFault) {
+            if (result.Status == OperationResultStatus.ServerError) {
               OnError(new ErrorInfo(new InvalidOperationException(result.Message)));
             }
             data = null;

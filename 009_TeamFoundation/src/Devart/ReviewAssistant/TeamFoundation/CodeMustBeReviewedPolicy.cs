@@ -129,7 +129,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
         if (!key.IsClosed)
         {
           var statusData = Storage.Instance.GetReviewStatus(key.ProjectId.ToString(), key.ReviewNumericId, 0);
-          if (statusData.FilterType == DataFilterType.Closed || statusData.FilterType == DataFilterType.Canceled || statusData.FilterType == DataFilterType.Rejected)
+          if (statusData.FilterType == DataFilterType.AllClosed || statusData.FilterType == DataFilterType.RecentlyClosed || statusData.FilterType == DataFilterType.MyClosed)
           {
             key.IsClosed = true;
             ReviewCache.Flush();
@@ -257,7 +257,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
       var filterOptions = ReviewAssistantOptions.Instance.FilterOptions;
       var projectId = repository.ProjectId;
       var repositoryId = repository.Id;
-      if (filterOptions.ProjectFilter.FilterType == ProjectFilterType.AllProjects || filterOptions.ProjectFilter.ProjectId == projectId)
+      if (filterOptions.ProjectFilter.FilterType == ProjectFilterType.All || filterOptions.ProjectFilter.ProjectId == projectId)
       {
         CreateReview(projectId, repositoryId);
         return;
@@ -344,7 +344,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
     private void OnStorageUpdatedForNewReview(object sender, StorageChangeEventArgs e)
     {
       Storage.Instance.Updated.RemoveHandler(this, OnStorageUpdatedForNewReview);
-      if (_repositoryIdForNewReview.HasValue && ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.ActiveProject)
+      if (_repositoryIdForNewReview.HasValue && ReviewAssistantOptions.Instance.FilterOptions.ProjectFilter.FilterType == ProjectFilterType.Specified)
       {
         CreateReview(Storage.Instance.CurrentProject.Id, _repositoryIdForNewReview.Value);
       }

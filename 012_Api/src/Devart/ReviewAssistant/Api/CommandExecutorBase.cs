@@ -116,7 +116,7 @@ namespace Devart.ReviewAssistant.Api
                                 result = this.ExecuteProtected(output, serverService, loginInfo);
                                 if (!result.IsOk)
                                 {
-                                    throw new ReviewAssistantApiException((result.Status == OperationResultStatus.LoginFailed || result.Status == OperationResultStatus.SecuredOperationFailed) ? ErrorKind.EndpointNotFound : ErrorKind.InternalError, result.ToString());
+                                    throw new ReviewAssistantApiException((result.Status == OperationResultStatus.InvalidLogin || result.Status == OperationResultStatus.AccessDenied) ? ErrorKind.EndpointNotFound : ErrorKind.InternalError, result.ToString());
                                 }
                             });
                     }

@@ -35,14 +35,14 @@ namespace Devart.ReviewAssistant.Server
         {
             ReportColumn[] columns = new ReportColumn[] {
                 new ReportColumn(AuthorCaption, ReportColumnType.User),
-                new ReportColumn(ReviewsCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable | ReportColumnOptions.Descending),
-                new ReportColumn(CommentsCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(MustFixCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(ShouldFixCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(QuestionsCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(OpenCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(FixedCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable),
-                new ReportColumn(ClosedCaption, ReportColumnType.Integer, ReportColumnOptions.Sortable)
+                new ReportColumn(ReviewsCaption, ReportColumnType.Int, ReportColumnOptions.SortDescending),
+                new ReportColumn(CommentsCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(MustFixCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(ShouldFixCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(QuestionsCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(OpenCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(FixedCaption, ReportColumnType.Int, ReportColumnOptions.None),
+                new ReportColumn(ClosedCaption, ReportColumnType.Int, ReportColumnOptions.None)
             };
 
             Dictionary<Guid, UserInfo> users = this.AddUserInfo<UserInfo>((id, fullName) => new UserInfo(id, fullName));

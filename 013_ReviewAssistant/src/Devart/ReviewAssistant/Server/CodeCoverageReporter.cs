@@ -64,20 +64,20 @@ namespace Devart.ReviewAssistant.Server
                 }
             }
             List<ReportColumn> list = new List<ReportColumn>(0x10) {
-                new ReportColumn(Resource.Revision, ReportColumnType.Revision),
+                new ReportColumn(Resource.Revision, ReportColumnType.RevisionId),
                 new ReportColumn(Resource.Status, ReportColumnType.RevisionStatus),
                 new ReportColumn(Resource.Author, ReportColumnType.String),
-                new ReportColumn(Resource.Date, ReportColumnType.Date, ReportColumnOptions.GroupRows),
+                new ReportColumn(Resource.Date, ReportColumnType.DateTime, ReportColumnOptions.GroupColumn),
                 new ReportColumn(Resource.Description, ReportColumnType.String),
-                new ReportColumn(Resource.RelatedReviews, ReportColumnType.ReviewLinks)
+                new ReportColumn(Resource.RelatedReviews, ReportColumnType.ReviewLink)
             };
             if (needReviewColumn)
             {
-                list.Insert(0, new ReportColumn(Resource.Repository, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
+                list.Insert(0, new ReportColumn(Resource.Repository, ReportColumnType.String, ReportColumnOptions.GroupColumn));
             }
             if (needRepositoryColumn)
             {
-                list.Insert(0, new ReportColumn(Resources.Project, ReportColumnType.String, ReportColumnOptions.IndentRowLabels));
+                list.Insert(0, new ReportColumn(Resources.Project, ReportColumnType.String, ReportColumnOptions.GroupColumn));
             }
             List<ReportRow> rows = new List<ReportRow>(0x3e8);
             foreach (KeyValuePair<Guid, List<RevisionData>> pair in dictionary)

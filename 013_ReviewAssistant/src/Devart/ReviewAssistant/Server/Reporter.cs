@@ -79,7 +79,7 @@ namespace Devart.ReviewAssistant.Server
       reportData = null;
       Reporter reporter = Reporter.CreateFor(reportParams.ReportType);
       if (reporter == null)
-        return new Assistant.OperationResult(Assistant.OperationResultStatus.ErrorAuthenticationFail, "Can't create reporter object.", DateTimeHelper.Now);
+        return new Assistant.OperationResult(Assistant.OperationResultStatus.ServerError, "Can't create reporter object.", DateTimeHelper.Now);
 
       if (reportParams.EndDate == DateTime.MinValue)
         reportParams.EndDate = DateTime.MaxValue;
@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Server
             return new Assistant.OperationResult(Assistant.OperationResultStatus.AccessDenied, Resources.InsufficientRights, now);
           reportData = reporter.GetReportData();
 
-          result = new Assistant.OperationResult(Assistant.OperationResultStatus.Success, now);
+          result = new Assistant.OperationResult(Assistant.OperationResultStatus.Ok, now);
         }
       }
       catch (Exception e)
@@ -129,8 +129,8 @@ namespace Devart.ReviewAssistant.Server
     {
       switch (reportType)
       {
-        case Assistant.ReportType.Reviewers: return new ReviewersReporter();
-        case Assistant.ReportType.Authors: return new AuthorsReporter();
+        case Assistant.ReportType.ReviewersStatistics: return new ReviewersReporter();
+        case Assistant.ReportType.AuthorsStatistics: return new AuthorsReporter();
         case Assistant.ReportType.UserStatus: return new ReviewReportBuilder();
         case Assistant.ReportType.ReviewStatus: return new ReportBuilder();
         case Assistant.ReportType.CodeCoverage: return new CodeCoverageReporter();

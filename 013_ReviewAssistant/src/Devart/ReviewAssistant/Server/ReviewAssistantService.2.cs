@@ -48,12 +48,12 @@ namespace Devart.ReviewAssistant.Server
                             if (userData.Id == GuidHelper.FixedAdminId)
                             {
                                 if (!userData.IsAdmin || userData.IsDeleted)
-                                    return new OperationResult(OperationResultStatus.Error, "Failed to validate operation. User with fixed Id is not admin.", now);
+                                    return new OperationResult(OperationResultStatus.ServerError, "Failed to validate operation. User with fixed Id is not admin.", now);
                             }
                             if (!principal.IsAdmin && (userData.Id != principal.UserId || userData.IsAdmin))
-                                return new OperationResult(OperationResultStatus.Error, "Failed to validate operation. User can't change other users.", now);
+                                return new OperationResult(OperationResultStatus.ServerError, "Failed to validate operation. User can't change other users.", now);
                             if (userData.IsDeleted && userData.Id == principal.UserId)
-                                return new OperationResult(OperationResultStatus.Error, "Failed to validate operation. User can't delete self.", now);
+                                return new OperationResult(OperationResultStatus.ServerError, "Failed to validate operation. User can't delete self.", now);
                             User user;
                             if (users.TryGetValue(userData.Id, out user))
                             {
@@ -76,23 +76,23 @@ namespace Devart.ReviewAssistant.Server
                         }
                         int allowedUsersCount = LicenseHelper.LicenseInfo.UserCount + (!HasFixedAdmin(dataContext) && LicenseHelper.LicenseInfo.UserCount < Int32.MaxValue ? 1 : 0);
                         if (adminsCount > initialAdminsCount && adminsCount > allowedUsersCount)
-                            return new OperationResult(OperationResultStatus.NotEnoughLicensesError, now);
+                            return new OperationResult(OperationResultStatus.UsersLimitExceededOnAdd, now);
                         {
                             User badUser = ServiceUtils.FindDuplicate(users.Values, x => x.Name, x => x.IsDeleted);
                             if (badUser != null)
-                                return new OperationResult(OperationResultStatus.ValidationError, String.Format("Users with empty name or with name that exceeds {0} characters are restricted.", badUser.Name));
+                                return new OperationResult(OperationResultStatus.ConstraintViolated, String.Format("Users with empty name or with name that exceeds {0} characters are restricted.", badUser.Name));
                         }
 
                         {
                             User badUser = ServiceUtils.FindDuplicate(users.Values, x => x.PrincipalGuid.GetValueOrDefault(), x => !x.PrincipalGuid.HasValue || x.IsDeleted);
                             if (badUser != null)
-                                return new OperationResult(OperationResultStatus.ValidationError, String.Format("Only users registered through IM can have AD accounts. User \"{0}\" can't have AD account.", badUser.FullName));
+                                return new OperationResult(OperationResultStatus.ConstraintViolated, String.Format("Only users registered through IM can have AD accounts. User \"{0}\" can't have AD account.", badUser.FullName));
                         }
 
                         {
                             User badUser = ServiceUtils.FindDuplicate(users.Values, x => x.Name, x => String.IsNullOrEmpty(x.Name) || x.IsDeleted);
                             if (badUser != null)
-                                return new OperationResult(OperationResultStatus.ValidationError, String.Format("Users with AD accounts with name that is too long are restricted. User \"{0}\" has too long AD account name.", badUser.FullName));
+                                return new OperationResult(OperationResultStatus.ConstraintViolated, String.Format("Users with AD accounts with name that is too long are restricted. User \"{0}\" has too long AD account name.", badUser.FullName));
                         }
                     }
                     if (data.Projects != null)
@@ -112,7 +112,7 @@ namespace Devart.ReviewAssistant.Server
                             if (projectInfo.Project != null)
                             {
                                 if (!principal.IsAdmin && !Devart.ReviewAssistant.Models.ProjectAccessHelper.CanModifyProject(principal.GetUserProjectRole(projectInfo.Project.Id)))
-                                    return new OperationResult(OperationResultStatus.Error, "Failed to validate operation. User has no rights over the specified project(s).", now);
+                                    return new OperationResult(OperationResultStatus.ServerError, "Failed to validate operation. User has no rights over the specified project(s).", now);
                                 Guid projectGuid = projectInfo.Project.Id;
                                 Project project;
                                 if (projects.TryGetValue(projectGuid, out project))
@@ -166,7 +166,7 @@ namespace Devart.ReviewAssistant.Server
                                     ProjectUser badUser = ServiceUtils.FindDuplicate(projectUsers.Values, x => new KeyValuePair<Guid, Guid>(x.ProjectId, x.UserId), x => x.IsDeleted);
                                     if (badUser != null)
                                     {
-                                        return new OperationResult(OperationResultStatus.ValidationError, String.Format("Project \"{0}\" contains user with no rights.", projectInfo.Project.Name));
+                                        return new OperationResult(OperationResultStatus.ConstraintViolated, String.Format("Project \"{0}\" contains user with no rights.", projectInfo.Project.Name));
                                     }
                                     dataContext.ProjectUsers.RemoveRange(dataContext.ProjectUsers.Where(x => projectUsersForDeleteGuids.Contains(x.Id)));
                                 }
@@ -204,11 +204,11 @@ namespace Devart.ReviewAssistant.Server
                             }
                         }
                         if (projectsCount > initialProjectsCount && projectsCount > LicenseHelper.LicenseInfo.ProjectCount)
-                            return new OperationResult(OperationResultStatus.NotEnoughProjectLicensesError, now);
+                            return new OperationResult(OperationResultStatus.ProjectsLimitExceeded, now);
                         {
                             Project badProject = ServiceUtils.FindDuplicate(projects.Values, x => x.Name, x => x.IsDeleted);
                             if (badProject != null)
-                                return new OperationResult(OperationResultStatus.ValidationError, String.Format("Project \"{0}\" does not specify user role. Any project must have at least project manager", badProject.Name));
+                                return new OperationResult(OperationResultStatus.ConstraintViolated, String.Format("Project \"{0}\" does not specify user role. Any project must have at least project manager", badProject.Name));
                         }
                     }
                     dataContext.SaveChanges();
@@ -277,7 +277,7 @@ namespace Devart.ReviewAssistant.Server
         {
             DateTime now = DateTimeHelper.Now;
             string errorMessage = String.Empty;
-            OperationResultStatus status = OperationResultStatus.Error;
+            OperationResultStatus status = OperationResultStatus.ServerError;
             try
             {
                 LicenseInfo license = LicenseInfo.Parse(serializedLicense, typeof(ReviewAssistantService).Assembly);
@@ -293,7 +293,7 @@ namespace Devart.ReviewAssistant.Server
             }
             catch (Exception ex)
             {
-                status = OperationResultStatus.Exception;
+                status = OperationResultStatus.ServerError;
                 errorMessage = ex.Message;
             }
             return new OperationResult(status, errorMessage, now);
@@ -363,7 +363,7 @@ namespace Devart.ReviewAssistant.Server
                                  select u).AsEnumerable().FirstOrDefault(u => String.Equals(userName, u.Name, StringComparison.InvariantCultureIgnoreCase));
                     if (user == null)
                     {
-                        return new OperationResult(OperationResultStatus.LoginError, "Failed to validate operation. User with such name and password does not exist.", now);
+                        return new OperationResult(OperationResultStatus.InvalidLogin, "Failed to validate operation. User with such name and password does not exist.", now);
                     }
                     user.Password = newPassword;
                     methodName = "SaveNewPassword";

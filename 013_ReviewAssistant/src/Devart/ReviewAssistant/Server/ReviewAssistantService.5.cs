@@ -67,14 +67,14 @@ namespace Devart.ReviewAssistant.Server
       }
       removedPrincipalGuid = null;
       User[] users = context.Users.Where(user => !user.IsDeleted).OrderBy(user => user.RowInfo.Created).ToArray();
-      principalSearchResult = OperationResultStatus.FaultNotFound;
+      principalSearchResult = OperationResultStatus.InvalidLogin;
       login = null;
       if (users.Length == 0)
       {
         string comment = String.Join(Environment.NewLine,
           Resources.InvalidCredentialsMessage,
           Resources.InstructionsMessage_First, Resources.InstructionsMessage_Second);
-        return new OperationResult(OperationResultStatus.FaultUserWithoutRightsMessage, comment);
+        return new OperationResult(OperationResultStatus.AccessDenied, comment);
       }
 
       if (loginInfo.PrincipalGuid != null)
@@ -95,12 +95,12 @@ namespace Devart.ReviewAssistant.Server
           {
             if (user.PrincipalGuid == null)
             {
-              return new OperationResult(OperationResultStatus.FaultChangeCredentials, now);
+              return new OperationResult(OperationResultStatus.EmptyUserPassword, now);
             }
           }
         }
         principalSearchResult = CheckAdditionalUsers(context, users, u => string.Equals(u.Name, loginInfo.UserName, StringComparison.InvariantCultureIgnoreCase) && u.Password == (loginInfo.Password ?? String.Empty), out login);
-        if (principalSearchResult == OperationResultStatus.FaultNotFound)
+        if (principalSearchResult == OperationResultStatus.InvalidLogin)
         {
           DomainUser user = DomainLookup.FindUser(loginInfo.UserName, PasswordEncodeHelper.DecodePassword(loginInfo.Password));
           if (user != null)
@@ -139,12 +139,12 @@ namespace Devart.ReviewAssistant.Server
           login = ServiceUtils.BuildUserLogin(context, currentUser);
           if (currentUser.Id != GuidHelper.FixedAdminId && usersCounter > ServerLicense.GetCurrent().GetUsersLimit())
           {
-            return OperationResultStatus.FaultUserLimit;
+            return OperationResultStatus.UsersLimitExceededOnLogin;
           }
-          return OperationResultStatus.Success;
+          return OperationResultStatus.Ok;
         }
       }
-      return OperationResultStatus.FaultNotFound;
+      return OperationResultStatus.InvalidLogin;
     }
     
     #endregion Private methods

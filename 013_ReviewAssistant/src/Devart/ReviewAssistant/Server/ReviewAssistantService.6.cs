@@ -43,7 +43,7 @@ namespace Devart.ReviewAssistant.Server
         #region Data validation
 
         if (reviewInfo == null || reviewInfo.Review == null)
-          return new OperationResult(OperationResultStatus.InvalidData, Resources.OperationResult_InvalidData, Now);
+          return new OperationResult(OperationResultStatus.ConstraintViolated, Resources.OperationResult_InvalidData, Now);
 
         #endregion
 
@@ -166,10 +166,10 @@ namespace Devart.ReviewAssistant.Server
           var modelPosition = modelPositionPair.Value;
           Data.Comment storedComment = GetCommentById(context, modelPosition.CommentId);
           if (storedComment == null)
-            return new OperationResult(OperationResultStatus.CommentNotFound, Resources.OperationResult_CommentNotFound, Now);
+            return new OperationResult(OperationResultStatus.DataNotFound, Resources.OperationResult_CommentNotFound, Now);
 
           if (!ProjectAccessHelper.CanModifyComments(user.GetProjectPermissions(storedComment.ProjectId)))
-            return new OperationResult(OperationResultStatus.UserHasInsufficientPermissions, Resources.OperationResult_UserHasInsufficientPermissions, Now);
+            return new OperationResult(OperationResultStatus.AccessDenied, Resources.OperationResult_UserHasInsufficientPermissions, Now);
 
           Data.CommentPosition storedPosition;
           storedPositionsDictionary.TryGetValue(positionKey, out storedPosition);

@@ -200,7 +200,7 @@ namespace Devart.ReviewAssistant.Server
 					{
 						return;
 					}
-					if (userRole.IsManager() && review2.Status == ReviewStatus.Completed && permissions.GetRoles().Contains(ReviewRole.Author))
+					if (userRole.IsManager() && review2.Status == ReviewStatus.Completed && permissions.GetRoles().Contains(ReviewRole.Assignee))
 					{
 						forcePersistItem = true;
 						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.Rejected);
@@ -252,7 +252,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 				if (ServiceUtils.FindDuplicate(dictionary.Values, (Data.ReviewAssignee r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedAssignee) != null)
 				{
-					ThrowFault(OperationResultStatus.DuplicateItem, "The assignee item is duplicated");
+					ThrowFault(OperationResultStatus.ConstraintViolated, "The assignee item is duplicated");
 				}
                 bbo.GetContext().ReviewAssignees.RemoveRange(bbo.GetContext().ReviewAssignees.Where((Data.ReviewAssignee reviewAssignee) => removedIds.Contains(reviewAssignee.Id)));
 			}
@@ -328,7 +328,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 				if (ServiceUtils.FindDuplicate(dictionary.Values, (Data.Reviewer r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedReviewer) != null)
 				{
-					ThrowFault(OperationResultStatus.DuplicateItem, "The reviewer item is duplicated");
+					ThrowFault(OperationResultStatus.ConstraintViolated, "The reviewer item is duplicated");
 				}
 				if (permissions.IsModerator())
                 {

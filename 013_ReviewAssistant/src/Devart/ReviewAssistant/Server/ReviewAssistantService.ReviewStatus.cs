@@ -55,7 +55,7 @@ namespace Devart.ReviewAssistant.Server {
           }
 
           if (this.ReviewStatusData.ProjectId == Guid.Empty)
-            return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+            return new OperationResult(OperationResultStatus.DataNotFound, utcNow);
 
           // Checking review.
           if (this.bih > 0) {
@@ -63,7 +63,7 @@ namespace Devart.ReviewAssistant.Server {
                 Include(r => r.Assignees).Where(r => r.NumericId == this.bih);
 
             if (reviews.Count() != 1)
-              return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+              return new OperationResult(OperationResultStatus.DataNotFound, utcNow);
 
             Review review = reviews.FirstOrDefault();
 
@@ -104,7 +104,7 @@ namespace Devart.ReviewAssistant.Server {
               comments = comments.Where(c => c.ReviewId == null);
 
             if (comments.Count() != 1)
-              return new OperationResult(OperationResultStatus.ObjectDoesntExist, utcNow);
+              return new OperationResult(OperationResultStatus.DataNotFound, utcNow);
 
             Comment comment = comments.FirstOrDefault();
 
@@ -124,12 +124,12 @@ namespace Devart.ReviewAssistant.Server {
                 bool isViewAllowed = (commentRoles.Count > 0);
 
                 this.ReviewStatusData.FilterType = (comment.Status == CommentStatus.Approved) ?
-                    (isViewAllowed ? DataFilterType.HandledReviews : DataFilterType.ClosedReviews) : (isViewAllowed ? DataFilterType.ReviewsToPerform : DataFilterType.All);
+                    (isViewAllowed ? DataFilterType.MyClosed : DataFilterType.AllClosed) : (isViewAllowed ? DataFilterType.MyReviews : DataFilterType.AllReviews);
               }
             }
           }
 
-          return new OperationResult(OperationResultStatus.Success, utcNow);
+          return new OperationResult(OperationResultStatus.Ok, utcNow);
         }
         catch (Exception ex) {
           return ServiceUtils.GetOperationError(context, "Couldn't complete operation. {0}", ex, utcNow);

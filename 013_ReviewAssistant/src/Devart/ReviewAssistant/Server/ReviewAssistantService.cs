@@ -215,7 +215,7 @@ namespace Devart.ReviewAssistant.Server
 				OperationResult checkResult = CheckLogin(context, loginInfo, currentTime, out project, out userId);
 				if (checkResult.IsError)
 					return checkResult;
-				if (filter != null && filter.FilterType == DataFilterType.LastReviews && !filter.VersionSince.HasValue)
+				if (filter != null && filter.FilterType == DataFilterType.AllReviews && !filter.VersionSince.HasValue)
 				{
 					DateTime binDate = DateTime.Now.AddDays(-14);
 					var version = context.Reviews.Where(row => row.RowInfo.Modified >= binDate).OrderBy(row => row.RowInfo.Modified).Select(row => row.RowInfo.Version).FirstOrDefault();

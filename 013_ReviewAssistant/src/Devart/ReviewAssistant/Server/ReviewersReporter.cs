@@ -17,11 +17,11 @@ namespace Devart.ReviewAssistant.Server {
     protected override ReportData GetReportData() {
       ReportColumn[] columns = new ReportColumn[] {
         new ReportColumn(OperationMessages.ReportReviewerCaption, ReportColumnType.User),
-        new ReportColumn(OperationMessages.CountOfReviews, ReportColumnType.Integer, ReportColumnOptions.Sortable | ReportColumnOptions.Descending),
-        new ReportColumn(OperationMessages.CountOfApproved, ReportColumnType.Integer, ReportColumnOptions.Sortable | ReportColumnOptions.Descending),
-        new ReportColumn(OperationMessages.CountOfRejected, ReportColumnType.Integer, ReportColumnOptions.Sortable | ReportColumnOptions.Descending),
-        new ReportColumn(OperationMessages.PercentageOfApproved, ReportColumnType.Double, ReportColumnOptions.Sortable),
-        new ReportColumn(OperationMessages.PercentageOfRejected, ReportColumnType.Double, ReportColumnOptions.Sortable)
+        new ReportColumn(OperationMessages.CountOfReviews, ReportColumnType.Int, ReportColumnOptions.SortDescending),
+        new ReportColumn(OperationMessages.CountOfApproved, ReportColumnType.Int, ReportColumnOptions.SortDescending),
+        new ReportColumn(OperationMessages.CountOfRejected, ReportColumnType.Int, ReportColumnOptions.SortDescending),
+        new ReportColumn(OperationMessages.PercentageOfApproved, ReportColumnType.Double, ReportColumnOptions.None),
+        new ReportColumn(OperationMessages.PercentageOfRejected, ReportColumnType.Double, ReportColumnOptions.None)
       };
 
       List<ReportRow> rows = new List<ReportRow>();

@@ -50,7 +50,7 @@ namespace Devart.ReviewAssistant.Server
 								{
 									var projectRole = accessChecker.GetProjectRole(commentForm.ProjectId);
 									if (!ProjectAccessHelper.CanModifyComments(projectRole))
-										return new OperationResult(OperationResultStatus.Incorrect,
+										return new OperationResult(OperationResultStatus.ConstraintViolated,
 											Resources.InsufficientRights, GetRequestTime());
 									
 									if (!affectedProjects.Contains(commentForm.ProjectId))
@@ -63,7 +63,7 @@ namespace Devart.ReviewAssistant.Server
 									{
 										review = GetReview(ctx, commentForm.ReviewId.Value);
 										if (review == null)
-											return new OperationResult(OperationResultStatus.NotFound,
+											return new OperationResult(OperationResultStatus.DataNotFound,
 												Resources.ReviewIsAbsent, GetRequestTime());
 									}
 
@@ -91,7 +91,7 @@ namespace Devart.ReviewAssistant.Server
 												false);
 
 											if (!ReviewWorkflow.CanAddComment(roles, review.Status))
-												return new OperationResult(OperationResultStatus.Incorrect,
+												return new OperationResult(OperationResultStatus.ConstraintViolated,
 													Resources.InsufficientRights, GetRequestTime());
 										}
 
@@ -117,7 +117,7 @@ namespace Devart.ReviewAssistant.Server
 									else
 									{
 										if (!Equals(commentForm.ReviewId, comment.ReviewId))
-											return new OperationResult(OperationResultStatus.NotAllowed,
+											return new OperationResult(OperationResultStatus.AccessDenied,
 												Resources.TransferringCommentToAnotherReview, GetRequestTime());
 
 										var isEditor =
@@ -152,14 +152,14 @@ namespace Devart.ReviewAssistant.Server
 											|| commentForm.Type != comment.Type)
 										{
 											if (!CommentWorkflow.CanModifyComment(roles))
-												return new OperationResult(OperationResultStatus.Incorrect,
+												return new OperationResult(OperationResultStatus.ConstraintViolated,
 												                           Resources.InsufficientRights, GetRequestTime());
 										}
 										
 										if (commentForm.Status != comment.Status
 											&& !CommentWorkflow.CanDoTransition(roles, comment.Status,
 											                                   commentForm.Status, commentForm.HasDefect))
-											return new OperationResult(OperationResultStatus.Incorrect,
+											return new OperationResult(OperationResultStatus.ConstraintViolated,
 											                           Resources.InsufficientRights, GetRequestTime());
 									}
 
@@ -173,7 +173,7 @@ namespace Devart.ReviewAssistant.Server
 								{
 									var comment = GetComment(ctx, replyForm.CommentId);
 									if (comment == null)
-										return new OperationResult(OperationResultStatus.Update,
+										return new OperationResult(OperationResultStatus.DataNotFound,
 											Resources.CommentNotFound, GetRequestTime());
 									comment.RowInfo = new RowInfo(comment.RowInfo, mailQueueEntryNumericIdGenerator.Generate());
 
@@ -185,7 +185,7 @@ namespace Devart.ReviewAssistant.Server
 									if (!ProjectAccessHelper.CanModifyComments(projectRole)
 										|| (replyForm.AuthorId != accessChecker.CurrentUserId
 										    && !ProjectAccessHelper.CanModifyAnyReply(projectRole)))
-										return new OperationResult(OperationResultStatus.Incorrect,
+										return new OperationResult(OperationResultStatus.ConstraintViolated,
 											Resources.InsufficientRights, GetRequestTime());
 
 									var reply = ctx.Replies.FirstOrDefault(x => x.Id == replyForm.Id);
@@ -221,7 +221,7 @@ namespace Devart.ReviewAssistant.Server
 							transactionCommitted = true;
 							MarkCommentsAsRead(ctx, authorId);
 
-							return new OperationResult(OperationResultStatus.Success, GetRequestTime());
+							return new OperationResult(OperationResultStatus.Ok, GetRequestTime());
 						} // try: other
 						finally
 						{

@@ -235,7 +235,7 @@ namespace Devart.ReviewAssistant.Server
     public static OperationResult UpdateSynchronizationCounter(ReviewAssistantContext context, Guid projectId, DateTime startTime)
     {
       bool exists = context.Projects.Any(p => p.Id == projectId && !p.IsDeleted);
-      return exists ? new OperationResult(OperationResultStatus.Ok, startTime) : new OperationResult(OperationResultStatus.ObjectDoesntExist, startTime);
+      return exists ? new OperationResult(OperationResultStatus.Ok, startTime) : new OperationResult(OperationResultStatus.DataNotFound, startTime);
     }
 
     public static Dictionary<string, RevisionInfo> GetCodeBaseRevisionsInfo(Guid repositoryId, string[] revisionIds, DateTime? since, ReviewAssistantContext context)

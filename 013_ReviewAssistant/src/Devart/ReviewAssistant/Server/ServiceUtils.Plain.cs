@@ -99,7 +99,7 @@ namespace Devart.ReviewAssistant.Server
       }
 
       EventLogger.WriteEntry(text, EventLogEntryType.Error);
-      return new OperationResult(OperationResultStatus.Error, text, startTime);
+      return new OperationResult(OperationResultStatus.ServerError, text, startTime);
     }
 
     public static int GetLastVersion(ReviewAssistantContext context)

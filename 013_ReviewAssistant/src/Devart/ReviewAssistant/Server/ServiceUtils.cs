@@ -97,7 +97,7 @@ namespace Devart.ReviewAssistant.Server
                 }
             }
             EventLogger.WriteEntry(errorMessage, EventLogEntryType.Error);
-            return new OperationResult(OperationResultStatus.Error, errorMessage, startTime);
+            return new OperationResult(OperationResultStatus.ServerError, errorMessage, startTime);
         }
 #endif
 
@@ -163,17 +163,17 @@ namespace Devart.ReviewAssistant.Server
         {
             var roles = new List<ReviewRole>();
             if (admin)
-                roles.Add(ReviewRole.ProjectAdmin);
+                roles.Add(ReviewRole.Owner);
             if (authorProject)
-                roles.Add(ReviewRole.ProjectAuthor);
+                roles.Add(ReviewRole.Moderator);
             if (reviewer)
                 roles.Add(ReviewRole.Reviewer);
             if (author)
-                roles.Add(ReviewRole.Author);
+                roles.Add(ReviewRole.Assignee);
             if (repositoryMember)
-                roles.Add(ReviewRole.RepositoryMember);
+                roles.Add(ReviewRole.Creator);
             if (participant)
-                roles.Add(ReviewRole.Participant);
+                roles.Add(ReviewRole.Watcher);
             if (watcher)
                 roles.Add(ReviewRole.Watcher);
             return roles;
@@ -235,21 +235,21 @@ namespace Devart.ReviewAssistant.Server
         private static RevisionStatus MergeRevisionStatus(RevisionStatus oldStatus, ReviewStatus newStatus)
         {
             RevisionStatus newRevisionStatus = GetRevisionStatus(newStatus);
-            if (oldStatus == RevisionStatus.None)
+            if (oldStatus == RevisionStatus.NeedsReview)
             {
                 return newRevisionStatus;
             }
-            if (oldStatus == RevisionStatus.InProgress)
+            if (oldStatus == RevisionStatus.Open)
             {
-                if (newRevisionStatus == RevisionStatus.ToFix)
+                if (newRevisionStatus == RevisionStatus.Rejected)
                 {
                     oldStatus = newRevisionStatus;
                 }
             }
-            else if (oldStatus == RevisionStatus.Done)
+            else if (oldStatus == RevisionStatus.Accepted)
             {
-                if (newRevisionStatus == RevisionStatus.InProgress ||
-                    newRevisionStatus == RevisionStatus.ToFix)
+                if (newRevisionStatus == RevisionStatus.Open ||
+                    newRevisionStatus == RevisionStatus.Rejected)
                 {
                     oldStatus = newRevisionStatus;
                 }
@@ -262,14 +262,14 @@ namespace Devart.ReviewAssistant.Server
             switch (reviewStatus)
             {
                 case ReviewStatus.New:
-                    return RevisionStatus.InProgress;
+                    return RevisionStatus.Open;
                 case ReviewStatus.ResolutionProposed:
                 case ReviewStatus.Done:
-                    return RevisionStatus.Done;
+                    return RevisionStatus.Accepted;
                 case ReviewStatus.ToFix:
-                    return RevisionStatus.ToFix;
+                    return RevisionStatus.Rejected;
                 default:
-                    return RevisionStatus.None;
+                    return RevisionStatus.NeedsReview;
             }
         }
 
