@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant
         res = firstEdition.BaseRevision;
         if (string.IsNullOrEmpty(res) && !string.IsNullOrEmpty(firstEdition.Revisions.FirstRevision) && operationInfo.VCConnection != null)
         {
-          if (operationInfo.VCConnection.GetParentRevisionId(firstEdition.Revisions.FirstRevision).ResultType != VCOperationResultType.Ok)
+          if (operationInfo.VCConnection.GetParentRevisionId(firstEdition.Revisions.FirstRevision).ResultType != VCOperationResultType.Success)
             return null;
         }
       }
@@ -193,7 +193,7 @@ namespace Devart.ReviewAssistant
           var revisionFilter = new VCRevisionsFilter(string.Empty, tipId, Math.Max(100, revisionIds.Count * 2));
           {
             var returned = operationInfo.VCConnection.GetRevisions(revisionFilter);
-            if (returned.ResultType != VCOperationResultType.Ok)
+            if (returned.ResultType != VCOperationResultType.Success)
             {
               return null;
             }
@@ -202,7 +202,7 @@ namespace Devart.ReviewAssistant
             {
               revisionFilter = new VCRevisionsFilter(baseRevisionId, tipId, 0);
               returned = operationInfo.VCConnection.GetRevisions(revisionFilter);
-              if (returned.ResultType != VCOperationResultType.Ok)
+              if (returned.ResultType != VCOperationResultType.Success)
                 return null;
 
               revisions = ConcatenateRevisions(revisions, returned.Value);
@@ -286,13 +286,13 @@ namespace Devart.ReviewAssistant
               revisionIdList.RemoveRange(0, count);
 
               var changesReturned = operationInfo.VCConnection.GetChanges(id25List);
-              if (changesReturned.ResultType != VCOperationResultType.Ok)
+              if (changesReturned.ResultType != VCOperationResultType.Success)
                 return null;
 
               foreach (string id in id25List)
               {
                 var changesR = operationInfo.VCConnection.GetChanges(new string[] { id });
-                if (changesR.ResultType != VCOperationResultType.Ok)
+                if (changesR.ResultType != VCOperationResultType.Success)
                   return null;
                 foreach (VCRevisionChange change in changesR.Value)
                 {

@@ -118,7 +118,7 @@ internal class OpenRemovedFileAction: RevisionCommentAction
         var filter = new VCRevisionsFilter(itemRevision, 1, null, null, model.Operation.RelativePath);
         VCOperationResult<VCRevision[]> revisions = connection.GetRevisions(filter);
 
-        if (revisions.ResultType == VCOperationResultType.Archived)
+        if (revisions.ResultType == VCOperationResultType.FileNotFoundError)
         {
             model.Operation.BaseFileKey = GetFileKey(model.Operation, itemRevision);
             model.Operation.NavigateToBaseFile = true;

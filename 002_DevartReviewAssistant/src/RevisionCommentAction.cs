@@ -107,7 +107,7 @@ namespace Devart.ReviewAssistant
         VCRevisionsFilter filter = new VCRevisionsFilter(operationInfo.Comment.Revision, 100, string.Empty, string.Empty, operationInfo.RelativePath);
         VCOperationResult<VCRevision[]> revsResult = operationInfo.VCConnection.GetChanges(filter);
 
-        if (revsResult.ResultType != VCOperationResultType.Ok)
+        if (revsResult.ResultType != VCOperationResultType.Success)
           return null;
 
         return revsResult.Value;

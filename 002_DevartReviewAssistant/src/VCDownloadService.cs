@@ -326,7 +326,7 @@ namespace Devart.ReviewAssistant
 
 			try
 			{
-				bool result = vcConnection.DownloadFileTo(fileKey.RelativePath, fileKey.Revision, targetFilePath) == VCOperationResultType.Ok;
+				bool result = vcConnection.DownloadFileTo(fileKey.RelativePath, fileKey.Revision, targetFilePath) == VCOperationResultType.Success;
 				if (result && File.Exists(targetFilePath))
 				{
 					this.observer.Observe(new ObservedFile(targetFilePath, true));

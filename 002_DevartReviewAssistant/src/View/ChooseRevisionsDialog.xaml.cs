@@ -282,7 +282,7 @@ namespace Devart.ReviewAssistant.View
             dialogMode = parameters.DialogMode;
             string title = Text.Changeset;
             string revisionTypeText = parameters.VCConnection.UseShelvesets ? Text.Shelveset : Text.Changeset;
-            if (dialogMode == RevisionsDialogMode.Get)
+            if (dialogMode == RevisionsDialogMode.Add)
                 title = string.Format(Text.SelectElement_Title, revisionTypeText);
             else if (dialogMode == RevisionsDialogMode.Edit)
                 title = string.Format(Text.EditReviewRevisions_Title, revisionTypeText);
@@ -565,7 +565,7 @@ namespace Devart.ReviewAssistant.View
                     {
                         VCOperationResult<VCRevisionChange[]> result = GetVCConnection().GetChanges(revisionSet.RevisionIds);
                         this.lastResultType = result.ResultType;
-                        succeeded = result.ResultType == VCOperationResultType.Successful;
+                        succeeded = result.ResultType == VCOperationResultType.Success;
                         if (succeeded)
                         {
                             foreach (VCRevisionChange change in result.Value)
@@ -656,7 +656,7 @@ namespace Devart.ReviewAssistant.View
                 this.isLoading = false;
             }
 
-            if (result.ResultType != VCOperationResultType.Successful)
+            if (result.ResultType != VCOperationResultType.Success)
                 return false;
 
             VCRevision[] revisions = result.Value;
@@ -760,7 +760,7 @@ namespace Devart.ReviewAssistant.View
             {
                 var result = GetVCConnection().GetBranches((string)null);
                 lastResultType = result.ResultType;
-                success = result.ResultType == VCOperationResultType.Successful;
+                success = result.ResultType == VCOperationResultType.Success;
                 if (success)
                 {
                     branches.AddRange(result.Value);
@@ -967,7 +967,7 @@ namespace Devart.ReviewAssistant.View
                 LoadRevisionChanges((addedFilesPaths.Count > 0));
 
 
-            if (lastResultType == VCOperationResultType.ConnectionError)
+            if (lastResultType == VCOperationResultType.CommonError)
                 this.Close();
 
 

@@ -7,9 +7,6 @@ namespace Devart.ReviewAssistant.View
 	{
 		Add,
 		Edit,
-		View,
-
-		// The name ChooseRevisionsDialog uses for Add (choosing the revisions of a new review).
-		Get = Add
+		View
 	}
 }

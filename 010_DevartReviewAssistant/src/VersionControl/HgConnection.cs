@@ -512,7 +512,7 @@ namespace Devart.ReviewAssistant.VersionControl
         executorParameters.OutputEncoding = Encoding.UTF8;
 
       StringReader reader = ProcessExecutor.Execute(executorParameters);
-      isCancelled = executorParameters.Result == ProcessExecutorResult.Canceled;
+      isCancelled = executorParameters.Result == ProcessExecutorResult.Escaped;
       if (checkCommandError)
         CheckCommandError(commandStr, executorParameters.ErrorData, executorParameters.Result);
       return reader;

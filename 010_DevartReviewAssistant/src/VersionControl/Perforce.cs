@@ -59,7 +59,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				byte[] executeResult =
 					ProcessExecutorExecute(executeParameters);
 
-				if (executeParameters.Result == ProcessExecutorResult.Canceled)
+				if (executeParameters.Result == ProcessExecutorResult.Escaped)
 				{
 					throw VCException.CreateOperationCanceledException();
 				}

@@ -35,11 +35,6 @@ namespace Devart.Common
     Escaped = 1,
 
     /// <summary>
-    ///   Same as <see cref="Escaped"/>: cancelled by the user.
-    /// </summary>
-    Canceled = Escaped,
-
-    /// <summary>
     ///   The executor stopped the program itself because it ran longer than <see cref="ProcessExecutorParameters.TimeOut"/>.
     /// </summary>
     Cancelled = 2

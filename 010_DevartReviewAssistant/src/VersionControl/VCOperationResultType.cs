@@ -23,33 +23,6 @@ namespace Devart.ReviewAssistant.VersionControl
         /// <summary>
         /// Indicates that the file was not found.
         /// </summary>
-        FileNotFoundError = 3,
-
-        // Other names callers use for the same results.
-
-        /// <summary>
-        /// Same as <see cref="Success"/>.
-        /// </summary>
-        Ok = Success,
-
-        /// <summary>
-        /// Same as <see cref="Success"/>.
-        /// </summary>
-        Successful = Success,
-
-        /// <summary>
-        /// Same as <see cref="Success"/>.
-        /// </summary>
-        Succeed = Success,
-
-        /// <summary>
-        /// Same as <see cref="CommonError"/>.
-        /// </summary>
-        ConnectionError = CommonError,
-
-        /// <summary>
-        /// Same as <see cref="FileNotFoundError"/>: the file is not in the repository at that revision.
-        /// </summary>
-        Archived = FileNotFoundError
+        FileNotFoundError = 3
     }
 }

@@ -124,7 +124,7 @@ namespace Devart.ReviewAssistant {
             VCRevisionChange[] changes;
 
             var repChanges = conn.GetChanges(revs);
-            if (repChanges.ResultType != VCOperationResultType.Succeed) {
+            if (repChanges.ResultType != VCOperationResultType.Success) {
               return null;
             }
             changes = repChanges.Value;
@@ -133,7 +133,7 @@ namespace Devart.ReviewAssistant {
             }
 
             var parentRevId = conn.GetParentRevisionId(edition.Revisions.FirstRevision);
-            if (parentRevId.ResultType != VCOperationResultType.Succeed) {
+            if (parentRevId.ResultType != VCOperationResultType.Success) {
               return null;
             }
             edition.BaseRevision = parentRevId.Value;
