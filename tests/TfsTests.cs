@@ -15,6 +15,7 @@ using Devart.ReviewAssistant.VersionControl;
 using Microsoft.TeamFoundation;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.Common;
+using Microsoft.TeamFoundation.Framework.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
 using Microsoft.VisualStudio.Shell.Interop;
 using Xunit;
@@ -27,7 +28,7 @@ namespace Devart.ReviewAssistant.Tests
   /// <summary>
   /// The TFS integration (009) against the TFS client stand-in under stubs/TeamFoundation, whose version
   /// control lives in memory (InMemoryTeamFoundationServer): the names 010's and 002's factories load by
-  /// reflection, the TFS connection, the project import, and the check-in policy's decision answered from
+  /// reflection, the TFS connection, the TFS users and teams, the project import, and the check-in policy's decision answered from
   /// the stand-in's workspace and the real server (013) through the store (008).
   /// </summary>
   [Collection(ServerCollection.Name)]
@@ -206,28 +207,54 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
+    public void TheIntegrationListsTheTeamsAndTheUsersOfTheSelectedProjects()
+    {
+      TfsProjectInfo[] projects = AddTeamProjectsAndUsers("Ann", "Bob", "Carl");
+      var integration = new TfsIntegration(new TfsTeamProjectCollection(_collectionUri), projects);
+
+      // Integration.GetLocations and GetUsers wrap these in their error dialog (WPF, not loaded under Mono).
+      var locations = (IntegrationLocation[])IntegrationStep("GetLocationsInternal").Invoke(integration, null);
+      Assert.Same(integration.GetDefaultLocation(), locations[0]);
+      Assert.Equal(new[] { "Web" }, locations.Skip(1).Select(l => l.Name).ToArray());
+
+      // The default location: the users of both projects' groups, each with the projects that hold them.
+      Assert.Equal(new[] { "Ann: OtherProject, PolicyProject", "Bob: PolicyProject", "Carl: OtherProject" }, Users(integration, locations[0], null));
+      // A team: its members, in its project.
+      Assert.Equal(new[] { "Bob: PolicyProject" }, Users(integration, locations[1], null));
+      // A filter matches the name or the project.
+      Assert.Equal(new[] { "Ann: OtherProject, PolicyProject", "Carl: OtherProject" }, Users(integration, locations[0], "other"));
+
+      var carl = (IntegrationUser[])IntegrationStep("GetUsersInternal").Invoke(integration, new object[] { locations[0], "carl" });
+      Assert.Equal(new[] { "carl-account", "carl@tfs.test", _collectionUri.ToString() }, new[] { carl.Single().ShortLogOn, carl.Single().Mail, carl.Single().ExternalServerUrl });
+    }
+
+    [Fact]
     public void TheImportedProjectReachesTheServerWithItsRepositoryAndMembers()
     {
       CreateWorkspace("import", Path.Combine(_root, "import"));
-      var member = new User { Id = Guid.NewGuid(), Name = "tfs-import-member", FullName = "tfs-import-member", Password = PasswordEncodeHelper.EncodePassword("member-password") };
-      AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { member } })));
+      // In TFS: the review server's administrator and a user it doesn't have yet in PolicyProject, and
+      // one more user only in OtherProject, which is not imported.
+      TfsProjectInfo[] projects = AddTeamProjectsAndUsers(ServerFixture.AdminLogin, "tfs-import-member", "tfs-other-member");
       Guid adminId = AdminId();
       Guid projectId = Guid.Empty;
+      User member = null;
       try
       {
         StoreHost.LogIn(_server.Url, ServerFixture.AdminLogin, PasswordEncodeHelper.EncodePassword(ServerFixture.AdminLogin));
         StoreHost.Sync();
 
-        // The import's steps after its dialogs: the team project as the project picker gives it, then the
-        // members as ImportUsers hands them (the stand-in keeps no identities to read them from).
-        var selection = new TfsProjectSettings(new[] { new TfsProjectInfo("vstfs:///Classification/TeamProject/" + Guid.NewGuid(), "PolicyProject", ProjectState.WellFormed) },
-          new TfsTeamProjectCollection(_collectionUri));
+        // The import's steps after its dialogs, for the team project as the project picker gives it.
+        var selection = new TfsProjectSettings(projects.Where(p => p.Name == "PolicyProject").ToArray(), new TfsTeamProjectCollection(_collectionUri));
         projectId = StoreHost.Run(() =>
         {
           object[] arguments = { selection, null };
           Assert.True((bool)ImporterStep("GetProjects").Invoke(new TfsProjectImporter(), arguments));
           Project project = ((Dictionary<Project, TfsProjectInfo>)arguments[1]).Keys.Single();
-          ImporterStep("AddProjectUsers").Invoke(null, new object[] { project, new List<User> { Storage.Instance.CurrentUser, Storage.Instance.Users.GetItemById(member.Id) } });
+          Type importMode = typeof(TfsProjectImporter).GetNestedType("ImportMode", BindingFlags.NonPublic);
+          var users = (Dictionary<User, string[]>)ImporterStep("ImportUsers").Invoke(null, new[] { selection, Enum.Parse(importMode, "ImportUsersFromOnlySelectedProjects") });
+          member = users.Keys.Single(u => u.Id != adminId);
+          Assert.Same(Storage.Instance.CurrentUser, users.Keys.Single(u => u.Id == adminId));
+          ImporterStep("AddProjectUsers").Invoke(null, new object[] { project, users.Where(pair => pair.Value.Contains("PolicyProject")).Select(pair => pair.Key).ToList() });
           // The store's own project keeps them too.
           Assert.Same(project, Storage.Instance.Projects.GetItemById(project.Id));
           Assert.Equal(new[] { 1, 2 }, new[] { project.Repositories.Count, project.Users.Count });
@@ -242,6 +269,9 @@ namespace Devart.ReviewAssistant.Tests
         Assert.Equal(ProjectRole.Owner, onServer.Users.Single(u => u.UserId == adminId).Role);
         Assert.Equal(ProjectRole.Member, onServer.Users.Single(u => u.UserId == member.Id).Role);
         Assert.Equal(2, onServer.Users.Length);
+        // The new user was created on the server from its TFS identity.
+        User created = ServerData().HierarchyData.Users.Single(u => u.Id == member.Id);
+        Assert.Equal(new[] { "tfs-import-member-account", "tfs-import-member", "tfs-import-member@tfs.test" }, new[] { created.Name, created.FullName, created.Email });
 
         // Still there after the store's next sync.
         StoreHost.Sync();
@@ -260,9 +290,44 @@ namespace Devart.ReviewAssistant.Tests
           project.IsDeleted = true;
           AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Projects = new[] { new ProjectInfo { Project = project } } })));
         }
-        member.IsDeleted = true;
-        AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { member } })));
+        User created = member == null ? null : ServerData().HierarchyData.Users.SingleOrDefault(u => u.Id == member.Id);
+        if (created != null)
+        {
+          created.IsDeleted = true;
+          AssertOk(Call(s => s.SendHierarchy(_server.AdminLoginInfo, new HierarchyData { Users = new[] { created } })));
+        }
       }
+    }
+
+    /// <summary>
+    /// The team projects PolicyProject and OtherProject, and the users a TFS administrator set up in them:
+    /// the first two users in PolicyProject's Contributors, the second one also in its team Web, the first
+    /// and the third in OtherProject's Readers. Returns the projects as the project picker gives them.
+    /// </summary>
+    private TfsProjectInfo[] AddTeamProjectsAndUsers(string first, string second, string third)
+    {
+      VersionControlServer server = new TfsTeamProjectCollection(_collectionUri).GetService<VersionControlServer>();
+      CreateTeamProject(server, "PolicyProject");
+      CreateTeamProject(server, "OtherProject");
+      var users = new[] { first, second, third }.Select(name =>
+        _tfs.AddUser(new IdentityDescriptor("Microsoft.IdentityModel.Claims.ClaimsIdentity", name + "@tfs.test"), name == ServerFixture.AdminLogin ? name : name.ToLowerInvariant() + "-account", name,
+          name.ToLowerInvariant() + "@tfs.test")).ToArray();
+      _tfs.AddApplicationGroup("PolicyProject", "Contributors", users[0], users[1]);
+      _tfs.AddTeam("PolicyProject", "Web", users[1]);
+      _tfs.AddApplicationGroup("OtherProject", "Readers", users[0], users[2]);
+      return server.GetAllTeamProjects(false).Select(p => new TfsProjectInfo(p.ArtifactUri.ToString(), p.Name, ProjectState.WellFormed)).ToArray();
+    }
+
+    private static string[] Users(TfsIntegration integration, IntegrationLocation location, string filter)
+    {
+      return ((IntegrationUser[])IntegrationStep("GetUsersInternal").Invoke(integration, new object[] { location, filter })).Cast<TfsIntegrationUser>()
+        .Select(u => u.FullName + ": " + string.Join(", ", u.ProjectNames.OrderBy(n => n, StringComparer.Ordinal)))
+        .OrderBy(u => u, StringComparer.Ordinal).ToArray();
+    }
+
+    private static MethodInfo IntegrationStep(string name)
+    {
+      return typeof(TfsIntegration).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
     }
 
     private static MethodInfo ImporterStep(string name)
@@ -272,10 +337,15 @@ namespace Devart.ReviewAssistant.Tests
 
     private ProjectInfo ServerProject(Guid projectId)
     {
+      return ServerData().HierarchyData.Projects.Single(p => p.Project.Id == projectId);
+    }
+
+    private ReviewAssistantData ServerData()
+    {
       ReviewAssistantData data = null;
       var filter = new DataFilter { FilterType = DataFilterType.AllReviews, ProjectFilter = new ProjectFilter(true), Version = -1 };
       AssertOk(Call(s => s.GetData(_server.AdminLoginInfo, filter, out data)));
-      return data.HierarchyData.Projects.Single(p => p.Project.Id == projectId);
+      return data;
     }
 
     private Workspace CreateWorkspace(string name, string localFolder)
@@ -283,19 +353,23 @@ namespace Devart.ReviewAssistant.Tests
       Directory.CreateDirectory(localFolder);
       var collection = new TfsTeamProjectCollection(_collectionUri);
       VersionControlServer server = collection.GetService<VersionControlServer>();
-      if (server.TryGetTeamProject("PolicyProject") == null)
-      {
-        // The team project's folder, checked in from a workspace of its own.
-        string projectFolder = Path.Combine(_root, "project");
-        Directory.CreateDirectory(projectFolder);
-        Workspace creator = server.CreateWorkspace("creator", server.AuthorizedUser);
-        creator.Map(TeamProject, projectFolder);
-        creator.PendAdd(projectFolder);
-        creator.CheckIn(creator.GetPendingChanges(), "team project");
-      }
+      CreateTeamProject(server, "PolicyProject");
       Workspace workspace = server.CreateWorkspace(name, server.AuthorizedUser);
       workspace.Map(TeamProject, localFolder);
       return workspace;
+    }
+
+    /// <summary>The team project's folder, checked in from a workspace of its own, unless it is there.</summary>
+    private void CreateTeamProject(VersionControlServer server, string name)
+    {
+      if (server.TryGetTeamProject(name) != null)
+        return;
+      string projectFolder = Path.Combine(_root, "project-" + name);
+      Directory.CreateDirectory(projectFolder);
+      Workspace creator = server.CreateWorkspace("creator-" + name, server.AuthorizedUser);
+      creator.Map("$/" + name, projectFolder);
+      creator.PendAdd(projectFolder);
+      creator.CheckIn(creator.GetPendingChanges(), "team project");
     }
 
     private static string[] Changes(VCConnection connection, string revisionId, List<string> errors)

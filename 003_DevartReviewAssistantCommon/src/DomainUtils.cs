@@ -98,7 +98,12 @@ namespace Devart.ReviewAssistant.Common {
         if (FHasComputerDomain == null) {
           uint bufferLength = 512;
           var buffer = new StringBuilder((int)bufferLength);
+          try {
           UnsafeNativeMethods.GetComputerNameEx(NativeMethods.COMPUTER_NAME_FORMAT.ComputerNameDnsDomain, buffer, ref bufferLength);
+          }
+          catch (TypeLoadException) {
+            // No kernel32 GetComputerNameEx (Mono: EntryPointNotFoundException, or DllNotFoundException): no domain.
+          }
           FHasComputerDomain = buffer.Length > 0;
         }
         return FHasComputerDomain.Value;

@@ -35,7 +35,8 @@ namespace Microsoft.TeamFoundation.Client
     public TeamFoundationIdentity[] GetMembers(TfsConnection connection, MembershipQuery queryMembership)
     {
       var identityService = connection.GetService<IIdentityManagementService>();
-      return identityService.ReadIdentities(identity.Members ?? new IdentityDescriptor[0], queryMembership, ReadIdentityOptions.None);
+      TeamFoundationIdentity team = identityService.ReadIdentities(new[] { identity.Descriptor }, queryMembership, ReadIdentityOptions.None)[0];
+      return team == null ? new TeamFoundationIdentity[0] : identityService.ReadIdentities(team.Members, MembershipQuery.None, ReadIdentityOptions.None);
     }
   }
 }

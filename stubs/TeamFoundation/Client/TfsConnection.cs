@@ -115,7 +115,7 @@ namespace Microsoft.TeamFoundation.Client
         return new VersionControlServer(this, server.VersionControl);
       }
       if (serviceType == typeof(IIdentityManagementService))
-        return new UnavailableIdentityManagementService(this);
+        return new InMemoryIdentityManagementService(this);
       if (serviceType == typeof(TfsTeamService))
         return new TfsTeamService(this);
       if (serviceType == typeof(TswaClientHyperlinkService))
@@ -126,7 +126,7 @@ namespace Microsoft.TeamFoundation.Client
     internal TeamFoundationServiceUnavailableException NotHeld(string what)
     {
       return new TeamFoundationServiceUnavailableException(string.Format(System.Globalization.CultureInfo.InvariantCulture,
-        "{0} needs a Team Foundation Server at {1}; the stand-in TFS client keeps only version control in memory and cannot contact a real server.",
+        "{0} needs a Team Foundation Server at {1}; the stand-in TFS client keeps only version control and identities in memory and cannot contact a real server.",
         what, uri));
     }
 

@@ -1,8 +1,9 @@
 // Stand-in for the TFS client (Microsoft.TeamFoundation.Client.TfsTeamService), written from the
-// project's callers in 009_TeamFoundation. Not Microsoft's code. Teams are kept by the server's
-// identity service; the stand-in's in-memory server keeps none.
+// project's callers in 009_TeamFoundation. Not Microsoft's code. Reads the teams the stand-in's
+// in-memory server keeps (InMemoryTeamFoundationServer.AddTeam).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Microsoft.TeamFoundation.Client
 {
@@ -17,12 +18,13 @@ namespace Microsoft.TeamFoundation.Client
 
     public TeamFoundationTeam ReadTeam(Guid teamId, IEnumerable<string> propertyNames)
     {
-      throw connection.NotHeld("Reading team " + teamId);
+      return connection.Server.ReadTeam(teamId);
     }
 
     public IEnumerable<TeamFoundationTeam> QueryTeams(string projectUri)
     {
-      throw connection.NotHeld("Querying the teams of project " + projectUri);
+      InMemoryTeamFoundationServer server = connection.Server;
+      return server.GetApplicationGroups(projectUri, true).Select(team => server.ReadTeam(team.TeamFoundationId)).ToArray();
     }
   }
 }

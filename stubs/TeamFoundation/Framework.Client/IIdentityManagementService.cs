@@ -2,8 +2,8 @@
 // written from the project's callers in 009_TeamFoundation. Not Microsoft's code. The enums
 // IdentitySearchFactor, MembershipQuery and ReadIdentityOptions are served by NuGet
 // (Microsoft.VisualStudio.Services.Client, Microsoft.TeamFoundation.Framework.Common).
-// Identities live in the server's directory; the stand-in's in-memory server keeps none, so the
-// service a connection hands out fails every read as an unreachable server does.
+// The service a connection hands out reads the identities its in-memory server keeps
+// (InMemoryTeamFoundationServer.AddUser, AddApplicationGroup, AddTeam).
 using System;
 using Microsoft.TeamFoundation.Client;
 using Microsoft.TeamFoundation.Framework.Common;
@@ -23,11 +23,11 @@ namespace Microsoft.TeamFoundation.Framework.Client
     TeamFoundationIdentity[] ListApplicationGroups(string scopeId, ReadIdentityOptions readOptions);
   }
 
-  internal sealed class UnavailableIdentityManagementService : IIdentityManagementService
+  internal sealed class InMemoryIdentityManagementService : IIdentityManagementService
   {
     private readonly TfsConnection connection;
 
-    public UnavailableIdentityManagementService(TfsConnection connection)
+    public InMemoryIdentityManagementService(TfsConnection connection)
     {
       this.connection = connection;
     }
@@ -35,23 +35,29 @@ namespace Microsoft.TeamFoundation.Framework.Client
     public TeamFoundationIdentity ReadIdentity(IdentitySearchFactor factor, string factorValue, MembershipQuery queryMembership,
       ReadIdentityOptions readOptions)
     {
-      throw connection.NotHeld("Reading identity " + factorValue);
+      if (factor != IdentitySearchFactor.AccountName)
+        throw new NotSupportedException("The stand-in TFS client reads an identity by its account name only.");
+      return connection.Server.ReadIdentity(identity =>
+        string.Equals(identity.GetAttribute("Account", null), factorValue, StringComparison.OrdinalIgnoreCase), queryMembership);
     }
 
     public TeamFoundationIdentity[] ReadIdentities(Guid[] teamFoundationIds, MembershipQuery queryMembership)
     {
-      throw connection.NotHeld("Reading identities");
+      InMemoryTeamFoundationServer server = connection.Server;
+      return Array.ConvertAll(teamFoundationIds, id => server.ReadIdentity(identity => identity.TeamFoundationId == id, queryMembership));
     }
 
     public TeamFoundationIdentity[] ReadIdentities(IdentityDescriptor[] descriptors, MembershipQuery queryMembership,
       ReadIdentityOptions readOptions)
     {
-      throw connection.NotHeld("Reading identities");
+      InMemoryTeamFoundationServer server = connection.Server;
+      return Array.ConvertAll(descriptors, descriptor =>
+        server.ReadIdentity(identity => InMemoryTeamFoundationServer.IsSame(identity.Descriptor, descriptor), queryMembership));
     }
 
     public TeamFoundationIdentity[] ListApplicationGroups(string scopeId, ReadIdentityOptions readOptions)
     {
-      throw connection.NotHeld("Listing the application groups of " + scopeId);
+      return Array.ConvertAll(connection.Server.GetApplicationGroups(scopeId, false), group => group.WithMembers(new IdentityDescriptor[0]));
     }
   }
 }

@@ -32,6 +32,11 @@ namespace Microsoft.TeamFoundation.Framework.Client
 
     public IdentityDescriptor[] Members { get; private set; }
 
+    internal TeamFoundationIdentity WithMembers(IdentityDescriptor[] members)
+    {
+      return new TeamFoundationIdentity(Descriptor, TeamFoundationId, DisplayName, IsContainer, members, attributes);
+    }
+
     public string GetAttribute(string name, string defaultValue)
     {
       string value;

@@ -65,7 +65,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 				{
 					string str = teamFoundationIdentity.GetAttribute("Account", string.Empty) ?? string.Empty;
 					string attribute2 = teamFoundationIdentity.GetAttribute("Mail", string.Empty);
-					TfsIntegrationUser tfsIntegrationUser = new TfsIntegrationUser(attribute, teamFoundationIdentity.DisplayName, attribute2, serverUrl, text);
+					TfsIntegrationUser tfsIntegrationUser = new TfsIntegrationUser(str, teamFoundationIdentity.DisplayName, attribute2, serverUrl, text);
 					HashSet<string> values;
 					if (projectNameListByEntitySid != null && projectNameListByEntitySid.TryGetValue(teamFoundationIdentity.Descriptor.Identifier, out values))
 					{
@@ -204,7 +204,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			List<IntegrationUser> uniqueUsers = new List<IntegrationUser>();
 			foreach (IntegrationUser integrationUser in integrationUsers.OrderByDescending((IntegrationUser user) => user.Guid))
 			{
-				if (!uniqueUsers.Any((IntegrationUser user) => user.Guid == integrationUser.Guid))
+				if (!uniqueUsers.Any((IntegrationUser user) => user.Guid == integrationUser.Guid && (user.Guid.HasValue || user.ExternalUserId == integrationUser.ExternalUserId)))
 				{
 					uniqueUsers.Add(integrationUser);
 				}

@@ -142,7 +142,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			for (int i = 0; i < tfsUsers.Length; i++)
 			{
 				TfsIntegrationUser integrationUser = (TfsIntegrationUser)tfsUsers[i];
-				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => pair.Value.Guid == integrationUser.Guid).Key;
+				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => pair.Value.Guid == integrationUser.Guid && (pair.Value.Guid.HasValue || pair.Value.ExternalUserId == integrationUser.ExternalUserId)).Key;
 
 				if (user == null)
 					user = findFromCurrentUsers(integrationUser);
@@ -178,24 +178,9 @@ namespace Devart.ReviewAssistant.TeamFoundation
 				}
 				else
 				{
-					selectedUsersToIntegrationUser.Clear();
-
-					ImportUsersDialog importUsersDialog = DialogHelper.PerformWithWaitCursor(() => GetImportUsersDialog(tfsProjectSettings));
-					if (importUsersDialog != null && DialogHelper.ShowDialog(importUsersDialog, false) == okResult)
-					{
-						if (importUsersDialog.ImportedUserToIntegrationUser != null)
-						{
-							selectedUsersToIntegrationUser = importUsersDialog.ImportedUserToIntegrationUser;
-						}
-						else 
-						{
-							return null;
-						}
-					}
-					else
-					{
+					selectedUsersToIntegrationUser = SelectUsersInDialog(tfsProjectSettings, okResult);
+					if (selectedUsersToIntegrationUser == null)
 						return null;
-					}
 				}
 			}
 
@@ -203,6 +188,28 @@ namespace Devart.ReviewAssistant.TeamFoundation
 				foundAllowedUsers[keyValuePair.Key] = ((TfsIntegrationUser)keyValuePair.Value).ProjectNames;
 
 			return foundAllowedUsers;
+		}
+
+		// Over the licence's user count the users are picked in the import users dialog (null when it is cancelled):
+		// a method of its own, so that the import's other steps run where WPF can't be loaded.
+		private static Dictionary<User, IntegrationUser> SelectUsersInDialog(TfsProjectSettings tfsProjectSettings, bool okResult)
+		{
+			ImportUsersDialog importUsersDialog = DialogHelper.PerformWithWaitCursor(() => GetImportUsersDialog(tfsProjectSettings));
+			if (importUsersDialog != null && DialogHelper.ShowDialog(importUsersDialog, false) == okResult)
+			{
+				if (importUsersDialog.ImportedUserToIntegrationUser != null)
+				{
+					return importUsersDialog.ImportedUserToIntegrationUser;
+				}
+				else 
+				{
+					return null;
+				}
+			}
+			else
+			{
+				return null;
+			}
 		}
 
 		private bool GetProjects(TfsProjectSettings tfsProjectSettings, out Dictionary<Project, ProjectInfo> projectToTFSProjectInfo)
