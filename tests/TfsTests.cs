@@ -27,9 +27,10 @@ namespace Devart.ReviewAssistant.Tests
 {
   /// <summary>
   /// The TFS integration (009) against the TFS client stand-in under stubs/TeamFoundation, whose version
-  /// control lives in memory (InMemoryTeamFoundationServer): the names 010's and 002's factories load by
-  /// reflection, the TFS connection, the TFS users and teams, the project import, and the check-in policy's decision answered from
-  /// the stand-in's workspace and the real server (013) through the store (008).
+  /// control and identities live in memory (InMemoryTeamFoundationServer): the names 010's and 002's
+  /// factories load by reflection, the TFS connection, the TFS users and teams, the project import, and the
+  /// check-in policy's decision answered from the stand-in's workspace and the real server (013) through
+  /// the store (008).
   /// </summary>
   [Collection(ServerCollection.Name)]
   public class TfsTests : IDisposable
