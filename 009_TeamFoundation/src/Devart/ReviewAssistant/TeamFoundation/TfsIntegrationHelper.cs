@@ -199,12 +199,18 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			return teamProject != null ? teamProject.ServerItem : "$/" + project.Name;
 		}
 
+		// The same user: by the domain Guid, or, for a user without one, by the TFS id.
+		internal static bool IsSameUser(IntegrationUser user, IntegrationUser other)
+		{
+			return user.Guid == other.Guid && (user.Guid.HasValue || user.ExternalUserId == other.ExternalUserId);
+		}
+
 		private static IntegrationUser[] DuplicateUsers(IntegrationUser[] integrationUsers)
 		{
 			List<IntegrationUser> uniqueUsers = new List<IntegrationUser>();
 			foreach (IntegrationUser integrationUser in integrationUsers.OrderByDescending((IntegrationUser user) => user.Guid))
 			{
-				if (!uniqueUsers.Any((IntegrationUser user) => user.Guid == integrationUser.Guid && (user.Guid.HasValue || user.ExternalUserId == integrationUser.ExternalUserId)))
+				if (!uniqueUsers.Any((IntegrationUser user) => IsSameUser(user, integrationUser)))
 				{
 					uniqueUsers.Add(integrationUser);
 				}

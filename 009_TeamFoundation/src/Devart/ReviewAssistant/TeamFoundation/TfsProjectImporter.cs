@@ -142,7 +142,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			for (int i = 0; i < tfsUsers.Length; i++)
 			{
 				TfsIntegrationUser integrationUser = (TfsIntegrationUser)tfsUsers[i];
-				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => pair.Value.Guid == integrationUser.Guid && (pair.Value.Guid.HasValue || pair.Value.ExternalUserId == integrationUser.ExternalUserId)).Key;
+				User user = selectedUsersToIntegrationUser.FirstOrDefault(pair => TfsIntegrationHelper.IsSameUser(pair.Value, integrationUser)).Key;
 
 				if (user == null)
 					user = findFromCurrentUsers(integrationUser);
