@@ -162,7 +162,7 @@ namespace Devart.Common {
                 int nlIndex = text.IndexOf('\n');
                 if (crIndex < 0) {
                     if (nlIndex < 0) {
-                        return "\r\n";
+                        return windowsByDefault ? "\r\n" : null;
                     }
                     return "\n";
                 }
@@ -175,6 +175,7 @@ namespace Devart.Common {
                     }
                     return "\r";
                 }
+                return "\r\n";
             }
             if (!windowsByDefault) {
                 return null;
