@@ -176,7 +176,8 @@ namespace Devart.Common
       if (Directory.Exists(path))
       {
         // includeDirectories is true, so a folder that holds only subfolders counts as not empty.
-        FileEnumerator enumerator = new FileEnumerator(path, "*", SearchOption.TopDirectoryOnly, true);
+        using (FileEnumerator enumerator = new FileEnumerator(path, "*", SearchOption.TopDirectoryOnly, true))
+        {
         while (enumerator.MoveNext())
         {
           // FindFirstFile with "*" also reports the "." and ".." entries, which are ignored here
@@ -185,6 +186,7 @@ namespace Devart.Common
             return false;
         }
         return true;
+        }
       }
       // A path that does not exist gives false, not true.
       return false;
@@ -358,6 +360,7 @@ namespace Devart.Common
             // FindFirstFile in the child.
             directory = subDir;
 
+            if (searchHandle != null) searchHandle.Close();
             searchHandle = null;
             currentSearchData = new DirectoryFrame(directory);
 
@@ -394,11 +397,12 @@ namespace Devart.Common
       #region Reset
 
       /// <summary>
-      /// Only drops the handle reference; a later MoveNext in a folder whose scan has not finished
+      /// Closes and drops the current handle; a later MoveNext in a folder whose scan has not finished
       /// then calls FindFirstFile again for the current directory.
       /// </summary>
       public void Reset()
       {
+        if (searchHandle != null) searchHandle.Close();
         searchHandle = null;
       }
 
