@@ -1,6 +1,6 @@
 /*
  * Resolves a registration to an object. Requests for IServiceProvider, IServiceContainer or the
- * container's own type get the one shared resolver. Every other type gets the instance stored in
+ * container's own type get the container itself. Every other type gets the instance stored in
  * the registration.
  */
 namespace Devart.Common.IoC {
@@ -28,7 +28,7 @@ namespace Devart.Common.IoC {
 			if(registartion.ComponentType == typeof(IServiceProvider)
 				|| registartion.ComponentType == typeof(IServiceContainer)
 				|| registartion.ComponentType == container.GetType()) {
-				return this;
+				return container;
 			} else {
 				object instance = registartion.Instance;
 				// A stored ServiceCreatorCallback runs once, and its result is written back into
