@@ -202,7 +202,7 @@ namespace Devart.Common.Ipc
           if (pipeIdentifier != null)
             try
             {
-              System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(pipeIdentifier.ProcessId);
+              using (System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(pipeIdentifier.ProcessId))
               if (process != null)
               {
                 if (process.MainWindowHandle == IntPtr.Zero)
