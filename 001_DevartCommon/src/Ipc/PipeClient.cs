@@ -223,10 +223,10 @@ namespace Devart.Common.Ipc {
       private void ReadThread() {
         complete = new EventWaitHandle(false, EventResetMode.ManualReset);
         try {
-          pipeClient.BeginRead(buffer, offset, count, OnReadComplete, null);
-          // success becomes true only if the read callback fires within timeout; if BeginRead
-          // throws, it stays false.
-          success = complete.WaitOne(timeout, false);
+          IAsyncResult iar = pipeClient.BeginRead(buffer, offset, count, OnReadComplete, null);
+          // success becomes true only if the read completes within timeout with all count bytes;
+          // if BeginRead or EndRead throws, it stays false.
+          success = complete.WaitOne(timeout, false) && pipeClient.EndRead(iar) == count;
         }
         catch {
         }
