@@ -57,6 +57,9 @@ namespace Devart.Common.Ipc
 					catch (FormatException)
 					{
 					}
+					catch (OverflowException)
+					{
+					}
 				}
 			}
 			return null;
