@@ -37,7 +37,7 @@ namespace Devart.Common.Ipc
 		
 		public void PipeWorker()
 		{
-			this._countOfWorkerPipes++;
+			Interlocked.Increment(ref this._countOfWorkerPipes);
 			
 			try
 			{
@@ -47,8 +47,15 @@ namespace Devart.Common.Ipc
 					PipeAccessRights.ReadData | PipeAccessRights.WriteData | 
 					PipeAccessRights.ReadAttributes | PipeAccessRights.WriteAttributes |
 					PipeAccessRights.ReadExtendedAttributes | PipeAccessRights.WriteExtendedAttributes |
-					PipeAccessRights.CreateNewInstance | PipeAccessRights.ReadPermissions);
+					PipeAccessRights.ReadPermissions);
 				PostAccess(pipeSecurity, WellKnownSidType.CreatorOwnerSid, PipeAccessRights.FullControl);
+				try
+				{
+					pipeSecurity.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow));
+				}
+				catch
+				{
+				}
 				PostAccess(pipeSecurity, WellKnownSidType.LocalSystemSid, PipeAccessRights.FullControl);
 
 				bool traced = false;
@@ -69,7 +76,7 @@ namespace Devart.Common.Ipc
 							if (_needStop)
 								return;
 
-							this._countOfWorkerPipes--;
+							Interlocked.Decrement(ref this._countOfWorkerPipes);
 							try
 							{
 								traced = false;
@@ -108,7 +115,7 @@ namespace Devart.Common.Ipc
 							}
 							finally
 							{
-								this._countOfWorkerPipes++;
+								Interlocked.Increment(ref this._countOfWorkerPipes);
 							}
 						}
 					}
@@ -119,7 +126,7 @@ namespace Devart.Common.Ipc
 			}
 			finally
 			{
-				this._countOfWorkerPipes--;
+				Interlocked.Decrement(ref this._countOfWorkerPipes);
 			}
 		}
 
