@@ -124,7 +124,7 @@ namespace Devart.Common
       {
         try
         {
-          fSW.WriteLine("[{0}]\r\n{1}", DateTime.Now.ToString("dd MMM yyyy hh:mm:ss"), message);
+          fSW.WriteLine("[{0}]\r\n{1}", DateTime.Now.ToString("dd MMM yyyy HH:mm:ss"), message);
         }
         catch
         {
