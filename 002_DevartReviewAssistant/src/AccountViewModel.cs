@@ -19,6 +19,7 @@ namespace Devart.ReviewAssistant
             Storage.Instance.Updated.AddHandler<AccountViewModel>(this, delegate
             {
                 OnCurrentUserChanged();
+                this.OnPropertyChanged("User");
                 this.OnPropertyChanged("IsEnabled");
                 OnPropertyChangedIsDataLoaded();
             });
@@ -65,6 +66,10 @@ namespace Devart.ReviewAssistant
             {
                 userViewModel = new UserViewModel(Storage.Instance.CurrentUser);
                 userViewModel.IsDirtyChanged.AddHandler<AccountViewModel>(this, UserViewModelOnIsDirtyChanged);
+            }
+            else
+            {
+                userViewModel = null;
             }
             if (IsDirty != isDirty)
             {
