@@ -64,8 +64,8 @@ namespace Devart.ReviewAssistant
 
     public static void SetText(string text, bool raiseChangeEvent)
     {
+      bool mute = !raiseChangeEvent && processClipboardChanges;
       try {
-        bool mute = !raiseChangeEvent && processClipboardChanges;
         if (mute)
           processClipboardChanges = false;
         Clipboard.SetText(text);
@@ -80,6 +80,8 @@ namespace Devart.ReviewAssistant
         }
       }
       catch (Exception ex) {
+        if (mute)
+          processClipboardChanges = true;
         if (!(ex is ExternalException || ex is ThreadStateException))
           GlobalServiceProvider.GetService<IOperationFailedProvider>().HandleException(ex, "Could not set text into Clipboard");
       }
