@@ -55,12 +55,12 @@ namespace Devart.ReviewAssistant
             if (File.Exists(fileItemViewModelSelected.FullPath))
             {
                 string argument = String.Format("/select, \"{0}\"", fileItemViewModelSelected.FullPath);
-                Process.Start("explorer.exe", argument);
+                using (Process.Start("explorer.exe", argument)) { }
                 return true;
             }
             else if (PathHelper.DirectoryExists(fileItemViewModelSelected.FullDirectory))
             {
-                Process.Start("explorer.exe", String.Format("\"{0}\"", fileItemViewModelSelected.FullDirectory));
+                using (Process.Start("explorer.exe", String.Format("\"{0}\"", fileItemViewModelSelected.FullDirectory))) { }
                 return true;
             }
 
