@@ -354,9 +354,11 @@ namespace Devart.ReviewAssistant
                         if (repository.ProjectId == preferredProject)
                             break;
                     }
-                    if (fileItemPath != null)
+                    if (fileItemPath != null && fileItemPath.Repository.ProjectId == preferredProject)
                         return fileItemPath;
                 }
+                if (fileItemPath != null)
+                    return fileItemPath;
                 removed = !removed;
             } while (includeRemovedRepositories && removed);
             return null;
