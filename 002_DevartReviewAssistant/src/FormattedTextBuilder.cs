@@ -42,8 +42,9 @@ namespace Devart.ReviewAssistant
             {
               try
               {
+                Uri uri = new Uri(run.Text);
                 Hyperlink link = new Hyperlink(run);
-                link.NavigateUri = new Uri(run.Text);
+                link.NavigateUri = uri;
                 link.RequestNavigate += new System.Windows.Navigation.RequestNavigateEventHandler(link_RequestNavigate);
                 tb.Inlines.Add(link);
               }
