@@ -170,9 +170,18 @@ namespace Devart.ReviewAssistant
 						}
 						System.Threading.Thread.Sleep(1000);
 					}
-					while (_messageQueue.Count > 0 && !cancelationToken.IsCancellationRequested);
-					Stop();
+					while (!StopIfIdle(cancelationToken));
 				});
+		}
+
+		private bool StopIfIdle(CancellationToken cancelationToken)
+		{
+			lock (_syncObject)
+			{
+				if (_messageQueue.Count > 0 && !cancelationToken.IsCancellationRequested) return false;
+				Stop();
+				return true;
+			}
 		}
 
 		
