@@ -53,6 +53,7 @@ namespace Devart.ReviewAssistant
     {
       Storage.Instance.Updated.RemoveHandler<OptionsViewModel>(this, OnStorageUpdated);
       Storage.Instance.Users.Changed.RemoveHandler<OptionsViewModel>(this, OnUsersChanged);
+      Storage.Instance.GetChanges -= StorageGetChanges;
       base.Dispose(disposing);
     }
 
