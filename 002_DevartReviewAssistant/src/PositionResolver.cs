@@ -246,13 +246,22 @@ namespace Devart.ReviewAssistant
 			var startLineNumber = textSpan.StartPosition.LineIndex;
 			var endLineNumber = textSpan.EndPosition.LineIndex;
 			var codeSnap = new CodeSnap(startLineNumber,CalculateHashCode(lines, startLineNumber),
-				textSpan.StartPosition.ColumnIndex,
+				textSpan.StartPosition.ColumnIndex - GetLineIndent(lines, startLineNumber),
 				new KeyValuePair<int, int>[0],
 				endLineNumber, CalculateHashCode(lines, endLineNumber),
-				textSpan.EndPosition.ColumnIndex, new KeyValuePair<int, int>[0]
+				textSpan.EndPosition.ColumnIndex - GetLineIndent(lines, endLineNumber), new KeyValuePair<int, int>[0]
 			);
 			textSpan = ResolveByCodeSnap(codeSnap, lines, startLineNumber, endLineNumber).Item1;
 			return textSpan;
+		}
+
+		int GetLineIndent(string[] lines, int lineNumber)
+		{
+			if (lines == null || lineNumber >= lines.Length || lineNumber < 0)
+			{
+				return 0;
+			}
+			return GetNumberWhiteSpace(lines[lineNumber]);
 		}
 
 		int CalculateHashCode(string[] lines, int lineNumber)
