@@ -38,23 +38,24 @@ namespace Devart.ReviewAssistant
             {
                 if (instance == null)
                 {
-                    instance = new ProductInfo();
-                    instance.ProductName = ResourceStrings.ReviewAssistant;
-                    instance.SiteCode = "RA";
-                    instance.IsBeta = AssemblyBuildTypeAttribute.GetAssemblyBuildType(Assembly.GetExecutingAssembly()) == BuildType.Beta;
+                    var info = new ProductInfo();
+                    info.ProductName = ResourceStrings.ReviewAssistant;
+                    info.SiteCode = "RA";
+                    info.IsBeta = AssemblyBuildTypeAttribute.GetAssemblyBuildType(Assembly.GetExecutingAssembly()) == BuildType.Beta;
                     var version = Assembly.GetExecutingAssembly().GetName().Version;
-                    instance.ProductVersion = new Version(version.Major, version.Minor, version.Build);
-                    instance.CompanyName = ResourceStrings.DevartCompany;
-                    instance.Email = "support@vendor.example";
-                    instance.FeedbackLink = string.Format(ResourceStrings.ReportBugLinkFormat, ResourceStrings.ReviewAssistant, instance.ProductVersion);
-                    instance.InstallationRegistryKey = @"Software\Devart\RatingAdmin";
-                    instance.HelpFile = "RA.chm";
-                    instance.ProductPage = "http://www.vendor.example/reviewassistant/";
-                    instance.SupportPage = "http://www.vendor.example/reviewassistant/support.html";
-                    instance.DevartContactPage = "http://www.vendor.example/company/offices/contact.html";
-                    instance.ForumPage = "http://forums.vendor.example/viewforum.php?f=64";
-                    instance.DownloadPage = "http://www.vendor.example/reviewassistant/download.html";
-                    instance.ProductID = ReviewAssistantOptions.Instance.GeneralOptions.ProductId;
+                    info.ProductVersion = new Version(version.Major, version.Minor, version.Build);
+                    info.CompanyName = ResourceStrings.DevartCompany;
+                    info.Email = "support@vendor.example";
+                    info.FeedbackLink = string.Format(ResourceStrings.ReportBugLinkFormat, ResourceStrings.ReviewAssistant, info.ProductVersion);
+                    info.InstallationRegistryKey = @"Software\Devart\RatingAdmin";
+                    info.HelpFile = "RA.chm";
+                    info.ProductPage = "http://www.vendor.example/reviewassistant/";
+                    info.SupportPage = "http://www.vendor.example/reviewassistant/support.html";
+                    info.DevartContactPage = "http://www.vendor.example/company/offices/contact.html";
+                    info.ForumPage = "http://forums.vendor.example/viewforum.php?f=64";
+                    info.DownloadPage = "http://www.vendor.example/reviewassistant/download.html";
+                    info.ProductID = ReviewAssistantOptions.Instance.GeneralOptions.ProductId;
+                    instance = info;
                 }
 
                 return instance;
