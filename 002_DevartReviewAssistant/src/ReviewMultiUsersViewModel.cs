@@ -81,11 +81,9 @@ namespace Devart.ReviewAssistant
 					bool canModifyEntity = Review.CanModifyUserRoles;
 					foreach (var model in EditableParticipants)
 					{
-						using (var viewModel = CreateViewModel(model, canModifyEntity))
-						{
-							viewModel.Removed += OnParticipantRemovedEvent;
-							participants.Add(viewModel);
-						}
+						var viewModel = CreateViewModel(model, canModifyEntity);
+						viewModel.Removed += OnParticipantRemovedEvent;
+						participants.Add(viewModel);
 					}
 				}
 
