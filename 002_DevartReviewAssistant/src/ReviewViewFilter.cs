@@ -74,7 +74,7 @@ namespace Devart.ReviewAssistant
 
       VCShelveset parsedShelveset = VCShelveset.Parse(text);
       if (parsedShelveset != null)
-        return parsedShelveset.Name.Contains(search);
+        return parsedShelveset.Name.IndexOf(search, StringComparison.InvariantCultureIgnoreCase) >= 0;
 
       int chCount = Math.Min(text.Length, search.Length);
 
