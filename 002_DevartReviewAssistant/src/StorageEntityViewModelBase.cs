@@ -241,6 +241,7 @@ namespace Devart.ReviewAssistant
 				editable.Changed.RemoveHandler(this, OnEditableChanged);
 			}
 			Storage.Instance.Updated.RemoveHandler(this, StorageUpdated);
+			Entity.Changed.RemoveHandler(this, OnEntityChanged);
 			base.Dispose(disposing);
 			// Set after the base cleanup, so a later Updated callback does nothing.
 			isStorageDisposed = true;
