@@ -64,14 +64,8 @@ namespace Devart.ReviewAssistant
 			ReviewAssistantOptions.Instance.LayoutOptions.Changed.AddHandler<ToolbarViewModel>(this, this.OnFilterOptionsChanged);
 			Storage.Instance.Updated.AddHandler<ToolbarViewModel>(this, this.OnStoreUpdated);
 			Storage.Instance.Projects.Changed.AddHandler<ToolbarViewModel>(this, this.OnProjectsChanged);
-			ReviewUriHandler.UriNavigating += (sender, e) =>
-			{
-				if (!string.IsNullOrEmpty(this.ClipboardUrl) && e.Param == new Uri(this.ClipboardUrl))
-				{
-					this.ClipboardUrl = string.Empty;
-				}
-			};
-			ClipboardService.ClipboardChanged += (sender, e) => this.ClipboardChanged();
+			ReviewUriHandler.UriNavigating += this.OnReviewUriHandlerUriNavigating;
+			ClipboardService.ClipboardChanged += this.OnClipboardServiceClipboardChanged;
 
 			try
 			{
@@ -503,6 +497,21 @@ namespace Devart.ReviewAssistant
 			ReviewAssistantOptions.Instance.LayoutOptions.Changed.RemoveHandler<ToolbarViewModel>(this, this.OnFilterOptionsChanged);
 			Storage.Instance.Updated.RemoveHandler<ToolbarViewModel>(this, this.OnStoreUpdated);
 			Storage.Instance.Projects.Changed.RemoveHandler<ToolbarViewModel>(this, this.OnProjectsChanged);
+			ClipboardService.ClipboardChanged -= this.OnClipboardServiceClipboardChanged;
+			ReviewUriHandler.UriNavigating -= this.OnReviewUriHandlerUriNavigating;
+		}
+
+		private void OnReviewUriHandlerUriNavigating(object sender, Devart.Common.ParamEventArgs<Uri> e)
+		{
+			if (!string.IsNullOrEmpty(this.ClipboardUrl) && e.Param == new Uri(this.ClipboardUrl))
+			{
+				this.ClipboardUrl = string.Empty;
+			}
+		}
+
+		private void OnClipboardServiceClipboardChanged(object sender, EventArgs e)
+		{
+			this.ClipboardChanged();
 		}
 
 		private void EnsureProjectsListLoaded()
