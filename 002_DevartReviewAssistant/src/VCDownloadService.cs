@@ -442,6 +442,7 @@ namespace Devart.ReviewAssistant
 		private void observer_FileClosed(object sender, ParamEventArgs<ObservedFile> e)
 		{
 			string filePath = e.Param.GetPath();
+			bool copyFailed = false;
 			try
 			{
 				try
@@ -453,9 +454,10 @@ namespace Devart.ReviewAssistant
 				}
 				catch
 				{
+					copyFailed = true;
 				}
 
-				if (!e.Param.IsTemporary())
+				if (!e.Param.IsTemporary() || copyFailed)
 				{
 					OnFileClosed(filePath);
 				}
