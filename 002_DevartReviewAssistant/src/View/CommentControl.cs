@@ -2,6 +2,7 @@ namespace Devart.ReviewAssistant.View
 {
     using System.Windows.Controls;
     using System.Windows;
+    using System.Windows.Data;
     using Devart.ReviewAssistant.Common;
     using Devart.ReviewAssistant.Models;
 
@@ -16,12 +17,29 @@ namespace Devart.ReviewAssistant.View
         {
             InitializeComponent();
 
+            var editBinding = BindingOperations.GetBindingBase(EditMenuItem, MenuItem.CommandProperty);
+            var editCommand = EditMenuItem.Command;
+            var removeBinding = BindingOperations.GetBindingBase(RemoveMenuItem, MenuItem.CommandProperty);
+            var removeCommand = RemoveMenuItem.Command;
+
             ContextMenuOpening += (s, e) =>
                 {
                     if (_commentViewModel.CurrentReply != null)
                     {
                         EditMenuItem.Command = _commentViewModel.CurrentReply.EditCommand;
                         RemoveMenuItem.Command = _commentViewModel.CurrentReply.RemoveCommand;
+                    }
+                    else
+                    {
+                        if (editBinding != null)
+                            EditMenuItem.SetBinding(MenuItem.CommandProperty, editBinding);
+                        else
+                            EditMenuItem.Command = editCommand;
+
+                        if (removeBinding != null)
+                            RemoveMenuItem.SetBinding(MenuItem.CommandProperty, removeBinding);
+                        else
+                            RemoveMenuItem.Command = removeCommand;
                     }
                 };
 
