@@ -101,7 +101,7 @@ namespace Devart.ReviewAssistant.View
 
         private void arrangeLine(double y, Size curLine, double freeWidth, int start, int end)
         {
-            double x = (y == 0) ? 0.0 : freeWidth - curLine.Width;
+            double x = 0.0;
 
             UIElementCollection children = this.InternalChildren;
 
