@@ -16,6 +16,8 @@ namespace Devart.ReviewAssistant.View
     {
         private readonly BindingExpressionBase _binding;
         private readonly DispatcherTimer _timer;
+        private readonly DependencyPropertyDescriptor _descriptor;
+        private readonly DependencyObject _target;
 
         /// <summary>
         /// The new instance is not stored by its creator. It stays reachable only through the
@@ -29,12 +31,17 @@ namespace Devart.ReviewAssistant.View
             _binding = bindingExpression;
 
 
-            DependencyPropertyDescriptor.FromProperty(bindingTargetProperty, bindingTarget.GetType())
-                        .AddValueChanged(bindingTarget, OnTargetValueChanged);
+            _target = bindingTarget;
+            _descriptor = DependencyPropertyDescriptor.FromProperty(bindingTargetProperty, bindingTarget.GetType());
+            _descriptor.AddValueChanged(bindingTarget, OnTargetValueChanged);
 
             var targetElement = bindingTarget as FrameworkElement;
             if (targetElement != null)
+            {
                 targetElement.KeyUp += OnKeyUp;
+                targetElement.Loaded += OnTargetLoaded;
+                targetElement.Unloaded += OnTargetUnloaded;
+            }
 
             _timer = new DispatcherTimer();
             _timer.Tick += SourceUpdater_Tick;
@@ -53,6 +60,17 @@ namespace Devart.ReviewAssistant.View
             new DelayBinding(bindingExpression, bindingTarget, bindingTargetProperty, delay);
 
             return bindingTarget.GetValue(bindingTargetProperty);
+        }
+
+        private void OnTargetLoaded(object sender, RoutedEventArgs e)
+        {
+            _descriptor.RemoveValueChanged(_target, OnTargetValueChanged);
+            _descriptor.AddValueChanged(_target, OnTargetValueChanged);
+        }
+
+        private void OnTargetUnloaded(object sender, RoutedEventArgs e)
+        {
+            _descriptor.RemoveValueChanged(_target, OnTargetValueChanged);
         }
 
         private void OnKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
