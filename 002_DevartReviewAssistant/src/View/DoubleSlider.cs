@@ -384,11 +384,15 @@ namespace Devart.ReviewAssistant.View
 					slider.UpdateLabels();
 
 					// Whenever Ticks changes, the right thumb jumps to the last index and
-					// LeftPosition is kept. With 6 ticks RightPosition becomes 5, which fires the
+					// LeftPosition is kept unless it would reach the right thumb. With 6 ticks RightPosition becomes 5, which fires the
 					// position callback to refresh the labels and redraw. If it is already 5 no
 					// notification fires, so the redraw is requested here; the labels were already
 					// refreshed just above.
 					int oldRightPos = beforeCorrectingList.Count - 1;
+					if (slider.LeftPosition >= oldRightPos)
+					{
+						slider.LeftPosition = oldRightPos - 1;
+					}
 					if (slider.RightPosition != oldRightPos)
 					{
 						// Slder thumbs need changing. Change property values.
@@ -439,7 +443,7 @@ namespace Devart.ReviewAssistant.View
 		#region Create UI and its handlers. Also label management code
 
 		/// <summary>
-		/// A drag works by attaching MouseMove on mouse-down and detaching it on mouse-up, so
+		/// A drag works by attaching MouseMove on mouse-down and detaching it on mouse-up or when capture is lost, so
 		/// pointer movement without a pressed button never moves a thumb. The hover lambdas refer
 		/// to the thumb lines, which are created further down; this works because the lambdas only
 		/// run after construction.
@@ -452,6 +456,7 @@ namespace Devart.ReviewAssistant.View
 			// Subsribe slider handlers.
 			_leftThumb.MouseDown += LeftThumbMouseDown;
 			_leftThumb.MouseUp += LeftThumbMouseUp;
+			_leftThumb.LostMouseCapture += (o, e) => _leftThumb.MouseMove -= LeftThumbMouseMove;
 			_leftThumb.MouseEnter += (o, e) =>
 			{
 				_leftThumbLine.Background = ThumbSelectedColor;
@@ -471,6 +476,7 @@ namespace Devart.ReviewAssistant.View
 			};
 
 			_rightThumb.MouseUp += RightThumbMouseUp;
+			_rightThumb.LostMouseCapture += (o, e) => _rightThumb.MouseMove -= RightThumbMouseMove;
 			_rightThumb.MouseEnter += (o, e) =>
 			{
 				_rightThumbLine.Background = ThumbSelectedColor;
@@ -553,8 +559,8 @@ namespace Devart.ReviewAssistant.View
 		}
 
 		/// <summary>
-		/// Divides the pointer's x by the step and rounds to the nearest index; with a step of 50,
-		/// x 137 gives 2.74, which rounds to 3. The left thumb only takes indexes below
+		/// Subtracts the 11-pixel offset from the pointer's x, divides by the step and rounds to the nearest index; with a step of 50,
+		/// x 137 gives 2.52, which rounds to 3. The left thumb only takes indexes below
 		/// RightPosition and the right thumb only indexes above LeftPosition, so the thumbs never
 		/// meet or cross.
 		/// </summary>
@@ -570,7 +576,7 @@ namespace Devart.ReviewAssistant.View
 			// Pointer positions within 11 pixels of either edge are ignored.
 			if (mousePoint.X >= minValue && mousePoint.X <= ActualWidth - minValue)
 			{
-				int relPos = (int)Math.Round(mousePoint.X / CalculateStepX(ActualWidth));
+				int relPos = (int)Math.Round((mousePoint.X - minValue) / CalculateStepX(ActualWidth));
 				if (left)
 				{
 					if (relPos < RightPosition && relPos != LeftPosition)
