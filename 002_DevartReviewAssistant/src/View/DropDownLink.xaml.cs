@@ -33,7 +33,7 @@ namespace Devart.ReviewAssistant.View
 			new PropertyMetadata(null, OnTextChanged));
 		public static readonly DependencyProperty ForceShowDropDownProperty = DependencyProperty.Register(
 			"ForceShowDropDown", typeof(bool), typeof(DropDownLink),
-			new PropertyMetadata(false));
+			new PropertyMetadata(false, OnTextChanged));
 
 		/// <summary>
 		/// Weak references to every item whose Changed event is subscribed, so
@@ -124,15 +124,15 @@ namespace Devart.ReviewAssistant.View
 			if (oldCollection != null)
 			{
 				oldCollection.CollectionChanged -= OnItemsCollectionChanged;
-				ClearItemsDataContext();
 			}
+			ClearItemsDataContext();
 
 			INotifyCollectionChanged newCollection = newItems as INotifyCollectionChanged;
 			if (newCollection != null)
 			{
 				newCollection.CollectionChanged += OnItemsCollectionChanged;
-				MakeItemsDataContext(newItems);
 			}
+			MakeItemsDataContext(newItems);
 		}
 
 		private void ClearItemsDataContext()
