@@ -67,7 +67,15 @@ namespace Devart.ReviewAssistant.View
         {
             if (d is DropDownSplitButton)
             {
-                (d as DropDownSplitButton).UpdateContextMenu();
+                DropDownSplitButton button = d as DropDownSplitButton;
+                ContextMenu oldMenu = e.OldValue as ContextMenu;
+                if (oldMenu != null)
+                {
+                    oldMenu.MouseMove -= button.DDTBContextMenuOnMouseMove;
+                    oldMenu.PreviewKeyUp -= button.DDTBContextMenuOnPreviewKeyUp;
+                    oldMenu.PreviewKeyDown -= button.DDTBContextMenuOnPreviewKeyUp;
+                }
+                button.UpdateContextMenu();
             }
         }
 
