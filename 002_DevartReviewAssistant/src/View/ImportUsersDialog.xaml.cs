@@ -55,7 +55,21 @@ namespace Devart.ReviewAssistant.View
             if (fillUsersAndSelect)
                 Loaded += delegate
                           {
-                              FindUsers();
+                              try
+                              {
+                                  FindUsers();
+                              }
+                              catch (Exception ex)
+                              {
+                                  if (ex is DirectoryException)
+                                  {
+                                      ErrorHelper.ShowError(ex.Message);
+                                  }
+                                  else
+                                  {
+                                      GlobalServiceProvider.GetService<IOperationFailedProvider>().HandleException(ex);
+                                  }
+                              }
                           };
         }
         public Dictionary<User, IntegrationUser> ImportedUserToIntegrationUser
