@@ -100,7 +100,7 @@ namespace Devart.ReviewAssistant.View
 
     protected override void OnMouseLeave(MouseEventArgs e)
     {
-      base.OnMouseEnter(e);
+      base.OnMouseLeave(e);
       InvalidateVisual();
     }
 
