@@ -79,7 +79,8 @@ namespace Devart.ReviewAssistant.View
             var multiBinding = new MultiBinding
                                {
                                    Bindings = { thisElementBinding, path },
-                                   Converter = converter
+                                   Converter = converter,
+                                   ConverterCulture = ConverterCulture
                                };
 
             return multiBinding.ProvideValue(serviceProvider);
