@@ -70,7 +70,7 @@ namespace Devart.ReviewAssistant.View
         {
             var comboBox = this.GetDescendent<ComboBox>();
 
-            if (comboBox != null)
+            if (comboBox != null && comboBox != _comboBox)
             {
                 _comboBox = comboBox;
 
