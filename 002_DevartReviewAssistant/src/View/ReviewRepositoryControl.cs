@@ -93,7 +93,8 @@ namespace Devart.ReviewAssistant.View
             listScrollViewer = VisualTreeHelperEx.GetVisualChild<ScrollViewer>(fileList);
             if (listScrollViewer != null)
             {
-                listScrollViewer.ScrollChanged += (m, dp) => SelectionListChanged(false);
+                listScrollViewer.ScrollChanged -= ListScrollViewer_ScrollChanged;
+                listScrollViewer.ScrollChanged += ListScrollViewer_ScrollChanged;
             }
 
             SelectionState repoSelectionState;
@@ -172,8 +173,14 @@ namespace Devart.ReviewAssistant.View
 
         private void SelectionListChanged(bool clear)
         {
-            if (ViewModel == null || fileList == null || isListReady == false || fileList.SelectedItems.Count == 0)
+            if (ViewModel == null || fileList == null || isListReady == false)
             {
+                return;
+            }
+
+            if (fileList.SelectedItems.Count == 0)
+            {
+                ViewModel.SelectedItems = new List<FileItemViewModel>();
                 return;
             }
 
@@ -207,6 +214,11 @@ namespace Devart.ReviewAssistant.View
         }
 
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            SelectionListChanged(false);
+        }
+
+        private void ListScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             SelectionListChanged(false);
         }
