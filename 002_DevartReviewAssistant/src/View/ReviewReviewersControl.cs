@@ -11,14 +11,17 @@ namespace Devart.ReviewAssistant.View
     /// </summary>
     public partial class ReviewReviewersControl : DisposableControl
     {
+        private ReviewReviewersViewModel subscribedViewModel;
+
         public ReviewReviewersControl()
         {
             InitializeComponent();
             Loaded += (o, e) =>
                 {
                     var viewModel = DataContext as ReviewReviewersViewModel;
-                    if (viewModel != null)
+                    if (viewModel != null && !ReferenceEquals(viewModel, subscribedViewModel))
                     {
+                        subscribedViewModel = viewModel;
                         viewModel.ParticipantReplacing += (sender, ea) =>
                             {
                                 foreach (ReviewerViewModel reviewer in reviewersItems.Items)
