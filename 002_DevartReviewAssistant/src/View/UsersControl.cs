@@ -14,6 +14,7 @@ namespace Devart.ReviewAssistant.View
     public partial class UsersControl : DisposableControl, IComponentConnector
     {
         private GuidSelectableItemIdentifier _userToSelectId = null;
+        private ParamEventHandler<User> _userRemovedHandler;
 #if PASTED_GENERATED_LOADER // the XAML compiler generates these from UsersControl.xaml; this pasted copy loads by a hidden-string URI
         private bool _contentLoaded;
         internal BehaviorHelpers.ColorButton UserListHost;
@@ -24,18 +25,25 @@ namespace Devart.ReviewAssistant.View
         {
             this.InitializeComponent();
             ChangeContexts.Users.ItemAdding += new ParamEventHandler<User>(this.Users_ItemAdding);
+            this._userRemovedHandler = delegate (object removedSender, ParamEventArgs<User> removedArgs) {
+                if (this._userToSelectId != null)
+                {
+                    this.UserListBox.SelectById(this._userToSelectId);
+                    this.UserListBox.ScrollIntoView(this.UserListBox.SelectedItem);
+                }
+            };
             this.DataContextChanged += delegate (object sender, DependencyPropertyChangedEventArgs e) {
+                UsersViewModel oldViewModel = e.OldValue as UsersViewModel;
+                if (oldViewModel != null)
+                {
+                    oldViewModel.UserRemoving -= new ParamEventHandler<User>(this.userSearchControl_UserRemoving);
+                    oldViewModel.UserRemoved -= this._userRemovedHandler;
+                }
                 UsersViewModel viewModel = this.DataContext as UsersViewModel;
                 if (viewModel != null)
                 {
                     viewModel.UserRemoving += new ParamEventHandler<User>(this.userSearchControl_UserRemoving);
-                    viewModel.UserRemoved += delegate (object removedSender, ParamEventArgs<User> removedArgs) {
-                        if (this._userToSelectId != null)
-                        {
-                            this.UserListBox.SelectById(this._userToSelectId);
-                            this.UserListBox.ScrollIntoView(this.UserListBox.SelectedItem);
-                        }
-                    };
+                    viewModel.UserRemoved += this._userRemovedHandler;
                 }
             };
         }
