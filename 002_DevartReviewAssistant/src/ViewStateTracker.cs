@@ -22,7 +22,7 @@ internal sealed class ViewStateTracker
     public bool IsEntityEnabled(Guid id, ReviewViewEntityType type)
     {
         if (this.excludedEntities.Contains(new Tuple<Guid, ReviewViewEntityType>(id, type)))
-            return type == ReviewViewEntityType.Comment;
+            return type == ReviewViewEntityType.Comment || type == ReviewViewEntityType.WorkItems;
 
         return !(type == ReviewViewEntityType.Comment || type == ReviewViewEntityType.WorkItems);
     }
