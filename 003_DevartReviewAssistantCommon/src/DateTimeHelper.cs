@@ -74,10 +74,10 @@ namespace Devart.ReviewAssistant.Common
 		/// <returns>New time.</returns>
 		public static DateTime SafeAdd(DateTime dateTime, TimeSpan timeSpan)
 		{
-			if ((timeSpan.Ticks > 0) && (dateTime == DateTime.MaxValue))
-				return dateTime;
-			if ((timeSpan.Ticks < 0) && (dateTime == DateTime.MinValue))
-				return dateTime;
+			if ((timeSpan.Ticks > 0) && (dateTime.Ticks > DateTime.MaxValue.Ticks - timeSpan.Ticks))
+				return DateTime.SpecifyKind(DateTime.MaxValue, dateTime.Kind);
+			if ((timeSpan.Ticks < 0) && (dateTime.Ticks + timeSpan.Ticks < DateTime.MinValue.Ticks))
+				return DateTime.SpecifyKind(DateTime.MinValue, dateTime.Kind);
 			return dateTime + timeSpan;
 		}
 		#endregion Methods
