@@ -194,7 +194,10 @@ namespace Devart.Common
 				catch
 				{
 					if (!ignoreExceptions)
+					{
+						m_allInstances = null;
 						throw;
+					}
 					//ignore
 				}
 #endif
