@@ -172,7 +172,7 @@ namespace Devart.ReviewAssistant.Common {
           deSearchLocation.PageSize = Int32.MaxValue;
           SafeCall(() => {
             try {
-              var collectionOfUsers = deSearchLocation.FindAll();
+              using (var collectionOfUsers = deSearchLocation.FindAll())
               foreach (SearchResult directoryEntryOfUser in collectionOfUsers) {
                 if (EscapeHelper.IsEscapePressed()) {
                   break;
@@ -260,7 +260,7 @@ namespace Devart.ReviewAssistant.Common {
             deSearchLocation.Filter = String.Format(CultureInfo.InvariantCulture, Strings.DomainUserDisplayNameFilter, filterValue);
             var isCorrectExpression = true;
             try {
-              var searchResults = FindAll(deSearchLocation);
+              using (var searchResults = FindAll(deSearchLocation))
               if (searchResults != null) {
                 foreach (SearchResult directoryEntryOfUser in searchResults) {
                   isCorrectExpression = false;
@@ -290,7 +290,7 @@ namespace Devart.ReviewAssistant.Common {
           deSearchLocation.Filter = filter.ToString();
           var isCorrect = true;
           try {
-            var users = FindAll(deSearchLocation);
+            using (var users = FindAll(deSearchLocation))
             if (users != null) {
               foreach (SearchResult directoryEntryOfUser in users) {
                 isCorrect = false;
@@ -390,6 +390,7 @@ namespace Devart.ReviewAssistant.Common {
       var builder = new StringBuilder(value.Length);
       foreach (var symbol in value) {
         switch (symbol) {
+          case '\\': builder.Append("\\5c"); break;
           case '*': builder.Append("\\2a"); break;
           case '(': builder.Append("\\28"); break;
           case ')': builder.Append("\\29"); break;
@@ -557,6 +558,7 @@ namespace Devart.ReviewAssistant.Common {
         SafeCall(() => {
           directoryEntry = domain.GetDirectoryEntry();
         });
+        using (directoryEntry)
         if (directoryEntry != null) {
           var distinguishedPropertyValue = directoryEntry.Properties[Strings.ConstantDistinguishedName];
           if (distinguishedPropertyValue != null) {
