@@ -53,8 +53,15 @@ namespace Devart.ReviewAssistant.Common
 				{
 					continue;
 				}
+				catch (ArgumentException)
+				{
+					continue;
+				}
 
-				item.Content = process.MainWindowTitle;
+				using (process)
+				{
+					item.Content = process.MainWindowTitle;
+				}
 				buffer.Add(item);
 			}
 
