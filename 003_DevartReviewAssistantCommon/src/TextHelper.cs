@@ -91,7 +91,7 @@ namespace Devart.ReviewAssistant.Common
 
 			for (int i = 0; i < link.Length; i++)
 			{
-				var index = "ahref;bhref;/ahref/bhref".IndexOf(link[i]);
+				var index = "()[]{}<>".IndexOf(link[i]);
 				if (index >= 0)
 				{
 					if (index % 2 == 0)
