@@ -71,9 +71,9 @@ namespace Devart.ReviewAssistant.Contracts
 
         public String GetBriefText()
         {
-            return ((this.IsOk)
+            return (this.IsOk)
                 ? "Operation completed"
-                : EnumDescription.GetText(this.Status)) + " error";
+                : EnumDescription.GetText(this.Status) + " error";
         }
 
         public override String ToString()
