@@ -35,6 +35,7 @@ namespace Devart.ReviewAssistant.Models
 			}
 			else
 			{
+				this.startHashOffsetPairs = new KeyValuePair<int, int>[0];
 				this.endHashOffsetPairs = new KeyValuePair<int, int>[0];
 				this.absoluteEndLine = 1;
 			}
