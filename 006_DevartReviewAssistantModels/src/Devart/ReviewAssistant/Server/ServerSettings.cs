@@ -367,8 +367,13 @@ namespace Devart.ReviewAssistant.Server
 						config = (ServerSettings)serializer.Deserialize(txtreader);
 					}
 				}
-				catch
+				catch (Exception e)
 				{
+					if (File.Exists(Filename()))
+					{
+						EventLogger.WriteEntry(e.GetExceptionInfo(), EventLogEntryType.Error);
+						throw;
+					}
 				}
 
 				bool changed = false;
