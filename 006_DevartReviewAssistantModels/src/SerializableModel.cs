@@ -11,7 +11,9 @@ namespace Devart.ReviewAssistant.Models
     {
       try
       {
-        Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+        string directory = Path.GetDirectoryName(fileName);
+        if (!string.IsNullOrEmpty(directory))
+          Directory.CreateDirectory(directory);
         using (Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
         {
           XmlTextWriter writer = new XmlTextWriter(stream, System.Text.Encoding.UTF8);
@@ -23,6 +25,7 @@ namespace Devart.ReviewAssistant.Models
       {
         if (File.Exists(fileName))
           File.Delete(fileName);
+        throw;
       }
     }
 
