@@ -32,7 +32,12 @@ namespace Devart.ReviewAssistant.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 17;
+            foreach (Guid user in _users)
+            {
+                hash = unchecked(hash * 31 + user.GetHashCode());
+            }
+            return hash;
         }
 
 
