@@ -974,7 +974,7 @@ namespace Devart.ReviewAssistant.Reports
             this.ReviewBottomMarginLabel});
             this.ReviewGroupFooter.HeightF = 38.62501F;
             this.ReviewGroupFooter.Name = "ReviewGroupFooter";
-            this.ReviewGroupFooter.PageBreak = DevExpress.XtraReports.UI.PageBreak.BeforeBandExceptFirstEntry;
+            this.ReviewGroupFooter.PageBreak = DevExpress.XtraReports.UI.PageBreak.AfterBandExceptLastEntry;
             // 
             // ReviewBottomMarginLabel
             // 

@@ -379,7 +379,8 @@ namespace DevExpress.XtraReports.UI
     public enum PageBreak
     {
         None,
-        BeforeBandExceptFirstEntry
+        BeforeBandExceptFirstEntry,
+        AfterBandExceptLastEntry
     }
 
     public class ReportPrintOptions

@@ -101,6 +101,7 @@ namespace DevExpress.XtraReports.UI
     {
         private readonly XtraReport report;
         private readonly HashSet<Band> printedBands = new HashSet<Band>();
+        private bool breakAfterLastBand;
         private PrintedDocument document;
 
         internal ReportEngine(XtraReport report)
@@ -342,6 +343,8 @@ namespace DevExpress.XtraReports.UI
             var block = new PrintBlock();
             if (band.PageBreak == PageBreak.BeforeBandExceptFirstEntry)
                 block.PageBreakBefore = printedBands.Contains(band);
+            block.PageBreakBefore |= breakAfterLastBand;
+            breakAfterLastBand = band.PageBreak == PageBreak.AfterBandExceptLastEntry;
             printedBands.Add(band);
             if (band.Controls.Count == 0)
                 block.MinHeight = band.HeightF;
