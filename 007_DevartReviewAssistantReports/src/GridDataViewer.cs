@@ -104,7 +104,9 @@ namespace Devart.ReviewAssistant.Reports
                 }
                 else if (curColumn.ColumnType == ReportColumnType.RevisionStatus)
                 {
+                    _gridControl.View.ShowFilterPopup -= View_FilterPopup;
                     _gridControl.View.ShowFilterPopup += View_FilterPopup;
+                    _gridControl.View.FilterEditorCreated -= View_FilterEditorCreated;
                     _gridControl.View.FilterEditorCreated += View_FilterEditorCreated;
                     column.DisplayTemplate = (ControlTemplate)_gridControl.FindResource("statusColumnDisplayTemplateKey");
                     column.GroupValueTemplate = (DataTemplate)_gridControl.FindResource("groupValueTemplateKey");
