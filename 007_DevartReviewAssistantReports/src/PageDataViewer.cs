@@ -66,7 +66,7 @@ namespace Devart.ReviewAssistant.Reports {
                 int commandId = 63;
                 int commandOption = 2;
                 dynamic activeX = webBrowser.ActiveXInstance;
-                activeX.Silent(commandId, commandOption, 100, null);
+                activeX.ExecWB(commandId, commandOption, 100, null);
             }
             catch { }
 
