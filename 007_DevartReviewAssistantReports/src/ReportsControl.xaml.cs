@@ -220,6 +220,7 @@ namespace Devart.ReviewAssistant.Reports {
         this.InfoLabel.Visibility = Visibility.Visible;
         this.MessageLabel.Content = null;
         this._getReportAllowed = false;
+        this._projects = new ListCollectionView(projectsToDisplay);
       } else {
         this._getReportAllowed = true;
         Project p1 = new Project {Name = UIResources.ReportsControlAllRepositories};
@@ -241,6 +242,7 @@ namespace Devart.ReviewAssistant.Reports {
 
       this.OnPropertyChanged("Projects");
       this.OnPropertyChanged("IsGettingReportAllowed");
+      this.OnPropertyChanged("InfoMessage");
     }
 
     private void OnPropertyChanged(string propertyName) {
@@ -344,6 +346,8 @@ namespace Devart.ReviewAssistant.Reports {
             VCRevisionsFilter revisionsFilter = new VCRevisionsFilter(startDate, endDate);
             VCOperationResult<VCRevision[]> revisionsObjects = connection.GetRevisions(revisionsFilter);
             if((revisionsObjects.Value == null) || (revisionsObjects.ResultType != VCOperationResultType.Success)) {
+              MessageWindow.Show(
+                String.Format(CultureInfo.CurrentCulture, "Failed to read revisions of repository {0}.", repository.Description), MessageIconType.Error);
               return null;
             }
             List<RevisionData> revisionsList;
