@@ -153,7 +153,7 @@ namespace Devart.ReviewAssistant.Store
             {
               currNewItem.RowInfo.Created = existingItem.RowInfo.Created;
               existingItem.Assign(currNewItem);
-              OnItemAdded(existingItem);
+              OnItemChanged(existingItem);
             }
           }
         }
