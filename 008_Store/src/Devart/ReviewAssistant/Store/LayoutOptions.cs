@@ -86,6 +86,8 @@ namespace Devart.ReviewAssistant.Store
 			ReviewListHorizontalSize = obj.ReviewListHorizontalSize;
 			ReviewListMixedSize = obj.ReviewListMixedSize;
 			ReviewHorizontalSize = obj.ReviewHorizontalSize;
+			LastReviewListHorizontalSize = obj.LastReviewListHorizontalSize;
+			LastReviewListMixedSize = obj.LastReviewListMixedSize;
 		}
 
 		private sealed class SizeSlot
