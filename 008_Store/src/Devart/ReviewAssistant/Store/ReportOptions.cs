@@ -119,6 +119,7 @@ namespace Devart.ReviewAssistant.Store
 		protected override void AssignInternal(ReportSettings obj)
 		{
 			GroupColumns = obj.GroupColumns;
+			_groupColumnsProxy = DictionarySerializationAdapter.From(GroupColumns);
 			FilterString = obj.FilterString;
 			HiddenColumns = obj.HiddenColumns;
 			SortedColumns = obj.SortedColumns;
