@@ -98,26 +98,26 @@ namespace Devart.ReviewAssistant.Store
       bool result = true;
       reader.Read();
       reader.ReadStartElement(ReviewAssistantOptionsNames.Root);
-      result = result && LoadModel(ConnectionOptions, reader);
-      result = result && LoadModel(FilterOptions, reader);
+      result &= LoadModel(ConnectionOptions, reader);
+      result &= LoadModel(FilterOptions, reader);
       if (FilterOptions.FilterType == (DataFilterType) 10 ||
           FilterOptions.FilterType == (DataFilterType) 11 ||
           FilterOptions.FilterType == (DataFilterType) 12)
       {
         FilterOptions.FilterType = DataFilterType.AllReviews;
       }
-      result = result && LoadModel(DirectoryMappingOptions, reader);
-      result = result && LoadModel(GeneralOptions, reader);
-      result = result && LoadModel(VersionControlOptions, reader);
-      result = result && LoadModel(LayoutOptions, reader);
-      result = result && LoadModel(UnreadOptions, reader);
-      result = result && LoadModel(ConfirmnationOptions, reader);
-      result = result && LoadModel(RevisionFilterOptions, reader);
-      result = result && LoadModel(DiffToolOptions, reader);
-      result = result && LoadModel(ChooseRevisionDialogOptions, reader);
-      result = result && LoadModel(RecentReviewersOptions, reader);
-      result = result && LoadModel(RecentWatchersOptions, reader);
-      result = result && LoadModel(ReportOptions, reader);
+      result &= LoadModel(DirectoryMappingOptions, reader);
+      result &= LoadModel(GeneralOptions, reader);
+      result &= LoadModel(VersionControlOptions, reader);
+      result &= LoadModel(LayoutOptions, reader);
+      result &= LoadModel(UnreadOptions, reader);
+      result &= LoadModel(ConfirmnationOptions, reader);
+      result &= LoadModel(RevisionFilterOptions, reader);
+      result &= LoadModel(DiffToolOptions, reader);
+      result &= LoadModel(ChooseRevisionDialogOptions, reader);
+      result &= LoadModel(RecentReviewersOptions, reader);
+      result &= LoadModel(RecentWatchersOptions, reader);
+      result &= LoadModel(ReportOptions, reader);
 
       BeginUpdate();
       try
