@@ -619,6 +619,9 @@ namespace Devart.ReviewAssistant.Store {
         if (onDemandChannel.State != CommunicationState.Faulted) {
           onDemandChannel.Close();
           factory.Close();
+        } else {
+          onDemandChannel.Abort();
+          factory.Abort();
         }
       }
     }
