@@ -138,7 +138,7 @@ namespace Devart.ReviewAssistant.Store
                 if (h[k] != repoHost[k]) break;
               }
               int match = (k + 1) * 2000 / (h.Length + repoHost.Length + 2);
-              if (match > bestMatch)
+              if (k > 0 && match > bestMatch)
               {
                 bestMatch = match;
                 loginInfo = item.Value;
