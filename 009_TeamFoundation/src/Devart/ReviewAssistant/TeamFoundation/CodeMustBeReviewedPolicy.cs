@@ -70,9 +70,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 
         if (key != null)
         {
-          var arg = ReviewAssistantOptions.Instance.ConnectionOptions.ServerUrl;
-          var index = arg.IndexOf("://", StringComparison.Ordinal);
-          ReviewUriHandler.NavigateToUri(new Uri("mvc://" + arg.Substring(index + 1) + "/Reviews/Project/" + key.ProjectId + "/Details/" + key.ReviewNumericId));
+          ReviewUriHandler.NavigateToUri(new Uri(ReviewUriHandler.GetReviewUri(key.ReviewNumericId, key.ProjectId.ToString())));
           return;
         }
       }
