@@ -83,15 +83,16 @@ namespace Devart.ReviewAssistant.TeamFoundation
 
     public override void Authenticate(bool prompt)
     {
-      TfsTeamProjectCollection tfsCollection = new TfsTeamProjectCollection(
-        new Uri(string.IsNullOrEmpty(RepositoryInfo.Host) ? "http://localhost:8080/tfs" : RepositoryInfo.Host));
-
-      if (!prompt)
+      using (TfsTeamProjectCollection tfsCollection = new TfsTeamProjectCollection(
+        new Uri(string.IsNullOrEmpty(RepositoryInfo.Host) ? "http://localhost:8080/tfs" : RepositoryInfo.Host)))
       {
-        DisableCredentialsPrompt(tfsCollection);
-      }
+        if (!prompt)
+        {
+          DisableCredentialsPrompt(tfsCollection);
+        }
 
-      tfsCollection.EnsureAuthenticated();
+        tfsCollection.EnsureAuthenticated();
+      }
     }
 
     protected override void CheckConnectionInternal(VCLogOnInfo logOnInfo)
@@ -311,7 +312,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
             return;
           }
 
-          foreach (Changeset changeset in server.QueryHistory(filter.RelativePath, VersionSpec.Latest, 0,
+          foreach (Changeset changeset in server.QueryHistory(ToAbsolutePath(filter.RelativePath), VersionSpec.Latest, 0,
             RecursionType.Full, author, parentVersionSpec, descendantVersionSpec, filter.MaxCount, false, true, true))
           {
             if (IsIntersection(changeset.CreationDate, filter.StartDate, filter.EndDate))
