@@ -106,6 +106,8 @@ namespace Devart.ReviewAssistant.TeamFoundation
 
 		private static void AddProjectRepository(string server, Project importedProject, string serverItem)
 		{
+			if (importedProject.Repositories.Any(r => !r.IsDeleted && r.Info.Host == server && r.Info.RemoteDirectory == serverItem))
+				return;
 			importedProject.Repositories.BeginUpdate();
 			try
 			{
@@ -219,7 +221,7 @@ namespace Devart.ReviewAssistant.TeamFoundation
 			foreach (ProjectInfo tfsProject in tfsProjectSettings.SelectedProjects)
 			{
 				Project importedProject = null;
-				if (Guid.TryParse(tfsProject.Uri, out Guid tfsProjectId))
+				if (Guid.TryParse(tfsProject.Uri.Substring(tfsProject.Uri.LastIndexOf('/') + 1), out Guid tfsProjectId))
 				{
 					importedProject = (from item in Storage.Instance.Projects.Items
 									   where item.ExternalProjectId == tfsProjectId.ToString() || item.Name.ToLower() == IntegrationConvertor.FixNotEmptyPath(tfsProject.Name).ToLower()
