@@ -58,7 +58,7 @@ namespace Devart.ReviewAssistant.VersionControl
 						{
 							item[name] = currentParameter;
 
-							if (name == "code")
+							if (name == "data")
 							{
 								string stat;
 								item.TryGetValue("code", out stat);
