@@ -21,7 +21,7 @@ namespace Devart.ReviewAssistant.VersionControl
 			var cacheKey = GetCacheKey(connection, revisionId);
 			var pair = new KeyValuePair<string, IList<VCRevisionChange>>(cacheKey, changes);
 			if (LookupCachedChange(cacheKey, important) != null)
-				_changesCache[_changesCache.Count - 1] = pair;
+				_changesCache[_changesCache.FindIndex(x => x.Key == cacheKey)] = pair;
 			else
 				SaveCachedChange(pair, important);
 		}
