@@ -91,6 +91,8 @@ namespace Devart.ReviewAssistant.VersionControl
         protected VCException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            this.operationResult = (VCOperationResultType)info.GetValue("OperationResultType", typeof(VCOperationResultType));
+            this.mustBeShown = info.GetBoolean("MustBeShown");
         }
 
         /// <summary>
@@ -144,6 +146,8 @@ namespace Devart.ReviewAssistant.VersionControl
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
+            info.AddValue("OperationResultType", this.operationResult, typeof(VCOperationResultType));
+            info.AddValue("MustBeShown", this.mustBeShown);
         }
     }
 }
