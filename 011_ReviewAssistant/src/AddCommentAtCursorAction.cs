@@ -106,7 +106,7 @@ internal sealed class AddCommentAtCursorAction : AddCommentToCodeLineAction, IAc
                 }
             }
 
-            if( !AddCommentActionBase.CheckUserAndAddedItems( boardViewModel.CommentsViewModel ) )
+            if( !AddCommentActionBase.CheckUserAndAddedItems( boardViewModel != null ? boardViewModel.CommentsViewModel : null ) )
             {
                 return false;
             }
@@ -223,6 +223,7 @@ internal sealed class AddCommentAtCursorAction : AddCommentToCodeLineAction, IAc
                     if( _endCharPosition == 0 && positionStartLine != positionEndLine )
                     {
                         positionEndLine--;
+                        endLine = wpfView.TextSnapshot.GetLineFromLineNumber( positionEndLine );
                         _endCharPosition = textArrayFromSnapshot[ positionEndLine ].Length;
                     }
                     if( positionStartLine == positionEndLine && _startCharPosition == _endCharPosition )
