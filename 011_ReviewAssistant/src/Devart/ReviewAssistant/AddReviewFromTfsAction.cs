@@ -34,6 +34,8 @@ namespace Devart.ReviewAssistant {
           var review = base.CreateReviewInstance();
           var revisionProv = Common.GlobalServiceProvider.GetService<ITfsRevisionProvider>();
           var defRepInfo = this.GetRepositoryInfo();
+          if (defRepInfo == null)
+            return null;
           var hostUri = defRepInfo.Host.TrimEnd('/');
           Repository repository = null;
           foreach (var project in AccessHelper.AllActiveProjects()) {
@@ -163,7 +165,7 @@ namespace Devart.ReviewAssistant {
     private bool IsSourceControlDirectoryEqual(string directory, string defaultDirectory) {
       directory = directory.TrimEnd('/').ToLowerInvariant();
       defaultDirectory = defaultDirectory.TrimEnd('/').ToLowerInvariant();
-      return directory.Contains(defaultDirectory);
+      return defaultDirectory.StartsWith(directory, StringComparison.Ordinal);
     }
   }//AddReviewFromTfsAction
 }//ns
