@@ -939,7 +939,7 @@ namespace Devart.ReviewAssistant
         int count = snapshotChanges.After.LineCount;
         if (span.EndPosition.LineIndex >= count)
           span = new TextSpan(span.StartPosition, new TextPosition(count - 1, span.EndPosition.ColumnIndex));
-        if (span.StartPosition < span.EndPosition)
+        if (span.StartPosition > span.EndPosition)
           span = new TextSpan(span.EndPosition, span.EndPosition);
         items.Add(new CommentCacheItem(commentId, span)); // add their items
       }
