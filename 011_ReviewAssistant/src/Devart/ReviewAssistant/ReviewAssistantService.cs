@@ -33,6 +33,7 @@ namespace Devart.ReviewAssistant
     private bool m_applySvnPassword;
     private uint m_broadcastID;
     private uint m_shellID;
+    private IpcCommandEventHandler<IpcCommandContainer, IpcResult> m_ipcCommandHandler;
 
     public ReviewAssistantService(ReviewAssistantPackage package)
     {
@@ -99,7 +100,7 @@ namespace Devart.ReviewAssistant
         DelegateCommand.CommandExecuting += new ParamEventHandler<DelegateCommand, object>(this.DelegateCommand_CommandExecuting);
         DelegateCommand.CommandFailed += new ParamEventHandler<DelegateCommand, Exception>(this.DelegateCommand_CommandFailed);
         IpcService.Instance.InitializeListener(ListenerType.VisualStudio);
-        IpcService.Instance.IpcCommandReceived += new IpcCommandEventHandler<IpcCommandContainer, IpcResult>((param0, param1) =>
+        IpcService.Instance.IpcCommandReceived += this.m_ipcCommandHandler = new IpcCommandEventHandler<IpcCommandContainer, IpcResult>((param0, param1) =>
         {
           if (AppCloseListener.MainWindowHandle == IntPtr.Zero)
           {
@@ -211,6 +212,16 @@ namespace Devart.ReviewAssistant
       }
       this.m_broadcastID = 0U;
       this.m_shellID = 0U;
+      SafeInvoker.Failed -= new ParamEventHandler<Exception>(this.SafeInvoker_Failed);
+      UnreadTracker.Instance.ChangesReceived -= new ParamEventHandler<bool>(this.UnreadTracker_ChangesReceived);
+      DelegateCommand.CommandExecuting -= new ParamEventHandler<DelegateCommand, object>(this.DelegateCommand_CommandExecuting);
+      DelegateCommand.CommandFailed -= new ParamEventHandler<DelegateCommand, Exception>(this.DelegateCommand_CommandFailed);
+      Storage.Instance.Error -= new ParamEventHandler<ErrorInfo>(this.Storage_Error);
+      if (this.m_ipcCommandHandler != null)
+      {
+        IpcService.Instance.IpcCommandReceived -= this.m_ipcCommandHandler;
+        this.m_ipcCommandHandler = null;
+      }
     }
 
     private static void MainWindow_Closing(object sender, CancelEventArgs eventArgs)
