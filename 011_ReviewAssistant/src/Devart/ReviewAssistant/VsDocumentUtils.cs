@@ -1078,7 +1078,17 @@ namespace Devart.ReviewAssistant
             try
             {
                 if (ErrorHandler.Succeeded(docFrame.QueryViewInterface(ref guid, out ptr)))
-                    return Marshal.GetObjectForIUnknown(ptr) as T;
+                {
+                    try
+                    {
+                        return Marshal.GetObjectForIUnknown(ptr) as T;
+                    }
+                    finally
+                    {
+                        if (ptr != IntPtr.Zero)
+                            Marshal.Release(ptr);
+                    }
+                }
             }
             catch { }
             return null;
