@@ -301,7 +301,7 @@ namespace Devart.ReviewAssistant
 
             using (var partionKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registryRoot + @"\Editors" + @"\PartialViewProvider", false))
             {
-                foreach (var subKeyName in partionKey.GetSubKeyNames())
+                foreach (var subKeyName in partionKey?.GetSubKeyNames() ?? new string[0])
                 {
                     try
                     {
@@ -377,7 +377,7 @@ namespace Devart.ReviewAssistant
                                     note.SetPriority((int)lgKey.GetValue(langExt));
                                     note.SetViewGuid(VSConstants.LOGVIEWID_Primary);
 
-                                    using (var langSubKeyName = langHive.OpenSubKey(subKeyName + @"\EditorFactory\"))
+                                    using (var langSubKeyName = langHive.OpenSubKey(subKeyName + @"\EditorFactory\" + langExt))
                                     {
                                         if (langSubKeyName != null)
                                         {
@@ -469,8 +469,9 @@ namespace Devart.ReviewAssistant
 
         private static bool IsNewWindowSupported(Guid langGuid)
         {
-            foreach (var ext in _supportedLanguageNames)
+            foreach (var name in _supportedLanguageNames)
             {
+                var ext = _extensionsByLanguages.ContainsKey(name) ? _extensionsByLanguages[name] : name;
                 foreach (var guid in GetLanguageServiceGuidsByExtension(ext))
                 {
                     if (guid == langGuid)
