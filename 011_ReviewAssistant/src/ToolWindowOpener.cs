@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using Devart.ReviewAssistant;
 
 internal static class ToolWindowOpener
@@ -20,8 +22,9 @@ internal static class ToolWindowOpener
                 package.FindToolWindow ( typeof ( BoardToolWindow ), 0, true );
                 boardWindowCreated = true;
             }
-            catch
+            catch ( Exception ex )
             {
+                Trace.WriteLine ( "Failed to create board tool window: " + ex );
             }
         }
         if ( !optionsWindowCreated )
@@ -31,8 +34,9 @@ internal static class ToolWindowOpener
                 package.FindToolWindow ( typeof ( OptionsToolWindow ), 0, true );
                 optionsWindowCreated = true;
             }
-            catch
+            catch ( Exception ex )
             {
+                Trace.WriteLine ( "Failed to create options tool window: " + ex );
             }
         }
     }
