@@ -129,6 +129,11 @@ namespace Devart.ReviewAssistant.Api
                             commObject.Close();
                             channelFactory.Close();
                         }
+                        else
+                        {
+                            commObject.Abort();
+                            channelFactory.Abort();
+                        }
                     }
                 }
                 catch (Exception exception)
