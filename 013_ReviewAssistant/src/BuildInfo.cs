@@ -145,7 +145,9 @@ internal class BuildInfo : ProductInfoBase, IBuildInfo {
 	protected Icon LoadIcon() {
 		Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(iconResource);
 		if (stream != null) {
-			return new Icon(stream);
+			using (stream) {
+				return new Icon(stream);
+			}
 		}
 		return null;
 	}
