@@ -20,7 +20,7 @@ namespace Devart.ReviewAssistant.Server
 			int maxCount = Models.ReviewFilters.GetMaxItems(filter.FilterType);
 			if (maxCount > 0)
 			{
-				comments = comments.OrderBy(w => w.RowInfo.Version);
+				comments = comments.OrderByDescending(w => w.RowInfo.Version);
 				if (updatedProjectIds.Count >= maxCount)
 					lastCommentReached = true;
 			}
