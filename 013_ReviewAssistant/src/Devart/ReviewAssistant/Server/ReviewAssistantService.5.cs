@@ -49,10 +49,13 @@ namespace Devart.ReviewAssistant.Server
 
     private OperationResult Authenticate(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login, out Guid? removedPrincipalGuid)
     {
-      SHA256Managed algorithm = new SHA256Managed();
       Encoding encoding = Encoding.UTF8;
-      string cacheKey = Convert.ToBase64String(algorithm.ComputeHash(encoding.GetBytes(string.Format("{0}|{1}|{2}",
-        loginInfo.PrincipalGuid == null ? String.Empty : loginInfo.PrincipalGuid.ToString(), loginInfo.UserName, loginInfo.Password))));
+      string cacheKey;
+      using (SHA256Managed algorithm = new SHA256Managed())
+      {
+        cacheKey = Convert.ToBase64String(algorithm.ComputeHash(encoding.GetBytes(string.Format("{0}|{1}|{2}",
+          loginInfo.PrincipalGuid == null ? String.Empty : loginInfo.PrincipalGuid.ToString(), loginInfo.UserName, loginInfo.Password))));
+      }
     
       OperationResultStatus principalSearchResult;
       lock (authenticationCache)
