@@ -173,7 +173,7 @@ namespace Devart.ReviewAssistant.Server
 					}
 					if (forcedReviewerStatus != null)
 					{
-						if (review2.Status == review3.Status || !forcePersistItem)
+						if (bbn.Reviewers != null && (review2.Status == review3.Status || !forcePersistItem))
 						{
 							ReviewerStatus value = forcedReviewerStatus.Value;
 							forcePersistItem = bbn.Reviewers.All<Reviewer>((Reviewer r) => r.Status == value);
@@ -184,7 +184,7 @@ namespace Devart.ReviewAssistant.Server
 						if (!forcePersistItem)
 						{
 							Reviewer thisUserReviewer = review.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id);
-							Reviewer serverUserReviewer = bbn.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id);
+							Reviewer serverUserReviewer = bbn.Reviewers != null ? bbn.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id) : null;
 							if (thisUserReviewer != null && serverUserReviewer != null && thisUserReviewer.Status != serverUserReviewer.Status)
 							{
 								forcedReviewerStatus = new ReviewerStatus?(serverUserReviewer.Status);
