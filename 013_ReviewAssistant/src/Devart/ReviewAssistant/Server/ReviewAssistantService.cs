@@ -109,6 +109,8 @@ namespace Devart.ReviewAssistant.Server
 			}
 			catch
 			{
+				if (fServiceHost != null)
+					fServiceHost.Abort();
 				fServiceHost = null;
 				throw;
 			}
