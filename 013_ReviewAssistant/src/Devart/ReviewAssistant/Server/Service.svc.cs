@@ -230,7 +230,16 @@ namespace Devart.ReviewAssistant.Server
 							{
 								step = "updating comment statistics";
 								foreach (var logEntry in logEntries)
-									SendNotifications(logEntry, authorId, mailQueueEntryNumericIdGenerator.GetTimestamp(), mailQueueEntryNumericIdGenerator.Generate());
+								{
+									try
+									{
+										SendNotifications(logEntry, authorId, mailQueueEntryNumericIdGenerator.GetTimestamp(), mailQueueEntryNumericIdGenerator.Generate());
+									}
+									catch (Exception)
+									{
+										// The data is already committed; a notification that cannot be queued does not change the result.
+									}
+								}
 							}
 						}
 					} // try: common
