@@ -771,6 +771,8 @@ internal static partial class MailQueueSender
                 if (entry.CommentId.HasValue)
                 {
                     comment = GetComment(entry.CommentId.Value);
+                    if (comment == null)
+                        return false;
                 }
                 else
                 {
@@ -787,6 +789,8 @@ internal static partial class MailQueueSender
             if (entry.ReviewId.HasValue)
             {
                 ReviewInfo2 review = GetReview(entry.ReviewId.Value);
+                if (review == null)
+                    return false;
                 FillReviewContent(mail, entry.Type, entry.Message, review);
                 return true;
             }
