@@ -96,7 +96,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
         // contains someone other than the incoming moderator.
         bool deleteReviewers = currentReview.Status == ReviewStatus.Accepted && value != null && value.Reviewers.Any(r => r.UserId != value.Review.ModeratorId);
 
-        var reviewers = currentInfo.Reviewers ?? value.Reviewers;
+        var reviewers = currentInfo.Reviewers ?? (value != null ? value.Reviewers : null);
         // deleteAssignee needs some reviewer list, taken from currentInfo or else from value, and
         // a move of the status away from Active.
         bool deleteAssignee = reviewers != null && currentReview.Status == ReviewStatus.Pending && value != null && value.Review.Status != ReviewStatus.Pending;
@@ -132,7 +132,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
         {
           batch.NotifyProjectUsers(log, currentReview.ProjectId, NotifiesOnNewReviews);
 
-          if (projectState != null && projectState.IsOwner() && currentInfo.Reviewers.Length == 0)
+          if (projectState != null && projectState.IsOwner() && (currentInfo.Reviewers == null || currentInfo.Reviewers.Length == 0))
             batch.NotifyProjectUsers(log, currentReview.ProjectId, NotifiesOnAllNewReviews);
         }
         else
@@ -252,7 +252,7 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
         ReviewStatus? statusAfter = modelAfter.Status;
 
         if (textAfter != textBefore)
-          log.AppendLine(string.Format("{0}", formatLiteral, textAfter));
+          log.AppendLine(string.Format(formatLiteral, textAfter));
         if (currentCommentCount > commentCount)
           log.AppendLine("New code review edition");
 
