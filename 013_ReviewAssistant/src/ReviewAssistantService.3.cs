@@ -50,7 +50,7 @@ internal sealed partial class ReviewAssistantService:IReviewAssistantService, IR
 				else {
 					commentIds = new Dictionary<Guid, Guid>();
 					foreach (Guid guid in guids) {
-						commentIds.Add(guid, guid);
+						commentIds[guid] = guid;
 					}
 				}
 			}
@@ -67,7 +67,7 @@ internal sealed partial class ReviewAssistantService:IReviewAssistantService, IR
                     else {
                         reIds = new Dictionary<Guid, Guid>();
                         foreach (Guid guid in reviewGuids) {
-                            reIds.Add(guid, guid);
+                            reIds[guid] = guid;
                         }
                     }
 			    }
