@@ -23,13 +23,13 @@ sealed partial class ReviewAssistantService : IReviewAssistantHelp, IReviewAssis
     var excludetIds = new List<Guid>();
     var comm =
       db.Comments.Where(x => !x.IsDeleted && x.ReviewId == null && projectIds.Contains(x.ProjectId)).AsQueryable();
-    // With a positive cap, project comments are ordered by row version ascending, so the early
-    // break below keeps the lowest versions. When the review list alone already reaches the cap,
+    // With a positive cap, project comments are ordered by row version descending, so the early
+    // break below keeps the highest versions. When the review list alone already reaches the cap,
     // stopIteration is set.
     var maxItems = Models.ReviewFilters.GetMaxItems(filter.FilterType);
     var stopIteration = false;
     if (maxItems > 0) {
-      comm = comm.OrderBy(x => x.RowInfo.Version);
+      comm = comm.OrderByDescending(x => x.RowInfo.Version);
       if (reviewIds.Count >= maxItems)
         stopIteration = true;
     }
