@@ -268,7 +268,7 @@ internal sealed partial class ReviewAssistantService : Contracts.IReviewAssistan
 
 								foreach (Data.Reply replyProto in refComment.Replies)
 								{
-									if (!replyProto.IsDeleted || replyDb != null && !replyDb.IsDeleted)
+									if (!replyProto.IsDeleted)
 										writeLogger.Add(replyProto.Author, currentLogEntry);
 								}
 							}
@@ -322,7 +322,7 @@ internal sealed partial class ReviewAssistantService : Contracts.IReviewAssistan
 								// Compares the incoming Modified time with that of the first
 								// matching stored row.
 								bool isNewer = position.RowInfo.Modified > samePositions.First().RowInfo.Modified;
-								needsUpdate = string.IsNullOrEmpty(position.Revision) == isNewer;
+								needsUpdate = isNewer;
 							}
 
 							if (needsUpdate)
