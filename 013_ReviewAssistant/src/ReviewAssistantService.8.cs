@@ -163,9 +163,9 @@ internal sealed partial class ReviewAssistantService : IReviewAssistantHelp, IRe
             // differ from these are reported.
             CommentStatus curStatus = commentOld == null ? CommentStatus.Open : commentOld.Status;
             Guid? curAssigneeId = commentOld == null ? null : commentOld.AssigneeId;
-            // curText is never set from the old comment, so the text line is written whenever the
+            // For a new comment the text baseline is empty, so the text line is written whenever the
             // new text is non-empty.
-            var curText = String.Empty;
+            var curText = commentOld == null ? String.Empty : commentOld.Text ?? String.Empty;
 
             LogEntryType logType;
 
