@@ -167,6 +167,8 @@ internal sealed partial class ReviewAssistantService: IReviewAssistantHelp, IRev
     catch
     {
       // Resetting the field lets a later StartHost call try again instead of returning early.
+      if (serviceHost != null)
+        serviceHost.Abort();
       serviceHost = null;
       throw;
     }
