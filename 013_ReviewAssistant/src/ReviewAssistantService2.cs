@@ -242,8 +242,8 @@ public sealed class ReviewAssistantService2 : ServiceBase {
       EventLogger.WriteEntry("Migrating sqlite database to Microsoft SQL Server");
       ProcessExecutor.Execute(param);
       // Exit code 0 counts as success: the SQLite file is renamed and the setting is cleared, so
-      // later starts skip this branch. Any other code logs the tool's error output and returns
-      // early, with only the first migration applied.
+      // later starts skip this branch. Any other code logs the tool's error output, applies the
+      // full set of migrations and returns false.
       if (param.ErrorLevel == 0) {
         EventLogger.WriteEntry("Migration has finished");
         RenameFile(sqlitedb);
@@ -251,6 +251,8 @@ public sealed class ReviewAssistantService2 : ServiceBase {
       }
       else {
         EventLogger.WriteEntry("Migration failed! ", param.ErrorData, null);
+        ReviewAssistantContext.DatabaseInitializer.ApplyOnlyFirstMigration = false;
+        dbContext.Database.Initialize(true);
         return false;
       }
 
