@@ -108,6 +108,8 @@ sealed partial class ReviewReportProvider : ReportGenerator
         // out grouped by repository, in dictionary order.
         foreach (var repositoryAndRevision in repositoriesAndRevisions)
         {
+            if (!_repositories.ContainsKey(repositoryAndRevision.Key))
+                continue;
             // get array of revision ids
             revisionsId = Array.ConvertAll<RevisionData, string>(repositoryAndRevision.Value.ToArray(), (revision) => revision.Id);
 
