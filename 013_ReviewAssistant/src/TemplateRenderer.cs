@@ -124,6 +124,7 @@ public static class TemplateRenderer
   {
     string template;
     // The first call for a kind reads the resource once; later calls return the cached text.
+    lock (CachedTemplates)
     if (!CachedTemplates.TryGetValue(messageType, out template))
     {
       using (Stream resourceStream =
