@@ -106,7 +106,6 @@ namespace ServerConfigUI
             this.Left = parentRect.left + 80;
             this.Top = parentRect.top + 80;
           }
-          UnsafeNativeMethods.CloseHandle(mainAppWindowHandle);
           return;
         }
       }
