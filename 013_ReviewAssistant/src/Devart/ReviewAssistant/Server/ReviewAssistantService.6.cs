@@ -123,7 +123,16 @@ namespace Devart.ReviewAssistant.Server
               // Commit or rollback transaction.
               context.EndTransaction(transactionCommitted);
               if (transactionCommitted)
-                SendNotifications(storedReviewInfo, userId);
+              {
+                try
+                {
+                  SendNotifications(storedReviewInfo, userId);
+                }
+                catch (Exception)
+                {
+                  // The review is already committed; a notification that cannot be queued does not change the result.
+                }
+              }
             }
           }
         }
