@@ -25,6 +25,19 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Throws<UriFormatException>(() => new Uri("http://localhost/ra/Review?reviewId=1").ReviewId());
     }
 
+    /// <summary>
+    /// Links in a comment or a review title, as the comment view marks them and as titles print in reports.
+    /// </summary>
+    [Fact]
+    public void LinksInTextAreMarkedAndKeptInPlainText()
+    {
+      var styles = TextHelper.GetCharStyles("see http://example.com/a, thanks");
+      Assert.Equal(FormattedTextStyles.None, styles[3]);
+      Assert.All(styles.GetRange(4, "http://example.com/a".Length), s => Assert.Equal(FormattedTextStyles.Hyperlink, s));
+      Assert.Equal(FormattedTextStyles.None, styles[24]);
+      Assert.Equal("Upload to ftp://example.com/a", TextHelper.GetPlainText("Upload to ftp://example.com/a", true));
+    }
+
     [Fact]
     public void ReportDataWithCombinedColumnOptionsSurvivesDataContractRoundTrip()
     {

@@ -39,6 +39,11 @@ namespace Devart.ReviewAssistant.Tests
         ServerSettings loaded = LoadAsTheServerDoes();
         Assert.Equal(local, loaded.ConnectionString);
         Assert.True(MsSqlDatabaseHelper.IsLocalDb(loaded.ConnectionString));
+
+        // A settings file the server can't read is left as it is, not saved over with the defaults.
+        File.WriteAllText(file, "not settings");
+        Assert.ThrowsAny<Exception>(() => LoadAsTheServerDoes());
+        Assert.Equal("not settings", File.ReadAllText(file));
       }
       finally
       {

@@ -316,6 +316,13 @@ namespace Devart.ReviewAssistant.Tests
       AssertOk(Call(s => s.GetRevisionsInformation(scenario.RepositoryId, new[] { "a1b2c3", "unknown" }, null, out revisions)));
       Assert.Contains(sent.Review.Id, revisions["a1b2c3"].RelatedReviews);
       Assert.Empty(revisions["unknown"].RelatedReviews);
+
+      // A change that leaves the participants as they are comes without a reviewer list: the reviewers stay.
+      ReviewInfo retitled = ReadReview(scenario.Alice, sent.Review.Id);
+      retitled.Review.Title = "First review, retitled";
+      retitled.Reviewers = null;
+      AssertOk(Call(s => s.SendReview(scenario.Login(scenario.Alice), ref retitled)));
+      Assert.Equal(scenario.Bob.Id, ReadReview(scenario.Alice, sent.Review.Id).Reviewers.Single().UserId);
     }
 
     [Fact]

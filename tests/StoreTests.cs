@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Threading;
 using Devart.Common;
@@ -269,6 +271,38 @@ namespace Devart.ReviewAssistant.Tests
       {
         Remove(project, member);
       }
+    }
+
+    /// <summary>
+    /// The options file as the extension loads it at start: a section that can't be read keeps its defaults,
+    /// and the sections after it still load instead of being saved back over with their defaults.
+    /// </summary>
+    [Fact]
+    public void OptionsAfterASectionThatCannotBeReadStillLoad()
+    {
+      string path = Path.GetTempFileName();
+      StoreHost.Run(() =>
+      {
+        ReviewAssistantOptions options = ReviewAssistantOptions.Instance;
+        LayoutType layout = options.LayoutOptions.Layout;
+        try
+        {
+          options.Save(path);
+          string xml = File.ReadAllText(path);
+          xml = Regex.Replace(xml, "<SettingsVersion>[^<]*<", "<SettingsVersion>unreadable<");
+          xml = Regex.Replace(xml, "<Layout>[^<]*<", "<Layout>" + (layout == LayoutType.OneColumn ? LayoutType.TwoColumns : LayoutType.OneColumn) + "<");
+          File.WriteAllText(path, xml);
+
+          options.Load(path);
+
+          Assert.NotEqual(layout, options.LayoutOptions.Layout);
+        }
+        finally
+        {
+          options.LayoutOptions.Layout = layout;
+          File.Delete(path);
+        }
+      });
     }
 
     private static void AssertOk(OperationResult result)

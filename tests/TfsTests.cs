@@ -112,6 +112,11 @@ namespace Devart.ReviewAssistant.Tests
 
         Assert.Equal(new[] { "a.txt added", "r.txt added" }, Changes(connection, first.ToString(), errors));
         Assert.Equal(new[] { "a.txt modified", "s.txt added from r.txt" }, Changes(connection, second.ToString(), errors));
+
+        // One file's history, asked by its path in the repository.
+        VCOperationResult<VCRevision[]> history = connection.GetRevisions(new VCRevisionsFilter(null, 0, null, null, "a.txt"));
+        Assert.True(history.ResultType == VCOperationResultType.Success, string.Join("\n", errors));
+        Assert.Equal(new[] { "second", "first" }, history.Value.Select(r => r.Description).ToArray());
       }
     }
 
@@ -259,6 +264,11 @@ namespace Devart.ReviewAssistant.Tests
           // The store's own project keeps them too.
           Assert.Same(project, Storage.Instance.Projects.GetItemById(project.Id));
           Assert.Equal(new[] { 1, 2 }, new[] { project.Repositories.Count, project.Users.Count });
+          // Importing the team project again finds the same project and adds no second repository.
+          arguments = new object[] { selection, null };
+          Assert.True((bool)ImporterStep("GetProjects").Invoke(new TfsProjectImporter(), arguments));
+          Assert.Same(project, ((Dictionary<Project, TfsProjectInfo>)arguments[1]).Keys.Single());
+          Assert.Single(project.Repositories);
           return project.Id;
         });
 

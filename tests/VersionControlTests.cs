@@ -91,6 +91,9 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal(kind == "svn" || kind == "p4" ? VCOperationResultType.Canceled : VCOperationResultType.CommonError, result.ResultType);
       Assert.Null(result.Value);
       Assert.Contains(repo.Errors, e => e.Contains(repo.MissingRevisionId));
+      // p4 answers with a record whose data is the message.
+      if (kind == "p4")
+        Assert.Contains(repo.Errors, e => e.Contains("no such changelist"));
       repo.Errors.Clear();
     }
 

@@ -42,6 +42,10 @@ namespace Devart.ReviewAssistant.Tests
       reviews.AddItem(draft);
       Assert.Equal(new[] { draft }, Filter(reviews, "nothing like it"));
       Assert.Equal(4, Filter(reviews, string.Empty).Length);
+
+      // A review of a shelveset is found by the shelveset's name, in any case.
+      Review shelved = storage.AddReview(14, "Shelved work", dave, null, null, VCShelveset.ToRevisionId("NightlyBuild", "dave"));
+      Assert.Equal(new[] { draft, shelved }, Filter(reviews, "Nightly"));
     }
 
     [Fact]
