@@ -1,7 +1,7 @@
 /*
  * The ReviewAssistantService members its partial files call under names the other parts give them, joined
  * here to the member that stands (written from the callers):
- *  - the login check (Authenticate, ReviewAssistantService.5.cs): CheckLogin, VerifyLogin, CheckLoginInternal,
+ *  - the login check (Authenticate, ReviewAssistantService.Authentication.cs): CheckLogin, VerifyLogin, CheckLoginInternal,
  *    CheckLoginAccess, Check; its cache (fLicenseCache): awc;
  *  - the data reads of GetData: GetFilteredIds (GetFilteredProjectIds), ReadReviews (FillReviews),
  *    ReadComments (GetComments); HasFixedAdmin (HasOrHistoricalAdminInTheProject).
