@@ -35,7 +35,7 @@ namespace Devart.ReviewAssistant.Server
                 if (eventType == NotificationEventType.ReviewAdded)
                 {
                     notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.AllEvents);
-                    if (bbp != null && bbp.IsAuthor && bbn.Reviewers.Length == 0)
+                    if (userInfo != null && userInfo.IsAuthor && reviewInfo.Reviewers.Length == 0)
                         notificationLog.AddProjectMembersWithPredicate(eventType, currentReview.ProjectId, user => user.NotificationPreferences.NotifyNewReviews == NotificationLevel.OnlyUserIsInvolved);
                 }
                 else
@@ -56,14 +56,14 @@ namespace Devart.ReviewAssistant.Server
                         foreach (Watcher watcher in newReviewInfo.Watchers)
                             notificationLog.AddMemberForId(watcher.UserId, eventType);
                 }
-                if (bbn.Assignees != null)
-                    foreach (ReviewAssignee assignee in bbn.Assignees)
+                if (reviewInfo.Assignees != null)
+                    foreach (ReviewAssignee assignee in reviewInfo.Assignees)
                         notificationLog.AddMemberForId(assignee.UserId, eventType);
-                if (bbn.Reviewers != null)
-                    foreach (Reviewer reviwer in bbn.Reviewers)
+                if (reviewInfo.Reviewers != null)
+                    foreach (Reviewer reviwer in reviewInfo.Reviewers)
                         notificationLog.AddMemberForId(reviwer.UserId, eventType);
-                if (bbn.Watchers != null)
-                    foreach (Watcher watcher in bbn.Watchers)
+                if (reviewInfo.Watchers != null)
+                    foreach (Watcher watcher in reviewInfo.Watchers)
                         notificationLog.AddMemberForId(watcher.UserId, eventType);
             }
 
@@ -89,7 +89,7 @@ namespace Devart.ReviewAssistant.Server
                         }
                     }
                 }
-                ReviewAssistantContext entity = bbo.GetEntityConnection();
+                ReviewAssistantContext entity = _Project.GetEntityConnection();
                 entity.FileItems.RemoveRange(fileItems);
                 entity.SaveChanges();
                 entity.ReviewEditions.RemoveRange(reviewEditions);
@@ -173,7 +173,7 @@ namespace Devart.ReviewAssistant.Server
                 }
                 if (review.Status == ReviewStatus.Accepted && reviewInfo != null)
                 {
-                    if (bbp.IsModerator && result.IsChangesExceptStatus())
+                    if (userInfo.IsModerator && result.IsChangesExceptStatus())
                     {
                         result.IsCloseAndChange = true;
                     }
@@ -183,7 +183,7 @@ namespace Devart.ReviewAssistant.Server
                     }
                 }
 
-                Reviewer[] newReviewers = bbn.Reviewers ?? (reviewInfo != null ? reviewInfo.Reviewers : null);
+                Reviewer[] newReviewers = this.reviewInfo.Reviewers ?? (reviewInfo != null ? reviewInfo.Reviewers : null);
                 result.IsLGTMAvailable = newReviewers != null && review.Status == ReviewStatus.Pending && previousReview != null &&
                                          previousReview.Status != ReviewStatus.Pending;
                 return result;
@@ -205,7 +205,7 @@ namespace Devart.ReviewAssistant.Server
 
             private void ThrowOperationResult(OperationResultStatus status, string message)
             {
-                throw new OperationResultException(status, message, bbo != null ? bbo.GetCurrentTime() : DateTimeHelper.Now);
+                throw new OperationResultException(status, message, _Project != null ? _Project.GetCurrentTime() : DateTimeHelper.Now);
             }
 
             #endregion

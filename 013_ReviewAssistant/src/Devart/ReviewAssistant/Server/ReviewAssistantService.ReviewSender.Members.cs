@@ -1,7 +1,7 @@
 /*
  * The ReviewSender members its parts call under names another part gives them, written from those callers.
- * ReviewSender.Execute (part 6) runs the steps of a review save; parts 7, 8 and ReviewSender hold them under
- * other names:
+ * ReviewSender.Execute runs the steps of a review save; the Permissions, Helpers and ReviewSender parts hold them
+ * under other names:
  *  - FindStoredReview = LoadReview, CreateReviewSenderSharedContext = GetPermissions,
  *    CheckOrSetPermissions = ApplyStatusChange, CopyReviewListsToStoredReview = UpdateAssignees,
  *    UpdateNewIterationStatus = UpdateReviewers, UpdateStoredReviewInfo = SaveRepositories,
@@ -10,8 +10,7 @@
  *    CollectNotificationArgs = GetOperationResultFromRevisions, AddNotification = FillEventMailItems,
  *    ThrowIfFailed = CheckOperationResult, ThrowFault = ThrowOperationResult,
  *    CanModifyStatus = IsModeratorOrReviewerOrAssignee, HitReviewAssistantGA = UpdateUserLastActivity;
- *  - its data under the other parts' names: bbn (the review sent), bbo (the operation's ServerInfo), bbp (the
- *    caller's roles in the review), Owner (the service);
+ *  - Owner, the other parts' name for the service;
  *  - SendReview/ResultReview, the names the service calls Handle/GetReviewInfo by.
  * GetUserRights and the watchers' update (UpdateWatchersAndReviewersOnNewReview) have no body in either copy.
  */
@@ -29,21 +28,6 @@ namespace Devart.ReviewAssistant.Server
     private sealed partial class ReviewSender
     {
       private ReviewUserInfo userInfo;
-
-      private ReviewInfo bbn
-      {
-        get { return reviewInfo; }
-      }
-
-      private ServerInfo bbo
-      {
-        get { return _Project; }
-      }
-
-      private ReviewUserInfo bbp
-      {
-        get { return userInfo; }
-      }
 
       private ReviewAssistantService Owner
       {
@@ -112,13 +96,13 @@ namespace Devart.ReviewAssistant.Server
       /// </summary>
       private void UpdateWatchersAndReviewersOnNewReview(Review storedReview, ReviewPermissions permissions)
       {
-        if (bbn.Watchers == null)
+        if (reviewInfo.Watchers == null)
           return;
-        ReviewAssistantContext context = bbo.GetContext();
-        Guid reviewId = bbn.Review.Id;
+        ReviewAssistantContext context = _Project.GetContext();
+        Guid reviewId = reviewInfo.Review.Id;
         Dictionary<Guid, Watcher> stored = context.Set<Watcher>().Where(w => w.ReviewId == reviewId).ToDictionary(w => w.Id);
         var sentIds = new HashSet<Guid>();
-        foreach (Models.Watcher watcher in bbn.Watchers)
+        foreach (Models.Watcher watcher in reviewInfo.Watchers)
         {
           if (!permissions.IsModerator() && watcher.UserId != permissions.User.Id)
             continue;

@@ -20,9 +20,9 @@ namespace Devart.ReviewAssistant.Server
 				ReviewInfo reviewInfo = null;
 				Review review = null;
 				result = null;
-				var reviews = bbo.GetContext().Reviews;
+				var reviews = _Project.GetContext().Reviews;
 				
-				IQueryable<Data.Review> source = reviews.Where((Data.Review r) => r.Id == bbn.Review.Id);
+				IQueryable<Data.Review> source = reviews.Where((Data.Review r) => r.Id == this.reviewInfo.Review.Id);
 				if (source.Count() > 0)
 				{
 					result = source.First();
@@ -36,111 +36,108 @@ namespace Devart.ReviewAssistant.Server
 
 		    private ReviewPermissions GetPermissions(UserAccount user, ReviewInfo review, UserProjectRole userRole)
 			{
-				bool any = true;
-				bool any2 = true;
-				bool any3 = true;
-				bool any4 = true;
+				bool isModerator = true;
+				bool isAssignee = true;
+				bool isReviewer = true;
+				bool isAuthor = true;
                 bool isProject = userRole.GetProjectRole() == ProjectRole.Owner;
-				bool flag = true;
-				bool flag2 = false;
-				HashSet<Guid> hashSet = new HashSet<Guid>();
-				Reviewer[] array = (review != null) ? review.Reviewers : null;
-				if (array != null)
+				bool isWatcher = true;
+				bool canModifyRoles = false;
+				HashSet<Guid> reviewerIds = new HashSet<Guid>();
+				Reviewer[] reviewers = (review != null) ? review.Reviewers : null;
+				if (reviewers != null)
 				{
-					Reviewer[] array2 = array;
-					for (int i = 0; i < array2.Length; i++)
+					for (int i = 0; i < reviewers.Length; i++)
 					{
-						Reviewer reviewer = array2[i];
-						hashSet.Add(reviewer.UserId);
+						Reviewer reviewer = reviewers[i];
+						reviewerIds.Add(reviewer.UserId);
 					}
 				}
-				HashSet<Guid> hashSet2 = new HashSet<Guid>();
-				ReviewAssignee[] array3 = (review != null) ? review.Assignees : null;
-				if (array3 != null)
+				HashSet<Guid> assigneeIds = new HashSet<Guid>();
+				ReviewAssignee[] reviewAssignees = (review != null) ? review.Assignees : null;
+				if (reviewAssignees != null)
 				{
-					ReviewAssignee[] array4 = array3;
-					for (int i = 0; i < array4.Length; i++)
+					for (int i = 0; i < reviewAssignees.Length; i++)
 					{
-						ReviewAssignee reviewAssignee = array4[i];
-						hashSet2.Add(reviewAssignee.UserId);
+						ReviewAssignee reviewAssignee = reviewAssignees[i];
+						assigneeIds.Add(reviewAssignee.UserId);
 					}
 				}
-				HashSet<Guid> hashSet3 = new HashSet<Guid>();
-				Watcher[] array5 = (review != null) ? review.Watchers : null;
-				if (array5 != null)
+				HashSet<Guid> watcherIds = new HashSet<Guid>();
+				Watcher[] watchers = (review != null) ? review.Watchers : null;
+				if (watchers != null)
 				{
-					Watcher[] array6 = array5;
-					for (int i = 0; i < array6.Length; i++)
+					for (int i = 0; i < watchers.Length; i++)
 					{
-						Watcher watcher = array6[i];
-						hashSet3.Add(watcher.UserId);
+						Watcher watcher = watchers[i];
+						watcherIds.Add(watcher.UserId);
 					}
 				}
 				ReviewPermissions result;
 				if (review == null)
 				{
-					flag2 = true;
-					result = new ReviewPermissions(user, any, any2, any3, any4, isProject, flag, flag2);
+					canModifyRoles = true;
+					result = new ReviewPermissions(user, isModerator, isAssignee, isReviewer, isAuthor, isProject, isWatcher, canModifyRoles);
 					return result;
 				}
-				Review review2 = review.Review;
-				Review review3 = bbn.Review;
-				bool flag3 = false;
-				if (review2.ModeratorId.HasValue)
+				Review storedReview = review.Review;
+				Review sentReview = reviewInfo.Review;
+				bool isReviewModerator = false;
+				if (storedReview.ModeratorId.HasValue)
 				{
-					flag3 = (review2.ModeratorId.HasValue ? (review2.ModeratorId.GetValueOrDefault() == user.Id) : false);
+					isReviewModerator = (storedReview.ModeratorId.HasValue ? (storedReview.ModeratorId.GetValueOrDefault() == user.Id) : false);
 				}
 				else if (userRole.IsManager() && review.Assignees != null)
 				{
 					ReviewAssignee[] assignees = review.Assignees;
 					for (int i = 0; i < assignees.Length; i++)
 					{
-						ReviewAssignee reviewAssignee2 = assignees[i];
-						if (reviewAssignee2.UserId == user.Id)
+						ReviewAssignee assignee = assignees[i];
+						if (assignee.UserId == user.Id)
 						{
-							flag3 = true;
+							isReviewModerator = true;
 							break;
 						}
 					}
 				}
-				var array7 = ServiceUtils.GetRoles(isProject, flag3, any3, any2, any4, flag, false);
-				if (ReviewWorkflow.CanModifyUserRoles(array7))
+				var roles = ServiceUtils.GetRoles(isProject, isReviewModerator, isReviewer, isAssignee, isAuthor, isWatcher, false);
+				if (ReviewWorkflow.CanModifyUserRoles(roles))
 				{
-					flag2 = true;
+					canModifyRoles = true;
 				}
 				else
 				{
-					review3.ModeratorId = review2.ModeratorId;
+					sentReview.ModeratorId = storedReview.ModeratorId;
 				}
-				any2 = hashSet2.Contains(user.Id);
-				any = (review3.ModeratorId == user.Id || (userRole.IsManager() && any2));
-				any3 = hashSet.Contains(user.Id);
-				any4 = (review2.AuthorId == user.Id);
-				flag = hashSet3.Contains(user.Id);
-				result = new ReviewPermissions(user, any, any2, any3, any4, isProject, flag, flag2);
+				isAssignee = assigneeIds.Contains(user.Id);
+				isModerator = (sentReview.ModeratorId == user.Id || (userRole.IsManager() && isAssignee));
+				isReviewer = reviewerIds.Contains(user.Id);
+				isAuthor = (storedReview.AuthorId == user.Id);
+				isWatcher = watcherIds.Contains(user.Id);
+				result = new ReviewPermissions(user, isModerator, isAssignee, isReviewer, isAuthor, isProject, isWatcher, canModifyRoles);
 				return result;
 			}
 
 		    private void ApplyStatusChange(UserProjectRole userRole, ReviewInfo review, ReviewPermissions permissions, out ReviewerStatus? forcedReviewerStatus, out bool forcePersistItem)
 			{
-				Review review2 = bbn.Review;
-				Review review3 = null;
+				Review sentReview = reviewInfo.Review;
+				Review storedReview = null;
 				if (review != null)
 				{
-					review3 = review.Review;
+					storedReview = review.Review;
 					if (!ReviewWorkflow.CanModifyFileItems(permissions.GetRoles()))
                     {
-                        bbn.Review.ProjectId = review.Review.ProjectId;
-                        bbn.Repositories = null;
-                        bbn.Editions = null;
-                        bbn.FileItems = null;
+                        reviewInfo.Review.ProjectId = review.Review.ProjectId;
+                        reviewInfo.Repositories = null;
+                        reviewInfo.Editions = null;
+                        reviewInfo.FileItems = null;
                     }
 				}
 				forcePersistItem = false;
 				forcedReviewerStatus = null;
-				if (review2.IsDeleted)
+				if (sentReview.IsDeleted)
 				{
-					if (review3 == null)
+					if (storedReview == null)
 					{
 						return;
 					}
@@ -148,24 +145,24 @@ namespace Devart.ReviewAssistant.Server
 					{
 						ThrowFault(OperationResultStatus.AccessDenied, "Insufficient permissions to remove the review");
 					}
-					review2.Assign(review3);
-                    review2.IsDeleted = true;
-                    bbn.Repositories = null;
-                    bbn.Editions = null;
-                    bbn.FileItems = null;
-                    bbn.Reviewers = null;
+					sentReview.Assign(storedReview);
+                    sentReview.IsDeleted = true;
+                    reviewInfo.Repositories = null;
+                    reviewInfo.Editions = null;
+                    reviewInfo.FileItems = null;
+                    reviewInfo.Reviewers = null;
                     forcePersistItem = true;
 				}
 				else
 				{
-					if (review3 == null)
+					if (storedReview == null)
 					{
-						review2.Status = ReviewStatus.Pending;
+						sentReview.Status = ReviewStatus.Pending;
 						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.Pending);
 						forcePersistItem = true;
 						return;
 					}
-					ReviewTransition transition = ReviewWorkflow.GetTransition(permissions.GetRoles(), review3.Status, review2.Status);
+					ReviewTransition transition = ReviewWorkflow.GetTransition(permissions.GetRoles(), storedReview.Status, sentReview.Status);
 					if (transition != null)
 					{
 						forcePersistItem = transition.ForcedTransition;
@@ -173,18 +170,18 @@ namespace Devart.ReviewAssistant.Server
 					}
 					if (forcedReviewerStatus != null)
 					{
-						if (bbn.Reviewers != null && (review2.Status == review3.Status || !forcePersistItem))
+						if (reviewInfo.Reviewers != null && (sentReview.Status == storedReview.Status || !forcePersistItem))
 						{
 							ReviewerStatus value = forcedReviewerStatus.Value;
-							forcePersistItem = bbn.Reviewers.All<Reviewer>((Reviewer r) => r.Status == value);
+							forcePersistItem = reviewInfo.Reviewers.All<Reviewer>((Reviewer r) => r.Status == value);
 						}
 					}
-					if (review2.Status == review3.Status)
+					if (sentReview.Status == storedReview.Status)
 					{
 						if (!forcePersistItem)
 						{
 							Reviewer thisUserReviewer = review.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id);
-							Reviewer serverUserReviewer = bbn.Reviewers != null ? bbn.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id) : null;
+							Reviewer serverUserReviewer = reviewInfo.Reviewers != null ? reviewInfo.Reviewers.FirstOrDefault((Reviewer r) => r.UserId == permissions.User.Id) : null;
 							if (thisUserReviewer != null && serverUserReviewer != null && thisUserReviewer.Status != serverUserReviewer.Status)
 							{
 								forcedReviewerStatus = new ReviewerStatus?(serverUserReviewer.Status);
@@ -200,111 +197,111 @@ namespace Devart.ReviewAssistant.Server
 					{
 						return;
 					}
-					if (userRole.IsManager() && review2.Status == ReviewStatus.Accepted && permissions.GetRoles().Contains(ReviewRole.Assignee))
+					if (userRole.IsManager() && sentReview.Status == ReviewStatus.Accepted && permissions.GetRoles().Contains(ReviewRole.Assignee))
 					{
 						forcePersistItem = true;
 						forcedReviewerStatus = new ReviewerStatus?(ReviewerStatus.ReworkNeeded);
 					}
-					else if (userRole.IsManager() && review3.Status == ReviewStatus.Accepted && review2.Status == ReviewStatus.Pending)
+					else if (userRole.IsManager() && storedReview.Status == ReviewStatus.Accepted && sentReview.Status == ReviewStatus.Pending)
 					{
 						forcePersistItem = true;
 					}
 					else
 					{
-						review2.Status = review3.Status;
+						sentReview.Status = storedReview.Status;
 					}
 				}
 			}
 
 		    private void UpdateAssignees(Data.Review review, ReviewPermissions permissions)
 			{
-				if (bbn.Assignees == null || !permissions.IsModerator())
+				if (reviewInfo.Assignees == null || !permissions.IsModerator())
 				{
 					return;
 				}
-                Dictionary<Guid, Data.ReviewAssignee> dictionary = new Dictionary<Guid, Data.ReviewAssignee>();
-                var reviewAssignees = bbo.GetContext().ReviewAssignees;
+                Dictionary<Guid, Data.ReviewAssignee> storedAssignees = new Dictionary<Guid, Data.ReviewAssignee>();
+                var reviewAssignees = _Project.GetContext().ReviewAssignees;
 				
-				foreach (Data.ReviewAssignee reviewAssignee2 in reviewAssignees.Where((Data.ReviewAssignee a) => a.ReviewId == bbn.Review.Id))
+				foreach (Data.ReviewAssignee storedAssignee in reviewAssignees.Where((Data.ReviewAssignee a) => a.ReviewId == reviewInfo.Review.Id))
 				{
-					dictionary.Add(reviewAssignee2.Id, reviewAssignee2);
+					storedAssignees.Add(storedAssignee.Id, storedAssignee);
 				}
-				List<Guid> removedIds = new List<Guid>(dictionary.Keys);
-				ReviewAssignee[] assignees2 = bbn.Assignees;
-				for (int i = 0; i < assignees2.Length; i++)
+				List<Guid> removedIds = new List<Guid>(storedAssignees.Keys);
+				ReviewAssignee[] sentAssignees = reviewInfo.Assignees;
+				for (int i = 0; i < sentAssignees.Length; i++)
 				{
-					ReviewAssignee assignee = assignees2[i];
+					ReviewAssignee assignee = sentAssignees[i];
 					removedIds.Remove(assignee.Id);
-					Data.ReviewAssignee assignee2;
-					if (!dictionary.TryGetValue(assignee.Id, out assignee2))
+					Data.ReviewAssignee storedItem;
+					if (!storedAssignees.TryGetValue(assignee.Id, out storedItem))
 					{
-						assignee2 = new Data.ReviewAssignee();
-						assignee2.Id = assignee.Id;
-						assignee2.Review = review;
-						bbo.GetContext().ReviewAssignees.Add(assignee2);
-						dictionary.Add(assignee.Id, assignee2);
+						storedItem = new Data.ReviewAssignee();
+						storedItem.Id = assignee.Id;
+						storedItem.Review = review;
+						_Project.GetContext().ReviewAssignees.Add(storedItem);
+						storedAssignees.Add(assignee.Id, storedItem);
 					}
-					Serializer.ApplyAssignee(assignee2, assignee);
+					Serializer.ApplyAssignee(storedItem, assignee);
 				}
 				foreach (Guid current in removedIds)
 				{
-					dictionary.Remove(current);
+					storedAssignees.Remove(current);
 				}
-				if (ServiceUtils.FindDuplicate(dictionary.Values, (Data.ReviewAssignee r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedAssignee) != null)
+				if (ServiceUtils.FindDuplicate(storedAssignees.Values, (Data.ReviewAssignee r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedAssignee) != null)
 				{
 					ThrowFault(OperationResultStatus.ConstraintViolated, "The assignee item is duplicated");
 				}
-                bbo.GetContext().ReviewAssignees.RemoveRange(bbo.GetContext().ReviewAssignees.Where((Data.ReviewAssignee reviewAssignee) => removedIds.Contains(reviewAssignee.Id)));
+                _Project.GetContext().ReviewAssignees.RemoveRange(_Project.GetContext().ReviewAssignees.Where((Data.ReviewAssignee reviewAssignee) => removedIds.Contains(reviewAssignee.Id)));
 			}
 
 		    private void UpdateReviewers(Data.Review review, ReviewPermissions permissions, ReviewerStatus? forcedReviewerStatus, bool forcePersistItem)
 			{
-				if (bbn.Reviewers == null)
+				if (reviewInfo.Reviewers == null)
 				{
 					return;
 				}
-                Dictionary<Guid, Data.Reviewer> dictionary = new Dictionary<Guid, Data.Reviewer>();
-                var reviewers = bbo.GetContext().Reviewers;
+                Dictionary<Guid, Data.Reviewer> storedReviewers = new Dictionary<Guid, Data.Reviewer>();
+                var reviewers = _Project.GetContext().Reviewers;
                 
-                foreach (Data.Reviewer item in reviewers.Where((Data.Reviewer r) => r.ReviewId == bbn.Review.Id))
+                foreach (Data.Reviewer storedItem in reviewers.Where((Data.Reviewer r) => r.ReviewId == reviewInfo.Review.Id))
                 {
-                    dictionary.Add(item.Id, item);
+                    storedReviewers.Add(storedItem.Id, storedItem);
 				}
-				List<Guid> removedIds = new List<Guid>(dictionary.Keys);
-				Reviewer[] reviewers2 = bbn.Reviewers;
-				for (int i = 0; i < reviewers2.Length; i++)
+				List<Guid> removedIds = new List<Guid>(storedReviewers.Keys);
+				Reviewer[] sentReviewers = reviewInfo.Reviewers;
+				for (int i = 0; i < sentReviewers.Length; i++)
 				{
-					Reviewer reviewer = reviewers2[i];
+					Reviewer reviewer = sentReviewers[i];
 					bool flag = forcedReviewerStatus == null || (!forcePersistItem && reviewer.UserId != permissions.User.Id);
                     if (flag)
                     {
                         ReviewerStatus? num = forcedReviewerStatus;
-                        if ((num.GetValueOrDefault() == ReviewerStatus.Pending & num != null) && dictionary.ContainsKey(reviewer.Id) && dictionary[reviewer.Id].Status == ReviewerStatus.ResponseRequired && bbn.Assignees != null && bbn.Assignees.Any((ReviewAssignee a) => a.UserId == permissions.User.Id))
+                        if ((num.GetValueOrDefault() == ReviewerStatus.Pending & num != null) && storedReviewers.ContainsKey(reviewer.Id) && storedReviewers[reviewer.Id].Status == ReviewerStatus.ResponseRequired && reviewInfo.Assignees != null && reviewInfo.Assignees.Any((ReviewAssignee a) => a.UserId == permissions.User.Id))
                         {
                             flag = false;
 						}
 					}
-					bool flag2 = !dictionary.ContainsKey(reviewer.Id) && permissions.User.Id == reviewer.UserId;
+					bool flag2 = !storedReviewers.ContainsKey(reviewer.Id) && permissions.User.Id == reviewer.UserId;
 					if (!flag)
 					{
 						reviewer.Status = forcedReviewerStatus.Value;
 					}
 					removedIds.Remove(reviewer.Id);
-					Data.Reviewer reviewer2;
-					if (dictionary.TryGetValue(reviewer.Id, out reviewer2))
+					Data.Reviewer storedReviewer;
+					if (storedReviewers.TryGetValue(reviewer.Id, out storedReviewer))
 					{
-						if (((permissions.IsAuthor() && reviewer.UserId == permissions.User.Id) && forcePersistItem) && bbn.Review.Status == ReviewStatus.Accepted)
+						if (((permissions.IsAuthor() && reviewer.UserId == permissions.User.Id) && forcePersistItem) && reviewInfo.Review.Status == ReviewStatus.Accepted)
 						{
 							reviewer.Status = ReviewerStatus.ReworkNeeded;
 						}
 						else if (flag)
 						{
-							reviewer.Status = reviewer2.Status;
+							reviewer.Status = storedReviewer.Status;
 						}
 						if (!permissions.IsModerator())
 						{
 							ReviewerStatus status = reviewer.Status;
-							Serializer.FillReviewer(reviewer, reviewer2);
+							Serializer.FillReviewer(reviewer, storedReviewer);
 							reviewer.Status = status;
 						}
 					}
@@ -314,25 +311,25 @@ namespace Devart.ReviewAssistant.Server
 						{
 							continue;
 						}
-						reviewer2 = new Data.Reviewer();
-						reviewer2.Id = reviewer.Id;
-						reviewer2.Review = review;
-                        bbo.GetContext().Reviewers.Add(reviewer2);
-						dictionary.Add(reviewer.Id, reviewer2);
+						storedReviewer = new Data.Reviewer();
+						storedReviewer.Id = reviewer.Id;
+						storedReviewer.Review = review;
+                        _Project.GetContext().Reviewers.Add(storedReviewer);
+						storedReviewers.Add(reviewer.Id, storedReviewer);
 					}
-					Serializer.ApplyReviewer(reviewer2, reviewer);
+					Serializer.ApplyReviewer(storedReviewer, reviewer);
 				}
 				foreach (Guid current in removedIds)
 				{
-					dictionary.Remove(current);
+					storedReviewers.Remove(current);
 				}
-				if (ServiceUtils.FindDuplicate(dictionary.Values, (Data.Reviewer r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedReviewer) != null)
+				if (ServiceUtils.FindDuplicate(storedReviewers.Values, (Data.Reviewer r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedReviewer) != null)
 				{
-					ThrowFault(OperationResultStatus.ConstraintViolated, "The reviewer item is duplicated");
+					ThrowFault(OperationResultStatus.ConstraintViolated, "The reviewer storedItem is duplicated");
 				}
 				if (permissions.IsModerator())
                 {
-                    bbo.GetContext().Reviewers.RemoveRange(bbo.GetContext().Reviewers.Where((Data.Reviewer reviewer) => removedIds.Contains(reviewer.Id)));
+                    _Project.GetContext().Reviewers.RemoveRange(_Project.GetContext().Reviewers.Where((Data.Reviewer reviewer) => removedIds.Contains(reviewer.Id)));
 				}
 			}
 		}

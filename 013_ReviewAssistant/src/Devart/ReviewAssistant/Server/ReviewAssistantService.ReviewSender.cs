@@ -20,7 +20,7 @@ namespace Devart.ReviewAssistant.Server
     {
       private void SaveRepositories(Review review)
       {
-        if (bbn.Repositories == null || bbn.Repositories.Length == 0) return;
+        if (reviewInfo.Repositories == null || reviewInfo.Repositories.Length == 0) return;
 
         Dictionary<Guid, Models.ReviewRepository> newModelRepositories;
         Dictionary<Guid, Models.ReviewEdition> newModelEditionsDict;
@@ -28,17 +28,17 @@ namespace Devart.ReviewAssistant.Server
         newModelRepositories = new Dictionary<Guid, Models.ReviewRepository>();
         newModelEditionsDict = new Dictionary<Guid, Models.ReviewEdition>();
 
-        foreach (Models.ReviewRepository newRepository in bbn.Repositories)
+        foreach (Models.ReviewRepository newRepository in reviewInfo.Repositories)
         {
-          newRepository.Review = bbn.Review;
-          bbn.Review.Repositories.Add(newRepository);
+          newRepository.Review = reviewInfo.Review;
+          reviewInfo.Review.Repositories.Add(newRepository);
 
           newModelRepositories.Add(newRepository.Id, newRepository);
         }
 
-        if (bbn.Editions != null)
+        if (reviewInfo.Editions != null)
         {
-          foreach (Models.ReviewEdition newEdition in bbn.Editions)
+          foreach (Models.ReviewEdition newEdition in reviewInfo.Editions)
           {
             Models.ReviewRepository repository;
 
@@ -51,9 +51,9 @@ namespace Devart.ReviewAssistant.Server
             newModelEditionsDict.Add(newEdition.Id, newEdition);
           }
 
-          if (bbn.FileItems != null)
+          if (reviewInfo.FileItems != null)
           {
-            foreach (Models.FileItem fileItem in bbn.FileItems)
+            foreach (Models.FileItem fileItem in reviewInfo.FileItems)
             {
               Models.ReviewEdition edition;
 
@@ -72,10 +72,10 @@ namespace Devart.ReviewAssistant.Server
         currentRepositoriesDict = new Dictionary<Guid, ReviewRepository>();
         unmatchedRepositoriesDict = new Dictionary<Guid, ReviewRepository>();
 
-        var repositories = bbo.GetContext().ReviewRepositories;
+        var repositories = _Project.GetContext().ReviewRepositories;
 
         {
-          var e = repositories.Where(r => r.ReviewId == bbn.Review.Id).ToArray();
+          var e = repositories.Where(r => r.ReviewId == reviewInfo.Review.Id).ToArray();
 
           foreach (var r in e)
           {
@@ -83,15 +83,15 @@ namespace Devart.ReviewAssistant.Server
             unmatchedRepositoriesDict.Add(r.Id, r);
           }
 
-          foreach (Models.ReviewRepository r in bbn.Repositories)
+          foreach (Models.ReviewRepository r in reviewInfo.Repositories)
             if (currentRepositoriesDict.ContainsKey(r.Id))
               unmatchedRepositoriesDict.Remove(r.Id);
 
           foreach (ReviewRepository repository in unmatchedRepositoriesDict.Values)
             UpdateReviewRepository(repository, int.MinValue);
-          bbo.GetContext().ReviewRepositories.RemoveRange(unmatchedRepositoriesDict.Values);
+          _Project.GetContext().ReviewRepositories.RemoveRange(unmatchedRepositoriesDict.Values);
 
-          foreach (Models.ReviewRepository newRepository in bbn.Repositories)
+          foreach (Models.ReviewRepository newRepository in reviewInfo.Repositories)
           {
             ReviewRepository repository;
 
@@ -118,30 +118,30 @@ namespace Devart.ReviewAssistant.Server
               repository = Mapper.ModelToData(newRepository);
               repository.Review = review;
               
-              bbo.GetContext().ReviewRepositories.Add(repository);
+              _Project.GetContext().ReviewRepositories.Add(repository);
             }
 
-            ServiceUtils.SetRowInfoForNew(bbo, repository);
+            ServiceUtils.SetRowInfoForNew(_Project, repository);
 
             foreach (Models.ReviewEdition newEdition in newRepository.Editions)
             {
               ReviewEdition edition = Mapper.ModelToData(newEdition);
 
-              ServiceUtils.SetRowInfoForNew(bbo, edition);
+              ServiceUtils.SetRowInfoForNew(_Project, edition);
 
               edition.ReviewRepository = repository;
 
-              bbo.GetContext().ReviewEditions.Add(edition);
+              _Project.GetContext().ReviewEditions.Add(edition);
 
               foreach (Models.FileItem newFileItem in newEdition.FileItems)
               {
                 FileItem fileItem = Mapper.ModelToData(newFileItem);
 
-                ServiceUtils.SetRowInfoForNew(bbo, fileItem);
+                ServiceUtils.SetRowInfoForNew(_Project, fileItem);
                 
                 fileItem.Edition = edition;
 
-                bbo.GetContext().FileItems.Add(fileItem);
+                _Project.GetContext().FileItems.Add(fileItem);
               }
             }
           }
@@ -150,19 +150,19 @@ namespace Devart.ReviewAssistant.Server
 
       private ReviewStatus SetReviewStatus(Review currentData)
       {
-        if (bbn.Reviewers == null || bbn.Reviewers.Length == 0) return ReviewStatus.Pending;
+        if (reviewInfo.Reviewers == null || reviewInfo.Reviewers.Length == 0) return ReviewStatus.Pending;
 
         Guid[] ignoredReviewerIds = currentData.Project.ProjectMembers
                                      .Where(m => m.IsRoleIn(ProjectRoleType.Viewer))
                                      .Select(m => m.UserId).ToArray();
 
-        List<Guid> notIgnoredReviewerIds = bbn.Reviewers.Where(r => !ignoredReviewerIds.Contains(r.UserId)).Select(r => r.UserId).ToList();
+        List<Guid> notIgnoredReviewerIds = reviewInfo.Reviewers.Where(r => !ignoredReviewerIds.Contains(r.UserId)).Select(r => r.UserId).ToList();
 
         bool unknownReviewerCommentExists =
-          bbn.Reviewers.Where(r => Reviewer.NotUnknownReviewer(r)).Any(r => r.Status == ReviewerStatus.Pending);
+          reviewInfo.Reviewers.Where(r => Reviewer.NotUnknownReviewer(r)).Any(r => r.Status == ReviewerStatus.Pending);
 
         var commentTypes =
-        bbo.GetContext().Comments.Where(e => e.ReviewId == bbn.Review.Id && !e.IsDeleted &&
+        _Project.GetContext().Comments.Where(e => e.ReviewId == reviewInfo.Review.Id && !e.IsDeleted &&
             (int)e.Status == (int)ResolutionStatus.Open && notIgnoredReviewerIds.Contains(e.AuthorId)).Select(e => e.Type).Distinct();
 
         bool acceptedCommentExists = commentTypes.Contains(CommentType.Question) || commentTypes.Contains(CommentType.Comment);
@@ -181,7 +181,7 @@ namespace Devart.ReviewAssistant.Server
       
       private void SaveComments(ReviewInfo currentData, ReviewSendKind reviewSendKind)
       {
-        Models.Review review = bbn.Review;
+        Models.Review review = reviewInfo.Review;
 
         if (currentData == null || review == null)
           return;
@@ -191,7 +191,7 @@ namespace Devart.ReviewAssistant.Server
 
         if (!reviewChanged)
         {
-          var reviewers = bbn.Reviewers ?? new Models.Reviewer[0];
+          var reviewers = reviewInfo.Reviewers ?? new Models.Reviewer[0];
           var currentReviewers = currentData.Reviewers ?? new Models.Reviewer[0];
 
           var currentReviewersId = new HashSet<Guid>(currentReviewers.ToList().ConvertAll(r => r.Id));
@@ -202,7 +202,7 @@ namespace Devart.ReviewAssistant.Server
 
         if (!reviewChanged)
         {
-          var assignees = bbn.Assignees ?? new Models.ReviewAssignee[0];
+          var assignees = reviewInfo.Assignees ?? new Models.ReviewAssignee[0];
           var currentAssignees = currentData.Assignees ?? new Models.ReviewAssignee[0];
 
           var currentAssigneesId = new HashSet<Guid>(currentAssignees.ToList().ConvertAll(a => a.Id));
@@ -216,17 +216,17 @@ namespace Devart.ReviewAssistant.Server
 
         List<Guid> commentIds = new List<Guid>();
         
-        foreach (Comment comment in bbo.GetContext().Comments.Where(c => c.ReviewId == review.Id))
+        foreach (Comment comment in _Project.GetContext().Comments.Where(c => c.ReviewId == review.Id))
         {
-          comment.RowInfo = new RowInfo(comment.RowInfo, bbo.GetModifyTimeStamp());
+          comment.RowInfo = new RowInfo(comment.RowInfo, _Project.GetModifyTimeStamp());
           commentIds.Add(comment.Id);
         }
         
-        foreach (Reply reply in bbo.GetContext().Replies.Where(r => commentIds.Contains(r.CommentId)))
-          reply.RowInfo = new RowInfo(reply.RowInfo, bbo.GetModifyTimeStamp());
+        foreach (Reply reply in _Project.GetContext().Replies.Where(r => commentIds.Contains(r.CommentId)))
+          reply.RowInfo = new RowInfo(reply.RowInfo, _Project.GetModifyTimeStamp());
 
-        foreach (CommentPosition p in bbo.GetContext().CommentPositions.Where(p => commentIds.Contains(p.CommentId)))
-          p.RowInfo = new RowInfo(p.RowInfo, bbo.GetModifyTimeStamp());
+        foreach (CommentPosition p in _Project.GetContext().CommentPositions.Where(p => commentIds.Contains(p.CommentId)))
+          p.RowInfo = new RowInfo(p.RowInfo, _Project.GetModifyTimeStamp());
       }
 
       private void SendNotification(ReviewInfo currentData, Guid userId)
@@ -236,7 +236,7 @@ namespace Devart.ReviewAssistant.Server
           NotificationLog log = new NotificationLog(newContext);
           MailCreator mailCreator = new MailCreator(newContext);
 
-          NotificationArgs args = CollectNotificationArgs(currentData, bbn);
+          NotificationArgs args = CollectNotificationArgs(currentData, reviewInfo);
           
           log.SetSkipAuthor(userId);
           
@@ -244,7 +244,7 @@ namespace Devart.ReviewAssistant.Server
           {
             Review review = null;
             
-            var reviews = newContext.Reviews.Where(r => r.Id == bbn.Review.Id);
+            var reviews = newContext.Reviews.Where(r => r.Id == reviewInfo.Review.Id);
             
             if (reviews.Count() > 0)
               review = reviews.First();
@@ -253,8 +253,8 @@ namespace Devart.ReviewAssistant.Server
 
             foreach (Guid notifiedUserId in log.GetRecipients())
             {
-              MailQueueEntry entry = mailCreator.CreateReviewEmail(args, bbn, currentData, userId, notifiedUserId);
-              entry.RowInfo = new RowInfo(bbo.GetCreateTimeStamp(), bbo.GetCreateTimeStamp(), bbo.GetModifyTimeStamp());
+              MailQueueEntry entry = mailCreator.CreateReviewEmail(args, reviewInfo, currentData, userId, notifiedUserId);
+              entry.RowInfo = new RowInfo(_Project.GetCreateTimeStamp(), _Project.GetCreateTimeStamp(), _Project.GetModifyTimeStamp());
               newContext.MailQueueEntries.Add(entry);
             }
 

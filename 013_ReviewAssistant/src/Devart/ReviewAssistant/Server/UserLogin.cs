@@ -5,7 +5,7 @@
  *  - UserLogin, the checked caller (ServiceUtils.BuildUserLogin): Principal, Subject, RoleDefinition,
  *    SessionUser, UserAccount, CurrentUser, AccessChecker, and User in ReviewStatus/Reporter;
  *  - ServerInfo, one operation's database context, time and row version (ServiceUtils.GetServerInfo):
- *    ProjectSession, and the sender's bbo;
+ *    ProjectSession;
  *  - UserProjectRole, the caller's role in the review's project: UserRights;
  *  - ReviewPermissions, the caller's roles in one review: ReviewSenderSharedContext, ReviewSendKind.
  */
