@@ -63,10 +63,10 @@ namespace Devart.ReviewAssistant.Server
               Data.Review storedReview = null;
 
               SessionUser user;
-              ThrowIfFailed(Owner.CheckLogin(_Project.GetDataContext(), LoginInfo, _Project.GetNow(), out user));
+              CheckOperationResult(Owner.CheckLogin(_Project.GetDataContext(), LoginInfo, _Project.GetNow(), out user));
               userRights = GetUserRights(user);
               userId = user.Id;
-              storedReviewInfo = FindStoredReview(out storedReview);
+              storedReviewInfo = LoadReview(out storedReview);
 
               bool isNew = storedReviewInfo == null;
               if (isNew)
@@ -82,22 +82,22 @@ namespace Devart.ReviewAssistant.Server
               bool isRefreshIteration;
               ReviewerStatus? reviewerVote;
 
-              CheckOrSetPermissions(userRights, storedReviewInfo, reviewSenderContext, out reviewerVote, out isRefreshIteration);
+              ApplyStatusChange(userRights, storedReviewInfo, reviewSenderContext, out reviewerVote, out isRefreshIteration);
 
               // Save main review info.
               EntityAdapter.CopyBack(storedReview, review);
               ServiceUtils.SaveEntityCommonInfo(_Project, storedReview);
-              CopyReviewListsToStoredReview(storedReview, reviewSenderContext);
-              UpdateNewIterationStatus(storedReview, reviewSenderContext, reviewerVote, isRefreshIteration);
+              UpdateAssignees(storedReview, reviewSenderContext);
+              UpdateReviewers(storedReview, reviewSenderContext, reviewerVote, isRefreshIteration);
               UpdateWatchersAndReviewersOnNewReview(storedReview, reviewSenderContext);
-              UpdateStoredReviewInfo(storedReview);
+              SaveRepositories(storedReview);
 
               if (!isRefreshIteration)
-                review.Status = GetUpdatedReviewStatus(storedReview);
+                review.Status = SetReviewStatus(storedReview);
               
               storedReview.Status = review.Status;
 
-              SaveFilesToStoredReview(storedReviewInfo, reviewSenderContext);
+              SaveComments(storedReviewInfo, reviewSenderContext);
 
               // Update the code review ID if new.
               if (isNew || storedReview.NumericId < 0)
@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Server
 
               transactionCommitted = true;
               if (transactionCommitted)
-                HitReviewAssistantGA(context, userId);
+                UpdateUserLastActivity(context, userId);
               return new OperationResult(OperationResultStatus.Ok, Now);
             }
             catch (Exception ex)
@@ -126,7 +126,7 @@ namespace Devart.ReviewAssistant.Server
               {
                 try
                 {
-                  SendNotifications(storedReviewInfo, userId);
+                  SendNotification(storedReviewInfo, userId);
                 }
                 catch (Exception)
                 {

@@ -143,7 +143,7 @@ namespace Devart.ReviewAssistant.Server
 					}
 					if (!ReviewWorkflow.CanRemoveReview(permissions.GetRoles()))
 					{
-						ThrowFault(OperationResultStatus.AccessDenied, "Insufficient permissions to remove the review");
+						ThrowOperationResult(OperationResultStatus.AccessDenied, "Insufficient permissions to remove the review");
 					}
 					sentReview.Assign(storedReview);
                     sentReview.IsDeleted = true;
@@ -189,9 +189,9 @@ namespace Devart.ReviewAssistant.Server
 						}
 						return;
 					}
-					if (!CanModifyStatus(review, permissions.User))
+					if (!IsModeratorOrReviewerOrAssignee(review, permissions.User))
 					{
-						ThrowFault(OperationResultStatus.AccessDenied, "Insufficient permissions to modify the review's status");
+						ThrowOperationResult(OperationResultStatus.AccessDenied, "Insufficient permissions to modify the review's status");
 					}
 					if (transition != null)
 					{
@@ -249,7 +249,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 				if (ServiceUtils.FindDuplicate(storedAssignees.Values, (Data.ReviewAssignee r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedAssignee) != null)
 				{
-					ThrowFault(OperationResultStatus.ConstraintViolated, "The assignee item is duplicated");
+					ThrowOperationResult(OperationResultStatus.ConstraintViolated, "The assignee item is duplicated");
 				}
                 _Project.GetContext().ReviewAssignees.RemoveRange(_Project.GetContext().ReviewAssignees.Where((Data.ReviewAssignee reviewAssignee) => removedIds.Contains(reviewAssignee.Id)));
 			}
@@ -325,7 +325,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 				if (ServiceUtils.FindDuplicate(storedReviewers.Values, (Data.Reviewer r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedReviewer) != null)
 				{
-					ThrowFault(OperationResultStatus.ConstraintViolated, "The reviewer storedItem is duplicated");
+					ThrowOperationResult(OperationResultStatus.ConstraintViolated, "The reviewer storedItem is duplicated");
 				}
 				if (permissions.IsModerator())
                 {

@@ -88,7 +88,7 @@ namespace Devart.ReviewAssistant.Server
               unmatchedRepositoriesDict.Remove(r.Id);
 
           foreach (ReviewRepository repository in unmatchedRepositoriesDict.Values)
-            UpdateReviewRepository(repository, int.MinValue);
+            AddEmptyReviewEdition(repository, int.MinValue);
           _Project.GetContext().ReviewRepositories.RemoveRange(unmatchedRepositoriesDict.Values);
 
           foreach (Models.ReviewRepository newRepository in reviewInfo.Repositories)
@@ -111,7 +111,7 @@ namespace Devart.ReviewAssistant.Server
                   editionNo = Math.Min(editionNo, edition.EditionNo);
               }
 
-              UpdateReviewRepository(repository, editionNo);
+              AddEmptyReviewEdition(repository, editionNo);
             }
             else
             {
@@ -236,7 +236,7 @@ namespace Devart.ReviewAssistant.Server
           NotificationLog log = new NotificationLog(newContext);
           MailCreator mailCreator = new MailCreator(newContext);
 
-          NotificationArgs args = CollectNotificationArgs(currentData, reviewInfo);
+          NotificationArgs args = GetOperationResultFromRevisions(currentData, reviewInfo);
           
           log.SetSkipAuthor(userId);
           
@@ -249,7 +249,7 @@ namespace Devart.ReviewAssistant.Server
             if (reviews.Count() > 0)
               review = reviews.First();
 
-            AddNotification(review, args.IsNewReview() ? null : currentData, log, args.GetUsers());
+            FillEventMailItems(review, args.IsNewReview() ? null : currentData, log, args.GetUsers());
 
             foreach (Guid notifiedUserId in log.GetRecipients())
             {
