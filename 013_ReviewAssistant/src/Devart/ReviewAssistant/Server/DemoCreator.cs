@@ -190,7 +190,7 @@ namespace Devart.ReviewAssistant.Server
 					AssigneeId = cd.CommentAssignee,
 					Type = cd.CommentType,
 					Review = review,
-					NumericId = ServiceUtils.CalculateNumericId()
+					NumericId = ServiceUtils.GenerateRevision()
 				};
 				comment.Positions = new List<CommentPosition>();
 				if (!string.IsNullOrEmpty(cd.FilePath))
@@ -231,7 +231,7 @@ namespace Devart.ReviewAssistant.Server
 				{
 					Id = Guid.NewGuid(),
 					RowInfo = Next(),
-					NumericId = ServiceUtils.CalculateNumericId(),
+					NumericId = ServiceUtils.GenerateRevision(),
 					Title = rData.Title,
 					Status = rData.ReviewStatus,
 					AuthorId = rData.ReviewAuthor,

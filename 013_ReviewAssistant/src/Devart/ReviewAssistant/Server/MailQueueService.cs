@@ -94,7 +94,7 @@ namespace Devart.ReviewAssistant.Server
       }
       catch (Exception e)
       {
-        ServiceUtils.HandleDbQueryException(modelContext, Resources.Service_DbQueryError, e, dateTimeNow);
+        ServiceUtils.HandleError(modelContext, Resources.Service_DbQueryError, e, dateTimeNow);
         return null;
       }
       finally
@@ -121,7 +121,7 @@ namespace Devart.ReviewAssistant.Server
         }
         catch (Exception e)
         {
-          ServiceUtils.HandleDbQueryException(null, Resources.MailService_LoadLevel1Cfg, e, dateTimeNow);
+          ServiceUtils.HandleError(null, Resources.MailService_LoadLevel1Cfg, e, dateTimeNow);
           break;
         }
 
@@ -180,7 +180,7 @@ namespace Devart.ReviewAssistant.Server
           }
           catch (Exception e)
           {
-            ServiceUtils.HandleDbQueryException(null, Resources.MailService_LoadLevel2Cfg, e, dateTimeNow);
+            ServiceUtils.HandleError(null, Resources.MailService_LoadLevel2Cfg, e, dateTimeNow);
             ok = false;
           }
         }
@@ -200,7 +200,7 @@ namespace Devart.ReviewAssistant.Server
       }
       catch (Exception e)
       {
-        ServiceUtils.HandleDbQueryException(modelContext, Resources.Server_CheckDbExistsError, e, DateTimeHelper.Now);
+        ServiceUtils.HandleError(modelContext, Resources.Server_CheckDbExistsError, e, DateTimeHelper.Now);
         return false;
       }
       finally
@@ -249,7 +249,7 @@ namespace Devart.ReviewAssistant.Server
           }
           catch (Exception e)
           {
-            ServiceUtils.HandleDbQueryException(modelContext, Resources.MailService_RemoveSentMailsError, e, dateTimeNow);
+            ServiceUtils.HandleError(modelContext, Resources.MailService_RemoveSentMailsError, e, dateTimeNow);
             ok = false;
           }
         }
@@ -280,7 +280,7 @@ namespace Devart.ReviewAssistant.Server
           }
           catch (Exception e)
           {
-            ServiceUtils.HandleDbQueryException(modelContext, Resources.Service_DbQueryError, e, dateTimeNow);
+            ServiceUtils.HandleError(modelContext, Resources.Service_DbQueryError, e, dateTimeNow);
             ok = false;
           }
         }

@@ -116,7 +116,7 @@ namespace Devart.ReviewAssistant.Server
       }
       catch (Exception e)
       {
-        result = ServiceUtils.FillLoggedOperationResult(context, "Service unhandled error.", e, now);
+        result = ServiceUtils.HandleError(context, "Service unhandled error.", e, now);
       }
       finally
       {

@@ -85,7 +85,7 @@ namespace Devart.ReviewAssistant.Server
                 bool isWatcher = review.Watchers.Any(rw => rw.UserId == subject.UserId);
                 bool isQueuedReader = isQueued;
 
-                var roles = ServiceUtils.GetRoles(isReviewer, isModerator, isMemberOfResource, isAssignee, isAuthor, isWatcher, isQueuedReader);
+                var roles = ServiceUtils.GetReviewRoles(isReviewer, isModerator, isMemberOfResource, isAssignee, isAuthor, isWatcher, isQueuedReader);
 
                 if (!ReviewFilters.IsReviewMatched(dataFilter.FilterType, status, roles, reviewerStatus))
                   continue;
@@ -104,13 +104,13 @@ namespace Devart.ReviewAssistant.Server
 
               if (review.RowInfo.Created < revisionDateTime) revisionDateTime = review.RowInfo.Created;
 
-              if (ServiceUtils.IsReviewSuitable(review, dataFilter))
+              if (ServiceUtils.FilterMatches(review, dataFilter))
               {
                 var reviewInfo = new ReviewInfo();
                 reviewInfo.Review = review.GetReview();
                 reviewInfo.Review.Status = status;
 
-                ServiceUtils.FillReviewersWatchersAssignees(reviewInfo, review);
+                ServiceUtils.SetParticipantCollections(reviewInfo, review);
 
                 resultReviews.Add(reviewInfo);
               }
@@ -144,7 +144,7 @@ namespace Devart.ReviewAssistant.Server
       {
         List<ReviewRepository> editionRepositories;
         reviewsRepositories.TryGetValue(reviewInfo.Review.Id, out editionRepositories);
-        ServiceUtils.FillReviewRepositories(reviewInfo, editionRepositories);
+        ServiceUtils.SetExtendedCollections(reviewInfo, editionRepositories);
       }
 
       oldDataReviewsIds = filterReviews.ToList();

@@ -44,12 +44,12 @@ namespace Devart.ReviewAssistant.Server
 						bool isReviewer = roleDefinition.GetProjectRole(comment.ProjectId) == Common.ProjectRole.Member;
 						bool isAuthor = comment.AuthorId == roleDefinition.CurrentUserId;
 						bool isAssignee = comment.AssigneeId != null && comment.AssigneeId == roleDefinition.CurrentUserId;
-						var currentRoles = ServiceUtils.GetCurrentRoles(isReviewer, isAuthor, isAssignee, false);
+						var currentRoles = ServiceUtils.GetCommentRoles(isReviewer, isAuthor, isAssignee, false);
 						if (!Models.CommentFilters.IsCommentMatched(filter.FilterType, status, currentRoles))
 							continue;
 					}
 					findedComments.Add(comment.Id);
-					if (ServiceUtils.IsCommentMatched(comment, filter))
+					if (ServiceUtils.FilterMatches(comment, filter))
 					{
 						selectedItems.Add(comment.ToModel());
 						if (maxCount > 0 && comment.RowInfo.Version <= filter.VersionSince && selectedItems.Count >= maxCount)
@@ -64,7 +64,7 @@ namespace Devart.ReviewAssistant.Server
 				foreach (var comment in addedComments)
 				{
 					findedComments.Add(comment.Id);
-					if (ServiceUtils.IsCommentMatched(comment, filter))
+					if (ServiceUtils.FilterMatches(comment, filter))
 						selectedItems.Add(comment.ToModel());
 				}
 			}

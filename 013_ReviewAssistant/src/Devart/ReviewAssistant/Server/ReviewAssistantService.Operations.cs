@@ -27,7 +27,7 @@ namespace Devart.ReviewAssistant.Server
                     OperationResult loginResult = VerifyLogin(dataContext, loginInfo, now, out principal);
                     if (loginResult.IsError)
                         return loginResult;
-                    var import = ServiceUtils.CreateImport(dataContext, now);
+                    var import = ServiceUtils.GetServerInfo(dataContext, now);
                     lock (awc)
                     {
                         awc.Clear();
@@ -72,7 +72,7 @@ namespace Devart.ReviewAssistant.Server
                                 users.Add(userData.Id, user);
                             }
                             DataMapper.MapUser(user, userData);
-                            ServiceUtils.AddToImport(import, user);
+                            ServiceUtils.ResolveAndSetRowInfo(import, user);
                         }
                         int allowedUsersCount = LicenseHelper.LicenseInfo.UserCount + (!HasFixedAdmin(dataContext) && LicenseHelper.LicenseInfo.UserCount < Int32.MaxValue ? 1 : 0);
                         if (adminsCount > initialAdminsCount && adminsCount > allowedUsersCount)
@@ -132,7 +132,7 @@ namespace Devart.ReviewAssistant.Server
                                     projects.Add(projectInfo.Project.Id, project);
                                 }
                                 DataMapper.MapProject(project, projectInfo.Project);
-                                ServiceUtils.AddToImport(import, project);
+                                ServiceUtils.ResolveAndSetRowInfo(import, project);
                                 if (projectInfo.Users != null)
                                 {
                                     List<Guid> projectUsersForDeleteGuids;
@@ -157,7 +157,7 @@ namespace Devart.ReviewAssistant.Server
                                         }
                                         DataMapper.MapProjectUser(projectUser, resultProjectUser);
                                         projectUser.Project = project;
-                                        ServiceUtils.AddToImport(import, projectUser);
+                                        ServiceUtils.ResolveAndSetRowInfo(import, projectUser);
                                     }
                                     foreach (Guid projectUserDeleteGuid in projectUsersForDeleteGuids)
                                     {
@@ -194,7 +194,7 @@ namespace Devart.ReviewAssistant.Server
 
                                         DataMapper.MapRepository(repository, infoRepository);
                                         repository.Project = project;
-                                        ServiceUtils.AddToImport(import, repository);
+                                        ServiceUtils.ResolveAndSetRowInfo(import, repository);
                                     }
                                     foreach (Repository dataContextRepository in dataContext.Repositories.Where(x => repositoriesForDeleteGuids.Contains(x.Id)))
                                     {
@@ -223,7 +223,7 @@ namespace Devart.ReviewAssistant.Server
             }
             catch (Exception ex)
             {
-                dataContextResult = ServiceUtils.LogAndWrapToOperationResult(dataContext, "Hierarchy update failed", ex, now);
+                dataContextResult = ServiceUtils.HandleError(dataContext, "Hierarchy update failed", ex, now);
             }
             finally
             {
@@ -267,7 +267,7 @@ namespace Devart.ReviewAssistant.Server
             }
             catch (Exception ex)
             {
-                return ServiceUtils.LogAndWrapToOperationResult(null, "Unable to receive Licenses", ex, now);
+                return ServiceUtils.HandleError(null, "Unable to receive Licenses", ex, now);
             }
             licenses = list.ToArray();
             return new OperationResult(OperationResultStatus.Ok, now);
@@ -319,7 +319,7 @@ namespace Devart.ReviewAssistant.Server
             catch (Exception ex)
             {
                 report = null;
-                return ServiceUtils.LogAndWrapToOperationResult(null, "Couldn't create report", ex, now);
+                return ServiceUtils.HandleError(null, "Couldn't create report", ex, now);
             }
         }
 
@@ -332,12 +332,12 @@ namespace Devart.ReviewAssistant.Server
             DateTime now = DateTimeHelper.Now;
             try
             {
-                revisionsInfoByCode = ServiceUtils.GetCodeBaseRevisionsInfo(reviewId, revisionCodes, requestTime, dataContext);
+                revisionsInfoByCode = ServiceUtils.GetRevisionsInfo(reviewId, revisionCodes, requestTime, dataContext);
                 return OperationResult.Ok;
             }
             catch (Exception ex)
             {
-                return ServiceUtils.LogAndWrapToOperationResult(dataContext, "", ex, now, method);
+                return ServiceUtils.HandleError(dataContext, "", ex, now, method);
             }
             finally
             {
@@ -373,7 +373,7 @@ namespace Devart.ReviewAssistant.Server
                 }
                 catch (Exception ex)
                 {
-                    return ServiceUtils.LogAndWrapToOperationResult(dataContext, "Changing password failed", ex, now, methodName);
+                    return ServiceUtils.HandleError(dataContext, "Changing password failed", ex, now, methodName);
                 }
                 finally
                 {

@@ -51,7 +51,7 @@ namespace Devart.ReviewAssistant.Server
         {
           using (var context = ReviewAssistantContext.Create())
           {
-            _Project = ServiceUtils.CheckLoginAndGetUserProjects(context, Now);
+            _Project = ServiceUtils.GetServerInfo(context, Now);
 
             context.BeginTransaction();
             ReviewInfo storedReviewInfo = null;
@@ -86,7 +86,7 @@ namespace Devart.ReviewAssistant.Server
 
               // Save main review info.
               EntityAdapter.CopyBack(storedReview, review);
-              ServiceUtils.SaveEntityCommonInfo(_Project, storedReview);
+              ServiceUtils.ResolveAndSetRowInfo(_Project, storedReview);
               UpdateAssignees(storedReview, reviewSenderContext);
               UpdateReviewers(storedReview, reviewSenderContext, reviewerVote, isRefreshIteration);
               UpdateWatchersAndReviewersOnNewReview(storedReview, reviewSenderContext);
@@ -101,13 +101,13 @@ namespace Devart.ReviewAssistant.Server
 
               // Update the code review ID if new.
               if (isNew || storedReview.NumericId < 0)
-                storedReview.NumericId = ServiceUtils.GetNextEntityNumericId();
+                storedReview.NumericId = ServiceUtils.GenerateRevision();
 
               _Project.GetDataContext().SaveChanges();
               if (isNew)
                 this.reviewInfo.Review.NumericId = storedReview.NumericId;
 
-              ServiceUtils.UpdateReviewInfo(reviewInfo, storedReview);
+              ServiceUtils.SetExtendedCollections(reviewInfo, storedReview);
 
               transactionCommitted = true;
               if (transactionCommitted)
@@ -116,7 +116,7 @@ namespace Devart.ReviewAssistant.Server
             }
             catch (Exception ex)
             {
-              return ServiceUtils.ReportTransactionException(context, Resources.OperationResult_Exception, ex, Now);
+              return ServiceUtils.HandleError(context, Resources.OperationResult_Exception, ex, Now);
             }
             finally
             {
@@ -138,7 +138,7 @@ namespace Devart.ReviewAssistant.Server
         }
         catch (Exception ex)
         {
-          return ServiceUtils.ReportTransactionException(null, Resources.OperationResult_Exception, ex, Now);
+          return ServiceUtils.HandleError(null, Resources.OperationResult_Exception, ex, Now);
         }
         finally
         {
@@ -202,7 +202,7 @@ namespace Devart.ReviewAssistant.Server
           }
 
           EntityAdapter.CopyBack(storedPosition, modelPosition);
-          ServiceUtils.SaveEntityCommonInfo(session, storedPosition);
+          ServiceUtils.ResolveAndSetRowInfo(session, storedPosition);
           storedComment.RowInfo = new Data.RowInfo(storedComment.RowInfo, session.GetHistoryValue());
         }
 

@@ -29,7 +29,7 @@ namespace Devart.ReviewAssistant.Server
 					review = Serializer.DeserializeReview(result);
 					reviewInfo = new ReviewInfo();
 					reviewInfo.Review = review;
-					ServiceUtils.FillReviewInfo(reviewInfo, result);
+					ServiceUtils.SetExtendedCollections(reviewInfo, result);
 				}
 				return reviewInfo;
 			}
@@ -100,7 +100,7 @@ namespace Devart.ReviewAssistant.Server
 						}
 					}
 				}
-				var roles = ServiceUtils.GetRoles(isProject, isReviewModerator, isReviewer, isAssignee, isAuthor, isWatcher, false);
+				var roles = ServiceUtils.GetReviewRoles(isProject, isReviewModerator, isReviewer, isAssignee, isAuthor, isWatcher, false);
 				if (ReviewWorkflow.CanModifyUserRoles(roles))
 				{
 					canModifyRoles = true;

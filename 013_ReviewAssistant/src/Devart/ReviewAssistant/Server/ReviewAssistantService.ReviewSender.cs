@@ -121,13 +121,13 @@ namespace Devart.ReviewAssistant.Server
               _Project.GetContext().ReviewRepositories.Add(repository);
             }
 
-            ServiceUtils.SetRowInfoForNew(_Project, repository);
+            ServiceUtils.ResolveAndSetRowInfo(_Project, repository);
 
             foreach (Models.ReviewEdition newEdition in newRepository.Editions)
             {
               ReviewEdition edition = Mapper.ModelToData(newEdition);
 
-              ServiceUtils.SetRowInfoForNew(_Project, edition);
+              ServiceUtils.ResolveAndSetRowInfo(_Project, edition);
 
               edition.ReviewRepository = repository;
 
@@ -137,7 +137,7 @@ namespace Devart.ReviewAssistant.Server
               {
                 FileItem fileItem = Mapper.ModelToData(newFileItem);
 
-                ServiceUtils.SetRowInfoForNew(_Project, fileItem);
+                ServiceUtils.ResolveAndSetRowInfo(_Project, fileItem);
                 
                 fileItem.Edition = edition;
 

@@ -132,7 +132,7 @@ namespace Devart.ReviewAssistant.Server {
           return new OperationResult(OperationResultStatus.Ok, utcNow);
         }
         catch (Exception ex) {
-          return ServiceUtils.GetOperationError(context, "Couldn't complete operation. {0}", ex, utcNow);
+          return ServiceUtils.HandleError(context, "Couldn't complete operation. {0}", ex, utcNow);
         }
         finally {
           context.Dispose();

@@ -151,7 +151,7 @@ namespace Devart.ReviewAssistant.Server
 			}
 			catch (Exception e)
 			{
-				return ServiceUtils.LogError(context, "when checking the login information", e, currentTime);
+				return ServiceUtils.HandleError(context, "when checking the login information", e, currentTime);
 			}
 			finally
 			{
@@ -174,7 +174,7 @@ namespace Devart.ReviewAssistant.Server
 			}
 			catch (Exception e)
 			{
-				return ServiceUtils.LogError(context, "when getting the hierarchy data", e, DateTime.Now);
+				return ServiceUtils.HandleError(context, "when getting the hierarchy data", e, DateTime.Now);
 			}
 			finally
 			{
@@ -197,7 +197,7 @@ namespace Devart.ReviewAssistant.Server
 			}
 			catch (Exception e)
 			{
-				return ServiceUtils.LogError(context, "when getting the hierarchy data", e, currentTime);
+				return ServiceUtils.HandleError(context, "when getting the hierarchy data", e, currentTime);
 			}
 			finally
 			{
@@ -250,12 +250,12 @@ namespace Devart.ReviewAssistant.Server
 					}
 				}
 
-				data.Version = ServiceUtils.GetDataVersion(context);
+				data.Version = ServiceUtils.GetLastVersion(context);
 				return new OperationResult(OperationResultStatus.Ok, currentTime);
 			}
 			catch (Exception e)
 			{
-				return ServiceUtils.LogError(context, "when getting the hierarchy data", e, currentTime);
+				return ServiceUtils.HandleError(context, "when getting the hierarchy data", e, currentTime);
 			}
 			finally
 			{

@@ -192,7 +192,7 @@ namespace Devart.ReviewAssistant.Server
               if (exception is SqlException)
               {
                 databaseChecked = true;
-                ServiceUtils.WriteErrorLog(context, Resources.LogDatabaseConnectionError, exception, DateTimeHelper.Now);
+                ServiceUtils.HandleError(context, Resources.LogDatabaseConnectionError, exception, DateTimeHelper.Now);
                 return;
               }
               innerException = exception;

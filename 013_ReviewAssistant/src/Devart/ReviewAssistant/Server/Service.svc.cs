@@ -27,7 +27,7 @@ namespace Devart.ReviewAssistant.Server
 					{
 						bool transactionCommitted = false;
 						var logEntries = new List<NotificationLogEntry>();
-						var mailQueueEntryNumericIdGenerator = ServiceUtils.CreateNumericIdGenerator(ctx, GetRequestTime());
+						var mailQueueEntryNumericIdGenerator = ServiceUtils.GetServerInfo(ctx, GetRequestTime());
 						Guid authorId = Guid.Empty;
 						ctx.BeginTransaction();
 
@@ -81,7 +81,7 @@ namespace Devart.ReviewAssistant.Server
 											var isReviewWatcher = review.Watchers.Any(x => x.UserId == accessChecker.CurrentUserId);
 											var isReviewAuthor = review.AuthorId == accessChecker.CurrentUserId;
 
-											var roles = ServiceUtils.CreateRolesCollection(
+											var roles = ServiceUtils.GetReviewRoles(
 												isModerator,
 												isReviewTeamMember,
 												anyReviewer != null,
@@ -105,7 +105,7 @@ namespace Devart.ReviewAssistant.Server
 									
 									if (mustBeNew || commentForm.NumericId < 0)
 									{
-										commentForm.NumericId = ServiceUtils.GetTemporaryNumericId();
+										commentForm.NumericId = ServiceUtils.GenerateRevision();
 										azm.Add(commentForm.Id, commentForm.NumericId);
 									}
 
@@ -129,7 +129,7 @@ namespace Devart.ReviewAssistant.Server
 
 										bool isReveiewer = review != null && review.Reviewers.Any(x => x.UserId == accessChecker.CurrentUserId);
 
-										var roles = ServiceUtils.CreateCommentRoles(
+										var roles = ServiceUtils.GetCommentRoles(
 											isEditor, 
 											comment.AuthorId == accessChecker.CurrentUserId,
 											isAssignee,
@@ -164,7 +164,7 @@ namespace Devart.ReviewAssistant.Server
 									}
 
 									ModelConverter.ToComment(editedComment, commentForm);
-									ServiceUtils.UpdateRowVersion(mailQueueEntryNumericIdGenerator, editedComment);
+									ServiceUtils.ResolveAndSetRowInfo(mailQueueEntryNumericIdGenerator, editedComment);
 								}
 
 							step = "processing replies";
@@ -202,7 +202,7 @@ namespace Devart.ReviewAssistant.Server
 										ctx.Replies.Add(entity);
 									}
 									ModelConverter.ToReply(entity, replyForm);
-									ServiceUtils.UpdateRowVersion(mailQueueEntryNumericIdGenerator, entity);
+									ServiceUtils.ResolveAndSetRowInfo(mailQueueEntryNumericIdGenerator, entity);
 								} // foreach: replies
 
 							foreach (var projectId in affectedProjects)
@@ -245,7 +245,7 @@ namespace Devart.ReviewAssistant.Server
 					} // try: common
 					catch (Exception exception)
 					{
-						return ServiceUtils.GetClearErrorMessage(ctx, Resources.CommentSaveError, exception, GetRequestTime(), step);
+						return ServiceUtils.HandleError(ctx, Resources.CommentSaveError, exception, GetRequestTime(), step);
 					}
 				} // using: ctx
 			} // Execute
