@@ -1,10 +1,7 @@
 /*
  * The ReviewAssistantService members its partial files call under names the other parts give them, joined
- * here to the member that stands (written from the callers):
- *  - the login check (Authenticate, ReviewAssistantService.Authentication.cs): CheckLogin, VerifyLogin, CheckLoginInternal,
- *    CheckLoginAccess, Check; its cache (fLicenseCache): awc;
- *  - the data reads of GetData: GetFilteredIds (GetFilteredProjectIds), ReadReviews (FillReviews),
- *    ReadComments (GetComments); HasFixedAdmin (HasOrHistoricalAdminInTheProject).
+ * here to the member that stands (written from the callers): the login check (Authenticate,
+ * ReviewAssistantService.Authentication.cs) as CheckLogin, CheckLoginAccess (for the reporters) and Check.
  */
 using System;
 using System.Collections.Generic;
@@ -23,11 +20,6 @@ namespace Devart.ReviewAssistant.Server
       get { return CheckOpen(); }
     }
 
-    private Dictionary<string, Tuple<OperationResultStatus, UserLogin, Guid?>> awc
-    {
-      get { return fLicenseCache; }
-    }
-
     private OperationResult CheckLogin(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login)
     {
       Guid? principalGuid;
@@ -35,16 +27,6 @@ namespace Devart.ReviewAssistant.Server
     }
 
     private OperationResult CheckLogin(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login, out Guid? principalGuid)
-    {
-      return Authenticate(context, loginInfo, now, out login, out principalGuid);
-    }
-
-    private OperationResult VerifyLogin(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login)
-    {
-      return CheckLogin(context, loginInfo, now, out login);
-    }
-
-    private OperationResult CheckLoginInternal(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login, out Guid? principalGuid)
     {
       return Authenticate(context, loginInfo, now, out login, out principalGuid);
     }
@@ -57,28 +39,6 @@ namespace Devart.ReviewAssistant.Server
     private OperationResult Check(ReviewAssistantContext context, LoginInfo loginInfo, DateTime now, out UserLogin login)
     {
       return CheckLogin(context, loginInfo, now, out login);
-    }
-
-    private bool HasFixedAdmin(ReviewAssistantContext context)
-    {
-      return HasOrHistoricalAdminInTheProject(context);
-    }
-
-    private IList<Guid> GetFilteredIds(UserLogin login, ProjectFilter filter, IEnumerable<Guid> projectIds)
-    {
-      return GetFilteredProjectIds(login, filter, projectIds);
-    }
-
-    private void ReadReviews(ReviewAssistantContext context, UserLogin login, DataFilter dataFilter, IList<Guid> projectIds,
-      out ReviewsData data, out List<Guid> reviewIds, out DateTime revisionDateTime)
-    {
-      FillReviews(context, login, dataFilter, projectIds, out data, out reviewIds, out revisionDateTime);
-    }
-
-    private CommentsData ReadComments(ReviewAssistantContext context, UserLogin login, DataFilter filter, IList<Guid> projectIds,
-      List<Guid> reviewIds, DateTime lastReposition)
-    {
-      return GetComments(context, login, filter, projectIds, reviewIds, lastReposition);
     }
   }
 }

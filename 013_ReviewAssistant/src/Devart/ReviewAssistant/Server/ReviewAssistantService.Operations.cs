@@ -24,13 +24,13 @@ namespace Devart.ReviewAssistant.Server
                 try
                 {
                     Principal principal;
-                    OperationResult loginResult = VerifyLogin(dataContext, loginInfo, now, out principal);
+                    OperationResult loginResult = CheckLogin(dataContext, loginInfo, now, out principal);
                     if (loginResult.IsError)
                         return loginResult;
                     var import = ServiceUtils.GetServerInfo(dataContext, now);
-                    lock (awc)
+                    lock (fLicenseCache)
                     {
-                        awc.Clear();
+                        fLicenseCache.Clear();
                     }
                     if (data.Users != null)
                     {
@@ -74,7 +74,7 @@ namespace Devart.ReviewAssistant.Server
                             DataMapper.MapUser(user, userData);
                             ServiceUtils.ResolveAndSetRowInfo(import, user);
                         }
-                        int allowedUsersCount = LicenseHelper.LicenseInfo.UserCount + (!HasFixedAdmin(dataContext) && LicenseHelper.LicenseInfo.UserCount < Int32.MaxValue ? 1 : 0);
+                        int allowedUsersCount = LicenseHelper.LicenseInfo.UserCount + (!HasOrHistoricalAdminInTheProject(dataContext) && LicenseHelper.LicenseInfo.UserCount < Int32.MaxValue ? 1 : 0);
                         if (adminsCount > initialAdminsCount && adminsCount > allowedUsersCount)
                             return new OperationResult(OperationResultStatus.UsersLimitExceededOnAdd, now);
                         {

@@ -26,7 +26,7 @@ namespace Devart.ReviewAssistant.Server {
           User actionBy;
           Guid? subordinateId;
 
-          OperationResult loginCheckResult = this.bid.CheckLoginInternal(context, this.bie, utcNow,
+          OperationResult loginCheckResult = this.bid.Authenticate(context, this.bie, utcNow,
               out actionBy, out subordinateId);
 
           if (loginCheckResult.IsError)

@@ -239,14 +239,14 @@ namespace Devart.ReviewAssistant.Server
 				{
 					using (new RecompileHintScope(context))
 					{
-						var filteredProjectIds = GetFilteredIds(project, filter.ProjectFilter, hierarchyData.RemovedProjects);
+						var filteredProjectIds = GetFilteredProjectIds(project, filter.ProjectFilter, hierarchyData.RemovedProjects);
 						ReviewsData reviewsData;
 						List<Guid> reviewIds;
 						DateTime reviewsTime;
-						ReadReviews(context, project, filter, filteredProjectIds, out reviewsData, out reviewIds, out reviewsTime);
+						FillReviews(context, project, filter, filteredProjectIds, out reviewsData, out reviewIds, out reviewsTime);
 						data.ReviewsData = reviewsData;
 
-						data.CommentsData = ReadComments(context, project, filter, filteredProjectIds, reviewIds, reviewsTime);
+						data.CommentsData = GetComments(context, project, filter, filteredProjectIds, reviewIds, reviewsTime);
 					}
 				}
 
