@@ -5,7 +5,7 @@
  *    GetAccessibleProjects = ReceiveProjects; GetAccessibleReviews (no body in either copy) reads the reviews of
  *    the projects through ReceiveReviewsByProjectIds, Flatten, HasRepositoryRevision, AddReviewToList,
  *    GetRepositories and SortReviews;
- *  - ReviewStatusReceiver: its fields under the names its Invoke uses (bid..bii), ReviewStatusData = Data,
+ *  - ReviewStatusReceiver: ReviewStatusData = Data,
  *    AssignEmptyData = SetData, GetResult = Invoke, GetData = Data;
  *  - HierarchyDataReciever.ReadData (no body in either copy).
  */
@@ -149,13 +149,6 @@ namespace Devart.ReviewAssistant.Server
 
     private sealed partial class ReviewStatusReceiver
     {
-      private ReviewAssistantService bid { get { return _service; } }
-      private LoginInfo bie { get { return _login; } }
-      private Models.DataFilterType bif { get { return _dataFilter; } }
-      private string big { get { return _filterText; } }
-      private int bih { get { return _skip; } }
-      private int bii { get { return _top; } }
-
       private ReviewStatusData ReviewStatusData
       {
         get { return Data; }

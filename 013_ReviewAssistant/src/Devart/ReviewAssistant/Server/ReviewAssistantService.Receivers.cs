@@ -76,18 +76,18 @@ namespace Devart.ReviewAssistant.Server {
       private readonly LoginInfo _login;
       private readonly DataFilterType _dataFilter;
       private readonly string _filterText;
-      private readonly int _skip;
-      private readonly int _top;
+      private readonly int _reviewNumericId;
+      private readonly int _commentNumericId;
 
       private ReviewStatusData _result;
 
-      public ReviewStatusReceiver( ReviewAssistantService service, LoginInfo login, DataFilterType dataFilter, string filterText, int skip, int top ) {
+      public ReviewStatusReceiver( ReviewAssistantService service, LoginInfo login, DataFilterType dataFilter, string filterText, int reviewNumericId, int commentNumericId ) {
         _service = service;
         _login = login;
         _dataFilter = dataFilter;
         _filterText = filterText;
-        _skip = skip;
-        _top = top;
+        _reviewNumericId = reviewNumericId;
+        _commentNumericId = commentNumericId;
       }
 
       public ReviewStatusData Data {

@@ -26,7 +26,7 @@ namespace Devart.ReviewAssistant.Server {
           User actionBy;
           Guid? subordinateId;
 
-          OperationResult loginCheckResult = this.bid.Authenticate(context, this.bie, utcNow,
+          OperationResult loginCheckResult = this._service.Authenticate(context, this._login, utcNow,
               out actionBy, out subordinateId);
 
           if (loginCheckResult.IsError)
@@ -36,7 +36,7 @@ namespace Devart.ReviewAssistant.Server {
           IQueryable<Project> allProjects = context.Projects.Select(p => p);
           Guid projectId;
 
-          if (!Guid.TryParse(this.big, out projectId))
+          if (!Guid.TryParse(this._filterText, out projectId))
             projectId = Guid.Empty;
 
           foreach (Project project in allProjects) {
@@ -48,7 +48,7 @@ namespace Devart.ReviewAssistant.Server {
               break;
             }
 
-            if (project.Name.Equals(this.big, StringComparison.InvariantCultureIgnoreCase)) {
+            if (project.Name.Equals(this._filterText, StringComparison.InvariantCultureIgnoreCase)) {
               this.ReviewStatusData.ProjectId = project.Id;
               break;
             }
@@ -58,9 +58,9 @@ namespace Devart.ReviewAssistant.Server {
             return new OperationResult(OperationResultStatus.DataNotFound, utcNow);
 
           // Checking review.
-          if (this.bih > 0) {
+          if (this._reviewNumericId > 0) {
             IQueryable<Review> reviews = context.Reviews.Include(r => r.Reviewers).
-                Include(r => r.Assignees).Where(r => r.NumericId == this.bih);
+                Include(r => r.Assignees).Where(r => r.NumericId == this._reviewNumericId);
 
             if (reviews.Count() != 1)
               return new OperationResult(OperationResultStatus.DataNotFound, utcNow);
@@ -88,17 +88,17 @@ namespace Devart.ReviewAssistant.Server {
 
             this.ReviewStatusData.ReviewRowVersion = review.RowInfo.Version;
 
-            if (ReviewFilters.IsReviewMatched(this.bif, status, roles, reviewerStatus))
-              this.ReviewStatusData.FilterType = this.bif;
+            if (ReviewFilters.IsReviewMatched(this._dataFilter, status, roles, reviewerStatus))
+              this.ReviewStatusData.FilterType = this._dataFilter;
             else
-              this.ReviewStatusData.FilterType = ReviewFilters.GetReviewFilterType(status, roles, reviewerStatus, true, this.bif);
+              this.ReviewStatusData.FilterType = ReviewFilters.GetReviewFilterType(status, roles, reviewerStatus, true, this._dataFilter);
           }
 
           // Checking comment.
-          if (this.bii > 0) {
-            IQueryable<Comment> comments = context.Comments.Where(c => c.NumericId == this.bii);
+          if (this._commentNumericId > 0) {
+            IQueryable<Comment> comments = context.Comments.Where(c => c.NumericId == this._commentNumericId);
 
-            bool isStandaloneComment = this.bih <= 0;
+            bool isStandaloneComment = this._reviewNumericId <= 0;
 
             if (isStandaloneComment)
               comments = comments.Where(c => c.ReviewId == null);
@@ -118,8 +118,8 @@ namespace Devart.ReviewAssistant.Server {
 
               CommentStatus commentStatus = comment.Status;
 
-              if (CommentFilters.IsCommentMatched(this.bif, commentStatus, commentRoles))
-                this.ReviewStatusData.FilterType = this.bif;
+              if (CommentFilters.IsCommentMatched(this._dataFilter, commentStatus, commentRoles))
+                this.ReviewStatusData.FilterType = this._dataFilter;
               else {
                 bool isViewAllowed = (commentRoles.Count > 0);
 
