@@ -4,7 +4,6 @@
  * ReviewAssistantService.Authentication.cs) as CheckLogin, CheckLoginAccess (for the reporters) and Check.
  */
 using System;
-using System.Collections.Generic;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 

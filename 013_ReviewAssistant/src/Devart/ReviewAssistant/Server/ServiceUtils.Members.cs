@@ -10,15 +10,10 @@ using Devart.ReviewAssistant.Common;
 using Devart.ReviewAssistant.Contracts;
 using Devart.ReviewAssistant.Data;
 using Devart.ReviewAssistant.Models;
-using CommentRole = Devart.ReviewAssistant.Common.CommentRole;
 using ProjectUser = Devart.ReviewAssistant.Data.ProjectUser;
 using Project = Devart.ReviewAssistant.Data.Project;
-using ReviewInfo = Devart.ReviewAssistant.Contracts.ReviewInfo;
 using ReviewRepository = Devart.ReviewAssistant.Data.ReviewRepository;
-using ReviewRole = Devart.ReviewAssistant.Models.ReviewRole;
-using ReviewStatus = Devart.ReviewAssistant.Common.ReviewStatus;
 using RevisionInfo = Devart.ReviewAssistant.Contracts.RevisionInfo;
-using RevisionStatus = Devart.ReviewAssistant.Contracts.RevisionStatus;
 using User = Devart.ReviewAssistant.Data.User;
 
 namespace Devart.ReviewAssistant.Server
