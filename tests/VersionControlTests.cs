@@ -43,6 +43,20 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Theory]
+    [InlineData("git")]
+    [InlineData("hg")]
+    [InlineData("svn")]
+    public void ListsTheRevisionsAfterAParentUpToADescendant(string kind)
+    {
+      VersionControlTestRepos.Repo repo = repos.Get(kind);
+      VCRevision[] revisions = GetRevisions(repo);
+      VCRevision first = revisions.Single(r => Text(r.Description) == VersionControlTestRepos.FirstMessage);
+      VCRevision second = revisions.Single(r => Text(r.Description) == VersionControlTestRepos.SecondMessage);
+
+      Assert.Equal(new[] { second.Id }, GetRevisions(repo, new VCRevisionsFilter(first.Id, second.Id, 0)).Select(r => r.Id));
+    }
+
+    [Theory]
     [MemberData(nameof(Connectors))]
     public void ListsTheChangedFilesOfEachRevision(string kind)
     {
@@ -97,9 +111,9 @@ namespace Devart.ReviewAssistant.Tests
       repo.Errors.Clear();
     }
 
-    private static VCRevision[] GetRevisions(VersionControlTestRepos.Repo repo)
+    private static VCRevision[] GetRevisions(VersionControlTestRepos.Repo repo, VCRevisionsFilter filter = null)
     {
-      VCOperationResult<VCRevision[]> result = repo.Connection.GetRevisions(new VCRevisionsFilter(string.Empty));
+      VCOperationResult<VCRevision[]> result = repo.Connection.GetRevisions(filter ?? new VCRevisionsFilter(string.Empty));
       Assert.True(result.ResultType == VCOperationResultType.Success, string.Join("\n", repo.Errors));
       return result.Value;
     }

@@ -236,7 +236,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				else if (!isStartInt && isEndInt)
 					range = string.Format(CultureInfo.InvariantCulture, "-r HEAD:{0}", to);
 				else
-					range = string.Format(CultureInfo.InvariantCulture, "-r {1}:{0}", to, from);
+					range = string.Format(CultureInfo.InvariantCulture, "-r {0}:{1}", to, from);
 			}
 			else if (filter.StartDate != null || filter.EndDate != null)
 			{
