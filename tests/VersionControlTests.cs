@@ -56,6 +56,14 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal(new[] { second.Id }, GetRevisions(repo, new VCRevisionsFilter(first.Id, second.Id, 0)).Select(r => r.Id));
     }
 
+    [Fact]
+    public void TakesPathsAndAuthorsWithCurlyBraces()
+    {
+      Assert.Empty(GetRevisions(repos.Get("git"), new VCRevisionsFilter(string.Empty, 0, string.Empty, "{ann}", "{a}.txt")));
+      VersionControlTestRepos.Repo hg = repos.Get("hg");
+      Assert.Equal(VCOperationResultType.Success, hg.Connection.GetCurrentRevision(Path.Combine(hg.Folder, "work", "{a}.txt")).ResultType);
+    }
+
     [Theory]
     [MemberData(nameof(Connectors))]
     public void ListsTheChangedFilesOfEachRevision(string kind)

@@ -236,7 +236,7 @@ namespace Devart.ReviewAssistant.VersionControl
                 gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " --pretty=format:\"{0}%H%n%aN%n%aE%n%at%n%P%n%B\"", DefaultRecordSeporator));
 
                 if (!string.IsNullOrEmpty(filter.RelativePath))
-                    gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " -- " + CommandLineHelper.GetQuotedPath(filter.RelativePath)));
+                    gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " -- {0}", CommandLineHelper.GetQuotedPath(filter.RelativePath)));
                 else if (filter.MaxCount > 0 && filter.MaxCount != int.MaxValue)
                     gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " -n {0}", filter.MaxCount));
 
@@ -246,7 +246,7 @@ namespace Devart.ReviewAssistant.VersionControl
                     gitLogParameters.Append(string.Format(CultureInfo.InvariantCulture, " --until={0}", CommandLineHelper.GetQuotedParam(filter.EndDate.Value.ToString("r", CultureInfo.InvariantCulture))));
 
                 bool requestCanceled;
-                StringReader output = this.ExecuteAndReadOutputAndAcceptEscape(VcConsoleSubstitute, true, out requestCanceled, gitLogParameters.ToString());
+                StringReader output = this.ExecuteAndReadOutputAndAcceptEscape(VcConsoleSubstitute, true, out requestCanceled, "{0}", gitLogParameters.ToString());
                 if (requestCanceled)
                     throw VCException.CreateOperationCanceledException();
                 return ReadRevisions(output);

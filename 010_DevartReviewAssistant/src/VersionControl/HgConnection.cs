@@ -258,7 +258,7 @@ namespace Devart.ReviewAssistant.VersionControl
 
     protected override string GetCurrentRevisionInternal(VCLogOnInfo logOnInfo, string filePath)
     {
-      string revision = GetResultCommandReader("manifest", "--rev {0} --template \"_ra_this_file---_ra_this_file---" + PathHelper.GetCanonicalFilePath(filePath) + "---_ra_splitter_\"", ".").ReadLine();
+      string revision = GetResultCommandReader("manifest", "--rev {0} --template \"_ra_this_file---_ra_this_file---{1}---_ra_splitter_\"", ".", PathHelper.GetCanonicalFilePath(filePath)).ReadLine();
       if (string.IsNullOrEmpty(revision))
         return string.Empty;
 
