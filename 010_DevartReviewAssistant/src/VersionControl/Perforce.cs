@@ -451,7 +451,7 @@ namespace Devart.ReviewAssistant.VersionControl
 				IEnumerable<PythonDictionary> results = Execute(logOnInfo, "info", true, false, string.Empty, true);
 				foreach (var dictionary in results)
 				{
-					if (dictionary.ContainsKey("caseHandling"))
+					if (dictionary.ContainsKey("unicode"))
 					{
 						result = true;
 						break;
