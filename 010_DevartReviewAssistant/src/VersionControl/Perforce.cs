@@ -176,7 +176,7 @@ namespace Devart.ReviewAssistant.VersionControl
 		{
 			VerifyLogOn(logOnInfo);
 
-			string apendix = string.IsNullOrEmpty(filter.ParentRevisionId) ? string.Empty : @"-u " + filter.ParentRevisionId;
+			string apendix = string.IsNullOrEmpty(filter.ParentRevisionId) ? string.Empty : @"@>" + filter.ParentRevisionId;
 			string author = string.IsNullOrEmpty(filter.Author) ? string.Empty : @"-u " + CommandLineHelper.GetQuotedParam(filter.Author);
 
 			string repositoryPath = PrepareRemoteDirectory();
