@@ -32,8 +32,8 @@ namespace Devart.ReviewAssistant.VersionControl
         public VCRevisionChange(string relativeFilePath, string oldRelativeFilePath, FileItemOperation changeType)
         {
             // The only constructor that sets OldRelativeFilePath. When SplitByRepositories moves a
-            // change to another repository, it rebuilds the change with the two-argument form and
-            // so drops the earlier path.
+            // change to another repository, it rebuilds the change with this form and so keeps the
+            // earlier path.
             this.RelativeFilePath = relativeFilePath;
             this.OldRelativeFilePath = oldRelativeFilePath;
             this.ChangeType = changeType;

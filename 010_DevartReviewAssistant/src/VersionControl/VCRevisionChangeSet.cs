@@ -144,8 +144,10 @@ namespace Devart.ReviewAssistant.VersionControl
                         var relativeFileName = PathHelper.GetRelativePath(repDir, absoluteFileName);
                         if (relativeFileName.Length < targetRevision.RelativeFilePath.Length)
                         {
-                            // The rebuilt change keeps only the new path and the change type.
-                            targetRevision = new VCRevisionChange(relativeFileName, targetRevision.ChangeType);
+                            // The rebuilt change keeps the change type and an earlier path, both
+                            // made relative to the new repository like the path itself.
+                            targetRevision = new VCRevisionChange(relativeFileName, string.IsNullOrEmpty(change.OldRelativeFilePath) ? change.OldRelativeFilePath
+                                : PathHelper.GetRelativePath(repDir, PathHelper.GetAbsolutePath(mainRepositoryPath, change.OldRelativeFilePath)), targetRevision.ChangeType);
                             targetRevisionId = repId;
                         }
                     }
