@@ -67,11 +67,17 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
-    public void SetNewPasswordChangesTheLocalUsersPassword()
+    public void SetNewPasswordSetsTheEmptyPasswordOfALocalUserOnly()
     {
       IReviewAssistantService channel = server.CreateChannel();
       try
       {
+        // A password that is set already is not overwritten by a caller who need not know it.
+        OperationResult refused = channel.SetNewPassword(ServerFixture.AdminLogin, PasswordEncodeHelper.EncodePassword("new secret"));
+        Assert.Equal(OperationResultStatus.InvalidLogin, refused.Status);
+
+        server.QueryScalar("UPDATE Users SET Password = '' WHERE IsAdmin = 1");
+        Assert.Equal(OperationResultStatus.EmptyUserPassword, channel.CheckLogin(ServerFixture.Login(ServerFixture.AdminLogin, "")).Status);
         OperationResult set = channel.SetNewPassword(ServerFixture.AdminLogin, PasswordEncodeHelper.EncodePassword("new secret"));
         Assert.Equal(OperationResultStatus.Ok, set.Status);
         Assert.Equal(OperationResultStatus.Ok, channel.CheckLogin(ServerFixture.Login(ServerFixture.AdminLogin, "new secret")).Status);
@@ -80,6 +86,7 @@ namespace Devart.ReviewAssistant.Tests
         Assert.Equal(OperationResultStatus.InvalidLogin, unknown.Status);
 
         // Back to the password the other tests log in with.
+        server.QueryScalar("UPDATE Users SET Password = '' WHERE IsAdmin = 1");
         Assert.True(channel.SetNewPassword(ServerFixture.AdminLogin, PasswordEncodeHelper.EncodePassword(ServerFixture.AdminLogin)).IsOk);
       }
       finally

@@ -182,7 +182,8 @@ public OperationResult SetNewPassword(string userName, string password) {
 
         User currentUser = null;
         foreach (var user in activeLocalUsers) {
-          if (string.Equals(userName, user.Name, StringComparison.InvariantCultureIgnoreCase)) {
+          if (string.Equals(userName, user.Name, StringComparison.InvariantCultureIgnoreCase)
+            && string.IsNullOrEmpty(PasswordEncodeHelper.DecodePassword(user.Password))) {
             currentUser = user;
             break;
           }

@@ -360,7 +360,8 @@ namespace Devart.ReviewAssistant.Server
                 {
                     User user = (from u in dataContext.Users
                                  where !u.IsDeleted && !u.PrincipalGuid.HasValue
-                                 select u).AsEnumerable().FirstOrDefault(u => String.Equals(userName, u.Name, StringComparison.InvariantCultureIgnoreCase));
+                                 select u).AsEnumerable().FirstOrDefault(u => String.Equals(userName, u.Name, StringComparison.InvariantCultureIgnoreCase)
+                                   && string.IsNullOrEmpty(PasswordEncodeHelper.DecodePassword(u.Password)));
                     if (user == null)
                     {
                         return new OperationResult(OperationResultStatus.InvalidLogin, "Failed to validate operation. User with such name and password does not exist.", now);
