@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -194,24 +196,70 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
-    public void ARefusedConnectionKeepsTheMailAndCountsTheAttempt()
+    public void AQuestionClosedIsMailedAsReadingCompleted()
+    {
+      ReviewInfo review = SendReview("Review with a question");
+      var question = new Comment
+      {
+        Id = Guid.NewGuid(), ProjectId = mail.ProjectId, ReviewId = review.Review.Id, AuthorId = mail.Bob.Id,
+        Text = "Why this way?", Type = CommentType.Question, Status = CommentStatus.Open, NumericId = -1
+      };
+      Dictionary<Guid, int> ids = null;
+      OperationResult result = mail.Call(s => s.SendComments(MailFixture.Login(mail.Bob), new CommentsData { Comments = new[] { question } }, out ids));
+      Assert.True(result.IsOk, result.ToString());
+      question.NumericId = ids[question.Id];
+      question.Status = CommentStatus.Closed;
+      result = mail.Call(s => s.SendComments(MailFixture.Login(mail.Alice), new CommentsData { Comments = new[] { question } }, out ids));
+      Assert.True(result.IsOk, result.ToString());
+
+      Func<ReceivedMail> statusMail = () => ReceivedFor(review.Review.Id).FirstOrDefault(m => m.Body.Contains("Comment status changed"));
+      Assert.True(WaitFor(() => statusMail() != null, QueuePass), "No mail came:\n" + mail.Server.Output);
+      Assert.Contains(">Reading Completed</span>", statusMail().Body);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ARefusedConnectionOrAnUnavailableServerKeepsTheMailAndCountsTheAttempt(bool serverNotAvailable)
     {
       mail.Sink.Stop();
+      // In place of the sink, a server that greets each connection with 421 (service not available) and closes it.
+      var unavailable = new TcpListener(IPAddress.Loopback, mail.Sink.Port);
+      if (serverNotAvailable)
+      {
+        unavailable.Start();
+        new Thread(() =>
+        {
+          try
+          {
+            while (true)
+              using (TcpClient client = unavailable.AcceptTcpClient())
+                client.GetStream().Write(Encoding.ASCII.GetBytes("421 4.3.2 Not available\r\n"), 0, 25);
+          }
+          catch (SocketException)
+          {
+          }
+        }) { IsBackground = true }.Start();
+      }
       try
       {
+        // A pass stops at the first of Bob's mails that fails, so the attempt may be counted on an earlier one.
+        string attempts = string.Format("SELECT COALESCE(SUM(NumberOfAttempts), 0) FROM MailQueueEntries WHERE RecipientId = '{0}'", mail.Bob.Id);
+        int attemptsBefore = Convert.ToInt32(mail.Server.QueryScalar(attempts));
         ReviewInfo review = SendReview("Review mailed while the SMTP server is down");
         string row = QueueRow(review.Review.Id, mail.Bob.Id);
         Assert.Equal(1, Count(row));
 
-        Assert.True(WaitFor(() => Convert.ToInt32(mail.Server.QueryScalar("SELECT NumberOfAttempts " + row)) > 0, QueuePass),
+        Assert.True(WaitFor(() => Convert.ToInt32(mail.Server.QueryScalar(attempts)) > attemptsBefore, QueuePass),
           "No attempt was counted:\n" + mail.Server.Output);
         Assert.Equal(1, Count(row));
-        var lastRetry = (DateTime)mail.Server.QueryScalar("SELECT LastRetry " + row);
+        var lastRetry = (DateTime)mail.Server.QueryScalar(attempts.Replace("COALESCE(SUM(NumberOfAttempts), 0)", "MAX(LastRetry)"));
         Assert.True(lastRetry > DateTime.UtcNow.AddMinutes(-5), lastRetry.ToString());
         Assert.Empty(ReceivedFor(review.Review.Id));
       }
       finally
       {
+        unavailable.Stop();
         mail.Sink.Start();
       }
     }

@@ -309,7 +309,7 @@ namespace Devart.ReviewAssistant.Server
 		}
 
 		private bool IsInformationalReviewComment(CommentType commentType, CommentStatus commentStatus) {
-			return (commentType == CommentType.Defect || commentType == CommentType.Comment) && commentStatus == CommentStatus.Closed;
+			return commentType == CommentType.Question && commentStatus == CommentStatus.Closed;
 		}
 
 		private string GetReplyText(NotificationEventType objectType, CommentReplyNotificationInfo reply) {

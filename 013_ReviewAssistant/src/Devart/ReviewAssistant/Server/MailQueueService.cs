@@ -342,7 +342,10 @@ namespace Devart.ReviewAssistant.Server
               (e.InnerException is IOException) ||
               // no connection (refused, unreachable) or a failed TLS handshake: the mail stays in the queue
               (e.InnerException is SocketException) || (e.InnerException is WebException) ||
-              (e.InnerException is AuthenticationException))
+              (e.InnerException is AuthenticationException) ||
+              // nor does a general failure, a server that is not available or a refused login (535)
+              (e.StatusCode == SmtpStatusCode.GeneralFailure) || (e.StatusCode == SmtpStatusCode.ServiceNotAvailable) ||
+              (e.StatusCode == SmtpStatusCode.ClientNotPermitted) || ((int)e.StatusCode == 535))
             {
               return false;
             }
