@@ -326,6 +326,16 @@ namespace Devart.ReviewAssistant.Tests
     }
 
     [Fact]
+    public void AReviewWithoutReviewersIsInTheMembersListToReview()
+    {
+      ReviewInfo reviewInfo = NewReview("Review for any member", "d4e5f6");
+      reviewInfo.Reviewers = new Reviewer[0];
+      AssertOk(Call(s => s.SendReview(scenario.Login(scenario.Alice), ref reviewInfo)));
+
+      Assert.Equal("Review for any member", ReadReview(scenario.Bob, reviewInfo.Review.Id, DataFilterType.MyToReview).Review.Title);
+    }
+
+    [Fact]
     public void TheWorkflowRefusesTransitionsItDoesNotAllow()
     {
       ReviewInfo sent = SendNewReview("Workflow review", "w1");

@@ -175,7 +175,7 @@ namespace Devart.ReviewAssistant.Server
             if (participant)
                 roles.Add(ReviewRole.Watcher);
             if (watcher)
-                roles.Add(ReviewRole.Watcher);
+                roles.Add(ReviewRole.ImplicitWatcher);
             return roles;
         }
 
