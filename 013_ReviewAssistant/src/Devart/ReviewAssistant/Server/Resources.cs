@@ -65,9 +65,9 @@ namespace Devart.ReviewAssistant.Server
     // The Review Status report's columns (ReviewStatusReporter).
     public const string Project = "Project";
     public const string Task = "Review";
-    public const string ReportResponsible = "Author";
+    public const string ReportResponsible = "Reviewers";
     public const string Observer = "Watchers";
-    public const string Tester = "Reviewers";
+    public const string Tester = "Testers";
     public const string ReportStatus = "Status";
     public const string ReportLastUpdate = "Last update";
     public const string FinalDecision = "Moderator";

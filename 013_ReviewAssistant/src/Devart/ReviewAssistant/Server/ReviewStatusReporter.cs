@@ -187,10 +187,10 @@ namespace Devart.ReviewAssistant.Server
         var items = new List<ReportValue>
         {
           new ReportReviewValue(new List<ReviewDetails> { details }),
-          new ReportStringValue(EnumHelper.GetEnumDescription(reviewInfo.Status)),
-          new ReportStringValue(GetUserName(reviewInfo.ObserverIds)),
           new ReportStringValue(GetUserName(reviewInfo.ReviewerIds)),
+          new ReportStringValue(GetUserName(reviewInfo.ObserverIds)),
           new ReportStringValue(GetUserName(reviewInfo.TesterIds)),
+          new ReportStringValue(EnumHelper.GetEnumDescription(reviewInfo.Status)),
           new ReportDateTimeValue(reviewInfo.LastUpdateTime)
         };
         if (multiProject)
