@@ -35,5 +35,12 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal(DataFilterType.MyToRework, ReviewFilters.GetReviewFilterType(ReviewStatus.ReworkNeeded, new[] { ReviewRole.Assignee }, null, true));
       Assert.Equal(new[] { ReviewStatus.Closed }, ReviewFilters.GetStatuses(DataFilterType.AllClosed).ToArray());
     }
+
+    [Fact]
+    public void AShelvesetRevisionIsShownByItsName()
+    {
+      Assert.Equal("Hotfix", RevisionDisplayHelper.GetRevisionStr(VCShelveset.ToRevisionId("Hotfix", "dave")));
+      Assert.Equal("Hotfix", RevisionDisplayHelper.GetRevisionStr("shelveset:Hotfix"));
+    }
   }
 }

@@ -96,7 +96,7 @@ namespace Devart.ReviewAssistant.Common
 					}
 					else
 					{
-						name = revisionId.Substring(revisionId.IndexOf(':'));
+						name = revisionId.Substring(revisionId.IndexOf(':') + 1);
 					}
 					var result = new VCShelveset(name, author);
 					result.SetIsBase(isOld);
