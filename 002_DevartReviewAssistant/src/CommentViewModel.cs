@@ -357,7 +357,7 @@ namespace Devart.ReviewAssistant
 							bool useVs201x = type == DiffToolOptions.ComparerType.CodeCompare ||
 								type == DiffToolOptions.ComparerType.Internal
 								&& vsVersion > 10;
-							RepositoryType repType = Editable.Repository.Info.Type;
+							RepositoryType repType = Editable.Repository != null ? Editable.Repository.Info.Type : RepositoryType.None;
 							if (!string.IsNullOrEmpty(Revision) && useVs201x && repType != RepositoryType.None)
 							{
 								ActionsManager.Get<OpenRemovedFileAction>().Execute(this);

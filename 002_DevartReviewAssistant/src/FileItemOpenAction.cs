@@ -64,8 +64,10 @@ namespace Devart.ReviewAssistant
         res = firstEdition.BaseRevision;
         if (string.IsNullOrEmpty(res) && !string.IsNullOrEmpty(firstEdition.Revisions.FirstRevision) && operationInfo.VCConnection != null)
         {
-          if (operationInfo.VCConnection.GetParentRevisionId(firstEdition.Revisions.FirstRevision).ResultType != VCOperationResultType.Success)
+          VCOperationResult<string> parentRevision = operationInfo.VCConnection.GetParentRevisionId(firstEdition.Revisions.FirstRevision);
+          if (parentRevision.ResultType != VCOperationResultType.Success)
             return null;
+          res = parentRevision.Value;
         }
       }
       else

@@ -25,14 +25,6 @@ namespace Devart.ReviewAssistant.Properties
         /// <summary>{0}: the file's old path.</summary>
         public static string DataGridMove { get { return "Moved from {0}"; } }
 
-        public static string ComboReviewChangeAdded { get { return "Added"; } }
-
-        public static string ComboReviewChangeModified { get { return "Modified"; } }
-
-        public static string ComboReviewChangeDeleted { get { return "Deleted"; } }
-
-        public static string ComboReviewChangeMoved { get { return "Moved"; } }
-
         /// <summary>{0}: Changeset or Shelveset.</summary>
         public static string SelectElement_Title { get { return "Select {0}s"; } }
 

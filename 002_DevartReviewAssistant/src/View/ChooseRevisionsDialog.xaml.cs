@@ -260,10 +260,10 @@ namespace Devart.ReviewAssistant.View
         private static readonly FilterOption[] limitOptions = new[]
         {
             new FilterOption(string.Empty),
-            new FilterOption(Text.ComboReviewChangeAdded),
-            new FilterOption(Text.ComboReviewChangeModified),
-            new FilterOption(Text.ComboReviewChangeDeleted),
-            new FilterOption(Text.ComboReviewChangeMoved)
+            new FilterOption("100"),
+            new FilterOption("200"),
+            new FilterOption("500"),
+            new FilterOption("1000")
         };
 
         private RevisionFilter currentFilter;
