@@ -606,7 +606,10 @@ internal static partial class MailQueueSender
 
                     if (exception.StatusCode == SmtpStatusCode.MailboxBusy ||
                         exception.StatusCode == SmtpStatusCode.MailboxUnavailable ||
-                        exception.InnerException is IOException)
+                        exception.InnerException is IOException ||
+                        // a general failure, a server that is not available or a refused login (535) keeps the mail too
+                        exception.StatusCode == SmtpStatusCode.GeneralFailure || exception.StatusCode == SmtpStatusCode.ServiceNotAvailable ||
+                        exception.StatusCode == SmtpStatusCode.ClientNotPermitted || (int)exception.StatusCode == 535)
                     {
                         return false;
                     }
