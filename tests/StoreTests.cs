@@ -178,7 +178,9 @@ namespace Devart.ReviewAssistant.Tests
         Assert.Contains(data.HierarchyData.Users, u => u.Id == first.Id && u.Name == "store-import-1");
         Assert.Contains(data.HierarchyData.Users, u => u.Id == second.Id && u.Name == "store-import-2");
 
-        // A new password set through the store.
+        // A user without a password sets one through the store; a set password is not overwritten.
+        Assert.False(StoreHost.Run(() => Storage.Instance.SetNewPassword("store-import-1", PasswordEncodeHelper.EncodePassword("changed"))));
+        _server.QueryScalar("UPDATE Users SET Password = '' WHERE Name = 'store-import-1'");
         Assert.True(StoreHost.Run(() => Storage.Instance.SetNewPassword("store-import-1", PasswordEncodeHelper.EncodePassword("changed"))));
         Assert.True(Call(s => s.CheckLogin(ServerFixture.Login("store-import-1", "changed"))).IsOk);
       }
