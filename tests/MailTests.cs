@@ -225,6 +225,7 @@ namespace Devart.ReviewAssistant.Tests
       mail.Sink.Stop();
       // In place of the sink, a server that greets each connection with 421 (service not available) and closes it.
       var unavailable = new TcpListener(IPAddress.Loopback, mail.Sink.Port);
+      byte[] greeting = Encoding.ASCII.GetBytes("421 4.3.2 Not available\r\n");
       if (serverNotAvailable)
       {
         unavailable.Start();
@@ -234,7 +235,7 @@ namespace Devart.ReviewAssistant.Tests
           {
             while (true)
               using (TcpClient client = unavailable.AcceptTcpClient())
-                client.GetStream().Write(Encoding.ASCII.GetBytes("421 4.3.2 Not available\r\n"), 0, 25);
+                client.GetStream().Write(greeting, 0, greeting.Length);
           }
           catch (SocketException)
           {
@@ -244,7 +245,8 @@ namespace Devart.ReviewAssistant.Tests
       try
       {
         // A pass stops at the first of Bob's mails that fails, so the attempt may be counted on an earlier one.
-        string attempts = string.Format("SELECT COALESCE(SUM(NumberOfAttempts), 0) FROM MailQueueEntries WHERE RecipientId = '{0}'", mail.Bob.Id);
+        string bobsRows = string.Format("FROM MailQueueEntries WHERE RecipientId = '{0}'", mail.Bob.Id);
+        string attempts = "SELECT COALESCE(SUM(NumberOfAttempts), 0) " + bobsRows;
         int attemptsBefore = Convert.ToInt32(mail.Server.QueryScalar(attempts));
         ReviewInfo review = SendReview("Review mailed while the SMTP server is down");
         string row = QueueRow(review.Review.Id, mail.Bob.Id);
@@ -253,7 +255,7 @@ namespace Devart.ReviewAssistant.Tests
         Assert.True(WaitFor(() => Convert.ToInt32(mail.Server.QueryScalar(attempts)) > attemptsBefore, QueuePass),
           "No attempt was counted:\n" + mail.Server.Output);
         Assert.Equal(1, Count(row));
-        var lastRetry = (DateTime)mail.Server.QueryScalar(attempts.Replace("COALESCE(SUM(NumberOfAttempts), 0)", "MAX(LastRetry)"));
+        var lastRetry = (DateTime)mail.Server.QueryScalar("SELECT MAX(LastRetry) " + bobsRows);
         Assert.True(lastRetry > DateTime.UtcNow.AddMinutes(-5), lastRetry.ToString());
         Assert.Empty(ReceivedFor(review.Review.Id));
       }
