@@ -207,7 +207,7 @@ namespace Devart.ReviewAssistant.Tests
       throw new FileNotFoundException("The p4 stand-in (stubs/p4) is not built.");
     }
 
-    private static string Run(string directory, string program, params string[] args)
+    internal static string Run(string directory, string program, params string[] args)
     {
       var startInfo = new ProcessStartInfo(program, string.Join(" ", args.Select(Quote)))
       {

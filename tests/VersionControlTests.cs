@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Devart.ReviewAssistant.Common;
+using Devart.ReviewAssistant.Models;
 using Devart.ReviewAssistant.VersionControl;
 using Xunit;
 
@@ -62,6 +63,37 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Empty(GetRevisions(repos.Get("git"), new VCRevisionsFilter(string.Empty, 0, string.Empty, "{ann}", "{a}.txt")));
       VersionControlTestRepos.Repo hg = repos.Get("hg");
       Assert.Equal(VCOperationResultType.Success, hg.Connection.GetCurrentRevision(Path.Combine(hg.Folder, "work", "{a}.txt")).ResultType);
+    }
+
+    [Fact]
+    public void MercurialGivesTheParentOfARevision()
+    {
+      VersionControlTestRepos.Repo hg = repos.Get("hg");
+      VCRevision[] revisions = GetRevisions(hg);
+      VCRevision first = revisions.Single(r => Text(r.Description) == VersionControlTestRepos.FirstMessage);
+      VCRevision second = revisions.Single(r => Text(r.Description) == VersionControlTestRepos.SecondMessage);
+
+      Assert.Equal(first.Id, hg.Connection.GetParentRevisionId(second.Id).Value);
+      Assert.Equal(string.Empty, hg.Connection.GetParentRevisionId(first.Id).Value);
+    }
+
+    [Fact]
+    public void AMercurialClientBeforeVersion3ListsTheRevisions()
+    {
+      VersionControlTestRepos.Repo hg = repos.Get("hg");
+      // This hg.exe reports version 2.9 and hands every other command to hg.
+      string folder = Path.Combine(hg.Folder, "hg-2.9");
+      Directory.CreateDirectory(folder);
+      File.WriteAllText(Path.Combine(folder, "hg.exe"), "#!/bin/sh\nif [ \"$1\" = --version ]; then echo 'Mercurial Distributed SCM (version 2.9)'; else exec hg \"$@\"; fi\n");
+      VersionControlTestRepos.Run(folder, "chmod", "+x", "hg.exe");
+      using (var connection = new HgConnection(new RepositoryInfo { Type = RepositoryType.Mercurial }, Path.Combine(hg.Folder, "work")))
+      {
+        connection.CommandLineClientFullPath = folder;
+        VCOperationResult<VCRevision[]> result = connection.GetRevisions(new VCRevisionsFilter(string.Empty));
+
+        Assert.Equal(VCOperationResultType.Success, result.ResultType);
+        Assert.Equal(2, result.Value.Length);
+      }
     }
 
     [Theory]

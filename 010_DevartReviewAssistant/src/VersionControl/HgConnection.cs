@@ -170,7 +170,7 @@ namespace Devart.ReviewAssistant.VersionControl
         if (revisions.Length != 1)
           return string.Empty;
 
-        VCRevision[] parents = ReadRevisions(GetResultCommandReader("log", "--rev {0} --template xml --follow{1}", CommandLineHelper.GetQuotedParam(revisionId), GetIdentityHashParam()), null, null);
+        VCRevision[] parents = ReadRevisions(GetResultCommandReader("log", "--rev {0} --template xml{1}", CommandLineHelper.GetQuotedParam("parents(" + revisionId + ")"), GetIdentityHashParam()), null, null);
         if (parents.Length == 0)
           return string.Empty;
         else if (parents.Length == 1)
@@ -551,7 +551,7 @@ namespace Devart.ReviewAssistant.VersionControl
     private string GetIdentityHashParam()
     {
       if (GetVersionOfMercurialClient() < 3)
-        return " --config extensions.";
+        return string.Empty;
 
       string dllPath = InstallInfoHelper.ReviewAssistantInstallLocation;
       if (!File.Exists(Path.Combine(dllPath, "RaHgIdentityHash32.dll")))
