@@ -325,7 +325,7 @@ namespace Devart.ReviewAssistant.Server
 				}
 				if (ServiceUtils.FindDuplicate(storedReviewers.Values, (Data.Reviewer r) => new KeyValuePair<Guid, Guid>(r.ReviewId, r.UserId), IsCheckedReviewer) != null)
 				{
-					ThrowOperationResult(OperationResultStatus.ConstraintViolated, "The reviewer storedItem is duplicated");
+					ThrowOperationResult(OperationResultStatus.ConstraintViolated, "The reviewer item is duplicated");
 				}
 				if (permissions.IsModerator())
                 {
