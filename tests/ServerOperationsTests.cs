@@ -398,6 +398,13 @@ namespace Devart.ReviewAssistant.Tests
       Assert.Equal("c1", readPosition.Revision);
       Assert.Equal("10:0:10:5", readPosition.CodeSnapEx);
 
+      // A newer position of the same comment and revision replaces the stored one.
+      var moved = new CommentPosition { CommentId = comment.Id, Revision = "c1", CodeSnapEx = "11:0:11:5" };
+      moved.RowInfo.Modified = DateTime.Now.AddDays(1);
+      Assert.Equal(OperationResultStatus.Ok, Call(s => s.SendComments(alice, new CommentsData { Positions = new[] { moved } }, out ids)).Status);
+      AssertOk(Call(s => s.GetData(alice, AllData(), out data)));
+      Assert.Equal("11:0:11:5", data.CommentsData.Positions.Single(p => p.CommentId == comment.Id).CodeSnapEx);
+
       ReviewStatusData status = null;
       AssertOk(Call(s => s.GetReviewStatus(alice, DataFilterType.AllReviews, scenario.ProjectId.ToString(), review.Review.NumericId, read.NumericId, out status)));
       Assert.Equal(comment.Id, status.CommentId);

@@ -192,7 +192,7 @@ namespace Devart.ReviewAssistant.Server
           else
           {
             bool modelIsNewer = modelPosition.RowInfo.Modified > storedPosition.RowInfo.Modified;
-            if (string.IsNullOrEmpty(modelPosition.Revision) != modelIsNewer)
+            if (!modelIsNewer)
               continue;
 
             Models.CommentPosition storedModelPosition = EntityAdapter.CopySimpleInfoBack(storedPosition);
